@@ -1,0 +1,408 @@
+// Stand-in for the Unity player loop: what the host's part (example/ and the tests) needs and Unity has
+// no public call for. Runs frames (Host.Step), messages, coroutines, Invoke, Destroy, build scenes, and
+// presses controls for the Input System stand-in (Host.Press / Release / Set).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public static class Host
+    {
+        static readonly List<GameObject> objects = new List<GameObject>();
+        static readonly List<Coroutine> coroutines = new List<Coroutine>();
+        static readonly List<(Object obj, float at)> toDestroy = new List<(Object, float)>();
+        class InvokeEntry { public MonoBehaviour target; public string method; public float at, repeat; }
+        static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
+        static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+        static float fixedAccumulator;
+
+        /// <summary>Builds the objects of a build scene, by build index, when SceneManager loads it.</summary>
+        public static readonly Dictionary<int, Action> SceneBuilders = new Dictionary<int, Action>();
+        /// <summary>What Debug.Log and its kin printed, in order.</summary>
+        public static readonly List<string> Log = new List<string>();
+        public static bool EchoLog { get; set; }
+        /// <summary>Raised before each frame's input flags are reset, after the Input System update.</summary>
+        public static event Action BeforeUpdate;
+        public static event Action FrameEnded;
+
+        public static void Reset()
+        {
+            foreach (var go in objects.ToList()) go.destroyed = true;
+            foreach (var go in objects) foreach (var c in go.components) c.destroyed = true;
+            objects.Clear(); coroutines.Clear(); toDestroy.Clear(); invokes.Clear(); Log.Clear();
+            SceneBuilders.Clear(); BeforeUpdate = null; FrameEnded = null;
+            fixedAccumulator = 0f;
+            Time.Reset();
+            SceneManager.Reset();
+            PlayerPrefs.Reset();
+            ResetHooks?.Invoke();
+        }
+        /// <summary>Other stand-ins' statics that Reset clears.</summary>
+        public static event Action ResetHooks;
+
+        // ---------- registry ----------
+        internal static void Register(GameObject go) => objects.Add(go);
+        internal static IEnumerable<GameObject> AllObjects() => objects.Where(o => !o.destroyed).ToList();
+        internal static IEnumerable<Object> FindAll(Type type, bool includeInactive)
+        {
+            foreach (var go in AllObjects())
+            {
+                if (!includeInactive && !go.activeInHierarchy) continue;
+                if (type == typeof(GameObject)) { yield return go; continue; }
+                foreach (var c in go.components.ToList())
+                    if (!c.destroyed && type.IsInstanceOfType(c) && (includeInactive || !(c is Behaviour b) || true)) yield return c;
+            }
+        }
+
+        // ---------- messages ----------
+        internal static MethodInfo FindMethod(Type t, string name)
+        {
+            if (methods.TryGetValue((t, name), out var m)) return m;
+            for (var ty = t; ty != null && m == null; ty = ty.BaseType)
+                m = ty.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(x => x.Name == name);
+            return methods[(t, name)] = m;
+        }
+        internal static object Call(object target, string name, object arg = null, bool hasArg = false)
+        {
+            var m = FindMethod(target.GetType(), name);
+            if (m == null) return null;
+            var ps = m.GetParameters();
+            object[] args = ps.Length == 0 ? null : new[] { hasArg || arg != null ? arg : DefaultOf(ps[0].ParameterType) };
+            object r;
+            try { r = m.Invoke(target, args); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
+            if (r is IEnumerator routine && target is MonoBehaviour mb && name != "GetEnumerator") StartCoroutine(mb, routine);
+            return r;
+        }
+        static object DefaultOf(Type t) => t.IsValueType ? Activator.CreateInstance(t) : null;
+
+        internal static void Send(GameObject go, string name, object value, SendMessageOptions options)
+        {
+            bool found = false;
+            foreach (var c in go.components.ToList())
+                if (c is MonoBehaviour mb && !c.destroyed && FindMethod(c.GetType(), name) != null)
+                {
+                    found = true;
+                    Call(mb, name, value, value != null);
+                }
+            if (!found && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError($"SendMessage {name} has no receiver!");
+        }
+
+        internal static void ComponentAdded(Component c)
+        {
+            if (c is MonoBehaviour mb && c.gameObject.activeInHierarchy) Wake(mb);
+        }
+        static void Wake(MonoBehaviour mb)
+        {
+            if (mb.destroyed) return;
+            if (!mb.awoken) { mb.awoken = true; Call(mb, "Awake"); }
+            if (mb.enabled && mb.gameObject.activeInHierarchy && !mb.destroyed) Call(mb, "OnEnable");
+        }
+        internal static void ActiveChanged(GameObject go, bool nowActive)
+        {
+            var all = go.transform.SelfAndDescendants().Where(t => t == go.transform || t.gameObject.activeSelf).ToList();
+            if (nowActive)
+            {
+                foreach (var t in ActiveSubtree(go.transform))
+                    foreach (var c in t.gameObject.components.ToList())
+                        if (c is MonoBehaviour mb) Wake(mb);
+            }
+            else
+            {
+                foreach (var t in all)
+                {
+                    foreach (var c in t.gameObject.components.ToList())
+                        if (c is MonoBehaviour mb && mb.enabled && mb.awoken) Call(mb, "OnDisable");
+                    coroutines.RemoveAll(co => co.owner.gameObject == t.gameObject);
+                }
+            }
+        }
+        static IEnumerable<Transform> ActiveSubtree(Transform t)
+        {
+            if (!t.gameObject.activeSelf) yield break;
+            yield return t;
+            foreach (var c in t.children.ToList()) foreach (var d in ActiveSubtree(c)) yield return d;
+        }
+        internal static void EnabledChanged(Behaviour b, bool enabled)
+        {
+            if (!(b is MonoBehaviour mb)) return;
+            if (enabled) Wake(mb);
+            else Call(mb, "OnDisable");
+        }
+
+        // ---------- destroy ----------
+        internal static void QueueDestroy(Object o, float delay) => toDestroy.Add((o, Time.time + delay));
+        internal static void DestroyNow(Object o)
+        {
+            if (o.destroyed) return;
+            if (o is GameObject go)
+            {
+                foreach (var t in go.transform.SelfAndDescendants().Reverse().ToList())
+                {
+                    bool active = t.gameObject.activeInHierarchy;
+                    foreach (var c in t.gameObject.components.ToList())
+                    {
+                        if (c is MonoBehaviour mb && mb.awoken)
+                        {
+                            if (active && mb.enabled) Call(mb, "OnDisable");
+                            Call(mb, "OnDestroy");
+                        }
+                    }
+                    coroutines.RemoveAll(co => co.owner.gameObject == t.gameObject);
+                    invokes.RemoveAll(i => i.target.gameObject == t.gameObject);
+                    foreach (var c in t.gameObject.components) c.destroyed = true;
+                    t.gameObject.destroyed = true;
+                    objects.Remove(t.gameObject);
+                }
+                go.transform.parent?.children.Remove(go.transform);
+            }
+            else if (o is Component c)
+            {
+                if (c is Transform) { DestroyNow(c.gameObject); return; }
+                if (c is MonoBehaviour mb && mb.awoken)
+                {
+                    if (mb.isActiveAndEnabled) Call(mb, "OnDisable");
+                    Call(mb, "OnDestroy");
+                }
+                coroutines.RemoveAll(co => co.owner == c);
+                invokes.RemoveAll(i => i.target == c);
+                c.destroyed = true;
+                c.gameObject.components.Remove(c);
+            }
+            else o.destroyed = true;
+        }
+
+        // ---------- instantiate ----------
+        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldPositionStays = false)
+        {
+            if (original is ScriptableObject so)
+            {
+                var copy = (ScriptableObject)so.MemberwiseCloneObject();
+                copy.NewId();
+                copy.name = so.name + "(Clone)";
+                return copy;
+            }
+            var srcGo = original is Component comp ? comp.gameObject : (GameObject)original;
+            var map = new Dictionary<object, object>();
+            var holder = new GameObject("__clone_holder");
+            holder.SetActive(false);
+            var clone = CopyTree(srcGo.transform, holder.transform, map);
+            foreach (var pair in map.ToList()) if (pair.Key is Component) RemapFields(pair.Value, pair.Key, map);
+            clone.name = srcGo.name + "(Clone)";
+            clone.transform.SetParent(null, false);
+            if (parent != null) clone.transform.SetParent(parent, worldPositionStays);
+            if (position.HasValue) clone.transform.position = position.Value;
+            else if (parent == null || worldPositionStays) clone.transform.position = srcGo.transform.position;
+            if (rotation.HasValue) clone.transform.rotation = rotation.Value;
+            else if (parent == null || worldPositionStays) clone.transform.rotation = srcGo.transform.rotation;
+            DestroyNow(holder);
+            clone.sceneOf = SceneManager.GetActiveScene();
+            if (clone.activeInHierarchy) ActiveChanged(clone, true);
+            return original is Component c ? (Object)map[c] : clone;
+        }
+        static GameObject CopyTree(Transform src, Transform parent, Dictionary<object, object> map)
+        {
+            var go = new GameObject(src.name, src is RectTransform);
+            map[src.gameObject] = go;
+            map[src] = go.transform;
+            go.tag = src.gameObject.tag; go.layer = src.gameObject.layer;
+            go.activeSelfFlag = src.gameObject.activeSelf;
+            go.transform.SetParent(parent, false);
+            go.transform.localPosition = src.localPosition; go.transform.localRotation = src.localRotation; go.transform.localScale = src.localScale;
+            if (src is RectTransform sr && go.transform is RectTransform dr) { dr.sizeDelta = sr.sizeDelta; dr.anchorMin = sr.anchorMin; dr.anchorMax = sr.anchorMax; dr.pivot = sr.pivot; }
+            foreach (var c in src.gameObject.components.Where(c => !(c is Transform) && !c.destroyed).ToList())
+            {
+                var copy = (Component)c.MemberwiseCloneObject();
+                copy.NewId();
+                copy.destroyed = false;
+                copy.gameObject = go;
+                if (copy is MonoBehaviour mb) { mb.awoken = false; mb.started = false; }
+                go.components.Add(copy);
+                map[c] = copy;
+            }
+            foreach (var child in src.children.ToList()) CopyTree(child, go.transform, map);
+            return go;
+        }
+        static void RemapFields(object copy, object original, Dictionary<object, object> map)
+        {
+            for (var t = copy.GetType(); t != null && t != typeof(Component); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.Name == "<gameObject>k__BackingField" || f.Name == "go") continue;
+                    var v = f.GetValue(copy);
+                    if (v == null) continue;
+                    if (v is Object o && map.TryGetValue(o, out var m)) f.SetValue(copy, m);
+                    else if (v is IList list && !(v is Array) && list.GetType().IsGenericType && typeof(Object).IsAssignableFrom(list.GetType().GetGenericArguments()[0]))
+                    {
+                        var nl = (IList)Activator.CreateInstance(list.GetType());
+                        foreach (var item in list) nl.Add(item != null && map.TryGetValue(item, out var mi) ? mi : item);
+                        f.SetValue(copy, nl);
+                    }
+                    else if (v is Array arr && typeof(Object).IsAssignableFrom(arr.GetType().GetElementType()))
+                    {
+                        var na = (Array)arr.Clone();
+                        for (int i = 0; i < na.Length; i++) { var item = na.GetValue(i); if (item != null && map.TryGetValue(item, out var mi)) na.SetValue(mi, i); }
+                        f.SetValue(copy, na);
+                    }
+                }
+        }
+
+        // ---------- coroutines and invokes ----------
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            if (routine == null) return null;
+            var co = new Coroutine(owner, routine);
+            if (!owner.gameObject.activeInHierarchy) { Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!"); return co; }
+            coroutines.Add(co);
+            Advance(co);
+            return co;
+        }
+        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
+        {
+            foreach (var co in coroutines.Where(c => c.owner == owner && c.stack.Contains(routine))) co.stopped = true;
+        }
+        internal static void StopCoroutine(MonoBehaviour owner, string name)
+        {
+            foreach (var co in coroutines.Where(c => c.owner == owner && c.stack.Last().GetType().Name.Contains("<" + name + ">"))) co.stopped = true;
+        }
+        internal static void StopAllCoroutines(MonoBehaviour owner)
+        {
+            foreach (var co in coroutines.Where(c => c.owner == owner)) co.stopped = true;
+        }
+
+        static bool Ready(object wait)
+        {
+            switch (wait)
+            {
+                case null: return true;
+                case WaitForSeconds w:
+                    if (w.until < 0) w.until = Time.time + w.seconds;
+                    return Time.time >= w.until - 1e-5f;
+                case Coroutine c: return c.done || c.stopped;
+                case AsyncOperation op: return op.isDone;
+                case IEnumerator e: return !e.MoveNext();
+                default: return true;
+            }
+        }
+        static void Advance(Coroutine co)
+        {
+            while (!co.stopped && co.stack.Count > 0)
+            {
+                if (co.waitingOn != null)
+                {
+                    if (!Ready(co.waitingOn)) return;
+                    co.waitingOn = null;
+                }
+                var top = co.stack.Peek();
+                bool more;
+                try { more = top.MoveNext(); }
+                catch (Exception e) { Debug.LogException(e); co.stopped = true; break; }
+                if (!more) { co.stack.Pop(); continue; }
+                var cur = top.Current;
+                if (cur is IEnumerator nested && !(cur is CustomYieldInstruction)) { co.stack.Push(nested); continue; }
+                if (cur is WaitForSeconds w) w.until = Time.time + w.seconds;
+                co.waitingOn = cur ?? NextFrame;
+                return;
+            }
+            co.done = true;
+        }
+        static readonly object NextFrame = new object();
+
+        internal static void AddInvoke(MonoBehaviour mb, string name, float time, float repeat) =>
+            invokes.Add(new InvokeEntry { target = mb, method = name, at = Time.time + time, repeat = repeat });
+        internal static void CancelInvoke(MonoBehaviour mb, string name) => invokes.RemoveAll(i => i.target == mb && (name == null || i.method == name));
+        internal static bool IsInvoking(MonoBehaviour mb, string name) => invokes.Any(i => i.target == mb && (name == null || i.method == name));
+
+        // ---------- frames ----------
+        /// <summary>Runs frames until `seconds` of game time have passed, at most 1/60 s a frame.</summary>
+        public static void Step(float seconds = 1f / 60f)
+        {
+            do
+            {
+                float dt = Mathf.Min(seconds, 1f / 60f);
+                if (dt <= 0f) dt = 1f / 60f;
+                Frame(dt);
+                seconds -= dt;
+            } while (seconds > 1e-5f);
+        }
+
+        static void Frame(float dt)
+        {
+            Time.Advance(dt);
+            SceneManager.RunPending();
+            foreach (var mb in Behaviours().Where(b => !b.started && b.awoken).ToList())
+                if (mb.isActiveAndEnabled && !mb.destroyed && !mb.started) { mb.started = true; Call(mb, "Start"); }
+            fixedAccumulator += Time.deltaTime;
+            while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0f)
+            {
+                fixedAccumulator -= Time.fixedDeltaTime;
+                foreach (var mb in Behaviours().ToList()) if (mb.started && mb.isActiveAndEnabled) Call(mb, "FixedUpdate");
+            }
+            BeforeUpdate?.Invoke();
+            foreach (var mb in Behaviours().ToList()) if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "Update");
+            foreach (var co in coroutines.ToList())
+            {
+                if (co.stopped || co.owner.destroyed) { coroutines.Remove(co); continue; }
+                if (co.waitingOn is WaitForEndOfFrame) continue;
+                Advance(co);
+                if (co.done || co.stopped) coroutines.Remove(co);
+            }
+            foreach (var inv in invokes.ToList())
+            {
+                if (!invokes.Contains(inv) || Time.time < inv.at - 1e-5f) continue;
+                if (inv.repeat > 0f) inv.at += inv.repeat; else invokes.Remove(inv);
+                if (!inv.target.destroyed) Call(inv.target, inv.method);
+            }
+            foreach (var mb in Behaviours().ToList()) if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "LateUpdate");
+            foreach (var co in coroutines.Where(c => c.waitingOn is WaitForEndOfFrame).ToList())
+            {
+                co.waitingOn = null; Advance(co);
+                if (co.done || co.stopped) coroutines.Remove(co);
+            }
+            foreach (var d in toDestroy.ToList())
+                if (Time.time >= d.at - 1e-5f) { toDestroy.Remove(d); DestroyNow(d.obj); }
+            FrameEnded?.Invoke();
+        }
+
+        static IEnumerable<MonoBehaviour> Behaviours() =>
+            objects.ToList().Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
+
+        /// <summary>Raises OnApplicationFocus(focus) on every active script, as the player window gains or loses focus.</summary>
+        public static void Focus(bool focus) { foreach (var mb in Behaviours()) if (mb.isActiveAndEnabled) Call(mb, "OnApplicationFocus", focus, true); }
+        internal static void Quit() { foreach (var mb in Behaviours()) Call(mb, "OnApplicationQuit"); }
+
+        // ---------- scenes ----------
+        internal static void DestroySceneObjects()
+        {
+            foreach (var go in objects.Where(g => g.transform.parent == null && !g.dontDestroy && !g.destroyed).ToList()) DestroyNow(go);
+        }
+
+        // ---------- input ----------
+        /// <summary>Presses a control by path, e.g. "&lt;Keyboard&gt;/space".</summary>
+        public static void Press(string path) => InputHooks.Set(path, 1f);
+        public static void Release(string path) => InputHooks.Set(path, 0f);
+        public static void Set(string path, object value) => InputHooks.Set(path, value);
+    }
+
+    /// <summary>Join between the host and the Input System stand-in.</summary>
+    public static class InputHooks
+    {
+        public static Action<string, object> Setter;
+        internal static void Set(string path, object value)
+        {
+            if (Setter == null) throw new InvalidOperationException("Input System stand-in not loaded");
+            Setter(path, value);
+        }
+    }
+
+    internal static class CloneExtensions
+    {
+        static readonly MethodInfo memberwise = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+        internal static object MemberwiseCloneObject(this object o) => memberwise.Invoke(o, null);
+    }
+}
