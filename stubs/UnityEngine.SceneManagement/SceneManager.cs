@@ -16,8 +16,11 @@ namespace UnityEngine.SceneManagement
         public string name => sceneName;
         public bool isLoaded => SceneManager.GetActiveScene().index == index;
         public bool IsValid() => sceneName != null;
-        public GameObject[] GetRootGameObjects() =>
-            Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null && t.gameObject.scene.index == index).Select(t => t.gameObject).ToArray();
+        public GameObject[] GetRootGameObjects()
+        {
+            int i = index;
+            return Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null && t.gameObject.scene.index == i).Select(t => t.gameObject).ToArray();
+        }
     }
 
     public static class SceneManager
