@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using PixelCrushers.DialogueSystem.UnityGUI;
 using UnityEngine;
 
 public class Bag : MonoBehaviour

@@ -36,7 +36,7 @@ public class BuildingButtonIntermediary : MonoBehaviour
         MethodInfo method = typeof(BuildingManager).GetMethod(functionName, BindingFlags.Instance | BindingFlags.Public);
         if (method == null)
         {
-            Debug.LogError("Method " + functionName + " not found on GameManager.");
+            Debug.LogError("Method " + functionName + " not found on BuildingManager.");
             return; // Exit if the method is not found
         }
 

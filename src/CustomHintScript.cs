@@ -472,7 +472,7 @@ If this is left blank, the hint will disable itself to avoid compilation errors"
 
         if (AutomaticallyGenerateSprite)
         {
-            Control = CompleteTextWithButtonPromptSprite.ReplaceActiveBindings("{" + InputActionName + "}", InputManager, GameManager.Instance.Sprites);
+            Control = CompleteTextWithButtonPromptSprite.ReplaceActiveBindings("{" + string.Join("} {", InputActionName) + "}", InputManager, GameManager.Instance.Sprites);
         }
         else
         {
@@ -516,7 +516,7 @@ If this is left blank, the hint will disable itself to avoid compilation errors"
 
     void SetControlText()
     {
-        Control = CompleteTextWithButtonPromptSprite.ReplaceActiveBindings("{" + InputActionName + "}", InputManager, GameManager.Instance.Sprites);
+        Control = CompleteTextWithButtonPromptSprite.ReplaceActiveBindings("{" + string.Join("} {", InputActionName) + "}", InputManager, GameManager.Instance.Sprites);
     }
 
     void SetTextManually()

@@ -219,7 +219,7 @@ public class GameManager : Singleton<GameManager>
     {
         // cursor disabling 
         // if app loses focus while in a level, open and select the pause menu
-        if (!focus && SceneManager.GetActiveScene().buildIndex == 1)
+        if (!focus && SceneManager.GetActiveScene().buildIndex == 2)
         {
             UnityEngine.Object.FindObjectOfType<UICamera>(true)?.ApplicationOutOfFocus();
         }
@@ -368,11 +368,9 @@ public class GameManager : Singleton<GameManager>
                 if (InHubPlayer && InHubCamera && inHub)
                 {
                     playerLevelMapPos = InHubPlayer.transform.position;
-                    // The cast binds before the division, so the angle is truncated to an int
-                    // first and then integer-divided by 90. For example, 270.4° becomes 270 and
-                    // then 3, while 89.9° becomes 89 and then 0. Angles just under a multiple of
-                    // 90 therefore fall to the lower step.
-                    RotationsFromNormal = (int)InHubPlayer.transform.GetChild(0).transform.eulerAngles.z / 90;
+                    // The angle is rounded to the nearest quarter turn, so 269.99997° gives 3 and
+                    // 359.9° gives 0.
+                    RotationsFromNormal = Mathf.RoundToInt(InHubPlayer.transform.GetChild(0).transform.eulerAngles.z / 90) % 4;
                     // Snaps the stored angle to whole 90° steps. For example, RotationsFromNormal
                     // 3 gives 270.
                     rotationAngle = RotationsFromNormal * 90;
@@ -817,8 +815,8 @@ public class GameManager : Singleton<GameManager>
             wPosition[2] = p.transform.position.z;
             data.PlayerPlane = pm.currentPlane.plane.name;
             data.isGnomonic = gc.gnomonic;
-            // Uses the same truncate-then-divide conversion as the hub rotation.
-            data.RotationAngleInLevel = (int)p.transform.GetChild(0).transform.eulerAngles.z / 90;
+            // Uses the same rounding to quarter turns as the hub rotation.
+            data.RotationAngleInLevel = Mathf.RoundToInt(p.transform.GetChild(0).transform.eulerAngles.z / 90) % 4;
             data.PlayerPos = wPosition;
             data.LevelName = currentLevelSO.name;
             Debug.Log(data.LevelName);
@@ -829,7 +827,7 @@ public class GameManager : Singleton<GameManager>
             playerLevelMapPostemp[1] = playerLevelMapPos[1];
             playerLevelMapPostemp[2] = playerLevelMapPos[2];
             data.PlayerLevelMapPos = playerLevelMapPostemp;
-            RotationsFromNormal = (int)FindObjectOfType<PlayerLevelMap>().transform.GetChild(0).eulerAngles.z / 90;
+            RotationsFromNormal = Mathf.RoundToInt(FindObjectOfType<PlayerLevelMap>().transform.GetChild(0).eulerAngles.z / 90) % 4;
             data.RotationFromNormal = RotationsFromNormal;
             data.RotationAngle = rotationAngle;
 

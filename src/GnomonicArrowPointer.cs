@@ -1,4 +1,3 @@
-using Febucci.UI;
 using System.Xml.Schema;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using System.Linq;
 using Random = UnityEngine.Random;
 using TMPro;
 using UnityEngine.InputSystem;
-using DG.Tweening;
 using PixelCrushers.DialogueSystem;
 using System.Collections.Generic;
 
@@ -282,9 +281,9 @@ public class GnomonicCameraScript : MonoBehaviour
     /// <summary>
     /// While false, look-around input is ignored and the camera keeps following CalculateRotation.
     /// </summary>
-    public void TemporaryFreeze(bool CamMovementEnabled)
+    public void TemporaryFreeze(bool active = false)
     {
-        isCameraMovementEnabled = CamMovementEnabled;
+        isCameraMovementEnabled = active;
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// Shows at most one of four tutorial NPCs, picked by the gravity edge and the gravity switch

@@ -227,6 +227,7 @@ public class HubMinimap : MonoBehaviour
         // nothing.
         if (hubIndex < hubUIs.Count)
         {
+            this.lastInput = Time.time;
             hubIndexShown = hubIndex;
             Preview();
         }

@@ -39,6 +39,7 @@ public class HubOrb : MonoBehaviour
     {
         if (Time.time - lastUsed > 0.5f && other.gameObject.layer == LayerMask.NameToLayer("Player"))
         {   
+            lastUsed = Time.time;
             NPCManager.current.actComplete(hubCompleted);
             FindObjectOfType<StateManager>().ResetBoolForHubs();
             // The PlayerLevelMap must be on the entering collider itself.

@@ -337,13 +337,13 @@ public class LevelManager : MonoBehaviour
         audioSource.Play();
     }
 
-    public void SceneFadeOutAndInCoroutine(bool isSpecialOrb)
+    public void SceneFadeOutAndInCoroutine(bool transition)
     {
         sceneTransitioning = true;
         // Only one transition runs at a time; a new request stops the running one, leaving its
         // material at whatever alpha it had reached.
         if (SceneTransitionCoroutine != null) { StopCoroutine(SceneTransitionCoroutine); }
-        SceneTransitionCoroutine = StartCoroutine(SceneFadeOutAndIn(isSpecialOrb));
+        SceneTransitionCoroutine = StartCoroutine(SceneFadeOutAndIn(transition));
     }
 
     public void SceneFadeOutCoroutine()

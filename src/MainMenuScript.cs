@@ -208,9 +208,7 @@ public class MainMenuScript : MonoBehaviour, UnityEngine.EventSystems.IPointerEn
             StoryEvents.current.textsGathered.Clear();
         }
 
-        // Counts ContinueSelection children but disables NewGameSelection buttons, so both panels
-        // must have the same number of children.
-        for (int i = 0; i < ContinueSelection.transform.childCount; i++)
+        for (int i = 0; i < NewGameSelection.transform.childCount; i++)
         {
             NewGameSelection.transform.GetChild(i).GetComponent<Button>().interactable = false;
 

@@ -1,4 +1,3 @@
-using Heathen.Steamworks;
 using PixelCrushers;
 using UnityEngine;
 

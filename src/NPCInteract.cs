@@ -3,10 +3,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using System.Collections;
 using PixelCrushers;
-using static UnityEngine.GraphicsBuffer;
-using UnityEngine.UIElements;
 using System;
-using static UnityEngine.Rendering.DebugUI;
 using Random = UnityEngine.Random;
 using System.Security.Cryptography;
 
@@ -360,8 +357,6 @@ public class NPCInteract : MonoBehaviour
                 Debug.Log("Set InputDevice variable to Keyboard");
                 BeginDialogue(true);
             }
-
-            BeginDialogue(true);
 
             return;
         }

@@ -174,15 +174,14 @@ public class NPCManager : MonoBehaviour
             HubStranger.SetActive(false);
         }
         
-        // For states 0 and 1 both slot 0 and slot 1 end up active, because the second check falls
-        // into its else branch.
+        // States 0 and 1 show slot 0, states 2 to 4 slot 1.
         if (currentStranger < 2)
         {
             HubStrangers[0].SetActive(true);
         }
         
         // In state 5 slot 2 shows only until the finale starts, after which no stranger is shown.
-        if (currentStranger == 5)
+        else if (currentStranger == 5)
         {
             if (!finaleStarted)
             {
@@ -552,9 +551,8 @@ public class NPCManager : MonoBehaviour
                 finaleStarted = false;
             }
 
-            // The threshold is 16 here but 15 in CollectedTextLog and PlayerEnteredHub, so a load
-            // with exactly 15 texts leaves the milestone flag as the dialogue database holds it.
-            if (StoryEvents.current.textsGathered.Count >= 16)
+            // The same threshold of 15 as CollectedTextLog and PlayerEnteredHub.
+            if (StoryEvents.current.textsGathered.Count >= 15)
             {
                 DialogueLua.SetVariable("TextLogMilestoneReached", true);
             }

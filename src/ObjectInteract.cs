@@ -1,5 +1,4 @@
 using PixelCrushers.DialogueSystem;
-using PixelCrushers.DialogueSystem.InkSupport;
 using System.Collections.Generic;
 using UnityEngine;
 

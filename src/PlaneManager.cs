@@ -626,10 +626,11 @@ public class PlaneManager : MonoBehaviour
 
     private void ChangePlaneColliderUpdates(ShapedPlane newPlane)
     {
-        ToggleAllCollidersUnderTransform(newPlane.plane.transform, true);
-        // The new face is enabled before the old one is disabled. Both toggles skip the same
-        // layers, so moving objects, switches and the player keep their colliders.
+        // The old face is disabled before the new one is enabled, so the same face stays on.
+        // Both toggles skip the same layers, so moving objects, switches and the player keep
+        // their colliders.
         ToggleAllCollidersUnderTransform(currentPlane.plane.transform, false);
+        ToggleAllCollidersUnderTransform(newPlane.plane.transform, true);
 
         for(int i = 0; i < AllPlanes.Count; i++)
         {

@@ -4,8 +4,6 @@ using UnityEngine.InputSystem;
 using System;
 using UnityEngine.UI;
 using System.Linq;
-using Unity.VisualScripting;
-using PixelCrushers.DialogueSystem.Articy;
 using UnityEngine.EventSystems;
 using PixelCrushers.DialogueSystem;
 
@@ -698,10 +696,10 @@ public class Player : MonoBehaviour
                 rb.isKinematic = true;
                 levelLoader.levelLoaded = false;
                 levelManager.SceneFadeOutAndInCoroutine(transition: false);
-                levelManager.ExitLevelDelay(0.5f);
-
                 if(GameManager.Instance.inLevel)
                     GameManager.Instance.HubfirstLoaded = true;
+
+                levelManager.ExitLevelDelay(0.5f);
             }
         }
     }

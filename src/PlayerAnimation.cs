@@ -1,5 +1,3 @@
-using Febucci.UI;
-using Heathen.Steamworks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;

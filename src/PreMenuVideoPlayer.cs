@@ -62,7 +62,7 @@ public class PreMenuVideoPlayer : MonoBehaviour
     }
     void LoadMainMenu()
     {
-        SaveSystem.LoadScene("MainMenu");
+        PixelCrushers.SaveSystem.LoadScene("MainMenu");
         // Build index 0 is removed after the menu load is requested.
         SceneManager.UnloadSceneAsync(0);
         Resources.UnloadUnusedAssets();

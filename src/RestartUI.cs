@@ -243,7 +243,7 @@ public class RestartUI : MonoBehaviour
             VioletLoop.color = new Color(1, 1, 1, alphaFactor * VioletLoop_MaxAlpha);
             RestartProgress.color = new Color(1, 1, 1, alphaFactor * RestartProgress_MaxAlpha * 0.5f); //set to be 50% dimmer than if it were fading in
             LeaveProgress.color = new Color(1, 1, 1, alphaFactor * LeaveProgress_MaxAlpha);
-            LeaveIcon.color = new Color(1, 1, 1, alphaFactor * RestartIcon_MaxAlpha);
+            LeaveIcon.color = new Color(1, 1, 1, alphaFactor * LeaveIcon_MaxAlpha);
         }
         else
         {

@@ -1,4 +1,3 @@
-using PixelCrushers.DialogueSystem.Articy;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

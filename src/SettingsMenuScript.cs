@@ -692,7 +692,7 @@ public class SettingsMenuScript : MonoBehaviour, IPointerEnterHandler
         speedrunClockMode = 0;
         DebugButton_Image.sprite = FullScreenOff;
         FullScreenButton_Image.sprite = FullScreenOn;
-        ScreenTiltButton_Image.sprite = FullScreenOn;
+        ScreenTiltButton_Image.sprite = FullScreenOff;
         VSyncButton_Image.sprite = FullScreenOn;
         Screen.SetResolution(Width, Height, true);
         // Default sensitivities are fractions of each slider's range. Example: a mouse slider
@@ -753,7 +753,7 @@ public class SettingsMenuScript : MonoBehaviour, IPointerEnterHandler
         // Option 5 is the custom resolution entry: it is applied at once only when the stored
         // width and height pass these bounds, and otherwise only the choice is recorded until
         // Apply.
-        if(Width > 480 && Height > 854 && ResOptionChoice == 5)
+        if(Width > 854 && Height > 480 && ResOptionChoice == 5)
         {
             Screen.SetResolution(Width, Height, isFullScreen);
         }
@@ -763,8 +763,8 @@ public class SettingsMenuScript : MonoBehaviour, IPointerEnterHandler
     {
         Width = int.TryParse(CustomWidth.text, out int n) ? n : Width;
         // The custom width is applied only while it is smaller than the current screen width,
-        // above 480 and option 5 is chosen; a non-numeric entry keeps the previous Width.
-        if(Width < Screen.width && Width > 480 && ResOptionChoice == 5)
+        // above 854 and option 5 is chosen; a non-numeric entry keeps the previous Width.
+        if(Width < Screen.width && Width > 854 && ResOptionChoice == 5)
         {
             Screen.SetResolution(Width, Height, isFullScreen);
         }
@@ -774,8 +774,8 @@ public class SettingsMenuScript : MonoBehaviour, IPointerEnterHandler
     {
         Height = int.TryParse(CustomHeight.text, out int n) ? n : Height;
         // The custom height is applied only while it is smaller than the current screen height,
-        // above 854 and option 5 is chosen; a non-numeric entry keeps the previous Height.
-        if(Height < Screen.height && Height > 854 && ResOptionChoice == 5)
+        // above 480 and option 5 is chosen; a non-numeric entry keeps the previous Height.
+        if(Height < Screen.height && Height > 480 && ResOptionChoice == 5)
         {
             Screen.SetResolution(Width, Height, isFullScreen);
         }
@@ -854,7 +854,7 @@ public class SettingsMenuScript : MonoBehaviour, IPointerEnterHandler
             case (5):
                 // The custom size is applied only when it passes these bounds; otherwise choosing
                 // option 5 leaves the current resolution unchanged.
-                if(Width > 480 && Height > 854)
+                if(Width > 854 && Height > 480)
                 {
                     Screen.SetResolution(Width, Height, isFullScreen);
                 }
@@ -1009,6 +1009,7 @@ public class SettingsMenuScript : MonoBehaviour, IPointerEnterHandler
             // Setting the dropdown value can raise its change event, which sets ResOptionChoice
             // through ChangeResOption.
             ResOption.value  = data.ResSelection;
+            ResOptionChoice = data.ResSelection;
             Height = data.CustomHeight;
             CustomHeight.text = Height.ToString();
             Width = data.CustomWidth;

@@ -254,9 +254,10 @@ public class StateManager : MonoBehaviour
         if (CompletelyFinishedLoading == true) //otherwise onLoad it will reset other bools as well
         {
             RedBlocksOnInLevelHub = false;
-            TurquoiseOnInLevel = true;
+            TurquoisOn = true;
         }
         UpdateState();
+        UpdateGravityBlocks();
     }
 
     /// <summary>

@@ -40,6 +40,7 @@ public class StoryComicDisplay : MonoBehaviour
 
     public bool isStoryMenu;
     public GameObject storyMenuButton;
+    public BoundaryBlocks boundaryBlocks;
 
     public List<GameObject> ActivePanels = new List<GameObject>();
     
@@ -50,10 +51,6 @@ public class StoryComicDisplay : MonoBehaviour
 
     private void Update()
     {
-        // Subscribes again on every frame, so each continue press calls GetNextPanel once per
-        // accumulated handler.
-        continueButton.performed += GetNextPanel;
-
         if (cancelButton.WasPressedThisFrame() || closeStoryMenu.WasPressedThisFrame())
         {
             if (isStoryMenu)
@@ -69,6 +66,7 @@ public class StoryComicDisplay : MonoBehaviour
     {
         inputActions = new InputActions();
         continueButton = inputActions.UI.NextStoryComicPanel;
+        continueButton.performed += GetNextPanel;
         cancelButton = inputActions.UI.Cancel;
         closeStoryMenu = inputActions.UI.ToggleStoryMenu;
         // Runs at instantiation, so the game is paused and the comic marked open before the first
@@ -164,6 +162,7 @@ public class StoryComicDisplay : MonoBehaviour
     {
         Debug.Log("Ended Comic Display");
         StoryEvents.current.CloseComic(triggerComicEndEvent, photoComic, strangerReveal, isEnding);
+        if (boundaryBlocks != null) { boundaryBlocks.DelayedFadeOut(); }
         GameManager.Instance.inGame = true;
     }
 

@@ -28,7 +28,7 @@ public class StoryEvents : MonoBehaviour
     public bool playerHasTranslator;
     public bool playerHasMushrooms;
 
-    public NewComic newComic;
+    public StoryComicDisplay newComic;
     
     [SerializeField] private GameObject storyMenuObject;
     [SerializeField] private Canvas comicCanvas;
@@ -101,7 +101,7 @@ public class StoryEvents : MonoBehaviour
            currentComic.transform.SetSiblingIndex(1);
            
            
-            newComic = currentComic.GetComponent<NewComic>();
+            newComic = currentComic.GetComponent<StoryComicDisplay>();
             newComic.isStoryMenu = false;
             
             newComic.boundaryBlocks = b;

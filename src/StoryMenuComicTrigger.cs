@@ -8,7 +8,7 @@ public class StoryMenuComicTrigger : MonoBehaviour
     [SerializeField] private GameObject currentComicObject; 
     
     public Canvas thisCanvas;
-    private NewComic newComic;
+    private StoryComicDisplay newComic;
     
 
     // Start is called before the first frame update
@@ -33,7 +33,7 @@ public class StoryMenuComicTrigger : MonoBehaviour
         if (currentComicObject != null){
             Destroy(currentComicObject);
         }
-        // Any exception, such as an index past the end of comicStrips or a missing NewComic, is
+        // Any exception, such as an index past the end of comicStrips or a missing StoryComicDisplay, is
         // only logged, and the failed comic may stay alive.
         try
         {
@@ -42,9 +42,9 @@ public class StoryMenuComicTrigger : MonoBehaviour
             currentComicObject.transform.SetParent(thisCanvas.gameObject.transform);
             currentComicObject.transform.localPosition = new Vector2(0, 0);
      
-            newComic = currentComicObject.GetComponent<NewComic>();
+            newComic = currentComicObject.GetComponent<StoryComicDisplay>();
             newComic.isStoryMenu = true;
-            // Records the button that opened the comic so NewComic knows which button it came
+            // Records the button that opened the comic so StoryComicDisplay knows which button it came
             // from.
             newComic.storyMenuButton = EventSystem.current.currentSelectedGameObject;
 

@@ -39,8 +39,8 @@ public class TileCategoryHandler : MonoBehaviour
         foreach (var scriptable in scriptables)
         {
             // When two buildables share a TileBase, the first one loaded wins; later duplicates
-            // are ignored silently.
-            if (!tileTypeDictionary.ContainsKey(scriptable.TileBase))
+            // and buildables without a TileBase are ignored silently.
+            if (scriptable.TileBase != null && !tileTypeDictionary.ContainsKey(scriptable.TileBase))
             {
                 tileTypeDictionary.Add(scriptable.TileBase, scriptable.SavedTileType);
             }
@@ -48,7 +48,7 @@ public class TileCategoryHandler : MonoBehaviour
 
         foreach (var scriptable in scriptables)
         {
-            if (!tileDictionary.ContainsKey(scriptable.TileBase))
+            if (scriptable.TileBase != null && !tileDictionary.ContainsKey(scriptable.TileBase))
             {
                 tileDictionary.Add(scriptable.TileBase, scriptable.TileLayer);
             }
