@@ -157,7 +157,7 @@ public class MainMenuScript : MonoBehaviour, UnityEngine.EventSystems.IPointerEn
             return;
         }
         //if the game is using mulitple saves set to false, this code will run
-        string path = Application.persistentDataPath + "/Save_" + saveVersion + ".save";
+        string path = SaveSystem.path;
         if (File.Exists(path))
         {
             // Single-save mode: starting a new game deletes the one existing save, so there is no

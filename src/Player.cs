@@ -813,6 +813,9 @@ public class Player : MonoBehaviour
 
     public void ResetMeshColliderSize(float boxSize = 0f)
     {
+        // The collider's mesh is rebuilt at the given size; 0 means the normal size.
+        if (boxSize == 0f) { boxSize = roundedBoxMesh.boxNormalSize; }
+        meshCollider.sharedMesh = roundedBoxMesh.CreateRoundedBoxMesh(boxSize, 0f, 0f);
     }
 
     /// <summary>

@@ -28,6 +28,8 @@ public class PlayerLevelMap : MonoBehaviour
             {
                 int playerLayerNum = LayerMask.NameToLayer("Player");
                 int offPlaneLayerNum = LayerMask.NameToLayer("OffPlaneObjects");
+                // In 3D the player collides with the other planes' objects, in 2D it does not.
+                Physics.IgnoreLayerCollision(playerLayerNum, offPlaneLayerNum, !_viewMode3D);
             }
         }
     }
@@ -411,6 +413,7 @@ public class PlayerLevelMap : MonoBehaviour
     {
         int playerLayerNum = LayerMask.NameToLayer("Player");
         int offPlaneLayerNum = LayerMask.NameToLayer("OffPlaneObjects");
+        Physics.IgnoreLayerCollision(playerLayerNum, offPlaneLayerNum, !collidable);
     }
 
     public void OnDisable()
@@ -1141,6 +1144,9 @@ public class PlayerLevelMap : MonoBehaviour
 
     public void ResetMeshColliderSize(float boxSize = 0f)
     {
+        // The collider's mesh is rebuilt at the given size; 0 means the normal size.
+        if (boxSize == 0f) { boxSize = roundedBoxMesh.boxNormalSize; }
+        meshCollider.sharedMesh = roundedBoxMesh.CreateRoundedBoxMesh(boxSize, 0f, 0f);
     }
 
     /// <summary>

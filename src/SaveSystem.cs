@@ -112,7 +112,7 @@ public static class SaveSystem
         saveVersion = "Main";
     }
 
-    private static string path
+    public static string path
     {
         get
         {

@@ -715,7 +715,7 @@ public class SettingsMenuScript : MonoBehaviour, IPointerEnterHandler
     
     public void ResetGame()
     {
-        string path = Application.persistentDataPath + "/Save.save"; // Get the path to the save file
+        string path = SaveSystem.path; // Get the path to the save file
         if (System.IO.File.Exists(path))
         {
             System.IO.File.Delete(path); // Delete the file
