@@ -6,7 +6,9 @@ namespace UnityEngine.Rendering
 {
     public class Volume : MonoBehaviour
     {
-        public VolumeProfile profile { get; set; }
+        VolumeProfile own;
+        // As in Unity, a volume without a profile makes itself an empty one when asked.
+        public VolumeProfile profile { get => own ??= ScriptableObject.CreateInstance<VolumeProfile>(); set => own = value; }
     }
 
     public class VolumeProfile : ScriptableObject

@@ -47,7 +47,7 @@ namespace UnityEngine.Video
             time += Time.deltaTime;
             if (time < length) return;
             if (isLooping) time = length > 0 ? time % length : 0.0;
-            else { time = length; isPlaying = false; }
+            else { time = 0.0; isPlaying = false; }
             loopPointReached?.Invoke(this);
         }
     }
