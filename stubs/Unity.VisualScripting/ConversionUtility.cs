@@ -1,5 +1,5 @@
-// Stand-in for Unity's Visual Scripting package (Unity.VisualScripting.ConversionUtility): the one
-// conversion the game calls, from a component to its GameObject.
+// Stand-in for Unity's Visual Scripting package (Unity.VisualScripting): the conversion from a
+// component to its GameObject, and GetComponent on a plain UnityEngine.Object, that the game calls.
 namespace Unity.VisualScripting
 {
     public static class ConversionUtility
@@ -9,5 +9,15 @@ namespace Unity.VisualScripting
             if (value is UnityEngine.Component c && typeof(T) == typeof(UnityEngine.GameObject)) return (T)(object)c.gameObject;
             return (T)value;
         }
+    }
+}
+
+namespace Unity.VisualScripting
+{
+    public static class ComponentHolderProtocol
+    {
+        /// <summary>The component of a GameObject or of a component's GameObject.</summary>
+        public static T GetComponent<T>(this UnityEngine.Object uo) =>
+            uo is UnityEngine.GameObject go ? go.GetComponent<T>() : ((UnityEngine.Component)uo).GetComponent<T>();
     }
 }

@@ -182,8 +182,8 @@ namespace UnityEngine
         {
             if (original is ScriptableObject so)
             {
-                var copy = (ScriptableObject)so.MemberwiseCloneObject();
-                copy.NewId();
+                var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
+                CopySerialized(so, copy, new Dictionary<object, object>());
                 copy.name = so.name + "(Clone)";
                 return copy;
             }
@@ -192,7 +192,7 @@ namespace UnityEngine
             var holder = new GameObject("__clone_holder");
             holder.SetActive(false);
             var clone = CopyTree(srcGo.transform, holder.transform, map);
-            foreach (var pair in map.ToList()) if (pair.Key is Component) RemapFields(pair.Value, pair.Key, map);
+            foreach (var pair in map.ToList()) if (pair.Key is Component c0 && !(c0 is Transform)) CopySerialized(pair.Key, pair.Value, map);
             clone.name = srcGo.name + "(Clone)";
             clone.transform.SetParent(null, false);
             if (parent != null) clone.transform.SetParent(parent, worldPositionStays);
@@ -217,39 +217,57 @@ namespace UnityEngine
             if (src is RectTransform sr && go.transform is RectTransform dr) { dr.sizeDelta = sr.sizeDelta; dr.anchorMin = sr.anchorMin; dr.anchorMax = sr.anchorMax; dr.pivot = sr.pivot; }
             foreach (var c in src.gameObject.components.Where(c => !(c is Transform) && !c.destroyed).ToList())
             {
-                var copy = (Component)c.MemberwiseCloneObject();
-                copy.NewId();
-                copy.destroyed = false;
+                var copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 copy.gameObject = go;
-                if (copy is MonoBehaviour mb) { mb.awoken = false; mb.started = false; }
                 go.components.Add(copy);
                 map[c] = copy;
             }
             foreach (var child in src.children.ToList()) CopyTree(child, go.transform, map);
             return go;
         }
-        static void RemapFields(object copy, object original, Dictionary<object, object> map)
+
+        // Unity copies what it serializes: public and [SerializeField] fields of serializable types,
+        // with objects inside the copied hierarchy pointed at their clones. Other fields keep the
+        // values the new instance's initializers gave them.
+        static void CopySerialized(object from, object to, Dictionary<object, object> map)
         {
-            for (var t = copy.GetType(); t != null && t != typeof(Component); t = t.BaseType)
+            for (var t = from.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.Name == "<gameObject>k__BackingField" || f.Name == "go") continue;
-                    var v = f.GetValue(copy);
-                    if (v == null) continue;
-                    if (v is Object o && map.TryGetValue(o, out var m)) f.SetValue(copy, m);
-                    else if (v is IList list && !(v is Array) && list.GetType().IsGenericType && typeof(Object).IsAssignableFrom(list.GetType().GetGenericArguments()[0]))
-                    {
-                        var nl = (IList)Activator.CreateInstance(list.GetType());
-                        foreach (var item in list) nl.Add(item != null && map.TryGetValue(item, out var mi) ? mi : item);
-                        f.SetValue(copy, nl);
-                    }
-                    else if (v is Array arr && typeof(Object).IsAssignableFrom(arr.GetType().GetElementType()))
-                    {
-                        var na = (Array)arr.Clone();
-                        for (int i = 0; i < na.Length; i++) { var item = na.GetValue(i); if (item != null && map.TryGetValue(item, out var mi)) na.SetValue(mi, i); }
-                        f.SetValue(copy, na);
-                    }
+                    if (f.IsInitOnly || f.IsNotSerialized) continue;
+                    bool serialized = f.IsPublic || f.IsDefined(typeof(SerializeField), true) || t.Namespace != null && t.Namespace.StartsWith("UnityEngine") || t.Namespace == "TMPro";
+                    if (!serialized || !Serializable(f.FieldType)) continue;
+                    f.SetValue(to, DeepCopy(f.GetValue(from), map));
                 }
+        }
+        static bool Serializable(Type t)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsValueType || typeof(Object).IsAssignableFrom(t)) return true;
+            if (t.IsArray) return Serializable(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
+            return t.IsDefined(typeof(SerializableAttribute), false);
+        }
+        static object DeepCopy(object v, Dictionary<object, object> map)
+        {
+            switch (v)
+            {
+                case null: return null;
+                case Object o: return map.TryGetValue(o, out var m) ? m : o;
+                case string _: return v;
+                case Array arr:
+                    var na = Array.CreateInstance(arr.GetType().GetElementType(), arr.Length);
+                    for (int i = 0; i < arr.Length; i++) na.SetValue(DeepCopy(arr.GetValue(i), map), i);
+                    return na;
+                case IList list:
+                    var nl = (IList)Activator.CreateInstance(list.GetType());
+                    foreach (var item in list) nl.Add(DeepCopy(item, map));
+                    return nl;
+            }
+            var ty = v.GetType();
+            if (ty.IsValueType) return v;
+            var copy = Activator.CreateInstance(ty, true);
+            CopySerialized(v, copy, map);
+            return copy;
         }
 
         // ---------- coroutines and invokes ----------
@@ -400,9 +418,4 @@ namespace UnityEngine
         }
     }
 
-    internal static class CloneExtensions
-    {
-        static readonly MethodInfo memberwise = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
-        internal static object MemberwiseCloneObject(this object o) => memberwise.Invoke(o, null);
-    }
 }

@@ -307,6 +307,7 @@ namespace UnityEngine
             get => Get(row + col * 4);
             set => SetAt(row + col * 4, value);
         }
+        public float this[int index] { get => Get(index); set => SetAt(index, value); }
         float Get(int i) => i switch { 0 => m00, 1 => m10, 2 => m20, 3 => m30, 4 => m01, 5 => m11, 6 => m21, 7 => m31, 8 => m02, 9 => m12, 10 => m22, 11 => m32, 12 => m03, 13 => m13, 14 => m23, _ => m33 };
         void SetAt(int i, float v)
         {

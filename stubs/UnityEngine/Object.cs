@@ -63,6 +63,7 @@ namespace UnityEngine
         public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>(false);
         public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>(false);
         public static T FindAnyObjectByType<T>(FindObjectsInactive inactive) where T : Object => FindObjectOfType<T>(inactive == FindObjectsInactive.Include);
+        public static Object[] FindObjectsByType(Type type, FindObjectsSortMode mode) => Host.FindAll(type, false).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode mode) where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode mode) where T : Object => FindObjectsOfType<T>(inactive == FindObjectsInactive.Include);
     }
