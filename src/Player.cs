@@ -4,8 +4,6 @@ using UnityEngine.InputSystem;
 using System;
 using UnityEngine.UI;
 using System.Linq;
-using Unity.VisualScripting;
-using PixelCrushers.DialogueSystem.Articy;
 using UnityEngine.EventSystems;
 using PixelCrushers.DialogueSystem;
 
@@ -698,10 +696,10 @@ public class Player : MonoBehaviour
                 rb.isKinematic = true;
                 levelLoader.levelLoaded = false;
                 levelManager.SceneFadeOutAndInCoroutine(transition: false);
-                levelManager.ExitLevelDelay(0.5f);
-
                 if(GameManager.Instance.inLevel)
                     GameManager.Instance.HubfirstLoaded = true;
+
+                levelManager.ExitLevelDelay(0.5f);
             }
         }
     }
@@ -815,6 +813,9 @@ public class Player : MonoBehaviour
 
     public void ResetMeshColliderSize(float boxSize = 0f)
     {
+        // The collider's mesh is rebuilt at the given size; 0 means the normal size.
+        if (boxSize == 0f) { boxSize = roundedBoxMesh.boxNormalSize; }
+        meshCollider.sharedMesh = roundedBoxMesh.CreateRoundedBoxMesh(boxSize, 0f, 0f);
     }
 
     /// <summary>
