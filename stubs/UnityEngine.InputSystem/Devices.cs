@@ -236,18 +236,17 @@ namespace UnityEngine.InputSystem
 
         static void BeforeUpdate()
         {
-            beforeUpdateFrame = Time.frameCount;
+            int f = Time.frameCount;
+            typed.RemoveAll(t => t.frame < f);
+            // Deltas and scrolling last one frame, the pointer's motion between two updates: they go back
+            // to zero in the next frame's input update.
+            foreach (var d in devices)
+                foreach (var c in d.allControls.Where(c => c.resetsEachFrame && c.vector != Vector2.zero && c.changedFrame < f).ToList())
+                    Change(c, Vector2.zero, false);
+            beforeUpdateFrame = f;
             foreach (var op in rebinds.ToList()) op.Tick();
         }
-        static void FrameEnded()
-        {
-            endedFrame = Time.frameCount;
-            typed.RemoveAll(t => t.frame <= endedFrame);
-            // Deltas and scrolling last one frame, as the pointer's motion between two updates.
-            foreach (var d in devices)
-                foreach (var c in d.allControls.Where(c => c.resetsEachFrame && c.vector != Vector2.zero && c.changedFrame <= endedFrame).ToList())
-                    Change(c, Vector2.zero, false);
-        }
+        static void FrameEnded() => endedFrame = Time.frameCount;
 
         internal static InputControl FindForHost(string path)
         {

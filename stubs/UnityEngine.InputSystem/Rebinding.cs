@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 
 namespace UnityEngine.InputSystem
@@ -33,7 +34,7 @@ namespace UnityEngine.InputSystem
             foreach (var action in asset)
                 foreach (var b in action.bindingList.Where(b => b.overridePath != null))
                     list.bindings.Add(new OverrideJson { action = action.fullName, id = b.id.ToString(), path = b.overridePath, interactions = "", processors = "" });
-            return JsonSerializer.Serialize(list);
+            return JsonSerializer.Serialize(list, new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
         }
 
         /// <summary>Replaces the asset's overrides with those in the JSON (nothing for empty text); a binding

@@ -2,8 +2,9 @@
 // plain: it keeps the action references it is given.
 namespace UnityEngine.InputSystem.UI
 {
-    public class InputSystemUIInputModule : MonoBehaviour
+    public class InputSystemUIInputModule : UnityEngine.EventSystems.BaseInputModule
     {
-        public InputActionReference move { get; set; }
+        [SerializeField] InputActionReference m_MoveAction;
+        public InputActionReference move { get => m_MoveAction; set => m_MoveAction = value; }
     }
 }

@@ -9,7 +9,6 @@ namespace UnityEngine
     /// <summary>Unity's key codes, with Unity's numbers: printable keys are their lowercase ASCII code.</summary>
     public enum KeyCode
     {
-        None = 0,
         Space = 32,
         Period = 46,
         Semicolon = 59,
