@@ -2,7 +2,7 @@
 // TilemapRenderer) and the Grid it lays out on (UnityEngine: GridLayout, Grid): cells are real. A tilemap
 // keeps its tiles and their colours, flags and matrices; cellBounds is the tight box around the set tiles;
 // cells and world points convert by the parent Grid's cell size and the tilemap's transform. Nothing is drawn.
-using System.Collections.Generic;
+using System.Collections.Immutable;
 using UnityEngine.Tilemaps;
 
 namespace UnityEngine
@@ -63,18 +63,9 @@ namespace UnityEngine.Tilemaps
     {
         struct Cell { public TileBase tile; public Color color; public TileFlags flags; public Matrix4x4 matrix; }
 
-        // Instantiate copies components memberwise; the owner check gives a copy its own cells.
-        Dictionary<Vector3Int, Cell> cells = new Dictionary<Vector3Int, Cell>();
-        Tilemap owner;
+        // An immutable table: a memberwise copy (Instantiate) shares it, and any change makes a new one.
+        ImmutableDictionary<Vector3Int, Cell> cells = ImmutableDictionary<Vector3Int, Cell>.Empty;
         BoundsInt? bounds;
-        Dictionary<Vector3Int, Cell> Cells
-        {
-            get
-            {
-                if (!ReferenceEquals(owner, this)) { cells = new Dictionary<Vector3Int, Cell>(cells); owner = this; }
-                return cells;
-            }
-        }
 
         public Color color { get; set; } = Color.white;
         public Grid layoutGrid
@@ -91,21 +82,21 @@ namespace UnityEngine.Tilemaps
         }
         internal override Vector3 LayoutCellSize => layoutGrid != null ? layoutGrid.cellSize : Vector3.one;
 
-        public TileBase GetTile(Vector3Int position) => Cells.TryGetValue(position, out var c) ? c.tile : null;
+        public TileBase GetTile(Vector3Int position) => cells.TryGetValue(position, out var c) ? c.tile : null;
         public T GetTile<T>(Vector3Int position) where T : TileBase => GetTile(position) as T;
-        public bool HasTile(Vector3Int position) => Cells.ContainsKey(position);
+        public bool HasTile(Vector3Int position) => cells.ContainsKey(position);
         public void SetTile(Vector3Int position, TileBase tile)
         {
             bounds = null;
-            if (tile == null) { Cells.Remove(position); return; }
+            if (tile == null) { cells = cells.Remove(position); return; }
             var t = tile as Tile;
-            Cells[position] = new Cell { tile = tile, color = t != null ? t.color : Color.white, flags = t != null ? t.flags : TileFlags.None, matrix = t != null ? t.transform : Matrix4x4.identity };
+            cells = cells.SetItem(position, new Cell { tile = tile, color = t != null ? t.color : Color.white, flags = t != null ? t.flags : TileFlags.None, matrix = t != null ? t.transform : Matrix4x4.identity });
         }
         public void SetTiles(Vector3Int[] positionArray, TileBase[] tileArray)
         {
             for (int i = 0; i < positionArray.Length && i < tileArray.Length; i++) SetTile(positionArray[i], tileArray[i]);
         }
-        public void ClearAllTiles() { Cells.Clear(); bounds = null; }
+        public void ClearAllTiles() { cells = cells.Clear(); bounds = null; }
 
         /// <summary>The tight box around the set tiles (as after CompressBounds).</summary>
         public BoundsInt cellBounds
@@ -113,9 +104,9 @@ namespace UnityEngine.Tilemaps
             get
             {
                 if (bounds.HasValue) return bounds.Value;
-                if (Cells.Count == 0) return (bounds = new BoundsInt()).Value;
+                if (cells.Count == 0) return (bounds = new BoundsInt()).Value;
                 Vector3Int mn = new Vector3Int(int.MaxValue, int.MaxValue, int.MaxValue), mx = new Vector3Int(int.MinValue, int.MinValue, int.MinValue);
-                foreach (var p in Cells.Keys)
+                foreach (var p in cells.Keys)
                 {
                     mn = new Vector3Int(Mathf.Min(mn.x, p.x), Mathf.Min(mn.y, p.y), Mathf.Min(mn.z, p.z));
                     mx = new Vector3Int(Mathf.Max(mx.x, p.x), Mathf.Max(mx.y, p.y), Mathf.Max(mx.z, p.z));
@@ -127,20 +118,20 @@ namespace UnityEngine.Tilemaps
         public void RefreshAllTiles() { }
 
         public Sprite GetSprite(Vector3Int position) => (GetTile(position) as Tile)?.sprite;
-        public Color GetColor(Vector3Int position) => Cells.TryGetValue(position, out var c) ? c.color : Color.white;
+        public Color GetColor(Vector3Int position) => cells.TryGetValue(position, out var c) ? c.color : Color.white;
         /// <summary>Changes the cell's colour unless its flags lock it.</summary>
         public void SetColor(Vector3Int position, Color color)
         {
-            if (Cells.TryGetValue(position, out var c) && (c.flags & TileFlags.LockColor) == 0) { c.color = color; Cells[position] = c; }
+            if (cells.TryGetValue(position, out var c) && (c.flags & TileFlags.LockColor) == 0) { c.color = color; cells = cells.SetItem(position, c); }
         }
         public void SetTileFlags(Vector3Int position, TileFlags flags)
         {
-            if (Cells.TryGetValue(position, out var c)) { c.flags = flags; Cells[position] = c; }
+            if (cells.TryGetValue(position, out var c)) { c.flags = flags; cells = cells.SetItem(position, c); }
         }
-        public Matrix4x4 GetTransformMatrix(Vector3Int position) => Cells.TryGetValue(position, out var c) ? c.matrix : Matrix4x4.identity;
+        public Matrix4x4 GetTransformMatrix(Vector3Int position) => cells.TryGetValue(position, out var c) ? c.matrix : Matrix4x4.identity;
         public void SetTransformMatrix(Vector3Int position, Matrix4x4 transform)
         {
-            if (Cells.TryGetValue(position, out var c) && (c.flags & TileFlags.LockTransform) == 0) { c.matrix = transform; Cells[position] = c; }
+            if (cells.TryGetValue(position, out var c) && (c.flags & TileFlags.LockTransform) == 0) { c.matrix = transform; cells = cells.SetItem(position, c); }
         }
     }
 }

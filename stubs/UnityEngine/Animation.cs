@@ -1,7 +1,7 @@
 // Stand-in for Unity's Animator (with AnimatorStateInfo, AnimatorClipInfo, AnimationClip): plain, no
 // controller runs. It keeps its parameters (bools, floats, integers, triggers) and a current state name,
 // which only Play changes; the current clip is named after that state.
-using System.Collections.Generic;
+using System.Collections.Immutable;
 
 namespace UnityEngine
 {
@@ -20,29 +20,20 @@ namespace UnityEngine
 
     public sealed class Animator : Behaviour
     {
-        // Instantiate copies components memberwise; the owner check gives a copy its own parameters.
-        Dictionary<string, object> parameters = new Dictionary<string, object>();
-        Animator owner;
+        // An immutable table: a memberwise copy (Instantiate) shares it, and any change makes a new one.
+        ImmutableDictionary<string, object> parameters = ImmutableDictionary<string, object>.Empty;
         string state = "";
-        Dictionary<string, object> Params
-        {
-            get
-            {
-                if (!ReferenceEquals(owner, this)) { parameters = new Dictionary<string, object>(parameters); owner = this; }
-                return parameters;
-            }
-        }
-        T Get<T>(string name) => Params.TryGetValue(name, out var v) && v is T t ? t : default;
+        T Get<T>(string name) => parameters.TryGetValue(name, out var v) && v is T t ? t : default;
 
-        public void SetBool(string name, bool value) => Params[name] = value;
+        public void SetBool(string name, bool value) => parameters = parameters.SetItem(name, value);
         public bool GetBool(string name) => Get<bool>(name);
-        public void SetFloat(string name, float value) => Params[name] = value;
+        public void SetFloat(string name, float value) => parameters = parameters.SetItem(name, value);
         public float GetFloat(string name) => Get<float>(name);
-        public void SetInteger(string name, int value) => Params[name] = value;
+        public void SetInteger(string name, int value) => parameters = parameters.SetItem(name, value);
         public int GetInteger(string name) => Get<int>(name);
         /// <summary>A trigger stays set until reset (no controller consumes it); GetBool reads it.</summary>
-        public void SetTrigger(string name) => Params[name] = true;
-        public void ResetTrigger(string name) => Params[name] = false;
+        public void SetTrigger(string name) => parameters = parameters.SetItem(name, true);
+        public void ResetTrigger(string name) => parameters = parameters.SetItem(name, false);
 
         /// <summary>Makes the named state the current one.</summary>
         public void Play(string stateName) => state = stateName ?? "";

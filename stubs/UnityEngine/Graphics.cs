@@ -3,6 +3,7 @@
 // real vertices and bounds, and the camera's projection and screen/world conversions are real math.
 using System;
 using System.Collections.Generic;
+using System.Collections.Immutable;
 using System.Linq;
 
 namespace UnityEngine
@@ -50,39 +51,28 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        // Instantiate copies a material memberwise; the owner check gives the copy its own property table.
-        Dictionary<int, object> props = new Dictionary<int, object>();
-        HashSet<string> keywords = new HashSet<string>();
-        Material owner;
-        Dictionary<int, object> Props { get { Own(); return props; } }
-        void Own()
-        {
-            if (ReferenceEquals(owner, this)) return;
-            props = new Dictionary<int, object>(props); keywords = new HashSet<string>(keywords); owner = this;
-        }
+        // Immutable tables: a memberwise copy (Instantiate) shares them, and any change makes a new one.
+        ImmutableDictionary<int, object> props = ImmutableDictionary<int, object>.Empty;
+        ImmutableHashSet<string> keywords = ImmutableHashSet<string>.Empty;
 
-        public Material(Shader shader) { this.shader = shader; owner = this; name = "Material"; }
-        public Material(Material source)
-        {
-            shader = source.shader; name = source.name; owner = this;
-            props = new Dictionary<int, object>(source.Props); keywords = new HashSet<string>(source.keywords);
-        }
+        public Material(Shader shader) { this.shader = shader; name = "Material"; }
+        public Material(Material source) { shader = source.shader; name = source.name; props = source.props; keywords = source.keywords; }
         public Shader shader { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
         /// <summary>True once the property has a value (no shaders ship, so a value set by the host stands for one).</summary>
-        public bool HasProperty(int nameID) => Props.ContainsKey(nameID);
+        public bool HasProperty(int nameID) => props.ContainsKey(nameID);
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
-        public void SetFloat(int nameID, float value) => Props[nameID] = value;
+        public void SetFloat(int nameID, float value) => props = props.SetItem(nameID, value);
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public float GetFloat(int nameID) => Props.TryGetValue(nameID, out var v) && v is float f ? f : 0f;
+        public float GetFloat(int nameID) => props.TryGetValue(nameID, out var v) && v is float f ? f : 0f;
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public void SetColor(int nameID, Color value) => Props[nameID] = value;
+        public void SetColor(int nameID, Color value) => props = props.SetItem(nameID, value);
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public Color GetColor(int nameID) => Props.TryGetValue(nameID, out var v) && v is Color c ? c : Color.white;
+        public Color GetColor(int nameID) => props.TryGetValue(nameID, out var v) && v is Color c ? c : Color.white;
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-        public void EnableKeyword(string keyword) { Own(); keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { Own(); keywords.Remove(keyword); }
+        public void EnableKeyword(string keyword) => keywords = keywords.Add(keyword);
+        public void DisableKeyword(string keyword) => keywords = keywords.Remove(keyword);
         public string[] enabledKeywords => keywords.ToArray();
     }
 
@@ -148,17 +138,17 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material mat, instanceMade;
-        Renderer instanceFor;
+        int instanceFor;
         public bool enabled { get; set; } = true;
         /// <summary>The renderer's own copy of its material, made on first read, as in Unity.</summary>
         public Material material
         {
             get
             {
-                if (mat == null || !ReferenceEquals(instanceFor, this) || !ReferenceEquals(instanceMade, mat))
+                if (mat == null || instanceFor != GetInstanceID() || !ReferenceEquals(instanceMade, mat))
                 {
                     mat = mat != null ? new Material(mat) { name = mat.name + " (Instance)" } : new Material((Shader)null) { name = "Default-Material (Instance)" };
-                    instanceMade = mat; instanceFor = this;
+                    instanceMade = mat; instanceFor = GetInstanceID();
                 }
                 return mat;
             }
@@ -274,6 +264,15 @@ namespace UnityEngine
             }
             var near = Unproject(-1f);
             return new Ray(near, Unproject(1f) - near);
+        }
+        /// <summary>The world point under a screen pixel, position.z world units in front of the camera.</summary>
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            var ray = ScreenPointToRay(position);
+            var forward = transform.forward;
+            float along = Vector3.Dot(ray.direction, forward);
+            if (Mathf.Abs(along) < 1e-12f) return ray.origin;
+            return ray.GetPoint((position.z - Vector3.Dot(ray.origin - transform.position, forward)) / along);
         }
     }
 }

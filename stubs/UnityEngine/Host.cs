@@ -180,11 +180,12 @@ namespace UnityEngine
         // ---------- instantiate ----------
         internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldPositionStays = false)
         {
-            if (original is ScriptableObject so)
+            if (!(original is GameObject) && !(original is Component))
             {
-                var copy = (ScriptableObject)so.MemberwiseCloneObject();
+                // Assets (ScriptableObjects, meshes, materials): a field-by-field copy.
+                var copy = (Object)original.MemberwiseCloneObject();
                 copy.NewId();
-                copy.name = so.name + "(Clone)";
+                copy.name = original.name + "(Clone)";
                 return copy;
             }
             var srcGo = original is Component comp ? comp.gameObject : (GameObject)original;
@@ -381,6 +382,10 @@ namespace UnityEngine
         {
             foreach (var go in objects.Where(g => g.transform.parent == null && !g.dontDestroy && !g.destroyed).ToList()) DestroyNow(go);
         }
+
+        // ---------- contacts ----------
+        /// <summary>A contact with `other`, to deliver with SendMessage("OnCollisionEnter" / "OnCollisionExit", ...).</summary>
+        public static Collision Contact(Collider other) => new Collision(other);
 
         // ---------- input ----------
         /// <summary>Presses a control by path, e.g. "&lt;Keyboard&gt;/space".</summary>
