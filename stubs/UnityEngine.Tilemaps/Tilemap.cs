@@ -63,8 +63,11 @@ namespace UnityEngine.Tilemaps
     {
         struct Cell { public TileBase tile; public Color color; public TileFlags flags; public Matrix4x4 matrix; }
 
-        // An immutable table: a memberwise copy (Instantiate) shares it, and any change makes a new one.
-        ImmutableDictionary<Vector3Int, Cell> cells = ImmutableDictionary<Vector3Int, Cell>.Empty;
+        // Kept in a struct so that Instantiate copies it (Unity serializes the cells); the table is
+        // immutable, so copies may share it.
+        struct Table { public ImmutableDictionary<Vector3Int, Cell> map; }
+        Table table = new Table { map = ImmutableDictionary<Vector3Int, Cell>.Empty };
+        ImmutableDictionary<Vector3Int, Cell> cells { get => table.map; set => table.map = value; }
         BoundsInt? bounds;
 
         public Color color { get; set; } = Color.white;

@@ -1,7 +1,7 @@
 // Stand-in for Unity's Animator (with AnimatorStateInfo, AnimatorClipInfo, AnimationClip): plain, no
 // controller runs. It keeps its parameters (bools, floats, integers, triggers) and a current state name,
 // which only Play changes; the current clip is named after that state.
-using System.Collections.Immutable;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -20,20 +20,20 @@ namespace UnityEngine
 
     public sealed class Animator : Behaviour
     {
-        // An immutable table: a memberwise copy (Instantiate) shares it, and any change makes a new one.
-        ImmutableDictionary<string, object> parameters = ImmutableDictionary<string, object>.Empty;
+        // Runtime state, not copied by Instantiate (as in Unity, a copy starts from the defaults).
+        Dictionary<string, object> parameters = new Dictionary<string, object>();
         string state = "";
         T Get<T>(string name) => parameters.TryGetValue(name, out var v) && v is T t ? t : default;
 
-        public void SetBool(string name, bool value) => parameters = parameters.SetItem(name, value);
+        public void SetBool(string name, bool value) => parameters[name] = value;
         public bool GetBool(string name) => Get<bool>(name);
-        public void SetFloat(string name, float value) => parameters = parameters.SetItem(name, value);
+        public void SetFloat(string name, float value) => parameters[name] = value;
         public float GetFloat(string name) => Get<float>(name);
-        public void SetInteger(string name, int value) => parameters = parameters.SetItem(name, value);
+        public void SetInteger(string name, int value) => parameters[name] = value;
         public int GetInteger(string name) => Get<int>(name);
         /// <summary>A trigger stays set until reset (no controller consumes it); GetBool reads it.</summary>
-        public void SetTrigger(string name) => parameters = parameters.SetItem(name, true);
-        public void ResetTrigger(string name) => parameters = parameters.SetItem(name, false);
+        public void SetTrigger(string name) => parameters[name] = true;
+        public void ResetTrigger(string name) => parameters[name] = false;
 
         /// <summary>Makes the named state the current one.</summary>
         public void Play(string stateName) => state = stateName ?? "";

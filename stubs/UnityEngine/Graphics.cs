@@ -51,29 +51,30 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        // Immutable tables: a memberwise copy (Instantiate) shares them, and any change makes a new one.
-        ImmutableDictionary<int, object> props = ImmutableDictionary<int, object>.Empty;
-        ImmutableHashSet<string> keywords = ImmutableHashSet<string>.Empty;
+        // Kept in a struct so that Instantiate copies it; the tables are immutable, so copies may share them.
+        struct Tables { public ImmutableDictionary<int, object> props; public ImmutableHashSet<string> keywords; }
+        Tables t = new Tables { props = ImmutableDictionary<int, object>.Empty, keywords = ImmutableHashSet<string>.Empty };
 
+        Material() { }
         public Material(Shader shader) { this.shader = shader; name = "Material"; }
-        public Material(Material source) { shader = source.shader; name = source.name; props = source.props; keywords = source.keywords; }
+        public Material(Material source) { shader = source.shader; name = source.name; t = source.t; }
         public Shader shader { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
         /// <summary>True once the property has a value (no shaders ship, so a value set by the host stands for one).</summary>
-        public bool HasProperty(int nameID) => props.ContainsKey(nameID);
+        public bool HasProperty(int nameID) => t.props.ContainsKey(nameID);
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
-        public void SetFloat(int nameID, float value) => props = props.SetItem(nameID, value);
+        public void SetFloat(int nameID, float value) => t.props = t.props.SetItem(nameID, value);
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public float GetFloat(int nameID) => props.TryGetValue(nameID, out var v) && v is float f ? f : 0f;
+        public float GetFloat(int nameID) => t.props.TryGetValue(nameID, out var v) && v is float f ? f : 0f;
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public void SetColor(int nameID, Color value) => props = props.SetItem(nameID, value);
+        public void SetColor(int nameID, Color value) => t.props = t.props.SetItem(nameID, value);
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public Color GetColor(int nameID) => props.TryGetValue(nameID, out var v) && v is Color c ? c : Color.white;
+        public Color GetColor(int nameID) => t.props.TryGetValue(nameID, out var v) && v is Color c ? c : Color.white;
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-        public void EnableKeyword(string keyword) => keywords = keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords = keywords.Remove(keyword);
-        public string[] enabledKeywords => keywords.ToArray();
+        public void EnableKeyword(string keyword) => t.keywords = t.keywords.Add(keyword);
+        public void DisableKeyword(string keyword) => t.keywords = t.keywords.Remove(keyword);
+        public string[] enabledKeywords => t.keywords.ToArray();
     }
 
     public sealed class Mesh : Object
