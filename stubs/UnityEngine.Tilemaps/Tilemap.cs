@@ -75,7 +75,7 @@ namespace UnityEngine.Tilemaps
         {
             get
             {
-                for (var t = transform.parent; t != null; t = t.parent)
+                for (var t = transform; t != null; t = t.parent)
                 {
                     var g = t.gameObject.GetComponent<Grid>();
                     if (g != null) return g;

@@ -11,17 +11,14 @@ namespace UnityEngine
     public class Texture : Object { public int width { get; set; } public int height { get; set; } }
     public class Texture2D : Texture { public Texture2D(int width, int height) { this.width = width; this.height = height; } }
 
-    // Named by a `using static` in the game; nothing in it is used.
-    public sealed class GraphicsBuffer { GraphicsBuffer() { } }
-
     public sealed class Sprite : Object
     {
+        Rect rect;
         Vector2 pivotNormalized;
+        float pixelsPerUnit;
         Sprite() { }
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-        public Bounds bounds
+        /// <summary>The sprite's box in its own space, in world units.</summary>
+        internal Bounds bounds
         {
             get
             {
@@ -32,7 +29,7 @@ namespace UnityEngine
         }
         /// <summary>Makes a sprite from a part of a texture (the host's blank placeholder art).</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
-            new Sprite { texture = texture, rect = rect, pivotNormalized = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "Sprite" };
+            new Sprite { rect = rect, pivotNormalized = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "Sprite" };
     }
 
     public sealed class Shader : Object
@@ -59,6 +56,7 @@ namespace UnityEngine
         public Material(Shader shader) { this.shader = shader; name = "Material"; }
         public Material(Material source) { shader = source.shader; name = source.name; t = source.t; }
         public Shader shader { get; set; }
+        /// <summary>The "_Color" property.</summary>
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
         /// <summary>True once the property has a value (no shaders ship, so a value set by the host stands for one).</summary>
@@ -73,7 +71,6 @@ namespace UnityEngine
         public Color GetColor(int nameID) => t.props.TryGetValue(nameID, out var v) && v is Color c ? c : Color.white;
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
         public void EnableKeyword(string keyword) => t.keywords = t.keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => t.keywords = t.keywords.Remove(keyword);
         public string[] enabledKeywords => t.keywords.ToArray();
     }
 
@@ -82,15 +79,12 @@ namespace UnityEngine
         Vector3[] verts = new Vector3[0];
         Vector3[] norms = new Vector3[0];
         int[] tris = new int[0];
-        Vector2[] uvs = new Vector2[0];
 
         public Mesh() { name = ""; }
         // Arrays are copied in and out, as Unity does, so a copied mesh never shares them.
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set => verts = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public int[] triangles { get => (int[])tris.Clone(); set => tris = (int[])(value ?? new int[0]).Clone(); }
         public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = (Vector3[])(value ?? new Vector3[0]).Clone(); }
-        public Vector2[] uv { get => (Vector2[])uvs.Clone(); set => uvs = (Vector2[])(value ?? new Vector2[0]).Clone(); }
-        public int vertexCount => verts.Length;
 
         /// <summary>The box around the vertices (always current).</summary>
         public Bounds bounds
@@ -116,24 +110,11 @@ namespace UnityEngine
             for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
             norms = n;
         }
-        internal Mesh Copy() => new Mesh { verts = verts, tris = tris, norms = norms, uvs = uvs, name = name + " Instance" };
     }
 
     public sealed class MeshFilter : Component
     {
-        Mesh instance;
-        public Mesh sharedMesh { get; set; }
-        /// <summary>The filter's own copy of its mesh, made on first read, as in Unity.</summary>
-        public Mesh mesh
-        {
-            get
-            {
-                if (sharedMesh == null) return null;
-                if (!ReferenceEquals(instance, sharedMesh)) instance = sharedMesh = sharedMesh.Copy();
-                return instance;
-            }
-            set { sharedMesh = value; instance = value; }
-        }
+        public Mesh mesh { get; set; }
     }
 
     public class Renderer : Component
@@ -155,7 +136,6 @@ namespace UnityEngine
             }
             set => mat = value;
         }
-        public Material sharedMaterial { get => mat; set => mat = value; }
         /// <summary>World box of what the renderer draws.</summary>
         public Bounds bounds => WorldBox(transform, LocalBounds());
         internal virtual Bounds LocalBounds() => new Bounds();
@@ -173,7 +153,7 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer
     {
-        internal override Bounds LocalBounds() => GetComponent<MeshFilter>()?.sharedMesh?.bounds ?? new Bounds();
+        internal override Bounds LocalBounds() => GetComponent<MeshFilter>()?.mesh?.bounds ?? new Bounds();
     }
 
     public class SpriteRenderer : Renderer
@@ -210,8 +190,8 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
+        int pixelWidth => Screen.width;
+        int pixelHeight => Screen.height;
         public float aspect { get => customAspect ?? (float)Screen.width / Screen.height; set => customAspect = value; }
 
         public Matrix4x4 projectionMatrix
@@ -224,7 +204,7 @@ namespace UnityEngine
         public void ResetProjectionMatrix() => customProjection = null;
 
         /// <summary>World to camera space, which looks down -z as in Unity.</summary>
-        public Matrix4x4 worldToCameraMatrix
+        internal Matrix4x4 worldToCameraMatrix
         {
             get
             {
