@@ -180,11 +180,12 @@ namespace UnityEngine
         // ---------- instantiate ----------
         internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldPositionStays = false)
         {
-            if (original is ScriptableObject so)
+            if (!(original is GameObject) && !(original is Component))
             {
-                var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
-                CopySerialized(so, copy, new Dictionary<object, object>());
-                copy.name = so.name + "(Clone)";
+                // Assets (ScriptableObjects, meshes, materials): a new one with the serialized fields copied.
+                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                CopySerialized(original, copy, new Dictionary<object, object>());
+                copy.name = original.name + "(Clone)";
                 return copy;
             }
             var srcGo = original is Component comp ? comp.gameObject : (GameObject)original;
@@ -399,6 +400,10 @@ namespace UnityEngine
         {
             foreach (var go in objects.Where(g => g.transform.parent == null && !g.dontDestroy && !g.destroyed).ToList()) DestroyNow(go);
         }
+
+        // ---------- contacts ----------
+        /// <summary>A contact with `other`, to deliver with SendMessage("OnCollisionEnter" / "OnCollisionExit", ...).</summary>
+        public static Collision Contact(Collider other) => new Collision(other);
 
         // ---------- input ----------
         /// <summary>Presses a control by path, e.g. "&lt;Keyboard&gt;/space".</summary>
