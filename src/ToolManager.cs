@@ -2,12 +2,12 @@ using UnityEngine;
 
 
 /// <summary>
-/// Eraser has no body yet, so calling it does nothing.
+/// Eraser makes erasing the level editor's current tool.
 /// </summary>
 public class ToolManager : Singleton<ToolManager>
 {
         public void Eraser()
     {
-
+        Singleton<BuildingManager>.Instance.EraserSelected();
     }
 }
