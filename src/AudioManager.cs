@@ -128,6 +128,7 @@ public class AudioManager : Singleton<AudioManager>
 
         if (!sameSong)
         {
+            // A song id without a clip leaves the music silent.
             musicSource.clip = GetSong(id);
             if (musicSource.clip != null)
             {
@@ -135,7 +136,6 @@ public class AudioManager : Singleton<AudioManager>
             }
             else
             {
-                Debug.LogWarning("AudioManager: no clip for song " + id);
                 musicSource.Stop();
             }
         }
