@@ -1,5 +1,5 @@
 // Stand-in for Unity's Visual Scripting package (Unity.VisualScripting): the conversion from a
-// component to its GameObject, and GetComponent on a plain UnityEngine.Object, that the game calls.
+// component to its GameObject, GetComponent on a plain UnityEngine.Object and XColor.ToHexString, that the game calls.
 namespace Unity.VisualScripting
 {
     public static class ConversionUtility
@@ -19,5 +19,18 @@ namespace Unity.VisualScripting
         /// <summary>The component of a GameObject or of a component's GameObject.</summary>
         public static T GetComponent<T>(this UnityEngine.Object uo) =>
             uo is UnityEngine.GameObject go ? go.GetComponent<T>() : ((UnityEngine.Component)uo).GetComponent<T>();
+    }
+}
+
+namespace Unity.VisualScripting
+{
+    public static class XColor
+    {
+        /// <summary>The colour as eight hex digits, red, green, blue and alpha.</summary>
+        public static string ToHexString(this UnityEngine.Color color)
+        {
+            UnityEngine.Color32 c = color;
+            return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
+        }
     }
 }

@@ -56,7 +56,11 @@ namespace UnityEngine.InputSystem
         InputControl activeControl;
         int pressedFrame = -1, releasedFrame = -1, performedFrame = -1;
 
-        public InputAction(string name = null, InputActionType type = default) { this.name = name; this.type = type; }
+        public InputAction(string name = null, InputActionType type = default, string binding = null)
+        {
+            this.name = name; this.type = type;
+            if (binding != null) this.AddBinding(binding);
+        }
 
         public string name { get; }
         public IReadOnlyList<InputBinding> bindings => bindingList;
