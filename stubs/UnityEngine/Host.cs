@@ -235,7 +235,7 @@ namespace UnityEngine
             for (var t = from.GetType(); t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || f.IsNotSerialized) continue;
+                    if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                     bool serialized = f.IsPublic || f.IsDefined(typeof(SerializeField), true) || t.Namespace != null && t.Namespace.StartsWith("UnityEngine") || t.Namespace == "TMPro";
                     if (!serialized || !Serializable(f.FieldType)) continue;
                     f.SetValue(to, DeepCopy(f.GetValue(from), map));
