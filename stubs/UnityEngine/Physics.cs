@@ -127,11 +127,13 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        // The layers the game names: Unity's built-in ones, then the project's.
+        // The layers the game names: Unity's built-in ones, then the project's, at the numbers the
+        // scripts also use directly (walls on 6, the hub player on 7, objects on 10, edge boxes on 11,
+        // frozen off-plane objects on 22).
         static readonly string[] names =
         {
-            "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Player", "Floor", "Objects", "OffPlaneObjects",
-            "OtherPlanesObjects", "OtherPlanesBG", "EdgeBlockExtension", "Ice", "ObjectBoundary", "Switch",
+            "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Floor", "Player", "Ice", "ObjectBoundary",
+            "Objects", "EdgeBlockExtension", "Switch", "", "", "", "", "", "OtherPlanesObjects", "OtherPlanesBG", "", "", "OffPlaneObjects",
         };
         int mask;
         public int value { get => mask; set => mask = value; }
