@@ -54,9 +54,12 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Host.Clone(original, parent, position, rotation);
         public static Object Instantiate(Object original) => Host.Clone(original, null, null, null);
 
+        // Unity answers the object with the lowest instance ID, and objects made at run time get ever
+        // lower (negative) IDs: the newest one, e.g. a level just spawned while the old one awaits
+        // its Destroy at the end of the frame.
         public static T FindObjectOfType<T>() where T : Object => FindObjectOfType<T>(false);
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)Host.FindAll(typeof(T), includeInactive).FirstOrDefault();
-        public static Object FindObjectOfType(Type type) => Host.FindAll(type, false).FirstOrDefault();
+        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)Host.FindAll(typeof(T), includeInactive).OrderByDescending(o => o.GetInstanceID()).FirstOrDefault();
+        public static Object FindObjectOfType(Type type) => Host.FindAll(type, false).OrderByDescending(o => o.GetInstanceID()).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Host.FindAll(typeof(T), includeInactive).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) => Host.FindAll(type, false).ToArray();
