@@ -226,6 +226,7 @@ public class LevelLoader : MonoBehaviour
         if (LoadLevel(Singleton<GameManager>.Instance.currentLevelSO, false))
         {
             gnomonicCameraScript.AssignLevelReferences();
+            Singleton<GameManager>.Instance.Player = FindObjectOfType<Player>();
             levelLoaded = true;
             levelManager.EnterLevelMusic();
         }
@@ -239,6 +240,7 @@ public class LevelLoader : MonoBehaviour
         if (LoadLevel(Singleton<GameManager>.Instance.currentLevelSO))
         {
             gnomonicCameraScript.AssignLevelReferences();
+            Singleton<GameManager>.Instance.Player = FindObjectOfType<Player>();
             levelLoaded = true;
         }
     }
