@@ -49,7 +49,10 @@ namespace Game.Tests
         {
             GM = Obj("GameManager").AddComponent<GameManager>();
             Obj("EventSystem", typeof(EventSystem));
-            Obj("SpeedrunClock", typeof(SpeedrunClock));
+            var clock = Obj("SpeedrunClock");
+            TextMeshProUGUI Text(string n) => Obj(n, clock.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
+            Add<SpeedrunClock>(clock, ("OverallTimer", Obj("Overall", clock.transform)), ("SubTimer", Obj("Sub", clock.transform)),
+                ("OverallTimerText1", Text("O1")), ("OverallTimerText2", Text("O2")), ("SubTimerText", Text("S")));
             var sfx = Obj("SoundEffects");
             Obj("Win0", sfx.transform, typeof(AudioSource)); Obj("Win1", sfx.transform, typeof(AudioSource));
             Add<SoundEffects>(sfx, ("startingVolumes", new List<float>()));

@@ -250,5 +250,36 @@ namespace Game.Tests
             Frames(0.3f);
             Near(moved, p.transform.position);
         }
+
+        [Fact]
+        public void OnIceTheSlideShrinksThePlayersColliderAndStoppingRestoresIt()
+        {
+            BuildGame(Level("LevelA", g =>
+            {
+                Walls(g[0], "Blocks", (-10, -5));
+                var ice = Walls(g[0], "Ice", (-10, -1), (-10, -2), (-10, -3), (-10, -4));
+                ice.gameObject.layer = L("Ice");
+                ice.transform.localPosition = new Vector3(0f, 0f, 1.5f);
+            }), Level("LevelB"));
+            Activate();
+            Frames(0.1f);
+            var p = Player;
+            float Width() => p.GetComponent<MeshCollider>().sharedMesh.bounds.size.x;
+            Assert.Equal(0.99f, Width(), 3);
+
+            Host.Press("<Keyboard>/d");
+            Frames(0.05f);
+            Host.Release("<Keyboard>/d");
+            Assert.True(p.IceSlide && p.sliding);
+            Assert.Equal(0.4f, Width(), 3);
+            Near(Vector3.right, p.rb.velocity);
+            Assert.False(p.rb.useGravity);
+
+            // The slide carries the player up to the block; there it ends and the full size is back.
+            p.transform.localPosition = new Vector3(-9.52f, -3.6f, 0f);
+            Frames(0.05f);
+            Assert.False(p.sliding);
+            Assert.Equal(0.99f, Width(), 3);
+        }
     }
 }
