@@ -1,0 +1,331 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The build scenes of the start: 0 the intro, 1 the main menu (with its settings menu), 2 the game
+    /// (with the pause menu under UICamera), built as the scenes hold them.</summary>
+    public abstract class MenuScene : Scene
+    {
+        protected MainMenuScript Menu;
+        protected SettingsMenuScript Settings;
+        protected UICamera UiCamera;
+        protected bool MultipleSaves = true;
+        protected readonly Sprite On = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        protected readonly Sprite Off = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        protected int MenuLoads;
+
+        protected MenuScene()
+        {
+            SceneManager.BuildScenes.AddRange(new[] { "Intro", "MainMenu", "Game" });
+            Host.SceneBuilders[1] = BuildMenu;
+            Host.SceneBuilders[2] = BuildGame;
+        }
+
+        protected static GameObject Ui(string name, Transform parent, params Type[] types)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            foreach (var t in types) go.AddComponent(t);
+            return go;
+        }
+        protected static GameObject Hidden(GameObject go) { go.SetActive(false); return go; }
+        protected static T Find<T>(string name) where T : Component =>
+            UnityEngine.Object.FindObjectsOfType<T>(true).First(c => c.name == name);
+        protected static string SavePath(int slot) => Path.Combine(Application.persistentDataPath, $"Save_Main_{slot}.save");
+        protected static string TimePath(int slot) => Path.Combine(Application.persistentDataPath, $"SaveTime_Main_{slot}.save");
+
+        static GameObject NewRoot(string name) { var r = new GameObject(name); r.SetActive(false); return r; }
+
+        void BuildMenu()
+        {
+            MenuLoads++;
+            var root = NewRoot("MenuScene");
+            Obj("EventSystem", root.transform, typeof(EventSystem));
+            var canvas = Ui("Canvas", root.transform);
+            var main = Ui("MainMenuSelection", canvas.transform);
+            GameObject Btn(string n, Transform p) => Ui(n, p, typeof(Button), typeof(Image));
+            var newGame = Btn("NewGame", main.transform); var cont = Btn("Continue", main.transform);
+            var settingsButton = Btn("SettingsButton", main.transform); var quit = Btn("Quit", main.transform);
+            Settings = BuildSettings(canvas.transform);
+            var newSel = Hidden(Ui("NewGameSelection", canvas.transform));
+            var contSel = Hidden(Ui("ContinueSelection", canvas.transform));
+            Btn("Back", contSel.transform);
+            for (int i = 1; i <= 3; i++) { Btn("NewSlot" + i, newSel.transform); Btn("ContinueSlot" + i, contSel.transform); }
+            Btn("Back", newSel.transform); Btn("Help", newSel.transform);
+            var start = Hidden(Ui("StartOptions", canvas.transform));
+            Btn("KeepOff", start.transform); Btn("KeepOn", start.transform);
+            canvas.AddComponent<GraphicRaycaster>();
+            canvas.AddComponent<AudioSource>(); canvas.AddComponent<AudioSource>();
+            Menu = canvas.AddComponent<MainMenuScript>();
+            Set(Menu, "NewGameButton", newGame); Set(Menu, "Continue_Button", cont);
+            Set(Menu, "NewGameSelection", newSel); Set(Menu, "ContinueSelection", contSel); Set(Menu, "MainMenuSelection", main);
+            Set(Menu, "IsUsingMultipleSaves", MultipleSaves); Set(Menu, "startOptions", start);
+            Set(Menu, "loadingScreen", Hidden(Ui("Loading", canvas.transform))); Set(Menu, "settingsMenuScript", Settings);
+            Set(Settings, "SettingsButtonForMainMenu", settingsButton);
+            var m = Menu;
+            newGame.GetComponent<Button>().onClick.AddListener(m.NewGame);
+            cont.GetComponent<Button>().onClick.AddListener(m.Continue);
+            settingsButton.GetComponent<Button>().onClick.AddListener(m.ToggleSettings);
+            quit.GetComponent<Button>().onClick.AddListener(m.Quit);
+            for (int i = 1; i <= 3; i++)
+            {
+                int n = i;
+                newSel.transform.GetChild(i - 1).GetComponent<Button>().onClick.AddListener(() => m.NewGameSave(n));
+                contSel.transform.GetChild(i).GetComponent<Button>().onClick.AddListener(() => m.ContinueFromSave(n));
+            }
+            start.transform.GetChild(0).GetComponent<Button>().onClick.AddListener(m.NewGameStart);
+            root.SetActive(true);
+        }
+
+        void BuildGame()
+        {
+            var root = NewRoot("GameScene");
+            Obj("EventSystem", root.transform, typeof(EventSystem));
+            var camera = Obj("UICamera", root.transform);
+            var canvas = Ui("LevelMapCanvas", root.transform);
+            Ui("HUD", canvas.transform); Hidden(Ui("Dialogue", canvas.transform));
+            Settings = BuildSettings(canvas.transform);
+            var name = Ui("LevelName", canvas.transform, typeof(TextMeshProUGUI), typeof(Animator));
+            Hidden(Ui("TMP_NewHints IntroComic", canvas.transform, typeof(CustomHintScript)));
+            canvas.AddComponent<GraphicRaycaster>(); canvas.AddComponent<AudioSource>();
+            var lmc = canvas.AddComponent<LevelMapCanvas>();
+            Set(lmc, "tmp_levelName", name.GetComponent<TextMeshProUGUI>()); Set(lmc, "settingsMenuScript", Settings);
+            Set(lmc, "ScrollingCredits", Hidden(Ui("Credits", canvas.transform))); Set(lmc, "FinaleTimer", Hidden(Ui("FinaleTimer", canvas.transform)));
+            Obj("StoryEvents", root.transform, typeof(StoryEvents));
+            var state = Obj("StateManager", root.transform).AddComponent<StateManager>();
+            Set(state, "Moveableblocks", new List<ObjectScript>()); Set(state, "gravityBlocks", new List<GravitySwitchState>());
+            camera.AddComponent<AudioSource>();
+            UiCamera = camera.AddComponent<UICamera>();
+            UiCamera.Canvas = canvas;
+            Set(UiCamera, "settingsTransform", Settings.transform);
+            root.SetActive(true);
+        }
+
+        /// <summary>The settings menu: pages (6 and a save prompt), the side buttons, the language menu.</summary>
+        SettingsMenuScript BuildSettings(Transform parent)
+        {
+            var go = Hidden(Ui("Settings", parent));
+            var pages = Ui("Pages", go.transform);
+            var p = Enumerable.Range(0, 7).Select(i => Ui(i == 6 ? "SavePrompt" : "Page" + i, pages.transform).transform).ToArray();
+            var side = Ui("Side", go.transform);
+            foreach (var n in new[] { "Back", "General", "Graphics", "Controls", "Audio", "Extra" }) Ui(n, side.transform, typeof(Button), typeof(Image));
+            var langs = Hidden(Ui("Languages", go.transform));
+            var langBack = Ui("LanguagesBack", langs.transform, typeof(Button));
+            var flags = Ui("Flags", langs.transform, typeof(Image));
+            Ui("English", flags.transform, typeof(Image));
+            var s = go.AddComponent<SettingsMenuScript>();
+            go.AddComponent<LocaleSelector>();
+            GameObject Toggle(string n, Transform page) { var b = Ui(n, page, typeof(Button)); Ui("Label", b.transform); Ui("State", b.transform, typeof(Image)); return b; }
+            Set(s, "DebugButton", Toggle("Debug", p[0])); Set(s, "RunInBackgroundButton", Toggle("RunInBackground", p[0]));
+            Set(s, "FullScreenButton", Toggle("FullScreen", p[1])); Set(s, "ScreenTiltButton", Toggle("Tilt", p[1])); Set(s, "VSyncButton", Toggle("VSync", p[1]));
+            var res = Ui("Resolution", p[1], typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
+            foreach (var o in new[] { "3840x2160", "2560x1440", "1920x1080", "1280x720", "854x480", "Custom" }) res.options.Add(new TMP_Dropdown.OptionData(o));
+            res.onValueChanged.AddListener(_ => s.ChangeResOption());
+            Set(s, "ResOption", res);
+            Set(s, "CustomWidth", Ui("Width", p[1], typeof(TMP_InputField)).GetComponent<TMP_InputField>());
+            Set(s, "CustomHeight", Ui("Height", p[1], typeof(TMP_InputField)).GetComponent<TMP_InputField>());
+            Slider Sl(string field, Transform page, float max, Action changed)
+            {
+                var sl = Ui(field, page, typeof(Slider)).GetComponent<Slider>();
+                sl.maxValue = max;
+                sl.onValueChanged.AddListener(_ => changed());
+                Set(s, field, sl);
+                return sl;
+            }
+            Sl("MouseSlider", p[2], 12f, s.SetMouseSensitivityValue); Sl("ControllerSlider", p[2], 100f, s.SetControllerSensitivityValue);
+            Sl("MasterVolumeSlider", p[3], 1f, s.ChangeMasterVolume); Sl("AmbientVolumeSlider", p[3], 1f, s.ChangeAmbientVolume); Sl("SFXVolumeSlider", p[3], 1f, s.ChangeSFXVolume);
+            Set(s, "FullScreenOn", On); Set(s, "FullScreenOff", Off);
+            Set(s, "Buttons", side); Set(s, "LanguagesMenu", langs); Set(s, "BackButton", langBack);
+            Set(s, "SelectableObjects", new List<GameObject> { p[0].GetChild(0).gameObject });
+            Set(s, "SelectableObjectsForSaveLoadExitLevel", new List<GameObject>());
+            Set(s, "ChangeOnDownSaveLoadLobby", p[5].gameObject);
+            foreach (var b in new[] { "SaveButton", "LoadButton", "LobbyButton", "MainMenuButton" }) Set(s, b, Ui(b, p[5], typeof(Button)));
+            Set(s, "LanguageMenuButton", Ui("LanguageMenuButton", p[0], typeof(Button)));
+            return s;
+        }
+
+        protected static SettingsData SavedSettings() => SaveSystem.LoadSettings();
+        protected static void Tap(string path) { Host.Press(path); Frames(); Host.Release(path); Frames(); }
+    }
+
+    // A1 intro video, A2 new game, A3 continue, A4 first start, settings page, quit, community link.
+    public class MenuTests : MenuScene
+    {
+        PreMenuVideoPlayer Intro(double length, bool allowSkip = true, bool videoRuns = true)
+        {
+            var root = new GameObject("IntroScene");
+            root.SetActive(false);
+            var vp = Obj("Intro", root.transform, typeof(VideoPlayer)).GetComponent<VideoPlayer>();
+            vp.playOnAwake = false;
+            vp.clip = new VideoClip { length = length };
+            vp.enabled = videoRuns;
+            var intro = vp.gameObject.AddComponent<PreMenuVideoPlayer>();
+            intro.videoPlayer = vp;
+            intro.allowSkip = allowSkip;
+            root.SetActive(true);
+            return intro;
+        }
+
+        [Fact]
+        public void IntroVideoEndsInTheMainMenuOnce()
+        {
+            Intro(3.0);
+            Frames(3.0f);
+            Assert.Equal(-1, SceneManager.GetActiveScene().buildIndex);
+            Frames(0.2f);
+            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+            Frames(3f);
+            Assert.Equal(1, MenuLoads);
+            Assert.NotNull(Menu);
+        }
+
+        [Fact]
+        public void AKeySkipsTheIntroUnlessSkipIsOffAndAStuckVideoTimesOut()
+        {
+            Intro(10.0);
+            Frames(1f);
+            Tap("<Keyboard>/space");
+            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+            Assert.Contains("Video skipped by input.", Host.Log);
+
+            Host.Reset();
+            SceneManager.BuildScenes.AddRange(new[] { "Intro", "MainMenu", "Game" });
+            Host.SceneBuilders[1] = () => MenuLoads++;
+            MenuLoads = 0;
+            // The video never reports its end: the menu comes 2 s after the clip's length, keys ignored.
+            Intro(4.0, allowSkip: false, videoRuns: false);
+            Frames(1f);
+            Tap("<Keyboard>/space");
+            Frames(4.8f);
+            Assert.Equal(0, MenuLoads);
+            Frames(0.5f);
+            Assert.Equal(1, MenuLoads);
+        }
+
+        [Fact]
+        public void NewGameInASlotDeletesThatSlotOnlyAndStartsTheGame()
+        {
+            File.WriteAllText(SavePath(1), "{}");
+            File.WriteAllText(SavePath(2), "{}");
+            File.WriteAllText(TimePath(2), "{\"overallTime\":99}");
+            SceneManager.LoadNow(1);
+            Frames();
+            Menu.transform.GetChild(0).GetChild(0).GetComponent<Button>().onClick.Invoke();
+            var newSel = Get<GameObject>(Menu, "NewGameSelection");
+            Assert.True(newSel.activeSelf);
+            Assert.False(Get<GameObject>(Menu, "MainMenuSelection").activeSelf);
+            Assert.Equal(newSel.transform.GetChild(0).gameObject, EventSystem.current.currentSelectedGameObject);
+            // First start: the default settings are written.
+            var settings = SavedSettings();
+            Assert.Equal(5, settings.ResSelection);
+            Assert.Equal(1080, settings.CustomHeight);
+            Assert.Equal(0.7f, settings.MasterVolume);
+
+            newSel.transform.GetChild(1).GetComponent<Button>().onClick.Invoke();
+            Assert.False(File.Exists(SavePath(2)));
+            Assert.False(File.Exists(TimePath(2)));
+            Assert.True(File.Exists(SavePath(1)));
+            Assert.Equal(2, GlobalInputManager.Instance.SaveNumber);
+            // Every button of the slot panel is locked, though it has more children than the continue panel.
+            Assert.All(newSel.GetComponentsInChildren<Button>(), b => Assert.False(b.interactable));
+            var start = Get<GameObject>(Menu, "startOptions");
+            Assert.True(start.activeSelf);
+            Assert.Equal("KeepOff", EventSystem.current.currentSelectedGameObject.name);
+            Frames(0.2f);
+            start.transform.GetChild(0).GetComponent<Button>().onClick.Invoke();
+            Frames();
+            Assert.Equal("Game", SceneManager.GetActiveScene().name);
+            Assert.Equal(2, GlobalInputManager.Instance.SaveNumber);
+        }
+
+        [Fact]
+        public void SingleSaveNewGameRemovesTheSaveTheGameWroteAndContinueKeepsIt()
+        {
+            MultipleSaves = false;
+            SaveSystem.Save(new SaveData { HubsReached = 4 });
+            SceneManager.LoadNow(1);
+            Frames();
+            Menu.transform.GetChild(0).GetChild(1).GetComponent<Button>().onClick.Invoke();
+            Assert.False(Menu.transform.GetChild(0).GetChild(0).GetComponent<Button>().interactable);
+            Frames();
+            Assert.Equal("Game", SceneManager.GetActiveScene().name);
+            Assert.Equal(4, SaveSystem.Load().HubsReached);
+
+            SceneManager.LoadNow(1);
+            Frames();
+            Menu.transform.GetChild(0).GetChild(0).GetComponent<Button>().onClick.Invoke();
+            Assert.False(File.Exists(SaveSystem.path));
+            Assert.False(Menu.transform.GetChild(0).GetChild(1).GetComponent<Button>().interactable);
+            Frames();
+            Assert.Equal("Game", SceneManager.GetActiveScene().name);
+            Assert.Null(SaveSystem.Load());
+        }
+
+        [Fact]
+        public void ContinueOffersOnlySlotsWithASaveAndLoadsTheChosenOne()
+        {
+            foreach (int slot in new[] { 1, 3 })
+            {
+                GlobalInputManager.Instance.SaveNumber = slot;
+                SaveSystem.Save(new SaveData { HubsReached = slot + 10 });
+            }
+            GlobalInputManager.Instance.SaveNumber = 0;
+            SceneManager.LoadNow(1);
+            var contSel = Get<GameObject>(Menu, "ContinueSelection");
+            Assert.True(contSel.transform.GetChild(1).GetComponent<Button>().interactable);
+            Assert.False(contSel.transform.GetChild(2).GetComponent<Button>().interactable);
+            Assert.Equal(100f / 255f, contSel.transform.GetChild(2).GetComponent<Image>().color.a, 3);
+            Assert.True(contSel.transform.GetChild(3).GetComponent<Button>().interactable);
+            Frames();
+            Menu.transform.GetChild(0).GetChild(1).GetComponent<Button>().onClick.Invoke();
+            Assert.True(contSel.activeSelf);
+            Assert.Equal(contSel.transform.GetChild(0).gameObject, EventSystem.current.currentSelectedGameObject);
+
+            contSel.transform.GetChild(3).GetComponent<Button>().onClick.Invoke();
+            Assert.All(contSel.GetComponentsInChildren<Button>(), b => Assert.False(b.interactable));
+            Frames();
+            Assert.Equal("Game", SceneManager.GetActiveScene().name);
+            Assert.Equal(13, SaveSystem.Load().HubsReached);
+        }
+
+        [Fact]
+        public void SettingsPageOpensFromTheMenuAndEscapeReturnsQuitAndCommunityLink()
+        {
+            SceneManager.LoadNow(1);
+            Frames();
+            var main = Get<GameObject>(Menu, "MainMenuSelection");
+            var settingsButton = main.transform.GetChild(2).gameObject;
+            settingsButton.GetComponent<Button>().onClick.Invoke();
+            Assert.False(main.activeSelf);
+            Assert.True(Settings.gameObject.activeSelf);
+            Assert.Equal("General", EventSystem.current.currentSelectedGameObject.name);
+            Assert.True(Settings.transform.GetChild(0).GetChild(0).gameObject.activeSelf);
+            Assert.False(Settings.transform.GetChild(0).GetChild(1).gameObject.activeSelf);
+            // In the main menu the save and load buttons are hidden; the first start wrote the defaults.
+            Assert.False(Get<GameObject>(Settings, "SaveButton").activeSelf);
+            Assert.Equal(5, SavedSettings().ResSelection);
+            Frames();
+
+            Tap("<Keyboard>/escape");
+            Assert.False(Settings.gameObject.activeSelf);
+            Assert.True(main.activeSelf);
+            Assert.Equal(settingsButton, EventSystem.current.currentSelectedGameObject);
+
+            Menu.Discord();
+            Assert.StartsWith("https://discord.gg/", Application.LastOpenedURL);
+            main.transform.GetChild(3).GetComponent<Button>().onClick.Invoke();
+            Assert.True(Application.QuitRequested);
+            Assert.True(Menu.GetComponents<AudioSource>()[1].isPlaying);
+        }
+    }
+}
