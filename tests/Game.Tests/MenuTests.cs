@@ -23,6 +23,8 @@ namespace Game.Tests
         protected readonly Sprite On = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
         protected readonly Sprite Off = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
         protected int MenuLoads;
+        /// <summary>More objects of the game scene, added before it wakes.</summary>
+        protected Action<Transform> GameExtras;
 
         protected MenuScene()
         {
@@ -108,6 +110,7 @@ namespace Game.Tests
             UiCamera = camera.AddComponent<UICamera>();
             UiCamera.Canvas = canvas;
             Set(UiCamera, "settingsTransform", Settings.transform);
+            GameExtras?.Invoke(root.transform);
             root.SetActive(true);
         }
 
@@ -130,6 +133,7 @@ namespace Game.Tests
             Set(s, "FullScreenButton", Toggle("FullScreen", p[1])); Set(s, "ScreenTiltButton", Toggle("Tilt", p[1])); Set(s, "VSyncButton", Toggle("VSync", p[1]));
             var res = Ui("Resolution", p[1], typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
             foreach (var o in new[] { "3840x2160", "2560x1440", "1920x1080", "1280x720", "854x480", "Custom" }) res.options.Add(new TMP_Dropdown.OptionData(o));
+            res.value = 5;
             res.onValueChanged.AddListener(_ => s.ChangeResOption());
             Set(s, "ResOption", res);
             Set(s, "CustomWidth", Ui("Width", p[1], typeof(TMP_InputField)).GetComponent<TMP_InputField>());
@@ -149,7 +153,8 @@ namespace Game.Tests
             Set(s, "SelectableObjects", new List<GameObject> { p[0].GetChild(0).gameObject });
             Set(s, "SelectableObjectsForSaveLoadExitLevel", new List<GameObject>());
             Set(s, "ChangeOnDownSaveLoadLobby", p[5].gameObject);
-            foreach (var b in new[] { "SaveButton", "LoadButton", "LobbyButton", "MainMenuButton" }) Set(s, b, Ui(b, p[5], typeof(Button)));
+            var clicks = new Dictionary<string, UnityEngine.Events.UnityAction> { ["SaveButton"] = s.SaveGame, ["LoadButton"] = s.LoadGame, ["LobbyButton"] = s.GoToLobby, ["MainMenuButton"] = s.QuitToMain };
+            foreach (var b in clicks) { var btn = Ui(b.Key, p[5], typeof(Button)); btn.GetComponent<Button>().onClick.AddListener(b.Value); Set(s, b.Key, btn); }
             Set(s, "LanguageMenuButton", Ui("LanguageMenuButton", p[0], typeof(Button)));
             return s;
         }
