@@ -104,6 +104,8 @@ namespace Game.Tests
             Set(lmc, "tmp_levelName", name.GetComponent<TextMeshProUGUI>()); Set(lmc, "settingsMenuScript", Settings);
             Set(lmc, "ScrollingCredits", Hidden(Ui("Credits", canvas.transform))); Set(lmc, "FinaleTimer", Hidden(Ui("FinaleTimer", canvas.transform)));
             Obj("StoryEvents", root.transform, typeof(StoryEvents));
+            var steam = NewRoot("Steam").AddComponent<SteamWorksObjectScript>();
+            Set(steam, "SteamBehaviour", Hidden(Obj("SteamBehaviour", steam.transform, typeof(HeathenEngineering.SteamworksIntegration.SteamworksBehaviour))).GetComponent<HeathenEngineering.SteamworksIntegration.SteamworksBehaviour>());
             var state = Obj("StateManager", root.transform).AddComponent<StateManager>();
             Set(state, "Moveableblocks", new List<ObjectScript>()); Set(state, "gravityBlocks", new List<GravitySwitchState>());
             camera.AddComponent<AudioSource>();
@@ -112,6 +114,7 @@ namespace Game.Tests
             Set(UiCamera, "settingsTransform", Settings.transform);
             GameExtras?.Invoke(root.transform);
             root.SetActive(true);
+            steam.gameObject.SetActive(true);
         }
 
         /// <summary>The settings menu: pages (6 and a save prompt), the side buttons, the language menu.</summary>
