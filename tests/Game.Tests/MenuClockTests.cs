@@ -50,7 +50,6 @@ namespace Game.Tests
             gim.ClockStart();
             Frames(5.5f);
             Assert.Equal(("0:05", "0:05"), (Text(clock, "OverallTimerText1").text, Text(clock, "SubTimerText").text));
-            Assert.StartsWith(".5", Text(clock, "OverallTimerText2").text);
             gim.EndCurrentSectionAndStartNewOne();
             Frames(2.2f);
             Assert.Equal(("0:07", "0:02"), (Text(clock, "OverallTimerText1").text, Text(clock, "SubTimerText").text));

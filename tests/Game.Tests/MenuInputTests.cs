@@ -79,16 +79,15 @@ namespace Game.Tests
         {
             GameExtras = root =>
             {
-                var credits = root.GetComponentsInChildren<Transform>(true).First(t => t.name == "Credits").gameObject;
-                var part = Ui("Scrolling", credits.transform).GetComponent<RectTransform>();
+                var c = root.GetComponentsInChildren<Transform>(true).First(t => t.name == "Credits");
+                var sc = c.gameObject.AddComponent<ScrollingCredits>();
+                var part = (RectTransform)Ui("Scrolling", c).transform;
                 part.sizeDelta = new Vector2(800, 1000);
-                var video = Hidden(Ui("Video", credits.transform, typeof(VideoPlayer)));
-                video.GetComponent<VideoPlayer>().clip = new VideoClip { length = 2.0 };
-                var sc = credits.AddComponent<ScrollingCredits>();
-                Set(sc, "ScrollingPart", part); Set(sc, "VideoPlayerGameObject", video); Set(sc, "videoPlayer", video.GetComponent<VideoPlayer>());
-                Set(sc, "FadeFilter", Ui("Fade", credits.transform, typeof(Image)).GetComponent<Image>());
-                Set(sc, "EndingPhoto", Ui("Photo", credits.transform, typeof(Image)).GetComponent<Image>());
-                Set(sc, "GoHomePhotos", new List<GameObject> { Ui("HomePhoto", credits.transform) });
+                var vp = Hidden(Ui("Video", c, typeof(VideoPlayer))).GetComponent<VideoPlayer>();
+                vp.clip = new VideoClip { length = 2.0 };
+                Set(sc, "ScrollingPart", part); Set(sc, "VideoPlayerGameObject", vp.gameObject); Set(sc, "videoPlayer", vp);
+                Set(sc, "FadeFilter", Ui("Fade", c, typeof(Image)).GetComponent<Image>()); Set(sc, "EndingPhoto", Ui("Photo", c, typeof(Image)).GetComponent<Image>());
+                Set(sc, "GoHomePhotos", new List<GameObject> { Ui("HomePhoto", c) });
                 Ui("FinaleOrb", root, typeof(FinaleGoalOrb));
                 Ui("Spin", root.GetChild(root.childCount - 1));
             };
@@ -96,9 +95,7 @@ namespace Game.Tests
             {
                 SceneManager.LoadNow(2);
                 Frames();
-                var lobby = ScriptableObject.CreateInstance<LevelSO>();
-                lobby.name = "Lobby";
-                GameManager.Instance.currentLevelSO = lobby;
+                InLobby();
                 Object.FindObjectOfType<LevelMapCanvas>().OpenScrollingCredits(ascend);
                 return Object.FindObjectOfType<ScrollingCredits>();
             }

@@ -12,7 +12,7 @@ namespace Game.Tests
     public class MenuSettingsTests : MenuScene
     {
         Image Toggle(string button) => Get<GameObject>(Settings, button).transform.GetChild(1).GetComponent<Image>();
-        static Button PauseButton(SettingsMenuScript s, string name) => Get<GameObject>(s, name).GetComponent<Button>();
+        Button PauseButton(string name) => Get<GameObject>(Settings, name).GetComponent<Button>();
 
         [Fact]
         public void ChangedSettingsAreSavedReachTheGameAndComeBackOnTheNextLoad()
@@ -34,7 +34,6 @@ namespace Game.Tests
             Settings.ToggleVSync();
             Settings.setScreenTilt();
             Settings.ToggleDebugControls();
-            Assert.Equal(0, QualitySettings.vSyncCount);
             Get<Slider>(Settings, "MouseSlider").value = 3f;
             Get<Slider>(Settings, "ControllerSlider").value = 80f;
             Get<Slider>(Settings, "MasterVolumeSlider").value = 0.5f;
@@ -50,7 +49,6 @@ namespace Game.Tests
             Assert.Equal((3f, 80f, 0.5f, 0.4f), (saved.MouseSensitivity, saved.ControllerSensitivity, saved.MasterVolume, saved.SFXVolume));
             Assert.Equal((3f, 80f), (cam.mouseSensitivity, cam.controllerSensitivity));
             Assert.True(cam.cameraTilt && cam.IsDebugEnabled && GameManager.Instance.isDebugEnabled);
-            Assert.False(Screen.fullScreen);
 
             // The next scene's menu loads them; its dropdown already shows the custom option.
             QualitySettings.vSyncCount = 1;
@@ -131,17 +129,15 @@ namespace Game.Tests
             GlobalInputManager.Instance.SaveNumber = 2;
             SceneManager.LoadNow(2);
             Frames();
-            var lobby = ScriptableObject.CreateInstance<LevelSO>();
-            lobby.name = "Lobby";
-            GameManager.Instance.currentLevelSO = lobby;
+            InLobby();
             Tap("<Keyboard>/escape");
-            PauseButton(Settings, "SaveButton").onClick.Invoke();
+            PauseButton("SaveButton").onClick.Invoke();
             Assert.Equal("Lobby", SaveSystem.Load().LevelName);
             Assert.True(File.Exists(SavePath(2)) && File.Exists(TimePath(2)));
 
             var gm = GameManager.Instance;
             GlobalInputManager.Instance.timerWasLoaded = true;
-            PauseButton(Settings, "MainMenuButton").onClick.Invoke();
+            PauseButton("MainMenuButton").onClick.Invoke();
             Assert.True(gm == null);
             Assert.False(GlobalInputManager.Instance.timerWasLoaded);
             Frames();

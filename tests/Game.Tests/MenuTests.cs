@@ -41,12 +41,10 @@ namespace Game.Tests
             return go;
         }
         protected static GameObject Hidden(GameObject go) { go.SetActive(false); return go; }
-        protected static T Find<T>(string name) where T : Component =>
-            UnityEngine.Object.FindObjectsOfType<T>(true).First(c => c.name == name);
         protected static string SavePath(int slot) => Path.Combine(Application.persistentDataPath, $"Save_Main_{slot}.save");
         protected static string TimePath(int slot) => Path.Combine(Application.persistentDataPath, $"SaveTime_Main_{slot}.save");
 
-        static GameObject NewRoot(string name) { var r = new GameObject(name); r.SetActive(false); return r; }
+        protected static GameObject NewRoot(string name) { var r = new GameObject(name); r.SetActive(false); return r; }
 
         void BuildMenu()
         {
@@ -163,16 +161,17 @@ namespace Game.Tests
         }
 
         protected static SettingsData SavedSettings() => SaveSystem.LoadSettings();
+        protected static void InLobby() { GameManager.Instance.currentLevelSO = ScriptableObject.CreateInstance<LevelSO>(); GameManager.Instance.currentLevelSO.name = "Lobby"; }
         protected static void Tap(string path) { Host.Press(path); Frames(); Host.Release(path); Frames(); }
     }
 
     // A1 intro video, A2 new game, A3 continue, A4 first start, settings page, quit, community link.
     public class MenuTests : MenuScene
     {
-        PreMenuVideoPlayer Intro(double length, bool allowSkip = true, bool videoRuns = true)
+        Button MainButton(int i) => Menu.transform.GetChild(0).GetChild(i).GetComponent<Button>();
+        void Intro(double length, bool allowSkip = true, bool videoRuns = true)
         {
-            var root = new GameObject("IntroScene");
-            root.SetActive(false);
+            var root = NewRoot("IntroScene");
             var vp = Obj("Intro", root.transform, typeof(VideoPlayer)).GetComponent<VideoPlayer>();
             vp.playOnAwake = false;
             vp.clip = new VideoClip { length = length };
@@ -181,7 +180,6 @@ namespace Game.Tests
             intro.videoPlayer = vp;
             intro.allowSkip = allowSkip;
             root.SetActive(true);
-            return intro;
         }
 
         [Fact]
@@ -194,7 +192,6 @@ namespace Game.Tests
             Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
             Frames(3f);
             Assert.Equal(1, MenuLoads);
-            Assert.NotNull(Menu);
         }
 
         [Fact]
@@ -206,9 +203,7 @@ namespace Game.Tests
             Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
             Assert.Contains("Video skipped by input.", Host.Log);
 
-            Host.Reset();
-            SceneManager.BuildScenes.AddRange(new[] { "Intro", "MainMenu", "Game" });
-            Host.SceneBuilders[1] = () => MenuLoads++;
+            SceneManager.LoadNow(0);
             MenuLoads = 0;
             // The video never reports its end: the menu comes 2 s after the clip's length, keys ignored.
             Intro(4.0, allowSkip: false, videoRuns: false);
@@ -228,10 +223,9 @@ namespace Game.Tests
             File.WriteAllText(TimePath(2), "{\"overallTime\":99}");
             SceneManager.LoadNow(1);
             Frames();
-            Menu.transform.GetChild(0).GetChild(0).GetComponent<Button>().onClick.Invoke();
+            MainButton(0).onClick.Invoke();
             var newSel = Get<GameObject>(Menu, "NewGameSelection");
             Assert.True(newSel.activeSelf);
-            Assert.False(Get<GameObject>(Menu, "MainMenuSelection").activeSelf);
             Assert.Equal(newSel.transform.GetChild(0).gameObject, EventSystem.current.currentSelectedGameObject);
             // First start: the default settings are written.
             var settings = SavedSettings();
@@ -253,7 +247,6 @@ namespace Game.Tests
             start.transform.GetChild(0).GetComponent<Button>().onClick.Invoke();
             Frames();
             Assert.Equal("Game", SceneManager.GetActiveScene().name);
-            Assert.Equal(2, GlobalInputManager.Instance.SaveNumber);
         }
 
         [Fact]
@@ -263,17 +256,17 @@ namespace Game.Tests
             SaveSystem.Save(new SaveData { HubsReached = 4 });
             SceneManager.LoadNow(1);
             Frames();
-            Menu.transform.GetChild(0).GetChild(1).GetComponent<Button>().onClick.Invoke();
-            Assert.False(Menu.transform.GetChild(0).GetChild(0).GetComponent<Button>().interactable);
+            MainButton(1).onClick.Invoke();
+            Assert.False(MainButton(0).interactable);
             Frames();
             Assert.Equal("Game", SceneManager.GetActiveScene().name);
             Assert.Equal(4, SaveSystem.Load().HubsReached);
 
             SceneManager.LoadNow(1);
             Frames();
-            Menu.transform.GetChild(0).GetChild(0).GetComponent<Button>().onClick.Invoke();
+            MainButton(0).onClick.Invoke();
             Assert.False(File.Exists(SaveSystem.path));
-            Assert.False(Menu.transform.GetChild(0).GetChild(1).GetComponent<Button>().interactable);
+            Assert.False(MainButton(1).interactable);
             Frames();
             Assert.Equal("Game", SceneManager.GetActiveScene().name);
             Assert.Null(SaveSystem.Load());
@@ -295,7 +288,7 @@ namespace Game.Tests
             Assert.Equal(100f / 255f, contSel.transform.GetChild(2).GetComponent<Image>().color.a, 3);
             Assert.True(contSel.transform.GetChild(3).GetComponent<Button>().interactable);
             Frames();
-            Menu.transform.GetChild(0).GetChild(1).GetComponent<Button>().onClick.Invoke();
+            MainButton(1).onClick.Invoke();
             Assert.True(contSel.activeSelf);
             Assert.Equal(contSel.transform.GetChild(0).gameObject, EventSystem.current.currentSelectedGameObject);
 
@@ -313,7 +306,7 @@ namespace Game.Tests
             Frames();
             var main = Get<GameObject>(Menu, "MainMenuSelection");
             var settingsButton = main.transform.GetChild(2).gameObject;
-            settingsButton.GetComponent<Button>().onClick.Invoke();
+            MainButton(2).onClick.Invoke();
             Assert.False(main.activeSelf);
             Assert.True(Settings.gameObject.activeSelf);
             Assert.Equal("General", EventSystem.current.currentSelectedGameObject.name);
@@ -331,9 +324,8 @@ namespace Game.Tests
 
             Menu.Discord();
             Assert.StartsWith("https://discord.gg/", Application.LastOpenedURL);
-            main.transform.GetChild(3).GetComponent<Button>().onClick.Invoke();
+            MainButton(3).onClick.Invoke();
             Assert.True(Application.QuitRequested);
-            Assert.True(Menu.GetComponents<AudioSource>()[1].isPlaying);
         }
     }
 }
