@@ -1,0 +1,246 @@
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Localization;
+using UnityEngine.Rendering;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The game scene (build scene 2) as far as saving, loading and restarting reach it: the
+    /// managers, the lobby (level map with one hub of six planes, Pilo, its camera and two wooden
+    /// blocks), the level view with its loader, the hub canvas and the restart ring.
+    /// </summary>
+    public abstract class StateGame : Scene
+    {
+        protected GameManager gm;
+        protected StateManager sm;
+        protected LevelManager lm;
+        protected LevelLoader loader;
+        protected PlayerLevelMap plm;
+        protected GameObject levelMap, level;
+        protected ObjectScript[] blocks;
+        protected LevelSO[] prehub;
+        protected LevelSO hubLevelA, hubLevelB;
+        GameObject prefabs;
+
+        protected GameObject Prefab(string name, params System.Type[] components)
+        {
+            if (prefabs == null) { prefabs = new GameObject("Prefabs"); prefabs.SetActive(false); }
+            return Obj(name, prefabs.transform, components);
+        }
+
+        protected static LevelSO Level(string name, GameObject levelObject)
+        {
+            var so = ScriptableObject.CreateInstance<LevelSO>();
+            so.name = name; so.levelDisplayName = name; so.levelObject = levelObject;
+            return so;
+        }
+
+        static Sprite Art() => Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+        static T With<T>(GameObject go) where T : Component => go.GetComponent<T>();
+
+        /// <summary>Builds the scene in slot `slot`; the root stays inactive until Activate.</summary>
+        protected void BuildGame(int slot = 2, int prehubLevels = 5)
+        {
+            gm = With<GameManager>(Obj("GameManager", typeof(GameManager)));
+            With<GlobalInputManager>(Obj("GlobalInputManager", typeof(GlobalInputManager))).SaveNumber = slot;
+            Obj("EventSystem", typeof(EventSystem));
+            Obj("AudioManager", typeof(AudioManager), typeof(AudioSource));
+            Obj("SpeedrunClock", typeof(SpeedrunClock));
+
+            // Story and hub NPCs: three variants of each.
+            Obj("StoryEvents", typeof(StoryEvents));
+            var npcs = With<NPCManager>(Obj("NPCManager", typeof(NPCManager)));
+            foreach (var kind in new[] { "HubArchaeologists", "HubAquas", "HubStrangers", "HubMiners" })
+                Set(npcs, kind, Enumerable.Range(0, 3).Select(i => Obj(kind + i, npcs.transform)).ToArray());
+            Set(npcs, "finalTextLog", Obj("FinalTextLog", npcs.transform));
+
+            var steam = Obj("Steamworks", typeof(SteamWorksObjectScript));
+            Set(steam.GetComponent<SteamWorksObjectScript>(), "SteamBehaviour", Obj("SteamBehaviour", steam.transform, typeof(HeathenEngineering.SteamworksIntegration.SteamworksBehaviour)).GetComponent<HeathenEngineering.SteamworksIntegration.SteamworksBehaviour>());
+
+            var levelPrefab = LevelPrefab();
+            prehub = Enumerable.Range(1, prehubLevels).Select(i => Level("Prehub " + i, levelPrefab)).ToArray();
+            hubLevelA = Level("Ruin A", levelPrefab);
+            hubLevelB = Level("Ruin B", levelPrefab);
+
+            // Lobby: one hub of six planes in a row, named as the minimap expects.
+            levelMap = Obj("LevelMap");
+            for (int i = 0; i < 6; i++)
+            {
+                var grid = Obj("1-" + (i + 1), levelMap.transform, typeof(HubPlane));
+                grid.tag = "LevelMap";
+                grid.transform.position = new Vector3(i, 0, 0);
+            }
+            var camera = Obj("LevelMapCamera", levelMap.transform, typeof(Camera), typeof(GnomonicCameraScriptLevelMap), typeof(AudioSource));
+            With<GnomonicCameraScriptLevelMap>(camera).cameraTransformationSFX = With<AudioSource>(camera);
+            var pilo = Obj("PlayerLevelMap", levelMap.transform, typeof(AudioSource), typeof(AudioSource), typeof(AudioSource),
+                typeof(Rigidbody), typeof(RoundedBoxMesh), typeof(MeshFilter), typeof(PlayerLevelMap));
+            Obj("Sprite", pilo.transform, typeof(SpriteRenderer), typeof(Animator));
+            Obj("Shadow", pilo.transform);
+            plm = With<PlayerLevelMap>(pilo);
+            foreach (var border in new[] { "TopBorder", "BottomBorder", "LeftBorder", "RightBorder" })
+                Set(plm, border + "Prefab", Prefab(border, typeof(BoxCollider)));
+            plm.HubBoundaryGlow = Prefab("Glow");
+            Set(plm, "hubOffsets", new List<Vector3> { Vector3.zero });
+            Set(plm, "hubPiloStartPoints", new List<Vector3> { new Vector3(0.2f, -0.3f, 0) });
+            Set(plm, "hubStartGravityVectors", new List<Vector3> { Vector3.down });
+            blocks = new[] { Block(1, new Vector3(1.2f, 0.1f, 0)), Block(0, new Vector3(2.3f, -0.2f, 0)) };
+
+            sm = With<StateManager>(Obj("StateManager", typeof(StateManager)));
+            Set(sm, "Moveableblocks", blocks.ToList());
+            Set(sm, "gravityBlocks", new List<GravitySwitchState>());
+
+            // Level view, shown while in a level.
+            level = Obj("Level");
+            level.SetActive(false);
+            loader = With<LevelLoader>(Obj("LevelLoader", level.transform, typeof(LevelLoader), typeof(Volume)));
+            Set(loader, "globalVolume", With<Volume>(loader.gameObject));
+            var levelCamera = Obj("LevelCamera", level.transform, typeof(Camera), typeof(AudioSource), typeof(GnomonicCameraScript));
+            for (int i = 0; i < 4; i++) Obj("OtherCamera" + i, levelCamera.transform, typeof(Camera));
+            loader.gnomonicCameraScript = With<GnomonicCameraScript>(levelCamera);
+            loader.gnomonicCameraScript.cameraTransformationSFX = With<AudioSource>(levelCamera);
+
+            var skyPrefab = Prefab("Skybox", typeof(SkyboxScript));
+            Obj("Skybox", typeof(SkyboxScript));
+            var lmGo = Obj("LevelManager", typeof(AudioSource));
+            Obj("OtherPlanesEffects", typeof(OtherPlanesEffects));
+            HubCanvas();
+            lm = lmGo.AddComponent<LevelManager>();
+            lm.prehubLevels = prehub.ToList();
+            lm.hubs = new List<Hub> { new Hub { hubName = "Hub 1", planes = new List<Plane> { new Plane { levels = new List<LevelSO> { hubLevelA, hubLevelB } } } } };
+            lm.Biomes = new List<Biome> { new Biome { biomeType = BiomeType.Temple } };
+            lm.floatingPrefabs = new List<GameObject> { skyPrefab };
+            lm.skyboxMaterials = new List<Material> { new Material((Shader)null) };
+            lm.LevelMap = levelMap; lm.Level = level;
+            lm.loadingMessagesLoc = Enumerable.Range(0, 3).Select(_ => new LocalizedString()).ToArray();
+            Set(lm, "loadingText", With<TextMeshProUGUI>(Obj("LoadingText", typeof(TextMeshProUGUI))));
+            Set(lm, "LoadingFilterImage", With<Image>(Obj("LoadingFilter", typeof(Image))));
+            foreach (var side in new[] { "Out", "In" })
+            {
+                var trans = Obj("SceneTrans" + side, typeof(Image), typeof(SwitchMaterial));
+                Set(lm, "SceneTrans" + side, trans);
+                Set(lm, "trans" + side + "Image", With<Image>(trans));
+            }
+            Set(lm, "transMatDefault", new Material((Shader)null));
+            Set(lm, "transMatAlt", new Material((Shader)null));
+        }
+
+        /// <summary>A level: a cube of six faces under a PlaneManager, Pilo (Player) on face 0.</summary>
+        GameObject LevelPrefab()
+        {
+            var root = Prefab("LevelObject", typeof(AudioSource), typeof(PlaneManager));
+            var pm = With<PlaneManager>(root);
+            pm.isPlatonicSolid = true; pm.regularSidesNum = 4; pm.sideDist = 1f;
+            foreach (var kind in new[] { "boundaryPrefab", "objectBoundaryPrefab" })
+            {
+                var edge = Prefab(kind, typeof(BoxCollider), typeof(SpriteRenderer), typeof(BoundaryProperties));
+                Obj("Glow", edge.transform, typeof(SpriteRenderer));
+                Set(pm, kind, edge);
+            }
+            var normals = new[] { Vector3.back, Vector3.down, Vector3.right, Vector3.up, Vector3.left, Vector3.forward };
+            pm.AllPlanesGameObjects = normals.Select((n, i) =>
+            {
+                var face = Obj("Plane" + i, root.transform, typeof(PlaneProperties));
+                Obj("Grid", face.transform);
+                face.transform.SetPositionAndRotation(n * 0.5f, Quaternion.LookRotation(-n, n.y == 0 ? Vector3.up : Vector3.forward));
+                return face;
+            }).ToList();
+            var player = Obj("Player", pm.AllPlanesGameObjects[0].transform.GetChild(0),
+                typeof(AudioSource), typeof(AudioSource), typeof(Rigidbody), typeof(RoundedBoxMesh), typeof(SphereCollider), typeof(Player));
+            player.tag = "Player";
+            Obj("Sprite", player.transform, typeof(SpriteRenderer), typeof(Animator));
+            return root;
+        }
+
+        ObjectScript Block(int id, Vector3 position)
+        {
+            var go = Obj("MoveableBlock" + id, levelMap.transform, typeof(Rigidbody), typeof(RoundedBoxMesh), typeof(ObjectScript));
+            go.transform.position = position;
+            Obj("ObjectSprite", go.transform, typeof(SpriteRenderer));
+            var block = With<ObjectScript>(go);
+            Set(block, "BlockID", id);
+            return block;
+        }
+
+        /// <summary>The hub canvas: level title, hub minimap and the pause menu's settings page (closed).</summary>
+        void HubCanvas()
+        {
+            var canvas = Obj("LevelMapCanvas", typeof(Canvas), typeof(GraphicRaycaster));
+            var title = Obj("LevelName", canvas.transform, typeof(TextMeshProUGUI), typeof(Animator));
+            title.tag = "LevelNameUI";
+            Obj("TMP_NewHints IntroComic", canvas.transform, typeof(TextMeshProUGUI), typeof(CustomHintScript)).SetActive(false);
+            var settings = Obj("SettingsMenu", canvas.transform, typeof(SettingsMenuScript));
+            settings.SetActive(false);
+            var sms = With<SettingsMenuScript>(settings);
+            foreach (var b in new[] { "DebugButton", "RunInBackgroundButton", "FullScreenButton", "ScreenTiltButton", "VSyncButton" })
+            {
+                var button = Obj(b, settings.transform);
+                Obj("Label", button.transform); Obj("State", button.transform, typeof(Image));
+                Set(sms, b, button);
+            }
+            var restart = Obj("RestartUI", canvas.transform, typeof(RestartUI), typeof(AudioSource));
+            var ring = With<RestartUI>(restart);
+            foreach (var part in new[] { "SmallCircle", "LargeCircle", "BlackCircle", "GreenLoop", "VioletLoop", "RestartProgress", "LeaveProgress", "RestartIcon", "LeaveIcon" })
+            {
+                Set(ring, part, With<Image>(Obj(part, restart.transform, typeof(Image))));
+                Set(ring, part + "_MaxAlpha", 0.9f);
+            }
+            foreach (var list in new[] { "RestartProgressSprites", "LeaveProgressSprites", "RestartIconSprites", "LeaveIconSprites" })
+                Set(ring, list, new List<Sprite> { Art(), Art() });
+            var lmc = canvas.AddComponent<LevelMapCanvas>();
+            Set(lmc, "tmp_levelName", With<TextMeshProUGUI>(title));
+            Set(lmc, "settingsMenuScript", sms);
+            Set(lmc, "HubMinimap", Minimap(canvas.transform));
+        }
+
+        /// <summary>The minimap of hub 1: six plane tiles, each with its inner image.</summary>
+        GameObject Minimap(Transform canvas)
+        {
+            RectTransform Rect(string n, Transform p, System.Type t = null)
+            {
+                var r = new GameObject(n, typeof(RectTransform));
+                r.transform.SetParent(p, false);
+                r.AddComponent(t ?? typeof(Image));
+                return (RectTransform)r.transform;
+            }
+            var go = Rect("HubMinimap", canvas, typeof(HubMinimap)).gameObject;
+            var mini = With<HubMinimap>(go);
+            var uiType = typeof(HubMinimap).GetNestedType("HubUI", System.Reflection.BindingFlags.NonPublic);
+            var ui = System.Activator.CreateInstance(uiType, true);
+            var hub = Rect("Hub1", go.transform);
+            Set(ui, "hub", hub); Set(ui, "hubName", "Hub 1");
+            Set(ui, "GridBGRectTransform", Rect("GridBG", hub)); Set(ui, "RotationRectTransform", Rect("Rotation", hub));
+            Set(ui, "PlaneRectTransforms", Enumerable.Range(1, 6).Select(i => { var r = Rect("Plane" + i, hub); Rect("Inner", r); return r; }).ToList());
+            var uis = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(uiType));
+            uis.Add(ui);
+            Set(mini, "hubUIs", uis);
+            Set(mini, "inputManager", ScriptableObject.CreateInstance<typography.InputManager>());
+            foreach (var n in new[] { "HeaderText", "TeleportConfirmText", "TeleportCancelText" }) Set(mini, n, With<TextMeshProUGUI>(Obj(n, go.transform, typeof(TextMeshProUGUI))));
+            Set(mini, "KeyboardPrompts", new List<string> { "Enter", "Esc" });
+            foreach (var n in new[] { "Arrow_L_Prompt", "Arrow_R_Prompt" }) Set(mini, n, With<Image>(Rect(n, go.transform).gameObject));
+            foreach (var n in new[] { "TeleportPrompt", "Lock", "TeleportButton", "CancelButton" }) Set(mini, n, Obj(n, go.transform));
+            return go;
+        }
+
+        /// <summary>Starts the game in the first prehub level, then leaves it for the lobby as the goal orb does.</summary>
+        protected void ToLobby()
+        {
+            Activate();
+            Frames(0.2f);
+            gm.CreateSaveFileWithDelay(0.25f);
+            lm.ExitLevelDelay(0.5f);
+            Frames(1f);
+        }
+
+        protected static void NoExceptions()
+        {
+            var thrown = Host.Log.Where(l => l.StartsWith("Exception: ")).ToList();
+            if (thrown.Count > 0) Assert.Fail(string.Join("\n", thrown));
+        }
+    }
+}

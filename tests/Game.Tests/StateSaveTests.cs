@@ -1,0 +1,72 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using PixelCrushers.DialogueSystem;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // B1 save the game, B2 load the game.
+    public class StateSaveTests : StateGame
+    {
+        string SlotFile(int slot) => Path.Combine(DataDir, $"Save_Main_{slot}.save");
+        SaveData Saved(int slot = 2) => JsonUtility.FromJson<SaveData>(File.ReadAllText(SlotFile(slot)));
+
+        /// <summary>The story variables the dialogue database would hold (the stand-in has none).</summary>
+        static void Dialogue(int aqua, int miner, int stranger, int archaeologist)
+        {
+            DialogueLua.SetVariable("CurrentAqua", aqua);
+            DialogueLua.SetVariable("CurrentMiner", miner);
+            DialogueLua.SetVariable("CurrentStranger", stranger);
+            DialogueLua.SetVariable("CurrentArchaeologist", archaeologist);
+        }
+
+        static void Tap(string control)
+        {
+            Host.Press(control); Frames();
+            Host.Release(control); Frames();
+        }
+
+        [Fact]
+        public void SavingInTheLobbyWritesLevelsStorySwitchesBlocksHubAndPosition()
+        {
+            SaveSystem.SaveSettings(new SettingsData { IsDebugEnabled = true, MasterVolume = 0.5f });
+            Dialogue(aqua: 2, miner: 3, stranger: 1, archaeologist: 1);
+            BuildGame(slot: 2);
+            ToLobby();
+            Frames(0.5f);
+
+            gm.SetLevelVisited("1-1A");
+            gm.SetLevelCompleted("1-1A");
+            StoryEvents.current.CollectedTextLog(4);
+            sm.ToggleSwitchStates();
+            // Pushing blocks and walking need physics, which the stand-in does not run: they are placed.
+            blocks[0].transform.position = new Vector3(3.4f, 0.2f, 0);
+            plm.transform.position = new Vector3(1.5f, -0.3f, 0);
+            // Two debug turns of gravity leave the sprite at 179.99998 degrees: two quarter turns.
+            Tap("<Keyboard>/rightArrow");
+            Tap("<Keyboard>/rightArrow");
+            gm.CreateSaveFileWithDelay(0.25f);
+            Frames(0.3f);
+
+            var save = Saved();
+            Assert.False(save.inPrehub || save.inHubLevel);
+            Assert.True(save.Levels.Single(l => l.levelTag == "1-1A").completed);
+            Assert.False(save.Levels.Single(l => l.levelTag == "1-1B").visited);
+            Assert.Equal(new[] { 4 }, save.textsIndicies);
+            Assert.Equal(new[] { "2", "3", "1", "1" }, save.storyData.GetRange(10, 4));
+            Assert.True(save.isSwitchToggled);
+            Assert.Equal(new[] { 2.3f, 3.4f }, save.EndPositionsX);
+            Assert.Equal(new[] { -0.2f, 0.2f }, save.EndPositionsY);
+            Assert.Equal(1, save.currenthubIndex);
+            Assert.Equal(new[] { 1.5f, -0.3f, 0f }, save.PlayerLevelMapPos);
+            Assert.Equal(2, save.RotationFromNormal);
+            Assert.Equal(180f, save.RotationAngle);
+            Assert.Equal(5, save.PrehubLevelsLeft);
+            Assert.True(File.Exists(Path.Combine(DataDir, "SaveTime_Main_2.save")));
+            Assert.False(File.Exists(SlotFile(1)));
+            NoExceptions();
+        }
+    }
+}
