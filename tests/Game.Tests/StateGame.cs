@@ -237,6 +237,9 @@ namespace Game.Tests
             Frames(1f);
         }
 
+        protected static void Near(Vector3 expected, Vector3 actual) =>
+            Assert.True(Vector3.Distance(expected, actual) < 1e-4f, $"expected {expected}, got {actual}");
+
         protected static void NoExceptions()
         {
             var thrown = Host.Log.Where(l => l.StartsWith("Exception: ")).ToList();

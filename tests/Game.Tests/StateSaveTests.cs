@@ -68,5 +68,52 @@ namespace Game.Tests
             Assert.False(File.Exists(SlotFile(1)));
             NoExceptions();
         }
+
+        /// <summary>A lobby save as an earlier session would have left it in a slot.</summary>
+        void SeedLobbySave(int slot, string completedTag, int texts)
+        {
+            var save = new SaveData
+            {
+                Levels = new List<LevelInfo.LevelData> { new LevelInfo.LevelData("1-1A"), new LevelInfo.LevelData("1-1B") },
+                comicIndices = new List<int> { 0 }, textsIndicies = new List<int> { texts },
+                storyData = new List<string> { "true", "false", "false", "1", "false", "false", "false", "false", "false", "GoOn", "2", "3", "1", "1", "" },
+                isSwitchToggled = true, turquoiseOn = false, currenthubIndex = 1, HubsReached = 1,
+                PlayerLevelMapPos = new[] { 1.5f, -0.3f, 0f }, RotationFromNormal = 2, RotationAngle = 180, LevelName = "Prehub 5",
+                EndPositionsX = new List<float> { 0.7f, 4.1f }, EndPositionsY = new List<float> { 0.25f, -0.15f },
+            };
+            save.Levels.Find(l => l.levelTag == completedTag).completed = true;
+            File.WriteAllText(SlotFile(slot), JsonUtility.ToJson(save));
+        }
+
+        [Fact]
+        public void StartingFromASlotRestoresItsSaveAndOpensTheLobby()
+        {
+            SeedLobbySave(1, "1-1B", texts: 9);
+            SeedLobbySave(2, "1-1A", texts: 4);
+            BuildGame(slot: 2);
+            Activate();
+            Frames(1f);
+
+            Assert.True(levelMap.activeSelf);
+            Assert.False(level.activeSelf);
+            Assert.True(gm.inHub);
+            Assert.Equal(1, gm.GetLevelsCompleted());
+            Assert.True(gm.levelDatas.Single(l => l.levelTag == "1-1A").completed);
+            Assert.Empty(gm.unplayedPrehubLevels);
+            Assert.Equal(new[] { 4 }, StoryEvents.current.textsGathered);
+            Assert.True(StoryEvents.current.playerHasTranslator);
+            Assert.Equal(3, DialogueLua.GetVariable("CurrentMiner").asInt);
+            // The hub's NPCs follow the restored story: Aqua 2, miner 3 and stranger 1 show their variants.
+            Assert.True(GameObject.Find("HubAquas1").activeSelf && GameObject.Find("HubMiners2").activeSelf && GameObject.Find("HubStrangers0").activeSelf);
+            Assert.Null(GameObject.Find("HubAquas0"));
+            // Hub switches survive the hub activation that runs during the load.
+            Assert.True(sm.RedBlocksOnInLevelHub);
+            Assert.False(sm.TurquoisOn);
+            Near(new Vector3(4.1f, -0.15f, 0), blocks[0].transform.position);
+            Near(new Vector3(0.7f, 0.25f, 0), blocks[1].transform.position);
+            Near(new Vector3(1.5f, -0.3f, 0), plm.transform.position);
+            Assert.Equal(Vector3.up, plm.gravityVector);
+            NoExceptions();
+        }
     }
 }
