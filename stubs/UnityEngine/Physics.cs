@@ -127,11 +127,14 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        // The layers the game names: Unity's built-in ones, then the project's.
+        // The layers the game names: Unity's built-in ones, then the project's, at the numbers the scripts
+        // also use directly (7 Player, 10 Objects, 11 EdgeBlockExtension, 22 OffPlaneObjects; HubPlane moves
+        // other planes' ground to 19, which the ice casts read as OtherPlanesBG).
         static readonly string[] names =
         {
-            "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Player", "Floor", "Objects", "OffPlaneObjects",
-            "OtherPlanesObjects", "OtherPlanesBG", "EdgeBlockExtension", "Ice", "ObjectBoundary", "Switch",
+            "Default", "TransparentFX", "Ignore Raycast", "Floor", "Water", "UI", "", "Player", "", "",
+            "Objects", "EdgeBlockExtension", "Ice", "ObjectBoundary", "Switch", "", "", "", "OtherPlanesObjects", "OtherPlanesBG",
+            "", "", "OffPlaneObjects",
         };
         int mask;
         public int value { get => mask; set => mask = value; }
