@@ -1,0 +1,225 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Localization;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The hub part of the game scene, as far as the hub scripts look things up: the LevelMap with the
+    /// player and the planes "h-p" (six per hub, one unit apart along x; hub 2 at y = 10), the map
+    /// camera, the other planes' dissolve, LevelManager with its fades and biomes, StateManager, the
+    /// story and NPC managers, Steam, and the minimap and hub canvas when asked.
+    /// Cells are 0.05; the player (scale 0.05) stands on plane 1-1's bottom border.
+    /// </summary>
+    public abstract class HubScene : Scene
+    {
+        protected GameManager GM;
+        protected GameObject LevelMap, Level, Prefabs, Orb;
+        protected PlayerLevelMap Plm;
+        protected Rigidbody Rb;
+        protected Animator Anim;
+        protected GnomonicCameraScriptLevelMap Cam;
+        protected LevelManager LM;
+        protected StateManager SM;
+        protected HubMinimap Minimap;
+        protected LevelMapCanvas Canvas;
+        protected AudioSource Music;
+        protected Material OtherPlanesMat;
+        protected readonly List<GameObject> Grids = new List<GameObject>();
+        protected readonly List<LevelSO> Levels = new List<LevelSO>();
+        protected const float Floor = -0.475f;
+
+        protected GameObject Prefab(string name, params Type[] t) => Obj(name, Prefabs.transform, t);
+        protected static T C<T>(GameObject go) where T : Component => go.GetComponent<T>() ?? go.AddComponent<T>();
+        /// <summary>A UI object (with a RectTransform) under the parent, with these components.</summary>
+        protected static GameObject UI(string name, Transform parent, params Type[] t)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            foreach (var c in t) go.AddComponent(c);
+            return go;
+        }
+        GameObject Border(string name, Vector3 size) { var b = Prefab(name, typeof(BoxCollider)); C<BoxCollider>(b).size = size; return b; }
+
+        protected void BuildHub(float x = 0.225f, bool ui = false, Action<GameObject> plane11 = null)
+        {
+            GM = GameManager.Instance;
+            GM.inHub = true;
+            GM.playerLevelMapPos = new Vector3(x, Floor, 0);
+            Prefabs = Obj("Prefabs");
+            Prefabs.SetActive(false);
+            for (int i = 0; i < 4; i++) { var so = ScriptableObject.CreateInstance<LevelSO>(); so.name = so.levelDisplayName = "Level" + i; Levels.Add(so); }
+            GM.currentLevelSO = Levels[0];
+
+            var steam = new GameObject("Steam"); steam.SetActive(false);
+            var behaviour = Obj("Behaviour", steam.transform, typeof(HeathenEngineering.SteamworksIntegration.SteamworksBehaviour)); behaviour.SetActive(false);
+            Set(steam.AddComponent<SteamWorksObjectScript>(), "SteamBehaviour", behaviour.GetComponent<HeathenEngineering.SteamworksIntegration.SteamworksBehaviour>());
+            steam.SetActive(true);
+            var audio = new GameObject("Audio"); audio.SetActive(false);
+            Music = audio.AddComponent<AudioSource>();
+            Set(audio.AddComponent<AudioManager>(), "songs", Enumerable.Range(0, 4).Select(i => AudioClip.Create("song" + i, 44100, 1, 44100, false)).ToList());
+            audio.SetActive(true);
+
+            LevelMap = Obj("LevelMap");
+            var player = Obj("Player", LevelMap.transform, typeof(Rigidbody), typeof(RoundedBoxMesh), typeof(MeshFilter), typeof(AudioSource), typeof(AudioSource), typeof(AudioSource));
+            player.tag = "Player";
+            player.transform.localScale = Vector3.one * 0.05f;
+            Anim = Obj("Sprite", player.transform, typeof(Animator), typeof(SpriteRenderer)).GetComponent<Animator>();
+            Obj("Light", player.transform);
+            Plm = player.AddComponent<PlayerLevelMap>();
+            Rb = C<Rigidbody>(player);
+            Set(Plm, "grabLength", 0.05f);
+            Set(Plm, "PiloRightHand", Obj("RightHand", player.transform));
+            Set(Plm, "PiloLeftHand", Obj("LeftHand", player.transform));
+            Plm.TopBorderPrefab = Border("TopBorder", new Vector3(20, 0.152f, 1));
+            Plm.BottomBorderPrefab = Border("BottomBorder", new Vector3(20, 0.152f, 1));
+            Plm.LeftBorderPrefab = Border("LeftBorder", new Vector3(0.152f, 20, 1));
+            Plm.RightBorderPrefab = Border("RightBorder", new Vector3(0.152f, 20, 1));
+            Plm.HubBoundaryGlow = Prefab("Glow");
+            Plm.Shadow = Prefab("Shadow", typeof(SpriteRenderer));
+            Set(Plm, "hubOffsets", new List<Vector3> { Vector3.zero, new Vector3(0, 10, 0) });
+            Set(Plm, "hubPiloStartPoints", new List<Vector3> { new Vector3(x, Floor, 0), new Vector3(0.025f, 10 + Floor, 0) });
+            Set(Plm, "hubStartGravityVectors", new List<Vector3> { Vector3.down, Vector3.left });
+            for (int h = 1; h <= 2; h++)
+                for (int p = 1; p <= 6; p++)
+                {
+                    var g = Obj(h + "-" + p, LevelMap.transform, typeof(HubPlane));
+                    g.tag = "LevelMap";
+                    g.transform.position = new Vector3(p - 1, (h - 1) * 10, 0);
+                    Grids.Add(g);
+                }
+            plane11?.Invoke(Grids[0]);
+            Obj("Skybox", LevelMap.transform, typeof(SkyboxScript));
+            Level = Obj("Level");
+            Level.SetActive(false);
+
+            var cam = Obj("LevelMapCamera", typeof(Camera), typeof(AudioSource));
+            cam.transform.position = new Vector3(0, 0, -10);
+            C<Camera>(cam).orthographic = true;
+            Cam = cam.AddComponent<GnomonicCameraScriptLevelMap>();
+            Cam.cameraTransformationSFX = C<AudioSource>(cam);
+            var ope = Obj("OtherPlanes", typeof(OtherPlanesEffects));
+            OtherPlanesMat = Obj("OtherPlanesMesh", ope.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>().material;
+
+            var lm = Obj("LevelManager", typeof(AudioSource));
+            LM = lm.AddComponent<LevelManager>();
+            Set(LM, "LoadingFilterImage", Obj("LoadingFilter", lm.transform, typeof(Image)).GetComponent<Image>());
+            Set(LM, "loadingText", Obj("LoadingText", lm.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            LM.loadingMessagesLoc = new[] { new LocalizedString(), new LocalizedString(), new LocalizedString() };
+            foreach (var side in new[] { "Out", "In" })
+            {
+                var t = Obj("SceneTrans" + side, lm.transform, typeof(Image));
+                t.AddComponent<SwitchMaterial>();
+                Set(C<SwitchMaterial>(t), "imageRef", C<Image>(t));
+                Set(LM, "SceneTrans" + side, t);
+                Set(LM, "trans" + side + "Image", C<Image>(t));
+                Set(LM, "transMat" + (side == "Out" ? "Default" : "Alt"), new Material((Shader)null));
+            }
+            LM.LevelMap = LevelMap;
+            LM.Level = Level;
+            LM.prehubLevels = new List<LevelSO>();
+            LM.hubs = new List<Hub>();
+            for (int h = 0; h < 2; h++)
+            {
+                var hub = new Hub { hubName = "Act " + (h + 1) };
+                for (int p = 0; p < 6; p++) hub.planes.Add(new global::Plane());
+                LM.hubs.Add(hub);
+            }
+            LM.hubs[0].planes[0].levels.AddRange(Levels.Take(2));
+            LM.hubs[0].planes[1].levels.AddRange(Levels.Skip(2));
+            LM.hubs[0].planes[1].boundaryMinCriteriaList.Add(2);
+            // Biome 0 Temple: plane 1-1; 1 Neon_Silent: 1-6; a third biome: 1-2 to 1-5, its music by 1-2's completion.
+            LM.Biomes = new List<Biome>
+            {
+                new Biome { skyboxID = 0, BG_MusicClipID = 1, biomePlaneNames = { "1-1" } },
+                new Biome { skyboxID = 1, BG_MusicClipID = 2, biomePlaneNames = { "1-6" } },
+                new Biome { skyboxID = 1, BG_MusicClipID = 3, biomePlaneNames = { "1-2", "1-3", "1-4", "1-5" }, biomeCompletionPlaneNames = { "1-2" } },
+            };
+            LM.floatingPrefabs = new List<GameObject> { Prefab("TempleSky", typeof(SkyboxScript)), Prefab("OtherSky", typeof(SkyboxScript)) };
+            LM.skyboxMaterials = new List<Material> { new Material((Shader)null) { name = "temple" }, new Material((Shader)null) { name = "other" } };
+
+            SM = Obj("StateManager").AddComponent<StateManager>();
+            Set(SM, "Moveableblocks", new List<ObjectScript>());
+            Set(SM, "gravityBlocks", new List<GravitySwitchState>());
+            Obj("SpeedrunClock", typeof(SpeedrunClock));
+            Obj("EventSystem", typeof(EventSystem));
+            Obj("Story", typeof(StoryEvents));
+            var npcs = Obj("NPCs");
+            var npc = npcs.AddComponent<NPCManager>();
+            foreach (var f in new[] { "HubArchaeologists", "HubAquas", "HubStrangers", "HubMiners" })
+                Set(npc, f, Enumerable.Range(0, 3).Select(i => Obj(f + i, npcs.transform)).ToArray());
+            Set(npc, "finalTextLog", Obj("FinalTextLog", npcs.transform));
+            if (ui) BuildUI();
+        }
+
+        void BuildUI()
+        {
+            var inputManager = ScriptableObject.CreateInstance<typography.InputManager>();
+            var canvas = UI("LevelMapCanvas", Root.transform);
+            var mm = UI("HubMinimap", canvas.transform);
+            Minimap = mm.AddComponent<HubMinimap>();
+            var hubUIType = typeof(HubMinimap).GetNestedType("HubUI", System.Reflection.BindingFlags.NonPublic);
+            var hubUIs = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(hubUIType));
+            for (int h = 1; h <= 2; h++)
+            {
+                var ui = Activator.CreateInstance(hubUIType);
+                var hub = UI("Hub" + h, mm.transform);
+                Set(ui, "hub", hub.transform);
+                Set(ui, "hubName", "Act " + h);
+                Set(ui, "GridBGRectTransform", UI("GridBG", hub.transform).transform);
+                Set(ui, "RotationRectTransform", UI("Rotation", hub.transform).transform);
+                var planes = Get<List<RectTransform>>(ui, "PlaneRectTransforms");
+                for (int p = 1; p <= 6; p++)
+                {
+                    var rt = UI("Plane" + p, hub.transform, typeof(Image));
+                    UI("Icon", rt.transform, typeof(Image));
+                    planes.Add((RectTransform)rt.transform);
+                }
+                hubUIs.Add(ui);
+            }
+            Set(Minimap, "hubUIs", hubUIs);
+            Set(Minimap, "inputManager", inputManager);
+            foreach (var f in new[] { "HeaderText", "TeleportConfirmText", "TeleportCancelText" }) Set(Minimap, f, UI(f, mm.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            foreach (var f in new[] { "TeleportPrompt", "Lock", "TeleportButton", "CancelButton" }) { var o = UI(f, mm.transform); o.SetActive(false); Set(Minimap, f, o); }
+            foreach (var f in new[] { "Arrow_L_Prompt", "Arrow_R_Prompt" }) Set(Minimap, f, UI(f, mm.transform, typeof(Image)).GetComponent<Image>());
+            foreach (var f in new[] { "KeyboardPrompts", "XBoxPrompts", "PlaystationPrompts" }) Set(Minimap, f, new List<string> { "Enter", "Back" });
+
+            Canvas = canvas.AddComponent<LevelMapCanvas>();
+            Set(Canvas, "tmp_levelName", UI("LevelName", canvas.transform, typeof(TextMeshProUGUI), typeof(Animator)).GetComponent<TextMeshProUGUI>());
+            UI("TMP_NewHints IntroComic", canvas.transform, typeof(CustomHintScript)).SetActive(false);
+            Set(Canvas, "HubMinimap", mm);
+            Set(Canvas, "inputManager", inputManager);
+            foreach (var f in new[] { "IntroComicGO", "TabNotif", "FinaleTimer" }) { var o = UI(f, canvas.transform); o.SetActive(false); Set(Canvas, f, o); }
+            var settings = UI("Settings", canvas.transform);
+            settings.SetActive(false);
+            var sms = settings.AddComponent<SettingsMenuScript>();
+            foreach (var f in new[] { "DebugButton", "RunInBackgroundButton", "FullScreenButton", "ScreenTiltButton", "VSyncButton" })
+            {
+                var b = UI(f, settings.transform);
+                UI("Label", b.transform);
+                UI("State", b.transform, typeof(Image));
+                Set(sms, f, b);
+            }
+            Set(Canvas, "settingsMenuScript", sms);
+        }
+
+        /// <summary>Activates the scene and runs the loading screen (level data, filter fade, first biome check).</summary>
+        protected void Load()
+        {
+            Activate();
+            Frames(0.7f);
+            Assert.True(LM.loadingFilterRemoved);
+        }
+
+        /// <summary>Errors the game logged (exceptions caught by the frame loop, LogError).</summary>
+        protected static string[] Errors() => Host.Log.Where(l => l.StartsWith("Exception") || l.StartsWith("Error")).ToArray();
+
+        protected static void Tap(string path, float hold = 1f / 60f) { Host.Press(path); Frames(hold); Host.Release(path); Frames(); }
+    }
+}

@@ -1,0 +1,198 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // C1 walk, jump, sit; C2 edge rotation; C3 grab; C4 ice; C7 hub camera.
+    // Rigidbodies do not move here: movement is read as the velocity the code sets.
+    public class HubTests : HubScene
+    {
+        [Fact]
+        public void PlayerWalksJumpsAndSitsDownWhenIdle()
+        {
+            BuildHub();
+            SaveSystem.Save(new SaveData { PlayerLevelMapPos = new[] { 0.325f, Floor, 5f } });
+            Load();
+            Assert.Equal(new Vector3(0.325f, Floor, 0), Plm.transform.position);
+
+            Host.Press("<Keyboard>/d");
+            Frames();
+            Assert.Equal(Plm.moveSpeed, Rb.velocity.x, 5);
+            Assert.Equal(1f, Anim.GetFloat("X_Input"));
+            Host.Release("<Keyboard>/d");
+            Frames();
+            Assert.Equal(0f, Rb.velocity.x);
+
+            Host.Press("<Keyboard>/space");
+            Frames(0.05f);
+            Host.Release("<Keyboard>/space");
+            Assert.Equal(Plm.jumpForce, Rb.velocity.y, 5);
+            Assert.True(Anim.GetBool("Jump") || Anim.GetBool("Flip"));
+
+            Frames(10.5f);
+            Assert.True(Anim.GetBool("Sit"));
+            Host.Press("<Keyboard>/a");
+            Frames();
+            Assert.False(Anim.GetBool("Sit"));
+            Assert.Equal(-Plm.moveSpeed, Rb.velocity.x, 5);
+
+            // A position at the origin counts as unset: the player goes to the hub's spawn.
+            Plm.transform.position = Vector3.zero;
+            Frames();
+            Assert.Equal(new Vector3(-1.3727f, -0.2715f, 0), Plm.transform.position);
+            Assert.Empty(Errors());
+        }
+
+        static GameObject Box(string name, Transform parent, Vector3 at, Vector3 size, string layer = "Default")
+        {
+            var b = Obj(name, parent, typeof(BoxCollider));
+            b.transform.position = at;
+            b.GetComponent<BoxCollider>().size = size;
+            b.layer = LayerMask.NameToLayer(layer);
+            return b;
+        }
+
+        static ObjectScript Block(Transform plane, float x, float y = Floor)
+        {
+            var b = Obj("Block", plane, typeof(Rigidbody), typeof(RoundedBoxMesh));
+            b.transform.position = new Vector3(x, y, 0);
+            b.transform.localScale = Vector3.one * 0.05f;
+            Obj("ObjectSprite", b.transform, typeof(SpriteRenderer));
+            var os = b.AddComponent<ObjectScript>();
+            os.heldSprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+            return os;
+        }
+
+        void Bump(string border) => Plm.gameObject.SendMessage("OnCollisionEnter", Host.Contact(Get<GameObject>(Plm, border + "BorderInstance").GetComponent<Collider>()));
+
+        [Fact]
+        public void InTwoDTheBorderHitOrTouchedBecomesTheFloor()
+        {
+            BuildHub(0.475f, plane11: g => Box("Ledge", g.transform, new Vector3(0.475f, 0.4f, 0), new Vector3(0.3f, 0.102f, 1)));
+            GM.playerLevelMapPos = new Vector3(0.475f, 0.475f, 0);
+            Load();
+            Tap("<Keyboard>/leftCtrl");
+            Assert.False(Plm.viewMode3D);
+
+            // Rising into the top border: gravity turns up.
+            Host.Press("<Keyboard>/space");
+            Frames(0.05f);
+            Host.Release("<Keyboard>/space");
+            Assert.Equal(Vector3.up, Plm.gravityVector);
+            Assert.Equal(Vector3.left, Plm.rightVector);
+            Assert.Equal(180f, Cam.currentRotationAngle);
+            Assert.Equal(new Vector3(0, 5, 0), Physics.gravity);
+            Assert.False(SM.TurquoisOn);
+
+            // Walking at the right border turns gravity only once the player touches it.
+            Host.Press("<Keyboard>/a");
+            Frames(0.1f);
+            Assert.Equal(Vector3.up, Plm.gravityVector);
+            Bump("right");
+            Frames();
+            Host.Release("<Keyboard>/a");
+            Assert.Equal(Vector3.right, Plm.gravityVector);
+            Assert.Equal(Vector3.up, Plm.rightVector);
+            Assert.Equal(90f, Cam.currentRotationAngle);
+            Assert.True(SM.TurquoisOn);
+            Assert.Equal(0.575f, Get<GameObject>(Plm, "topBorderInstance").transform.position.y, 4);
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void PlayerGrabsCarriesAndReleasesABlock()
+        {
+            ObjectScript block = null;
+            BuildHub(plane11: g => block = Block(g.transform, 0.275f));
+            Load();
+            Assert.Equal(LayerMask.NameToLayer("Objects"), block.gameObject.layer);
+
+            Host.Press("<Keyboard>/d");
+            Host.Press("<Keyboard>/leftShift");
+            Frames(0.05f);
+            Assert.True(Plm.isGrabbing);
+            Assert.Same(Plm.transform, block.transform.parent);
+            Assert.True(block.GetComponent<Rigidbody>().isKinematic);
+            Assert.True(block.GetComponent<Collider>().isTrigger);
+            Assert.Equal(2, Plm.GetComponents<MeshCollider>().Length);
+            Assert.Equal(LayerMask.NameToLayer("Objects"), Plm.gameObject.layer);
+            Assert.Same(block.heldSprite, block.GetComponentInChildren<SpriteRenderer>().sprite);
+            Assert.Equal(Plm.moveSpeed, Rb.velocity.x, 5);
+
+            Host.Release("<Keyboard>/leftShift");
+            Frames();
+            Host.Release("<Keyboard>/d");
+            Assert.False(Plm.isGrabbing);
+            Assert.Same(Grids[0].transform, block.transform.parent);
+            Assert.False(block.GetComponent<Rigidbody>().isKinematic);
+            Assert.False(block.GetComponent<Collider>().isTrigger);
+            Assert.Single(Plm.GetComponents<MeshCollider>());
+            Assert.Equal(LayerMask.NameToLayer("Player"), Plm.gameObject.layer);
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void ABlockOnTheNextPlaneIsGrabbedIn3DOnly()
+        {
+            ObjectScript block = null;
+            BuildHub(0.475f, plane11: g => block = Block(g.transform, 0.525f));
+            Load();
+            Assert.Same(Grids[1].transform, block.transform.parent);
+            Assert.Equal(LayerMask.NameToLayer("OffPlaneObjects"), block.gameObject.layer);
+
+            Tap("<Keyboard>/leftCtrl");
+            Host.Press("<Keyboard>/d");
+            Host.Press("<Keyboard>/leftShift");
+            Frames(0.05f);
+            Assert.False(Plm.isGrabbing);
+            Host.Release("<Keyboard>/leftShift");
+            Frames(0.6f);
+            Tap("<Keyboard>/leftCtrl");
+            Host.Press("<Keyboard>/leftShift");
+            Frames(0.05f);
+            Assert.True(Plm.isGrabbing);
+            Assert.Same(Plm.transform, block.transform.parent);
+        }
+
+        [Fact]
+        public void IceSlideShrinksTheColliderAndHandsItsMomentumToABlock()
+        {
+            ObjectScript block = null;
+            BuildHub(plane11: g =>
+            {
+                Box("Ice", g.transform, new Vector3(0.35f, -0.45f, 0.045f), new Vector3(0.5f, 0.1f, 0.03f), "Ice");
+                block = Block(g.transform, 0.175f);
+            });
+            Load();
+            var mesh = Plm.GetComponent<MeshCollider>();
+            Assert.Equal(0.99f, mesh.sharedMesh.bounds.size.x, 4);
+
+            Host.Press("<Keyboard>/d");
+            Frames(0.1f);
+            Host.Release("<Keyboard>/d");
+            Frames(0.1f);
+            Assert.True(Plm.IceSlide);
+            Assert.True(Plm.sliding);
+            Assert.Equal(new Vector3(2 * Plm.moveSpeed, 0, 0), Rb.velocity);
+            Assert.Equal(0.4f, mesh.sharedMesh.bounds.size.x, 4);
+            Assert.Contains(Plm.GetComponentsInChildren<Transform>(true), t => t.name == "Shadow(Clone)");
+
+            // The slide reaches the border: it ends and the collider comes back.
+            Bump("right");
+            Frames(0.05f);
+            Assert.False(Plm.sliding);
+            Assert.Equal(0.99f, mesh.sharedMesh.bounds.size.x, 4);
+
+            // Sliding left into the block next to the player: the block takes the slide.
+            Tap("<Keyboard>/a");
+            Frames(0.05f);
+            Assert.False(Plm.sliding);
+            Assert.Equal(Vector3.zero, Rb.velocity);
+            Assert.True(block.sliding);
+            Assert.Equal(Vector3.left, block.GetComponent<Rigidbody>().velocity);
+            Assert.Equal(0.99f, mesh.sharedMesh.bounds.size.x, 4);
+            Assert.Empty(Errors());
+        }
+    }
+}
