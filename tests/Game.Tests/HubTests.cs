@@ -194,5 +194,58 @@ namespace Game.Tests
             Assert.Equal(0.99f, mesh.sharedMesh.bounds.size.x, 4);
             Assert.Empty(Errors());
         }
+
+        [Fact]
+        public void CameraSwitches3DAnd2DWithTheOtherPlanesTheirCollisionAndTheFollow()
+        {
+            BuildHub();
+            Load();
+            int player = LayerMask.NameToLayer("Player"), offPlane = LayerMask.NameToLayer("OffPlaneObjects");
+            Assert.False(Physics.GetIgnoreLayerCollision(player, offPlane));
+            Assert.Equal(0.2f * 0.225f, Cam.transform.localPosition.x, 4);
+
+            Tap("<Keyboard>/leftCtrl");
+            Assert.False(Plm.viewMode3D);
+            Assert.True(Physics.GetIgnoreLayerCollision(player, offPlane));
+            Tap("<Keyboard>/leftCtrl");
+            Assert.False(Cam.viewMode3D);
+            Frames(0.8f);
+            Assert.Equal(-0.1f, OtherPlanesMat.GetFloat("_DissolveAlpha"), 4);
+            Assert.Equal(LayerMask.NameToLayer("OtherPlanesBG"), Grids[1].layer);
+            Assert.Equal(0, Grids[0].layer);
+            Assert.Equal(0f, Cam.transform.localPosition.x, 4);
+
+            Tap("<Keyboard>/leftCtrl");
+            Assert.True(Plm.viewMode3D);
+            Assert.False(Physics.GetIgnoreLayerCollision(player, offPlane));
+            Frames(0.8f);
+            Assert.Equal(1.1f, OtherPlanesMat.GetFloat("_DissolveAlpha"), 4);
+            Assert.Equal(0, Grids[1].layer);
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void ScrollZoomsWithinLimitsMiddleDragPansAndAMiddleClickResetsTheZoom()
+        {
+            BuildHub();
+            Load();
+            var lens = Cam.GetComponent<Camera>();
+            Assert.Equal(0.7f, lens.orthographicSize, 4);
+            Host.Set("<Mouse>/scroll", new Vector2(0, -120));
+            Frames(0.05f);
+            Assert.Equal(0.78f, lens.orthographicSize, 4);
+            for (int i = 0; i < 5; i++) { Host.Set("<Mouse>/scroll", new Vector2(0, 600)); Frames(); }
+            Assert.Equal(0.6f, lens.orthographicSize, 4);
+
+            Host.Press("<Mouse>/middleButton");
+            Frames();
+            Host.Set("<Mouse>/delta", new Vector2(300, 0));
+            Frames();
+            Assert.Equal(0.045f + 0.1f, Cam.transform.localPosition.x, 4);
+            Host.Release("<Mouse>/middleButton");
+            Frames(0.3f);
+            Assert.Equal(0.7f, lens.orthographicSize, 4);
+            Assert.Equal(0.045f, Cam.transform.localPosition.x, 4);
+        }
     }
 }
