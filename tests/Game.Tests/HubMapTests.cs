@@ -79,5 +79,148 @@ namespace Game.Tests
             Assert.True(SteamWorksObjectScript.Instance.GetAchievement("ACT_ONE"));
             Assert.Empty(Errors());
         }
+
+        static RuinLevelPortal Ruin(Transform plane, float x, LevelSO level)
+        {
+            var r = Obj("Ruin" + level.name, plane, typeof(BoxCollider), typeof(MeshRenderer));
+            r.transform.position = new Vector3(x, Floor, 0);
+            r.GetComponent<BoxCollider>().isTrigger = true;
+            var p = r.AddComponent<RuinLevelPortal>();
+            p.levelInfoText = UI("Tag", r.transform, typeof(TextMeshPro)).GetComponent<TextMeshPro>();
+            p.levelInfoSubtext = UI("Name", r.transform, typeof(TextMeshPro)).GetComponent<TextMeshPro>();
+            p.buttonPrompt = UI("Prompt", r.transform, typeof(TextMeshPro)).GetComponent<TextMeshPro>();
+            p.tickObject = Obj("Tick", r.transform);
+            p.levelSOLevel = level;
+            return p;
+        }
+
+        [Fact]
+        public void InteractingAtARuinEntersItsLevelAndSavesIt()
+        {
+            RuinLevelPortal done = null, ruin = null;
+            BuildHub(0.325f, ui: true, plane11: g => { done = Ruin(g.transform, 0.125f, Levels[0]); ruin = Ruin(g.transform, 0.325f, Levels[1]); });
+            GM.levelDatas.Add(new LevelInfo.LevelData("1-1A") { visited = true, completed = true });
+            Load();
+            Assert.True(done.tickObject.activeSelf);
+            Assert.False(ruin.tickObject.activeSelf);
+            Assert.Equal("1-1B", ruin.levelInfoText.text);
+            Assert.Equal("Level1", ruin.levelInfoSubtext.text);
+
+            Tap("<Keyboard>/e");
+            Assert.False(LM.sceneTransitioning);
+
+            Plm.gameObject.SendMessage("OnTriggerEnter", ruin.GetComponent<Collider>());
+            Frames();
+            Tap("<Keyboard>/e");
+            Assert.True(LM.sceneTransitioning);
+            Assert.Same(Levels[1], GM.currentLevelSO);
+            Assert.True(GM.levelDatas.Single(d => d.levelTag == "1-1B").visited);
+            Frames(0.6f);
+            Assert.False(LevelMap.activeSelf);
+            Assert.True(Level.activeSelf);
+            Assert.False(Minimap.gameObject.activeSelf);
+            var save = SaveSystem.Load();
+            Assert.True(save.inHubLevel);
+            Assert.Equal("Level1", save.LevelName);
+            Assert.Equal("1-1B", save.Leveltag);
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void BiomeSkyboxAndMusicFollowThePlaneAndItsCompletion()
+        {
+            BuildHub();
+            GM.levelDatas.Add(new LevelInfo.LevelData("1-2A") { completed = true });
+            Load();
+            var am = AudioManager.Instance;
+            Assert.Equal("temple", RenderSettings.skybox.name);
+            Assert.Equal("song1", Music.clip.name);
+            Assert.Equal(600f, am.GetComponent<AudioLowPassFilter>().cutoffFrequency);
+            Assert.Equal("TempleSky(Clone)", Plm.skyboxScript.name);
+
+            Plm.transform.position = new Vector3(1f, Floor, 0);
+            Frames();
+            var sky = Plm.skyboxScript;
+            Assert.Equal("OtherSky(Clone)", sky.name);
+            Assert.Equal("other", RenderSettings.skybox.name);
+            Assert.Equal("song3", Music.clip.name);
+            Assert.Equal(1, Get<int>(am, "currentStems"));
+
+            Plm.transform.position = new Vector3(2f, Floor, 0);
+            Frames();
+            Assert.Same(sky, Plm.skyboxScript);
+
+            Plm.transform.position = new Vector3(5f, Floor, 0);
+            Frames();
+            Assert.Equal("song2", Music.clip.name);
+            Assert.Equal(0, Get<int>(am, "currentMode"));
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void HubCanvasShowsTitleTabNoteIntroComicFinaleTimerAndCredits()
+        {
+            BuildHub(ui: true);
+            Plm.CollectSFXs = Enumerable.Range(0, 3).Select(i => AudioClip.Create("collect" + i, 1, 1, 1, false)).ToList();
+            var timer = UI("Timer", Canvas.transform, typeof(FinaleTimer));
+            UI("Time", timer.transform, typeof(TextMeshProUGUI));
+            timer.SetActive(false);
+            Set(Canvas, "FinaleTimer", timer);
+            var credits = UI("Credits", Canvas.transform);
+            credits.SetActive(false);
+            var roll = credits.AddComponent<ScrollingCredits>();
+            Set(roll, "FadeFilter", UI("Fade", credits.transform, typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>());
+            Set(roll, "ScrollingPart", (RectTransform)UI("Roll", credits.transform).transform);
+            var homePhoto = UI("Home", credits.transform);
+            Set(roll, "GoHomePhotos", new System.Collections.Generic.List<GameObject> { homePhoto });
+            Set(Canvas, "ScrollingCredits", credits);
+            var hero = Obj("Hero", Level.transform);
+            Obj("Sprite", hero.transform, typeof(Animator), typeof(SpriteRenderer));
+            hero.AddComponent<Player>().enabled = false;
+            GM.firstLoaded = false;
+            Load();
+
+            var title = Get<TMP_Text>(Canvas, "tmp_levelName");
+            var titleAnim = title.GetComponent<Animator>();
+            titleAnim.Play("Idle");
+            Canvas.UpdateLevelNameText(Levels[1]);
+            Canvas.ActivateDisplayLevelName();
+            Assert.Equal("1-1B Level1", title.text);
+            Assert.True(titleAnim.GetBool("Activate"));
+            Canvas.SetNotInLevel();
+            Assert.Equal("", title.text);
+            Assert.False(titleAnim.GetBool("Activate"));
+
+            Plm.Collect(1);
+            Assert.True(Get<GameObject>(Canvas, "TabNotif").activeSelf);
+            Assert.True(Anim.GetBool("Collecting"));
+            Assert.Equal("collect1", Plm.GetComponents<AudioSource>()[2].clip.name);
+            Assert.False(Plm.inputsEnabled);
+
+            Canvas.OpenFinaleTimer(65.2f, Levels[0]);
+            Assert.Equal("1:06", timer.GetComponentInChildren<TextMeshProUGUI>().text);
+            Frames(1f);
+            Assert.Equal("1:05", timer.GetComponentInChildren<TextMeshProUGUI>().text);
+            Canvas.CloseFinaleTimer();
+            Assert.False(timer.activeSelf);
+
+            Canvas.OpenScrollingCredits(true);
+            Assert.True(Canvas.IsScrollingCreditsActive());
+            Assert.False(homePhoto.activeSelf);
+            Canvas.CloseScrollingCredits();
+            Assert.False(Canvas.IsScrollingCreditsActive());
+
+            // The intro comic opens once, in the level named "Beginning", and holds the hero.
+            Assert.False(Get<GameObject>(Canvas, "IntroComicGO").activeSelf);
+            Levels[2].levelDisplayName = "Beginning";
+            GM.currentLevelSO = Levels[2];
+            GM.inHub = false;
+            Level.SetActive(true);
+            Frames();
+            Assert.True(Get<GameObject>(Canvas, "IntroComicGO").activeSelf);
+            Assert.True(hero.GetComponent<Player>().comicPlaying);
+            Assert.True(Canvas.ControlsDisplayed);
+            Assert.Empty(Errors());
+        }
     }
 }
