@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Tilemaps;
 using Xunit;
 
 namespace Game.Tests
@@ -172,7 +174,7 @@ namespace Game.Tests
             Set(roll, "FadeFilter", UI("Fade", credits.transform, typeof(UnityEngine.UI.Image)).GetComponent<UnityEngine.UI.Image>());
             Set(roll, "ScrollingPart", (RectTransform)UI("Roll", credits.transform).transform);
             var homePhoto = UI("Home", credits.transform);
-            Set(roll, "GoHomePhotos", new System.Collections.Generic.List<GameObject> { homePhoto });
+            Set(roll, "GoHomePhotos", new List<GameObject> { homePhoto });
             Set(Canvas, "ScrollingCredits", credits);
             var hero = Obj("Hero", Level.transform);
             Obj("Sprite", hero.transform, typeof(Animator), typeof(SpriteRenderer));
@@ -220,6 +222,118 @@ namespace Game.Tests
             Assert.True(Get<GameObject>(Canvas, "IntroComicGO").activeSelf);
             Assert.True(hero.GetComponent<Player>().comicPlaying);
             Assert.True(Canvas.ControlsDisplayed);
+            Assert.Empty(Errors());
+        }
+
+        static BoundaryBlocks Barrier(Transform plane, bool parent)
+        {
+            var b = Obj("Barrier", plane, typeof(Tilemap));
+            b.GetComponent<Tilemap>().SetTile(Vector3Int.zero, ScriptableObject.CreateInstance<Tile>());
+            b.AddComponent<BlockPropertiesLevels>().rainbowEffectStrength = 0;
+            UI("Count", b.transform, typeof(TextMeshPro));
+            var bb = b.AddComponent<BoundaryBlocks>();
+            bb.hubAndPlaneCriteriaTag = "1-2";
+            Set(bb, "isParent", parent);
+            return bb;
+        }
+
+        void ReturnFromLevel(string completed)
+        {
+            LevelMap.SetActive(false);
+            if (completed != null) GM.SetLevelCompleted(completed);
+            LevelMap.SetActive(true);
+            Frames();
+        }
+
+        [Fact]
+        public void BarrierCountsCompletedLevelsThenShowsItsComicAndFadesWithItsPart()
+        {
+            BoundaryBlocks barrier = null, part = null;
+            BuildHub(plane11: g => { barrier = Barrier(Grids[1].transform, true); part = Barrier(Grids[2].transform, false); });
+            Obj("Comic", barrier.transform, typeof(ComicTrigger));
+            Set(barrier, "childrenBoundaryBlocks", new List<BoundaryBlocks> { part });
+            var sfx = Obj("Sfx", typeof(AudioSource), typeof(SoundEffects));
+            sfx.GetComponent<SoundEffects>().startingVolumes = new List<float>();
+            var comic = Prefab("ComicStrip", typeof(StoryComicDisplay));
+            var panel = Obj("Panel", comic.transform);
+            panel.SetActive(false);
+            comic.GetComponent<StoryComicDisplay>().panelList.Add(new ComicPanels { panelObject = panel });
+            var story = Root.GetComponentInChildren<StoryEvents>(true);
+            story.comicStrips = new[] { comic };
+            var canvas = Obj("ComicCanvas", typeof(Canvas));
+            Set(story, "comicCanvasObjectRef", canvas);
+            Set(story, "comicCanvas", canvas.GetComponent<Canvas>());
+            Load();
+            var count = barrier.GetComponentInChildren<TextMeshPro>();
+
+            ReturnFromLevel(null);
+            Assert.Equal("0/2", count.text);
+            ReturnFromLevel("1-2A");
+            Assert.Equal("1/2", count.text);
+            Assert.True(barrier.GetComponentInChildren<MeshCollider>().enabled);
+
+            ReturnFromLevel("1-2B");
+            Assert.Equal("2/2", count.text);
+            Assert.True(story.comicOpen);
+            Assert.Contains(0, story.shownComics);
+            Assert.True(story.currentComic.transform.Find("Panel").gameObject.activeSelf);
+            Frames(2f);
+            Assert.True(barrier.gameObject.activeSelf);
+
+            Tap("<Keyboard>/space");
+            Tap("<Keyboard>/space");
+            Assert.True(barrier.gameObject.activeSelf);
+            Frames(1.6f);
+            Assert.False(barrier.gameObject.activeSelf);
+            Assert.False(part.gameObject.activeSelf);
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void PortalCarriesThePlayerAndTheHeldBlockToItsTwin()
+        {
+            ObjectScript block = null;
+            var tile = ScriptableObject.CreateInstance<Tile>();
+            BuildHub(0.125f, plane11: g =>
+            {
+                var grid = Obj("Grid", g.transform, typeof(Grid));
+                grid.GetComponent<Grid>().cellSize = Vector3.one * 0.05f;
+                var tiles = Obj("Portals", grid.transform, typeof(Tilemap)).GetComponent<Tilemap>();
+                tiles.SetTile(new Vector3Int(2, -10, 0), tile);
+                tiles.SetTile(new Vector3Int(18, -10, 0), tile);
+                var portals = tiles.gameObject.AddComponent<Portals>();
+                portals.PortalTileBases = new List<TileBase> { tile };
+                portals.PortalPrefab = Prefab("Portal", typeof(BoxCollider), typeof(PortalObjectScript));
+                portals.PortalPrefab.GetComponent<BoxCollider>().isTrigger = true;
+                block = Block(g.transform, 0.175f);
+            });
+            Load();
+            var ends = Root.GetComponentsInChildren<PortalObjectScript>().OrderBy(p => p.transform.position.x).ToArray();
+            Assert.Equal(new Vector3(0.925f, Floor, 0), ends[1].transform.position);
+            Assert.Same(ends[1], ends[0].Connected);
+
+            Host.Press("<Keyboard>/d");
+            Host.Press("<Keyboard>/leftShift");
+            Frames(0.05f);
+            Host.Release("<Keyboard>/d");
+            Assert.True(Plm.isGrabbing);
+            ends[0].SendMessage("OnTriggerEnter", Plm.GetComponent<Collider>());
+            Frames(1f);
+            Assert.True(Plm.transform.localScale.x < 0.05f);
+            Assert.True(Rb.isKinematic);
+            Frames(5f);
+            Assert.Equal(ends[1].transform.position, Plm.transform.position);
+            Assert.Equal(0.05f, Plm.transform.localScale.x);
+            Assert.False(Rb.isKinematic);
+            Assert.True(Plm.inputsEnabled);
+            Assert.Same(Plm.transform, block.transform.parent);
+            Assert.InRange(block.transform.position.x, 0.97f, 0.98f);
+            Assert.Same(Grids[1], Plm.closestGrid);
+
+            Assert.True(ends[1].isTempDisabled);
+            ends[1].SendMessage("OnTriggerExit", Plm.GetComponent<Collider>());
+            Frames(0.6f);
+            Assert.False(ends[1].isTempDisabled);
             Assert.Empty(Errors());
         }
     }

@@ -209,6 +209,26 @@ namespace Game.Tests
             Set(Canvas, "settingsMenuScript", sms);
         }
 
+        protected static GameObject Box(string name, Transform parent, Vector3 at, Vector3 size, string layer = "Default")
+        {
+            var b = Obj(name, parent, typeof(BoxCollider));
+            b.transform.position = at;
+            b.GetComponent<BoxCollider>().size = size;
+            b.layer = LayerMask.NameToLayer(layer);
+            return b;
+        }
+
+        protected static ObjectScript Block(Transform plane, float x, float y = Floor)
+        {
+            var b = Obj("Block", plane, typeof(Rigidbody), typeof(RoundedBoxMesh));
+            b.transform.position = new Vector3(x, y, 0);
+            b.transform.localScale = Vector3.one * 0.05f;
+            Obj("ObjectSprite", b.transform, typeof(SpriteRenderer));
+            var os = b.AddComponent<ObjectScript>();
+            os.heldSprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+            return os;
+        }
+
         /// <summary>Activates the scene and runs the loading screen (level data, filter fade, first biome check).</summary>
         protected void Load()
         {

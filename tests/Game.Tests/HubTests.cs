@@ -44,26 +44,6 @@ namespace Game.Tests
             Assert.Empty(Errors());
         }
 
-        static GameObject Box(string name, Transform parent, Vector3 at, Vector3 size, string layer = "Default")
-        {
-            var b = Obj(name, parent, typeof(BoxCollider));
-            b.transform.position = at;
-            b.GetComponent<BoxCollider>().size = size;
-            b.layer = LayerMask.NameToLayer(layer);
-            return b;
-        }
-
-        static ObjectScript Block(Transform plane, float x, float y = Floor)
-        {
-            var b = Obj("Block", plane, typeof(Rigidbody), typeof(RoundedBoxMesh));
-            b.transform.position = new Vector3(x, y, 0);
-            b.transform.localScale = Vector3.one * 0.05f;
-            Obj("ObjectSprite", b.transform, typeof(SpriteRenderer));
-            var os = b.AddComponent<ObjectScript>();
-            os.heldSprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
-            return os;
-        }
-
         void Bump(string border) => Plm.gameObject.SendMessage("OnCollisionEnter", Host.Contact(Get<GameObject>(Plm, border + "BorderInstance").GetComponent<Collider>()));
 
         [Fact]
