@@ -50,6 +50,7 @@ namespace Game.Tests
             var songs = new List<AudioClip>();
             for (int i = 0; i < 32; i++) songs.Add(AudioClip.Create("Song" + i, 1000 * (i == 28 ? 96 : 10), 1, 1000, false));
             Set(am, "songs", songs);
+            Set(am, "musicSource", am.GetComponent<AudioSource>());
             return am;
         }
 
@@ -62,7 +63,7 @@ namespace Game.Tests
         }
 
         // The hub's LevelManager as the barrier reads it (levels per plane); its loading screen is not run.
-        void HubLevels(int minCriteria)
+        LevelManager HubLevels(int minCriteria)
         {
             var lm = Obj("LevelManager", typeof(AudioSource), typeof(LevelManager)).GetComponent<LevelManager>();
             lm.enabled = false;
@@ -72,6 +73,8 @@ namespace Game.Tests
             Obj("Skybox", typeof(SkyboxScript)).GetComponent<SkyboxScript>().enabled = false;
             var plane = new global::Plane(); plane.boundaryMinCriteriaList.Add(minCriteria);
             lm.hubs = new List<Hub> { new Hub { planes = new List<global::Plane> { plane } } };
+            lm.Biomes.Add(new Biome { biomeType = BiomeType.Temple, BG_MusicClipID = 1 });
+            return lm;
         }
 
         static bool Shown(GameObject comic, int panel) => comic.transform.Find("Panel" + panel).gameObject.activeSelf;
@@ -145,5 +148,74 @@ namespace Game.Tests
             Assert.Contains("No Comic Strip for this button, should this be active?", Host.Log);
         }
 
+
+        // A hub cube's PlaneManager as the player's moves leave it (D2, D3): on face `face` with gravity toward edge `edge`.
+        static void StandOn(PlaneManager pm, int face, int edge)
+        {
+            pm.currentPlane = new PlaneManager.ShapedPlane(pm.AllPlanesGameObjects[face], 4, face, 10f);
+            pm.gravityEdge = edge;
+        }
+        static PlaneManager Cube(int i)
+        {
+            var cube = new GameObject("Cube" + i); cube.SetActive(false);
+            var pm = cube.AddComponent<PlaneManager>();
+            pm.AllPlanesGameObjects = new List<GameObject>();
+            for (int f = 0; f < 6; f++) pm.AllPlanesGameObjects.Add(Obj("Face" + f, cube.transform, typeof(PlaneProperties)));
+            StandOn(pm, 0, 0);
+            return pm;
+        }
+
+        [Fact]
+        public void LightingTheLastOfThreeCampfiresCompletesTheCampsiteAndTheGuitarRocks()
+        {
+            var music = Music().GetAudioSource();
+            Steam();
+            HubLevels(0);
+            var campsite = Obj("Campsite", typeof(CampsiteManager));
+            var cubes = new PlaneManager[3];
+            var flames = new SpriteRenderer[3];
+            for (int i = 0; i < 3; i++)
+            {
+                var fire = Obj("Fire" + i, campsite.transform, typeof(AudioSource), typeof(Campfire)).GetComponent<Campfire>();
+                flames[i] = Obj("Flame", fire.transform, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+                Set(fire, "fire", flames[i].transform);
+                Set(fire, "fireGrowSound", fire.GetComponent<AudioSource>());
+                Set(fire, "planeManager", cubes[i] = Cube(i));
+            }
+            var guitar = Obj("Guitar", campsite.transform, typeof(SpriteRenderer), typeof(Guitar)).transform;
+            Activate();
+            Frames();
+            Assert.Equal(-3.3f, flames[0].transform.localPosition.y, 3);
+
+            for (int i = 0; i < 2; i++)
+            {
+                StandOn(cubes[i], 5, 2);
+                Frames(2.5f);
+                Assert.Equal(0.565f, flames[i].transform.localPosition.y, 3);
+                Assert.Equal("Song27", music.clip.name);
+                Assert.Equal(Color.white, flames[i].color);
+                Assert.False(SteamWorksObjectScript.Instance.GetAchievement("REUNITE_THE_PAST"));
+            }
+            Assert.Equal(-3.3f, flames[2].transform.localPosition.y, 3);
+
+            StandOn(cubes[2], 5, 2);
+            Frames(2.1f);
+            Assert.Equal(Color.cyan, flames[2].color);
+            Assert.True(SteamWorksObjectScript.Instance.GetAchievement("REUNITE_THE_PAST"));
+            Assert.Equal("Song28", music.clip.name);
+            Assert.True(music.isPlaying);
+            // The guitar starts its rock with the song: 48 half swings of 15 degrees over the song's 96 s.
+            Assert.InRange(Mathf.DeltaAngle(0, guitar.localEulerAngles.z), 14f, 15f);
+            Frames(0.9f);
+            Assert.InRange(Mathf.DeltaAngle(0, guitar.localEulerAngles.z), -1f, 1f);
+            Frames(1f);
+            Assert.InRange(Mathf.DeltaAngle(0, guitar.localEulerAngles.z), -15f, -14f);
+
+            // Leaving a fire lit before completion brings the hub's music back; returning plays the completed song.
+            StandOn(cubes[0], 0, 0); Frames();
+            Assert.Equal("Song1", music.clip.name);
+            StandOn(cubes[0], 5, 2); Frames();
+            Assert.Equal("Song28", music.clip.name);
+        }
     }
 }
