@@ -6,6 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.Tilemaps;
 using UnityEngine.UI;
+using TMPro;
 using Xunit;
 
 namespace Game.Tests
@@ -216,6 +217,177 @@ namespace Game.Tests
             Assert.Equal("Song1", music.clip.name);
             StandOn(cubes[0], 5, 2); Frames();
             Assert.Equal("Song28", music.clip.name);
+        }
+
+        static GameObject Ui(string name, Transform parent, params Type[] components)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            foreach (var c in components) go.AddComponent(c);
+            return go;
+        }
+
+        protected static CustomHintScript Hint(string name, Transform parent, params string[] actions)
+        {
+            var hint = Obj(name, parent, typeof(TextMeshProUGUI), typeof(Animator), typeof(CustomHintScript)).GetComponent<CustomHintScript>();
+            Set(hint, "InputActionName", new List<string>(actions));
+            Set(hint, "HintBuild", new List<string>());
+            return hint;
+        }
+
+        // The level map canvas as its Awake reads it: the level name, the intro and comic hints, the
+        // settings page's toggle buttons (closed) and the tab notification (shown when something is collected).
+        protected LevelMapCanvas MapCanvas()
+        {
+            var canvas = Obj("LevelMapCanvas", typeof(LevelMapCanvas));
+            var map = canvas.GetComponent<LevelMapCanvas>();
+            Set(map, "tmp_levelName", Obj("LevelName", canvas.transform, typeof(TextMeshProUGUI), typeof(Animator)).GetComponent<TextMeshProUGUI>());
+            Hint("TMP_NewHints IntroComic", canvas.transform);
+            Set(map, "ComicHint", Hint("TMP_NewHints Comic", canvas.transform));
+            var settings = Obj("Settings", canvas.transform, typeof(SettingsMenuScript));
+            settings.SetActive(false);
+            foreach (var name in new[] { "DebugButton", "RunInBackgroundButton", "FullScreenButton", "ScreenTiltButton", "VSyncButton" })
+            {
+                var button = Obj(name, settings.transform);
+                Obj("Label", button.transform); Obj("State", button.transform, typeof(Image));
+                Set(settings.GetComponent<SettingsMenuScript>(), name, button);
+            }
+            Set(map, "settingsMenuScript", settings.GetComponent<SettingsMenuScript>());
+            var tab = Ui("TabNotif", canvas.transform, typeof(Image), typeof(TabNotif));
+            Ui("Exclamation", tab.transform, typeof(Image));
+            Ui("Glyph", tab.transform, typeof(TextMeshProUGUI));
+            Set(tab.GetComponent<TabNotif>(), "inputManager", ScriptableObject.CreateInstance<typography.InputManager>());
+            Set(map, "TabNotif", tab);
+            return map;
+        }
+
+        // What a save needs besides the story: the switch states and the level the player is in.
+        protected static void Saving(Transform root)
+        {
+            var sm = Obj("StateManager", root, typeof(StateManager)).GetComponent<StateManager>();
+            Set(sm, "Moveableblocks", new List<ObjectScript>());
+            Set(sm, "gravityBlocks", new List<GravitySwitchState>());
+            var level = ScriptableObject.CreateInstance<LevelSO>(); level.name = "1-1A";
+            GameManager.Instance.currentLevelSO = level;
+        }
+
+        // The hero in a level: under its face and the level's PlaneManager (whose own start, D2, is not run here).
+        protected Player Hero()
+        {
+            var level = Obj("Level", typeof(PlaneManager));
+            var pm = level.GetComponent<PlaneManager>();
+            pm.enabled = false;
+            pm.AllPlanesGameObjects = new List<GameObject>();
+            var hero = Obj("Player", Obj("Blocks", Obj("Face", level.transform).transform).transform,
+                typeof(AudioSource), typeof(AudioSource), typeof(Rigidbody), typeof(SphereCollider), typeof(RoundedBoxMesh), typeof(Player));
+            hero.tag = "Player";
+            Obj("Sprite", hero.transform, typeof(Animator), typeof(SpriteRenderer));
+            hero.GetComponent<Player>().CollectSFXs = new List<AudioClip> { AudioClip.Create("c0", 10, 1, 100, false), AudioClip.Create("c1", 10, 1, 100, false), AudioClip.Create("c2", 10, 1, 100, false) };
+            return hero.GetComponent<Player>();
+        }
+
+        [Fact]
+        public void TextLogsAreCollectedCountedSavedAndTheFifteenthReachesTheMilestone()
+        {
+            var ev = Story(out _);
+            ev.textsGathered.AddRange(new[] { 0, 1, 2, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13 });
+            Steam();
+            var map = MapCanvas();
+            Saving(Root.transform);
+            var panels = Obj("Journal", typeof(HandlePanels)); panels.SetActive(false);
+            var hero = Hero();
+            var pickups = new TextLogPickup[3];
+            foreach (var (slot, index) in new[] { (0, 3), (1, 14), (2, 5) })
+                Set(pickups[slot] = Obj("Log" + index, typeof(BoxCollider), typeof(TextLogPickup)).GetComponent<TextLogPickup>(), "textLogIndex", index);
+            Activate();
+            Frames();
+            Assert.False(pickups[2].gameObject.activeSelf); // gathered before, so it does not come back
+
+            pickups[0].SendMessage("OnTriggerEnter", hero.GetComponent<Collider>());
+            Assert.False(pickups[0].gameObject.activeSelf);
+            Assert.Equal(14, ev.textsGathered.Count);
+            Assert.True(hero.transform.GetChild(0).GetComponent<Animator>().GetBool("Collecting"));
+            Assert.True(Get<GameObject>(map, "TabNotif").activeSelf);
+            Assert.False(DialogueLua.GetVariable("TextLogMilestoneReached").asBool);
+            Assert.Equal(14, SaveSystem.Load().textsIndicies.Count);
+
+            pickups[1].SendMessage("OnTriggerEnter", hero.GetComponent<Collider>());
+            Assert.True(DialogueLua.GetVariable("TextLogMilestoneReached").asBool);
+            Assert.True(SteamWorksObjectScript.Instance.GetAchievement("SAGE"));
+            Assert.Contains(14, SaveSystem.Load().textsIndicies);
+            Assert.Equal(15, SaveSystem.Load().textsIndicies.Count);
+        }
+
+        static Sprite Art(string name) { var s = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero); s.name = name; return s; }
+
+        [Fact]
+        public void JournalOpensOnTheNewestTextLogWithItsStoneAndDoodleAndClosesWithTab()
+        {
+            var ev = Story(out _);
+            ev.textsGathered.AddRange(new[] { 2, 5 });
+            ev.shownComics.Add(0);
+            ev.playerHasTranslator = true;
+            var map = MapCanvas();
+            ev.tabNotif = Get<GameObject>(map, "TabNotif").GetComponent<TabNotif>();
+            Obj("EventSystem", typeof(EventSystem), typeof(UnityEngine.InputSystem.UI.InputSystemUIInputModule));
+            var ui = Obj("UICamera", typeof(UICamera)).GetComponent<UICamera>();
+            ui.Canvas = Obj("PauseCanvas"); Obj("Pause", ui.Canvas.transform);
+            var pause = Obj("SettingsPage", ui.Canvas.transform); pause.SetActive(false);
+            Set(ui, "settingsTransform", pause.transform);
+
+            var menu = Obj("StoryMenu"); menu.SetActive(false);
+            Set(ev, "storyMenuObject", menu);
+            Set(ui, "StoryMenu", menu);
+            var assets = Obj("StoneAssets", menu.transform, typeof(StoneAssets)).GetComponent<StoneAssets>();
+            assets.ancientTextArray = new[] { "zero", "one", "two", "three", "four", "the fifth log" };
+            assets.doodlesArray = new Sprite[6]; for (int i = 0; i < 6; i++) assets.doodlesArray[i] = Art("Doodle" + i);
+            assets.stonesArray = new[] { Art("Stone0"), Art("Stone1"), Art("Stone2") };
+            var stoneImage = Obj("StoneImage", menu.transform, typeof(Image), typeof(UpdateStone));
+            Set(Set(stoneImage.GetComponent<UpdateStone>(), "image", stoneImage.GetComponent<Image>()), "stoneAssets", assets);
+            var text = Obj("LogText", menu.transform, typeof(TextMeshProUGUI), typeof(ScrollRect), typeof(FillTextBoxWithLog));
+            var fill = text.GetComponent<FillTextBoxWithLog>();
+            Set(fill, "logText", text.GetComponent<TextMeshProUGUI>()); Set(fill, "scrollRect", text.GetComponent<ScrollRect>());
+            Set(fill, "stoneAssets", assets); Set(fill, "updateStone", stoneImage.GetComponent<UpdateStone>());
+            var doodle = Obj("Doodle", menu.transform, typeof(Image), typeof(UpdateDoodle)).GetComponent<UpdateDoodle>();
+            Set(Set(Set(doodle, "image", doodle.GetComponent<Image>()), "stoneAssets", assets), "scrollRect", text.GetComponent<ScrollRect>());
+
+            var buttons = Obj("Buttons", menu.transform, typeof(HandleButtons)).GetComponent<HandleButtons>();
+            var panels = menu.AddComponent<HandlePanels>();
+            GameObject Part(string name) { var go = Obj(name, menu.transform, typeof(Button)); Set(panels, name, go); return go; }
+            foreach (var name in new[] { "MainTextLogPanel", "TextLogDeniedPanel", "Stone", "ArrowUp", "ArrowDown", "MainMemoryPanel", "MemoryDeniedPanel", "ComicHint", "memoryTabButton", "textlogTabButton" }) Part(name);
+            Set(panels, "handleButtons", buttons);
+            buttons.allTextButtons = new GameObject[6];
+            for (int i = 0; i < 6; i++)
+            {
+                int log = i;
+                var b = buttons.allTextButtons[i] = Obj("Text" + i, menu.transform, typeof(Button));
+                b.SetActive(false);
+                b.GetComponent<Button>().onClick.AddListener(() => { fill.getTextToFill(log); doodle.UpdateDoodles(log); panels.OpenStone(); });
+            }
+            buttons.allMemoryButtons = new[] { Obj("Memory0", menu.transform, typeof(Button)) };
+            Get<GameObject>(panels, "memoryTabButton").GetComponent<Button>().onClick.AddListener(panels.OpenMemoryPanel);
+            Activate();
+            Frames();
+
+            Tap("<Keyboard>/tab");
+            Assert.True(menu.activeSelf);
+            Assert.False(GameManager.Instance.inGame);
+            Assert.True(buttons.allTextButtons[2].activeSelf && buttons.allTextButtons[5].activeSelf && !buttons.allTextButtons[3].activeSelf);
+            Assert.Same(buttons.allTextButtons[5], EventSystem.current.currentSelectedGameObject);
+            Assert.Equal("the fifth log", text.GetComponent<TextMeshProUGUI>().text);
+            Assert.Equal("Stone2", stoneImage.GetComponent<Image>().sprite.name);
+            Assert.Equal("Doodle5", doodle.GetComponent<Image>().sprite.name);
+            Assert.True(Get<GameObject>(panels, "Stone").activeSelf);
+
+            // Without the mushrooms the memory tab shows its denied panel and the shown comic's button stays locked.
+            Get<GameObject>(panels, "memoryTabButton").GetComponent<Button>().onClick.Invoke();
+            Assert.True(Get<GameObject>(panels, "MemoryDeniedPanel").activeSelf);
+            Assert.False(Get<GameObject>(panels, "MainTextLogPanel").activeSelf);
+            Assert.False(buttons.allMemoryButtons[0].GetComponent<Button>().interactable);
+
+            Tap("<Keyboard>/tab");
+            Assert.False(menu.activeSelf);
+            Assert.True(GameManager.Instance.inGame);
         }
     }
 }
