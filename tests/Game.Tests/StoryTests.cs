@@ -389,5 +389,140 @@ namespace Game.Tests
             Assert.False(menu.activeSelf);
             Assert.True(GameManager.Instance.inGame);
         }
+
+        // A hub NPC that talks through the dialogue stand-in; the player is whatever stands in its trigger.
+        NPCInteract Npc(string name, string conversation, GameObject player)
+        {
+            var npc = Obj(name, typeof(AudioSource), typeof(BoxCollider), typeof(DialogueSystemTrigger), typeof(NPCInteract)).GetComponent<NPCInteract>();
+            npc.GetComponent<DialogueSystemTrigger>().conversation = conversation;
+            npc.interactMessage = Obj("Prompt", npc.transform);
+            npc.playerCharacter = player;
+            npc.maxCooldown = 1f;
+            Set(npc, "inputManager", ScriptableObject.CreateInstance<typography.InputManager>());
+            return npc;
+        }
+
+        [Fact]
+        public void TalkingToAnNpcStartsOneConversationAndItsEndReactionsRunOnce()
+        {
+            Obj("Dialogue Manager", typeof(DialogueSystemController));
+            var glitch = Obj("Glitch", typeof(GlitchObjectManager)).GetComponent<GlitchObjectManager>();
+            glitch.collectedItemsIndex = new List<int>();
+            var player = Obj("Player", typeof(BoxCollider)); player.tag = "Player";
+            var item = Obj("GlitchItem", typeof(ObjectInteract));
+            item.GetComponent<ObjectInteract>().glitchObjectIndex = 4;
+            var volume = Obj("HintVolume", typeof(ActivateHintsOnCollision)).GetComponent<ActivateHintsOnCollision>();
+            Set(volume, "HintObjectName", "None");
+            var npc = Npc("Miner", "Miner 1", player);
+            Set(Set(Set(npc, "IsGlitchObject", true), "objectInteract", item.GetComponent<ObjectInteract>()), "ConnectedHint", volume);
+            Activate();
+            Frames();
+            Assert.False(npc.interactMessage.activeSelf);
+            Tap("<Keyboard>/e");
+            Assert.False(DialogueManager.IsConversationActive); // not in reach yet
+
+            npc.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+            Frames();
+            Assert.True(npc.interactMessage.activeSelf);
+            Tap("<Keyboard>/e");
+            Assert.True(DialogueManager.IsConversationActive);
+            Assert.Equal("Miner 1", Get<string>(DialogueManager.instance, "activeConversation"));
+            Assert.Equal("Keyboard", DialogueLua.GetVariable("InputDevice").asString);
+            Assert.False(GameManager.Instance.inGame);
+            Assert.DoesNotContain(Host.Log, l => l.Contains("Another conversation is already active"));
+
+            Tap("<Keyboard>/backspace");
+            Assert.False(DialogueManager.IsConversationActive);
+            Assert.True(GameManager.Instance.inGame);
+            Assert.True(item == null);
+            Assert.Equal(new List<int> { 4 }, glitch.collectedItemsIndex);
+            Assert.True(Get<bool>(volume, "DoesSuppressHint")); // switched once, not back and forth
+            Assert.False(npc.interactMessage.activeSelf);
+            Tap("<Keyboard>/e");
+            Assert.False(DialogueManager.IsConversationActive); // cooling down
+
+            Frames(1f);
+            Assert.True(npc.interactMessage.activeSelf);
+            Tap("<Gamepad>/buttonNorth");
+            Assert.Equal("XboxController", DialogueLua.GetVariable("InputDevice").asString);
+            npc.EndDialogue();
+            Assert.False(Get<bool>(volume, "DoesSuppressHint"));
+
+            Frames(1.1f);
+            npc.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+            Tap("<Keyboard>/e");
+            Assert.False(DialogueManager.IsConversationActive);
+            Assert.False(npc.interactMessage.activeSelf);
+        }
+
+        // The hub's people: archaeologist, three aquas, three strangers, three miners, and the final text log.
+        NPCManager People()
+        {
+            var npc = Obj("NPCManager", typeof(NPCManager)).GetComponent<NPCManager>();
+            GameObject[] Group(string name, int n)
+            {
+                var all = new GameObject[n];
+                for (int i = 0; i < n; i++) { all[i] = Obj(name + i, npc.transform); all[i].SetActive(false); }
+                return all;
+            }
+            Set(npc, "HubArchaeologists", Group("Archaeologist", 1));
+            Set(npc, "HubAquas", Group("Aqua", 3));
+            Set(npc, "HubStrangers", Group("Stranger", 3));
+            Set(npc, "HubMiners", Group("Miner", 3));
+            Set(npc, "finalTextLog", Group("FinalLog", 1)[0]);
+            return npc;
+        }
+        static bool[] Showing(NPCManager npc, string group) => Array.ConvertAll(Get<GameObject[]>(npc, group), g => g.activeSelf);
+
+        [Fact]
+        public void HubPeopleFollowTheStoryStateWhichIsSavedAndLoaded()
+        {
+            var ev = Story(out _);
+            for (int i = 0; i < 15; i++) ev.textsGathered.Add(i);
+            Obj("Dialogue Manager", typeof(DialogueSystemController));
+            Saving(Root.transform);
+            var npc = People();
+            DialogueLua.SetVariable("CurrentStranger", 1);
+            DialogueLua.SetVariable("CurrentMiner", 2);
+            DialogueLua.SetVariable("CurrentAqua", 3);
+            DialogueLua.SetVariable("CurrentArchaeologist", 1);
+            Activate();
+            Frames();
+            GameManager.Instance.inHub = true;
+            Frames();
+            Assert.Equal(new[] { true, false, false }, Showing(npc, "HubStrangers"));
+            Assert.Equal(new[] { false, true, false }, Showing(npc, "HubMiners"));
+            Assert.Equal(new[] { false, false, true }, Showing(npc, "HubAquas"));
+            Assert.Equal(new[] { true }, Showing(npc, "HubArchaeologists"));
+            Assert.True(Get<GameObject>(npc, "finalTextLog").activeSelf);
+
+            npc.actComplete(1);
+            Assert.Equal(new[] { false, true, false }, Showing(npc, "HubStrangers"));
+            DialogueLua.SetVariable("CurrentStranger", 5);
+            npc.finaleStarted = true;
+            npc.PlayerEnteredHub();
+            Assert.Equal(new[] { false, false, false }, Showing(npc, "HubStrangers"));
+
+            GameManager.Instance.CreateSaveFile();
+            var saved = SaveSystem.Load().storyData;
+            Assert.Equal(new[] { "false", "false", "false", "1" }, saved.GetRange(0, 4));
+            Assert.Equal(new[] { "true", "GoHome", "3", "2", "5", "1" }, saved.GetRange(8, 6));
+
+            // Another session: the journal holds the saved 15 logs, the dialogue variables are fresh.
+            DialogueLua.SetVariable("TextLogMilestoneReached", false);
+            DialogueLua.SetVariable("CurrentStranger", 0);
+            npc.finaleStarted = false;
+            Get<GameObject>(npc, "finalTextLog").SetActive(false);
+            npc.storyDataToSave = saved;
+            npc.setVariablesFromLoad();
+            Assert.True(npc.finaleStarted);
+            Assert.Equal(5, DialogueLua.GetVariable("CurrentStranger").asInt);
+            Assert.True(DialogueLua.GetVariable("TextLogMilestoneReached").asBool);
+            Assert.False(Get<GameObject>(npc, "finalTextLog").activeSelf);
+
+            npc.storyDataToSave = new List<string>(); // a save without story data
+            npc.setVariablesFromLoad();
+            Assert.Contains("Error: storyData Not found or empty", Host.Log);
+        }
     }
 }
