@@ -524,5 +524,62 @@ namespace Game.Tests
             npc.setVariablesFromLoad();
             Assert.Contains("Error: storyData Not found or empty", Host.Log);
         }
+
+        static string Text(CustomHintScript hint) => hint.GetComponent<TextMeshProUGUI>().text;
+        static bool Trigger(CustomHintScript hint, string name) => hint.GetComponent<Animator>().GetBool(name);
+
+        [Fact]
+        public void HintsShowByPriorityWithTheDevicesPromptAndGoWhenTheirControlIsUsed()
+        {
+            _ = GlobalInputManager.Instance; // up since the main menu, it follows the device in use
+            var canvas = Obj("Canvas");
+            var jump = Hint("TMP_NewHints Jump", canvas.transform, "Gameplay/Jump");
+            Set(Set(Set(jump, "AutomaticallyGenerateSprite", true), "LocalizationKey", "Press TAG to jump"), "PriorityLevel", 1);
+            var reset = Hint("TMP_NewHints Reset", canvas.transform, "Gameplay/ReloadScene");
+            Set(Set(Set(reset, "KeyboardSprite", "[R]"), "XboxSprite", "[Dpad]"), "LocalizationKey", "Hold TAG to restart");
+            Set(reset, "PriorityLevel", 2);
+            foreach (var h in new[] { jump, reset })
+            {
+                Set(Set(Set(h, "InputManager", ScriptableObject.CreateInstance<typography.InputManager>()), "ActiveEverywhere", true), "UsesDefaultDisableCase", true);
+                Set(Set(h, "LevelNameSpecific", ""), "GameObjectNameSpecific", "");
+            }
+            var player = Obj("Player", typeof(BoxCollider)); player.tag = "Player";
+            ActivateHintsOnCollision Volume(string hint)
+            {
+                var v = Obj("Volume " + hint, typeof(BoxCollider), typeof(ActivateHintsOnCollision)).GetComponent<ActivateHintsOnCollision>();
+                return Set(v, "HintObjectName", hint);
+            }
+            var jumpVolume = Volume("TMP_NewHints Jump");
+            var resetVolume = Volume("TMP_NewHints Reset");
+            Set(resetVolume, "triggerOhWell", true);
+            Steam();
+            Activate();
+            Frames();
+            Host.Press("<Keyboard>/leftArrow"); Host.Release("<Keyboard>/leftArrow"); Frames(); // the keyboard in use
+
+            jumpVolume.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+            Assert.True(jump.HintActive && Trigger(jump, "Activate"));
+            Assert.Equal("Press <sprite name=\"space\"> to jump", Text(jump));
+            Assert.False(jumpVolume.gameObject.activeSelf); // a volume works once
+
+            resetVolume.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+            Assert.True(SteamWorksObjectScript.Instance.GetAchievement("OH_WELL"));
+            Assert.True(reset.HintActive);
+            Assert.True(Trigger(jump, "FastDeactivate")); // the higher priority hint takes the screen
+            Assert.Same(reset, HintsMessageManager.Instance.GetCurrentHint());
+            jump.ActivateHint(); // a lower one waits while it shows
+            Assert.True(Trigger(jump, "FastDeactivate") && jump.IsInvoking("ActivateHint"));
+
+            Tap("<Gamepad>/buttonEast"); // another device: the prompts follow it
+            Assert.Equal("Hold [Dpad] to restart", Text(reset));
+            Assert.Equal("Press <sprite name=\"buttonSouth\"> to jump", Text(jump));
+
+            Host.Press("<Keyboard>/r"); Frames(); Frames(); Host.Release("<Keyboard>/r");
+            Assert.False(reset.HintActive);
+            Assert.True(Trigger(reset, "Deactivate"));
+            Frames(0.3f); // the waiting hint gets its turn
+            Assert.True(jump.HintActive && Trigger(jump, "Activate"));
+            Assert.Same(jump, HintsMessageManager.Instance.GetCurrentHint());
+        }
     }
 }
