@@ -11,15 +11,17 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // E1 to E8: comics, journal, text logs, NPCs, finale story, campfires, hints.
-    public class StoryTests : Scene
+    // Scenes and parts that the story and media jobs share.
+    public abstract class StoryScene : Scene
     {
-        const string Next = "<Keyboard>/space";
+        protected const string Next = "<Keyboard>/space";
 
-        void Tap(string path) { Host.Press(path); Frames(); Host.Release(path); Frames(); }
+
+        protected void Tap(string path) { Host.Press(path); Frames(); Host.Release(path); Frames(); }
+
 
         // StoryEvents with two comic strips (a prefab each, three panels), its canvas and end events.
-        StoryEvents Story(out GameObject canvasObj)
+        protected StoryEvents Story(out GameObject canvasObj)
         {
             var prefabs = new GameObject("Prefabs"); prefabs.SetActive(false);
             var strips = new GameObject[2];
@@ -44,6 +46,7 @@ namespace Game.Tests
             return ev;
         }
 
+
         // The music: 32 blank songs of 10 s, the campfire's guitar song (28) 96 s long.
         protected AudioManager Music()
         {
@@ -55,6 +58,7 @@ namespace Game.Tests
             return am;
         }
 
+
         protected void Steam()
         {
             var steam = Obj("Steam", typeof(SteamWorksObjectScript));
@@ -63,8 +67,9 @@ namespace Game.Tests
             Set(steam.GetComponent<SteamWorksObjectScript>(), "SteamBehaviour", behaviour.GetComponent<HeathenEngineering.SteamworksIntegration.SteamworksBehaviour>());
         }
 
+
         // The hub's LevelManager as the barrier reads it (levels per plane); its loading screen is not run.
-        LevelManager HubLevels(int minCriteria)
+        protected LevelManager HubLevels(int minCriteria)
         {
             var lm = Obj("LevelManager", typeof(AudioSource), typeof(LevelManager)).GetComponent<LevelManager>();
             lm.enabled = false;
@@ -78,7 +83,146 @@ namespace Game.Tests
             return lm;
         }
 
-        static bool Shown(GameObject comic, int panel) => comic.transform.Find("Panel" + panel).gameObject.activeSelf;
+
+        protected static bool Shown(GameObject comic, int panel) => comic.transform.Find("Panel" + panel).gameObject.activeSelf;
+
+
+
+        // A hub cube's PlaneManager as the player's moves leave it (D2, D3): on face `face` with gravity toward edge `edge`.
+        protected static void StandOn(PlaneManager pm, int face, int edge)
+        {
+            pm.currentPlane = new PlaneManager.ShapedPlane(pm.AllPlanesGameObjects[face], 4, face, 10f);
+            pm.gravityEdge = edge;
+        }
+
+        protected static PlaneManager Cube(int i)
+        {
+            var cube = new GameObject("Cube" + i); cube.SetActive(false);
+            var pm = cube.AddComponent<PlaneManager>();
+            pm.AllPlanesGameObjects = new List<GameObject>();
+            for (int f = 0; f < 6; f++) pm.AllPlanesGameObjects.Add(Obj("Face" + f, cube.transform, typeof(PlaneProperties)));
+            StandOn(pm, 0, 0);
+            return pm;
+        }
+
+
+        protected static GameObject Ui(string name, Transform parent, params Type[] components)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            foreach (var c in components) go.AddComponent(c);
+            return go;
+        }
+
+
+        protected static CustomHintScript Hint(string name, Transform parent, params string[] actions)
+        {
+            var hint = Obj(name, parent, typeof(TextMeshProUGUI), typeof(Animator), typeof(CustomHintScript)).GetComponent<CustomHintScript>();
+            Set(hint, "InputActionName", new List<string>(actions));
+            Set(hint, "HintBuild", new List<string>());
+            return hint;
+        }
+
+
+        // The level map canvas as its Awake reads it: the level name, the intro and comic hints, the
+        // settings page's toggle buttons (closed) and the tab notification (shown when something is collected).
+        protected LevelMapCanvas MapCanvas()
+        {
+            var canvas = Obj("LevelMapCanvas", typeof(LevelMapCanvas));
+            var map = canvas.GetComponent<LevelMapCanvas>();
+            Set(map, "tmp_levelName", Obj("LevelName", canvas.transform, typeof(TextMeshProUGUI), typeof(Animator)).GetComponent<TextMeshProUGUI>());
+            Hint("TMP_NewHints IntroComic", canvas.transform);
+            Set(map, "ComicHint", Hint("TMP_NewHints Comic", canvas.transform));
+            var settings = Obj("Settings", canvas.transform, typeof(SettingsMenuScript));
+            settings.SetActive(false);
+            foreach (var name in new[] { "DebugButton", "RunInBackgroundButton", "FullScreenButton", "ScreenTiltButton", "VSyncButton" })
+            {
+                var button = Obj(name, settings.transform);
+                Obj("Label", button.transform); Obj("State", button.transform, typeof(Image));
+                Set(settings.GetComponent<SettingsMenuScript>(), name, button);
+            }
+            Set(map, "settingsMenuScript", settings.GetComponent<SettingsMenuScript>());
+            var tab = Ui("TabNotif", canvas.transform, typeof(Image), typeof(TabNotif));
+            Ui("Exclamation", tab.transform, typeof(Image));
+            Ui("Glyph", tab.transform, typeof(TextMeshProUGUI));
+            Set(tab.GetComponent<TabNotif>(), "inputManager", ScriptableObject.CreateInstance<typography.InputManager>());
+            Set(map, "TabNotif", tab);
+            return map;
+        }
+
+
+        // What a save needs besides the story: the switch states and the level the player is in.
+        protected static void Saving(Transform root)
+        {
+            var sm = Obj("StateManager", root, typeof(StateManager)).GetComponent<StateManager>();
+            Set(sm, "Moveableblocks", new List<ObjectScript>());
+            Set(sm, "gravityBlocks", new List<GravitySwitchState>());
+            var level = ScriptableObject.CreateInstance<LevelSO>(); level.name = "1-1A";
+            GameManager.Instance.currentLevelSO = level;
+        }
+
+
+        // The hero in a level: under its face and the level's PlaneManager (whose own start, D2, is not run here).
+        protected Player Hero()
+        {
+            var level = Obj("Level", typeof(PlaneManager));
+            var pm = level.GetComponent<PlaneManager>();
+            pm.enabled = false;
+            pm.AllPlanesGameObjects = new List<GameObject>();
+            var hero = Obj("Player", Obj("Blocks", Obj("Face", level.transform).transform).transform,
+                typeof(AudioSource), typeof(AudioSource), typeof(Rigidbody), typeof(SphereCollider), typeof(RoundedBoxMesh), typeof(Player));
+            hero.tag = "Player";
+            Obj("Sprite", hero.transform, typeof(Animator), typeof(SpriteRenderer));
+            hero.GetComponent<Player>().CollectSFXs = new List<AudioClip> { AudioClip.Create("c0", 10, 1, 100, false), AudioClip.Create("c1", 10, 1, 100, false), AudioClip.Create("c2", 10, 1, 100, false) };
+            return hero.GetComponent<Player>();
+        }
+
+
+        protected static Sprite Art(string name) { var s = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero); s.name = name; return s; }
+
+
+        // A hub NPC that talks through the dialogue stand-in; the player is whatever stands in its trigger.
+        protected NPCInteract Npc(string name, string conversation, GameObject player)
+        {
+            var npc = Obj(name, typeof(AudioSource), typeof(BoxCollider), typeof(DialogueSystemTrigger), typeof(NPCInteract)).GetComponent<NPCInteract>();
+            npc.GetComponent<DialogueSystemTrigger>().conversation = conversation;
+            npc.interactMessage = Obj("Prompt", npc.transform);
+            npc.playerCharacter = player;
+            npc.maxCooldown = 1f;
+            Set(npc, "inputManager", ScriptableObject.CreateInstance<typography.InputManager>());
+            return npc;
+        }
+
+
+        // The hub's people: archaeologist, three aquas, three strangers, three miners, and the final text log.
+        protected NPCManager People()
+        {
+            var npc = Obj("NPCManager", typeof(NPCManager)).GetComponent<NPCManager>();
+            GameObject[] Group(string name, int n)
+            {
+                var all = new GameObject[n];
+                for (int i = 0; i < n; i++) { all[i] = Obj(name + i, npc.transform); all[i].SetActive(false); }
+                return all;
+            }
+            Set(npc, "HubArchaeologists", Group("Archaeologist", 1));
+            Set(npc, "HubAquas", Group("Aqua", 3));
+            Set(npc, "HubStrangers", Group("Stranger", 3));
+            Set(npc, "HubMiners", Group("Miner", 3));
+            Set(npc, "finalTextLog", Group("FinalLog", 1)[0]);
+            return npc;
+        }
+
+        protected static bool[] Showing(NPCManager npc, string group) => Array.ConvertAll(Get<GameObject[]>(npc, group), g => g.activeSelf);
+
+
+        protected static string Text(CustomHintScript hint) => hint.GetComponent<TextMeshProUGUI>().text;
+
+        protected static bool Trigger(CustomHintScript hint, string name) => hint.GetComponent<Animator>().GetBool(name);
+    }
+
+    // E1 to E8: comics, journal, text logs, NPCs, finale story, campfires, hints.
+    public class StoryTests : StoryScene
+    {
 
         [Fact]
         public void BarrierComicPagesPanelByPanelThenClosesFiresItsEventAndTheBarrierFades()
@@ -121,6 +265,7 @@ namespace Game.Tests
             Assert.False(ev.comicOpen);
         }
 
+
         [Fact]
         public void JournalComicStaysOpenAtItsEndAndGivesFocusBackToItsButton()
         {
@@ -149,22 +294,6 @@ namespace Game.Tests
             Assert.Contains("No Comic Strip for this button, should this be active?", Host.Log);
         }
 
-
-        // A hub cube's PlaneManager as the player's moves leave it (D2, D3): on face `face` with gravity toward edge `edge`.
-        static void StandOn(PlaneManager pm, int face, int edge)
-        {
-            pm.currentPlane = new PlaneManager.ShapedPlane(pm.AllPlanesGameObjects[face], 4, face, 10f);
-            pm.gravityEdge = edge;
-        }
-        static PlaneManager Cube(int i)
-        {
-            var cube = new GameObject("Cube" + i); cube.SetActive(false);
-            var pm = cube.AddComponent<PlaneManager>();
-            pm.AllPlanesGameObjects = new List<GameObject>();
-            for (int f = 0; f < 6; f++) pm.AllPlanesGameObjects.Add(Obj("Face" + f, cube.transform, typeof(PlaneProperties)));
-            StandOn(pm, 0, 0);
-            return pm;
-        }
 
         [Fact]
         public void LightingTheLastOfThreeCampfiresCompletesTheCampsiteAndTheGuitarRocks()
@@ -219,72 +348,6 @@ namespace Game.Tests
             Assert.Equal("Song28", music.clip.name);
         }
 
-        static GameObject Ui(string name, Transform parent, params Type[] components)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            foreach (var c in components) go.AddComponent(c);
-            return go;
-        }
-
-        protected static CustomHintScript Hint(string name, Transform parent, params string[] actions)
-        {
-            var hint = Obj(name, parent, typeof(TextMeshProUGUI), typeof(Animator), typeof(CustomHintScript)).GetComponent<CustomHintScript>();
-            Set(hint, "InputActionName", new List<string>(actions));
-            Set(hint, "HintBuild", new List<string>());
-            return hint;
-        }
-
-        // The level map canvas as its Awake reads it: the level name, the intro and comic hints, the
-        // settings page's toggle buttons (closed) and the tab notification (shown when something is collected).
-        protected LevelMapCanvas MapCanvas()
-        {
-            var canvas = Obj("LevelMapCanvas", typeof(LevelMapCanvas));
-            var map = canvas.GetComponent<LevelMapCanvas>();
-            Set(map, "tmp_levelName", Obj("LevelName", canvas.transform, typeof(TextMeshProUGUI), typeof(Animator)).GetComponent<TextMeshProUGUI>());
-            Hint("TMP_NewHints IntroComic", canvas.transform);
-            Set(map, "ComicHint", Hint("TMP_NewHints Comic", canvas.transform));
-            var settings = Obj("Settings", canvas.transform, typeof(SettingsMenuScript));
-            settings.SetActive(false);
-            foreach (var name in new[] { "DebugButton", "RunInBackgroundButton", "FullScreenButton", "ScreenTiltButton", "VSyncButton" })
-            {
-                var button = Obj(name, settings.transform);
-                Obj("Label", button.transform); Obj("State", button.transform, typeof(Image));
-                Set(settings.GetComponent<SettingsMenuScript>(), name, button);
-            }
-            Set(map, "settingsMenuScript", settings.GetComponent<SettingsMenuScript>());
-            var tab = Ui("TabNotif", canvas.transform, typeof(Image), typeof(TabNotif));
-            Ui("Exclamation", tab.transform, typeof(Image));
-            Ui("Glyph", tab.transform, typeof(TextMeshProUGUI));
-            Set(tab.GetComponent<TabNotif>(), "inputManager", ScriptableObject.CreateInstance<typography.InputManager>());
-            Set(map, "TabNotif", tab);
-            return map;
-        }
-
-        // What a save needs besides the story: the switch states and the level the player is in.
-        protected static void Saving(Transform root)
-        {
-            var sm = Obj("StateManager", root, typeof(StateManager)).GetComponent<StateManager>();
-            Set(sm, "Moveableblocks", new List<ObjectScript>());
-            Set(sm, "gravityBlocks", new List<GravitySwitchState>());
-            var level = ScriptableObject.CreateInstance<LevelSO>(); level.name = "1-1A";
-            GameManager.Instance.currentLevelSO = level;
-        }
-
-        // The hero in a level: under its face and the level's PlaneManager (whose own start, D2, is not run here).
-        protected Player Hero()
-        {
-            var level = Obj("Level", typeof(PlaneManager));
-            var pm = level.GetComponent<PlaneManager>();
-            pm.enabled = false;
-            pm.AllPlanesGameObjects = new List<GameObject>();
-            var hero = Obj("Player", Obj("Blocks", Obj("Face", level.transform).transform).transform,
-                typeof(AudioSource), typeof(AudioSource), typeof(Rigidbody), typeof(SphereCollider), typeof(RoundedBoxMesh), typeof(Player));
-            hero.tag = "Player";
-            Obj("Sprite", hero.transform, typeof(Animator), typeof(SpriteRenderer));
-            hero.GetComponent<Player>().CollectSFXs = new List<AudioClip> { AudioClip.Create("c0", 10, 1, 100, false), AudioClip.Create("c1", 10, 1, 100, false), AudioClip.Create("c2", 10, 1, 100, false) };
-            return hero.GetComponent<Player>();
-        }
 
         [Fact]
         public void TextLogsAreCollectedCountedSavedAndTheFifteenthReachesTheMilestone()
@@ -318,7 +381,6 @@ namespace Game.Tests
             Assert.Equal(15, SaveSystem.Load().textsIndicies.Count);
         }
 
-        static Sprite Art(string name) { var s = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero); s.name = name; return s; }
 
         [Fact]
         public void JournalOpensOnTheNewestTextLogWithItsStoneAndDoodleAndClosesWithTab()
@@ -390,17 +452,6 @@ namespace Game.Tests
             Assert.True(GameManager.Instance.inGame);
         }
 
-        // A hub NPC that talks through the dialogue stand-in; the player is whatever stands in its trigger.
-        NPCInteract Npc(string name, string conversation, GameObject player)
-        {
-            var npc = Obj(name, typeof(AudioSource), typeof(BoxCollider), typeof(DialogueSystemTrigger), typeof(NPCInteract)).GetComponent<NPCInteract>();
-            npc.GetComponent<DialogueSystemTrigger>().conversation = conversation;
-            npc.interactMessage = Obj("Prompt", npc.transform);
-            npc.playerCharacter = player;
-            npc.maxCooldown = 1f;
-            Set(npc, "inputManager", ScriptableObject.CreateInstance<typography.InputManager>());
-            return npc;
-        }
 
         [Fact]
         public void TalkingToAnNpcStartsOneConversationAndItsEndReactionsRunOnce()
@@ -455,24 +506,6 @@ namespace Game.Tests
             Assert.False(npc.interactMessage.activeSelf);
         }
 
-        // The hub's people: archaeologist, three aquas, three strangers, three miners, and the final text log.
-        NPCManager People()
-        {
-            var npc = Obj("NPCManager", typeof(NPCManager)).GetComponent<NPCManager>();
-            GameObject[] Group(string name, int n)
-            {
-                var all = new GameObject[n];
-                for (int i = 0; i < n; i++) { all[i] = Obj(name + i, npc.transform); all[i].SetActive(false); }
-                return all;
-            }
-            Set(npc, "HubArchaeologists", Group("Archaeologist", 1));
-            Set(npc, "HubAquas", Group("Aqua", 3));
-            Set(npc, "HubStrangers", Group("Stranger", 3));
-            Set(npc, "HubMiners", Group("Miner", 3));
-            Set(npc, "finalTextLog", Group("FinalLog", 1)[0]);
-            return npc;
-        }
-        static bool[] Showing(NPCManager npc, string group) => Array.ConvertAll(Get<GameObject[]>(npc, group), g => g.activeSelf);
 
         [Fact]
         public void HubPeopleFollowTheStoryStateWhichIsSavedAndLoaded()
@@ -525,8 +558,6 @@ namespace Game.Tests
             Assert.Contains("Error: storyData Not found or empty", Host.Log);
         }
 
-        static string Text(CustomHintScript hint) => hint.GetComponent<TextMeshProUGUI>().text;
-        static bool Trigger(CustomHintScript hint, string name) => hint.GetComponent<Animator>().GetBool(name);
 
         [Fact]
         public void HintsShowByPriorityWithTheDevicesPromptAndGoWhenTheirControlIsUsed()
