@@ -74,5 +74,66 @@ namespace Game.Tests
             Assert.Null(music.clip);
             Assert.Equal(new float[] { 0, 0, 0 }, Volumes(sources));
         }
+
+        [Fact]
+        public void EditorToolsPlaceTilesThatUndoAndRedoFollow()
+        {
+            var grid = Obj("Grid", typeof(Grid), typeof(GridData)).GetComponent<GridData>();
+            var map = grid.editorMap = Obj("Editor", grid.transform, typeof(Tilemap)).GetComponent<Tilemap>();
+            var cam = Obj("Camera", typeof(Camera)).GetComponent<Camera>();
+            cam.orthographic = true; cam.transform.position = new Vector3(0, 0, -10);
+            var history = Obj("History", typeof(BuildingHistoryManager)).GetComponent<BuildingHistoryManager>();
+            var bm = Obj("BuildingManager", typeof(BuildingManager)).GetComponent<BuildingManager>();
+            Set(Set(Set(bm, "gridData", grid), "historyManager", history), "editorCamera", cam);
+            Button Btn(string name, System.Type handler = null) => Obj(name, typeof(Button), handler ?? typeof(Image)).GetComponent<Button>();
+            Button undo = Btn("Undo"), redo = Btn("Redo"), brush = Btn("Brush", typeof(ToolButtonHandler));
+            var handler = Obj("HistoryButtons", typeof(BuildingHistoryHandler)).GetComponent<BuildingHistoryHandler>();
+            Set(Set(Set(handler, "undoButton", undo), "redoButton", redo), "historyManager", history);
+            var eraser = Obj("Eraser", typeof(Button), typeof(BuildingButtonIntermediary));
+            eraser.GetComponent<BuildingButtonIntermediary>().functionName = "EraserSelected";
+            // A button naming a method that BuildingManager does not have.
+            Obj("Wrong", typeof(Button), typeof(BuildingButtonIntermediary)).GetComponent<BuildingButtonIntermediary>().functionName = "Erase";
+            Activate();
+            Frames();
+            var tile = ScriptableObject.CreateInstance<Tile>();
+            var tool = ScriptableObject.CreateInstance<EditorToolBaseSO>(); // its Awake looks up the BuildingManager
+            Set(tool, "previewTile", tile);
+            Set(brush.GetComponent<ToolButtonHandler>(), "tool", tool);
+            Assert.False(undo.interactable || redo.interactable);
+
+            void ClickAt(int x, int y)
+            {
+                Host.Set("<Mouse>/position", (Vector2)cam.WorldToScreenPoint(new Vector3(x + 0.5f, y + 0.5f, 0)));
+                Tap("<Mouse>/leftButton");
+            }
+            brush.onClick.Invoke();
+            ClickAt(0, 0);
+            ClickAt(2, 1);
+            Assert.Same(tile, map.GetTile(new Vector3Int(0, 0, 0)));
+            Assert.Same(tile, map.GetTile(new Vector3Int(2, 1, 0)));
+            Assert.True(undo.interactable && !redo.interactable);
+
+            undo.onClick.Invoke(); Frames();
+            Assert.Null(map.GetTile(new Vector3Int(2, 1, 0)));
+            Assert.True(undo.interactable && redo.interactable);
+            redo.onClick.Invoke(); Frames();
+            Assert.Same(tile, map.GetTile(new Vector3Int(2, 1, 0)));
+            Assert.False(redo.interactable);
+
+            eraser.GetComponent<Button>().onClick.Invoke();
+            ClickAt(0, 0);
+            Assert.Null(map.GetTile(new Vector3Int(0, 0, 0)));
+            ClickAt(5, 5); // nothing there: no step
+            undo.onClick.Invoke(); undo.onClick.Invoke(); Frames();
+            Assert.Same(tile, map.GetTile(new Vector3Int(0, 0, 0)));
+            Assert.Null(map.GetTile(new Vector3Int(2, 1, 0)));
+            // Tile categories: no buildables load here (Resources holds none), so every tile falls back to the default layer.
+            var categories = Obj("Categories", typeof(TileCategoryHandler)).GetComponent<TileCategoryHandler>();
+            categories.exclusiveTiles = new List<TileBase> { tile };
+            Assert.Equal(TileLayer.Default, categories.GetCategory(tile));
+            Assert.Equal(SavedTileType.Blocks, categories.GetTileType(null));
+            Assert.True(categories.IsExclusive(tile) && !categories.IsExclusive(ScriptableObject.CreateInstance<Tile>()));
+            Assert.Contains("Error: Method Erase not found on BuildingManager.", Host.Log);
+        }
     }
 }
