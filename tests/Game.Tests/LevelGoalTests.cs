@@ -207,10 +207,6 @@ namespace Game.Tests
             Assert.Equal("0:02", TimerText);
             Assert.False(Saved().inHubLevel);
 
-            Object.FindObjectOfType<FinaleGoalOrb>().PlayCredits();
-            Assert.True(Canvas.IsScrollingCreditsActive());
-            Assert.False(FinaleTimerGO.activeSelf);
-
             // Back to the lobby from the pause menu while a countdown runs.
             Canvas.OpenFinaleTimer(2f, initiator);
             Object.FindObjectOfType<FinaleTimer>().StopCountdown();
@@ -218,6 +214,12 @@ namespace Game.Tests
             Frames(3f);
             Assert.Same(finale, GM.currentLevelSO);
             Assert.Equal("Finale(Clone)", PM.name);
+
+            // The story's end (StoryEvents) rolls the credits.
+            FinaleTimerGO.SetActive(true);
+            Object.FindObjectOfType<FinaleGoalOrb>().PlayCredits();
+            Assert.True(Canvas.IsScrollingCreditsActive());
+            Assert.False(FinaleTimerGO.activeSelf);
         }
     }
 }

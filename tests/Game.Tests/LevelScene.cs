@@ -56,8 +56,7 @@ namespace Game.Tests
             var sfx = Obj("SoundEffects");
             Obj("Win0", sfx.transform, typeof(AudioSource)); Obj("Win1", sfx.transform, typeof(AudioSource));
             Add<SoundEffects>(sfx, ("startingVolumes", new List<float>()));
-            var steam = Obj("Steam");
-            Add<SteamWorksObjectScript>(steam, ("SteamBehaviour", Obj("SteamBehaviour", steam.transform, typeof(HeathenEngineering.SteamworksIntegration.SteamworksBehaviour)).GetComponent<HeathenEngineering.SteamworksIntegration.SteamworksBehaviour>()));
+            Steam();
             Obj("NPCEvents", typeof(NPCEvents));
             SM = Obj("StateManager").AddComponent<StateManager>();
             Set(SM, "Moveableblocks", new List<ObjectScript>());
@@ -110,6 +109,12 @@ namespace Game.Tests
                 ("settingsMenuScript", sms), ("HubMinimap", Obj("HubMinimap", canvasGO.transform)), ("FinaleTimer", FinaleTimerGO));
         }
 
+        protected void Steam()
+        {
+            var steam = Obj("Steam");
+            Add<SteamWorksObjectScript>(steam, ("SteamBehaviour", Obj("SteamBehaviour", steam.transform, typeof(HeathenEngineering.SteamworksIntegration.SteamworksBehaviour)).GetComponent<HeathenEngineering.SteamworksIntegration.SteamworksBehaviour>()));
+        }
+
         /// <summary>A cube level prefab: six faces of 20 x 20 cells, the player on face 0.</summary>
         protected LevelSO Level(string name, Action<Transform[]> fill = null)
         {
@@ -144,6 +149,7 @@ namespace Game.Tests
             }
             var player = Obj("Player", grids[0], typeof(Rigidbody), typeof(RoundedBoxMesh), typeof(AudioSource), typeof(AudioSource));
             player.layer = L("Player");
+            player.tag = "Player";
             var sprite = Obj("Sprite", player.transform, typeof(Animator), typeof(SpriteRenderer));
             Obj("RightHand", player.transform); Obj("LeftHand", player.transform);
             var shadow = Obj("Shadow", Assets, typeof(SpriteRenderer));
