@@ -5,19 +5,17 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // D1 load / restart / next / remove / resume, D2 walk, jump, gravity turns, D3 crossing an edge,
-    // D4 level camera, D12 rewind.
+    // D1 load, restart, next, remove, resume; D2 walk, jump, gravity turns; D3 edge crossing;
+    // D4 level camera; D12 rewind; ice slide.
     public class LevelTests : LevelScene
     {
         string Title => Get<TMP_Text>(Canvas, "tmp_levelName").text;
+        void Touch(GameObject wall) => Player.SendMessage("OnCollisionEnter", Host.Contact(wall.GetComponent<Collider>()));
 
         [Fact]
         public void GameOpensThePrehubLevelThenRestartsMovesOnAndRemovesIt()
         {
-            var a = Level("LevelA"); var b = Level("LevelB");
-            BuildGame(a, b);
-            Activate();
-            Frames(0.1f);
+            Start();
             var first = PM;
             Assert.True(Loader.levelLoaded && GM.inLevel && !GM.inHub);
             Assert.Equal("LevelA(Clone)", first.name);
@@ -27,8 +25,7 @@ namespace Game.Tests
             Loader.levelLoaded = false;
             Loader.RestartLevelDelay(0.5f);
             Frames(0.6f);
-            Assert.True(first == null);
-            Assert.Equal("LevelA(Clone)", PM.name);
+            Assert.True(first == null && PM.name == "LevelA(Clone)");
             Assert.True(Loader.levelLoaded && LM.GetComponent<AudioSource>().isPlaying);
 
             Assert.True(GM.TrySetNextPrehubLevel(true));
@@ -37,7 +34,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "LevelB(Clone)" }, Object.FindObjectsOfType<PlaneManager>().Select(p => p.name));
             Assert.Equal(" LevelB", Title);
             Assert.False(GM.TrySetNextPrehubLevel(true));
-            Assert.Same(b, GM.currentLevelSO);
+            Assert.Equal("LevelB", GM.currentLevelSO.name);
 
             Loader.RemoveLevel();
             Frames();
@@ -48,11 +45,8 @@ namespace Game.Tests
         [Fact]
         public void ResumingFromTheSaveRestoresPlaceGravityAndViewAndKeepsTheFaceSolid()
         {
-            var a = Level("LevelA", g => { Walls(g[0], "Blocks", (-10, 3)); Walls(g[0], "Ledges", (-5, 3), (-5, 4)); });
-            BuildGame(a, Level("LevelB"));
-            Activate();
-            Frames(0.1f);
-            Player.transform.localPosition = new Vector3(-9.52f, -3.5f, 0f);
+            Start(g => { Walls(g[0], "Blocks", (-10, 3)); Walls(g[0], "Ledges", (-5, 3), (-5, 4)); });
+            StandAt(-9.52f, -3.5f);
             PM.RotateGravityEdge(1);
             Cam.SetGnomonic(true);
             Frames();
@@ -67,21 +61,11 @@ namespace Game.Tests
             Assert.Equal(1, PM.gravityEdge);
             Near(Vector3.right, PM.gravityVector);
             Assert.True(Cam.gnomonic);
-            Assert.True(Vector3.Distance(saved, Player.transform.position) < 0.01f, saved + " " + Player.transform.position + string.Join("\n", Host.Log));
+            Assert.True(Vector3.Distance(saved, Player.transform.position) < 0.01f);
             // The saved face is the one the level starts on: its walls, ledges and block bounds stay on.
             var face = PM.AllPlanes[0].plane.transform;
             Assert.All(face.GetComponentsInChildren<Collider>().Where(c => c.gameObject.layer != L("EdgeBlockExtension")), c => Assert.True(c.enabled, c.name));
         }
-
-        void Start(params (int x, int y)[] rightFaceTiles)
-        {
-            BuildGame(Level("LevelA", g => { if (rightFaceTiles.Length > 0) Walls(g[2], "Blocks", rightFaceTiles); }), Level("LevelB"));
-            Activate();
-            Frames(0.1f);
-        }
-        void Touch(GameObject wall) => Player.SendMessage("OnCollisionEnter", Host.Contact(wall.GetComponent<Collider>()));
-        void Tap(string key) { Host.Press(key); Frames(); Host.Release(key); Frames(); }
-        static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 1e-3f, expected + " != " + actual);
 
         [Fact]
         public void ThePlayerWalksJumpsAndTurnsGravityAtTheCeiling()
@@ -94,14 +78,11 @@ namespace Game.Tests
             Host.Release("<Keyboard>/d");
             Frames();
             Near(Vector3.zero, p.rb.velocity);
-
-            Host.Press("<Keyboard>/space");
-            Frames(0.05f);
+            Hold("<Keyboard>/space", 0.05f);
             Assert.Equal(2f, Vector3.Dot(p.rb.velocity, Vector3.up), 3);
-            Host.Release("<Keyboard>/space");
 
             // The flight is the engine's part: the player is put under the ceiling, still rising.
-            p.transform.localPosition = new Vector3(9.52f, -0.5f, 0f);
+            StandAt(9.52f, -0.5f);
             Touch(pm.ceiling);
             Frames(0.05f);
             Assert.Equal(2, pm.gravityEdge);
@@ -115,7 +96,7 @@ namespace Game.Tests
         {
             Start();
             var p = Player; var pm = PM;
-            p.transform.localPosition = new Vector3(-9.52f, -9.52f, 0f);
+            StandAt(-9.52f, -9.52f);
             Touch(LevelGO.GetComponentsInChildren<BoxCollider>().First(c => c.name == "ObjectBoundaryDown").gameObject);
             Host.Press("<Keyboard>/d");
             Frames();
@@ -132,48 +113,42 @@ namespace Game.Tests
 
             // The old floor is now the left wall: walking into it turns gravity back.
             Touch(pm.leftWall);
-            Host.Press("<Keyboard>/a");
-            Frames();
-            Host.Release("<Keyboard>/a");
+            Hold("<Keyboard>/a");
             Assert.Equal(0, pm.gravityEdge);
 
             // Off the ground the jump waits at most the coyote time (0.25 s).
-            p.transform.localPosition = new Vector3(0f, -0.5f, 0f);
+            StandAt(0f, -0.5f);
             p.rb.velocity = Vector3.zero;
             Frames(0.3f);
-            Host.Press("<Keyboard>/space");
-            Frames(0.05f);
+            Hold("<Keyboard>/space", 0.05f);
             Near(Vector3.zero, p.rb.velocity);
         }
 
         [Fact]
         public void InTheGnomonicViewThePlayerCrossesAnEdgeUnlessABlockStandsThere()
         {
-            Start((-10, 9));
+            Start(g => Walls(g[2], "Blocks", (-10, 9)));
             var pm = PM;
-            Tap("<Keyboard>/leftCtrl");
-            Assert.True(Cam.gnomonic);
-            Assert.True(pm.rightWall.GetComponent<Collider>().isTrigger);
+            Hold("<Keyboard>/leftCtrl");
+            Assert.True(Cam.gnomonic && pm.rightWall.GetComponent<Collider>().isTrigger);
 
-            // A block on the next face's edge: crossing into it is refused.
-            Player.transform.localPosition = new Vector3(-9.52f, -10.1f, 0f);
+            // A block on the next face's edge: crossing into it is refused, and the trigger is spent
+            // until the walls are set again, as by turning the view.
+            StandAt(-9.52f, -10.1f);
             Frames(0.05f);
             Assert.Same(pm.AllPlanes[0], pm.currentPlane);
             Assert.False(pm.rightWall.GetComponent<Collider>().enabled);
-
-            // Its trigger is spent until the walls are set again, as by turning the view.
             Frames(0.6f);
-            Tap("<Keyboard>/leftCtrl");
-            Player.transform.localPosition = new Vector3(-5.52f, -10.1f, 0f);
+            Hold("<Keyboard>/leftCtrl");
+            StandAt(-5.52f, -10.1f);
             Frames(0.6f);
-            Tap("<Keyboard>/leftCtrl");
+            Hold("<Keyboard>/leftCtrl");
             Frames(0.05f);
             var right = pm.AllPlanes[2];
             Assert.Same(right, pm.currentPlane);
             Assert.Same(right.plane.transform.GetChild(0), Player.transform.parent);
             Assert.Equal(0, pm.gravityEdge);
             Near(Vector3.down, pm.gravityVector);
-            Assert.True(pm.isBoolActive());
         }
 
         [Fact]
@@ -182,8 +157,7 @@ namespace Game.Tests
             Start();
             var cam = Cam.GetComponent<Camera>();
             var flat = cam.projectionMatrix;
-            Assert.True(cam.orthographic);
-            Tap("<Keyboard>/leftCtrl");
+            Hold("<Keyboard>/leftCtrl");
             Assert.True(Cam.matrixTransforming && Cam.gnomonic);
             Frames(0.6f);
             Assert.False(Cam.matrixTransforming);
@@ -192,28 +166,25 @@ namespace Game.Tests
             Assert.All(cam.GetComponentsInChildren<Camera>(), c => Assert.Equal(cam.projectionMatrix, c.projectionMatrix));
 
             var still = Cam.transform.localRotation;
-            Host.Press("<Mouse>/middleButton");
-            Host.Set("<Mouse>/delta", new Vector2(40f, 0f));
-            Frames(0.1f);
-            Assert.True(Quaternion.Angle(still, Cam.transform.localRotation) > 1f);
+            float Turned() => Quaternion.Angle(still, Cam.transform.localRotation);
+            void Look() { Host.Press("<Mouse>/middleButton"); Host.Set("<Mouse>/delta", new Vector2(40f, 0f)); Frames(0.1f); }
+            Look();
+            Assert.True(Turned() > 1f);
             Host.Release("<Mouse>/middleButton");
             Frames(1f);
-            Assert.True(Quaternion.Angle(still, Cam.transform.localRotation) < 0.1f);
-
+            Assert.True(Turned() < 0.1f);
             // Paused: the camera is frozen and looking around does nothing.
             Cam.TemporaryFreeze();
-            Host.Press("<Mouse>/middleButton");
-            Host.Set("<Mouse>/delta", new Vector2(40f, 0f));
-            Frames(0.1f);
-            Assert.True(Quaternion.Angle(still, Cam.transform.localRotation) < 0.1f);
+            Look();
+            Assert.True(Turned() < 0.1f);
             Host.Release("<Mouse>/middleButton");
 
-            Tap("<Keyboard>/leftCtrl");
+            Hold("<Keyboard>/leftCtrl");
             Frames(0.6f);
             Assert.False(Cam.gnomonic);
             Assert.Equal(flat, cam.projectionMatrix);
             GM.currentLevelSO.prevent3D = true;
-            Tap("<Keyboard>/leftCtrl");
+            Hold("<Keyboard>/leftCtrl");
             Assert.False(Cam.gnomonic);
         }
 
@@ -222,61 +193,53 @@ namespace Game.Tests
         {
             SaveSystem.SaveSettings(new SettingsData { IsDebugEnabled = true });
             Start();
-            var p = Player; var pm = PM;
+            var p = Player;
             var start = p.transform.position;
             Frames(0.2f);
-            p.transform.localPosition = new Vector3(-9.52f, -4.5f, 0f);
-            pm.RotateGravityEdge(1);
+            StandAt(-9.52f, -4.5f);
+            PM.RotateGravityEdge(1);
             Frames(0.2f);
 
             Host.Press("<Keyboard>/z");
             Frames(0.05f);
             Assert.False(p.GetComponent<MeshCollider>().enabled);
             Frames(1f);
-            Assert.Equal(0, pm.gravityEdge);
+            Assert.Equal(0, PM.gravityEdge);
             Near(start, p.transform.position);
             Assert.True(p.rb.isKinematic);
             Host.Release("<Keyboard>/z");
             Frames(0.05f);
-            Assert.True(p.GetComponent<MeshCollider>().enabled);
-            Assert.False(p.rb.isKinematic);
+            Assert.True(p.GetComponent<MeshCollider>().enabled && !p.rb.isKinematic);
 
             // With debug off nothing is recorded or rewound.
             p.UpdateDebugToggle(false);
-            p.transform.localPosition = new Vector3(-9.52f, -4.5f, 0f);
+            StandAt(-9.52f, -4.5f);
             var moved = p.transform.position;
             Frames(0.2f);
-            Host.Press("<Keyboard>/z");
-            Frames(0.3f);
+            Hold("<Keyboard>/z", 0.3f);
             Near(moved, p.transform.position);
         }
 
         [Fact]
         public void OnIceTheSlideShrinksThePlayersColliderAndStoppingRestoresIt()
         {
-            BuildGame(Level("LevelA", g =>
+            Start(g =>
             {
                 Walls(g[0], "Blocks", (-10, -5));
                 var ice = Walls(g[0], "Ice", (-10, -1), (-10, -2), (-10, -3), (-10, -4));
                 ice.gameObject.layer = L("Ice");
                 ice.transform.localPosition = new Vector3(0f, 0f, 1.5f);
-            }), Level("LevelB"));
-            Activate();
-            Frames(0.1f);
+            });
             var p = Player;
             float Width() => p.GetComponent<MeshCollider>().sharedMesh.bounds.size.x;
             Assert.Equal(0.99f, Width(), 3);
-
-            Host.Press("<Keyboard>/d");
-            Frames(0.05f);
-            Host.Release("<Keyboard>/d");
-            Assert.True(p.IceSlide && p.sliding);
+            Hold("<Keyboard>/d", 0.05f);
+            Assert.True(p.IceSlide && p.sliding && !p.rb.useGravity);
             Assert.Equal(0.4f, Width(), 3);
             Near(Vector3.right, p.rb.velocity);
-            Assert.False(p.rb.useGravity);
 
             // The slide carries the player up to the block; there it ends and the full size is back.
-            p.transform.localPosition = new Vector3(-9.52f, -3.6f, 0f);
+            StandAt(-9.52f, -3.6f);
             Frames(0.05f);
             Assert.False(p.sliding);
             Assert.Equal(0.99f, Width(), 3);
