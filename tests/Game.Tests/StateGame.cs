@@ -24,8 +24,9 @@ namespace Game.Tests
         protected PlayerLevelMap plm;
         protected GameObject levelMap, level;
         protected ObjectScript[] blocks;
+        protected RuinLevelPortal[] portals;
         protected LevelSO[] prehub;
-        protected LevelSO hubLevelA, hubLevelB;
+        protected LevelSO hubLevelA, hubLevelB, hubLevelC;
         GameObject prefabs;
 
         protected GameObject Prefab(string name, params System.Type[] components)
@@ -52,6 +53,8 @@ namespace Game.Tests
             Obj("EventSystem", typeof(EventSystem));
             Obj("AudioManager", typeof(AudioManager), typeof(AudioSource));
             Obj("SpeedrunClock", typeof(SpeedrunClock));
+            var sfx = Obj("SoundEffects", typeof(SoundEffects), typeof(AudioSource), typeof(AudioSource));
+            With<SoundEffects>(sfx).startingVolumes = new List<float>();
 
             // Story and hub NPCs: three variants of each.
             Obj("StoryEvents", typeof(StoryEvents));
@@ -67,6 +70,7 @@ namespace Game.Tests
             prehub = Enumerable.Range(1, prehubLevels).Select(i => Level("Prehub " + i, levelPrefab)).ToArray();
             hubLevelA = Level("Ruin A", levelPrefab);
             hubLevelB = Level("Ruin B", levelPrefab);
+            hubLevelC = Level("Ruin C", levelPrefab);
 
             // Lobby: one hub of six planes in a row, named as the minimap expects.
             levelMap = Obj("LevelMap");
@@ -89,6 +93,7 @@ namespace Game.Tests
             Set(plm, "hubOffsets", new List<Vector3> { Vector3.zero });
             Set(plm, "hubPiloStartPoints", new List<Vector3> { new Vector3(0.2f, -0.3f, 0) });
             Set(plm, "hubStartGravityVectors", new List<Vector3> { Vector3.down });
+            portals = new[] { Portal(hubLevelA, 0, 0.3f), Portal(hubLevelB, 0, -0.3f), Portal(hubLevelC, 1, 0) };
             blocks = new[] { Block(1, new Vector3(1.2f, 0.1f, 0)), Block(0, new Vector3(2.3f, -0.2f, 0)) };
 
             sm = With<StateManager>(Obj("StateManager", typeof(StateManager)));
@@ -112,7 +117,8 @@ namespace Game.Tests
             HubCanvas();
             lm = lmGo.AddComponent<LevelManager>();
             lm.prehubLevels = prehub.ToList();
-            lm.hubs = new List<Hub> { new Hub { hubName = "Hub 1", planes = new List<Plane> { new Plane { levels = new List<LevelSO> { hubLevelA, hubLevelB } } } } };
+            lm.hubs = new List<Hub> { new Hub { hubName = "Hub 1", planes = new List<Plane> {
+                new Plane { levels = new List<LevelSO> { hubLevelA, hubLevelB } }, new Plane { levels = new List<LevelSO> { hubLevelC } } } } };
             lm.Biomes = new List<Biome> { new Biome { biomeType = BiomeType.Temple } };
             lm.floatingPrefabs = new List<GameObject> { skyPrefab };
             lm.skyboxMaterials = new List<Material> { new Material((Shader)null) };
@@ -120,14 +126,19 @@ namespace Game.Tests
             lm.loadingMessagesLoc = Enumerable.Range(0, 3).Select(_ => new LocalizedString()).ToArray();
             Set(lm, "loadingText", With<TextMeshProUGUI>(Obj("LoadingText", typeof(TextMeshProUGUI))));
             Set(lm, "LoadingFilterImage", With<Image>(Obj("LoadingFilter", typeof(Image))));
+            Material matDefault = new Material((Shader)null), matAlt = new Material((Shader)null);
+            Set(lm, "transMatDefault", matDefault);
+            Set(lm, "transMatAlt", matAlt);
             foreach (var side in new[] { "Out", "In" })
             {
                 var trans = Obj("SceneTrans" + side, typeof(Image), typeof(SwitchMaterial));
                 Set(lm, "SceneTrans" + side, trans);
                 Set(lm, "trans" + side + "Image", With<Image>(trans));
+                var switcher = With<SwitchMaterial>(trans);
+                Set(switcher, "imageRef", With<Image>(trans));
+                Set(switcher, "defaultMaterial", matDefault);
+                Set(switcher, "altMaterial", matAlt);
             }
-            Set(lm, "transMatDefault", new Material((Shader)null));
-            Set(lm, "transMatAlt", new Material((Shader)null));
         }
 
         /// <summary>A level: a cube of six faces under a PlaneManager, Pilo (Player) on face 0.</summary>
@@ -150,11 +161,37 @@ namespace Game.Tests
                 face.transform.SetPositionAndRotation(n * 0.5f, Quaternion.LookRotation(-n, n.y == 0 ? Vector3.up : Vector3.forward));
                 return face;
             }).ToList();
+            var orb = Obj("GoalOrb", pm.AllPlanesGameObjects[0].transform.GetChild(0), typeof(BoxCollider));
+            orb.GetComponent<BoxCollider>().isTrigger = true;
+            Obj("Inner", orb.transform);
+            var goal = orb.AddComponent<GoalOrb>();
+            Set(goal, "boxCollider", With<BoxCollider>(orb));
+            Set(goal, "meshR1", With<MeshRenderer>(Obj("Mesh1", orb.transform, typeof(MeshRenderer))));
+            Set(goal, "meshR2", With<MeshRenderer>(Obj("Mesh2", orb.transform, typeof(MeshRenderer))));
             var player = Obj("Player", pm.AllPlanesGameObjects[0].transform.GetChild(0),
                 typeof(AudioSource), typeof(AudioSource), typeof(Rigidbody), typeof(RoundedBoxMesh), typeof(SphereCollider), typeof(Player));
             player.tag = "Player";
+            player.layer = LayerMask.NameToLayer("Player");
             Obj("Sprite", player.transform, typeof(SpriteRenderer), typeof(Animator));
             return root;
+        }
+
+        /// <summary>A ruin portal to `so`, standing on hub plane `grid`.</summary>
+        RuinLevelPortal Portal(LevelSO so, int grid, float x)
+        {
+            var go = Obj("Portal " + so.name, levelMap.transform.GetChild(grid), typeof(MeshRenderer));
+            go.transform.localPosition = new Vector3(x, 0.2f, 0);
+            TextMeshPro Text(string n)
+            {
+                var t = new GameObject(n, typeof(RectTransform));
+                t.transform.SetParent(go.transform, false);
+                return t.AddComponent<TextMeshPro>();
+            }
+            var portal = go.AddComponent<RuinLevelPortal>();
+            portal.levelSOLevel = so;
+            portal.levelInfoText = Text("Tag"); portal.levelInfoSubtext = Text("Name"); portal.buttonPrompt = Text("Prompt");
+            portal.tickObject = Obj("Tick", go.transform);
+            return portal;
         }
 
         ObjectScript Block(int id, Vector3 position)
@@ -227,11 +264,20 @@ namespace Game.Tests
             return go;
         }
 
-        /// <summary>Starts the game in the first prehub level, then leaves it for the lobby as the goal orb does.</summary>
+        /// <summary>
+        /// Starts the game in the first prehub level and plays through them as the goal orbs do:
+        /// each orb sets the next prehub level and reloads, the last one leaves for the lobby.
+        /// </summary>
         protected void ToLobby()
         {
             Activate();
             Frames(0.2f);
+            for (int i = 1; i < prehub.Length; i++)
+            {
+                gm.TrySetNextPrehubLevel(true);
+                loader.NextLevelDelay(0f);
+                Frames(0.05f);
+            }
             gm.CreateSaveFileWithDelay(0.25f);
             lm.ExitLevelDelay(0.5f);
             Frames(1f);

@@ -63,7 +63,7 @@ namespace Game.Tests
             Assert.Equal(new[] { 1.5f, -0.3f, 0f }, save.PlayerLevelMapPos);
             Assert.Equal(2, save.RotationFromNormal);
             Assert.Equal(180f, save.RotationAngle);
-            Assert.Equal(5, save.PrehubLevelsLeft);
+            Assert.Equal(1, save.PrehubLevelsLeft);
             Assert.True(File.Exists(Path.Combine(DataDir, "SaveTime_Main_2.save")));
             Assert.False(File.Exists(SlotFile(1)));
             NoExceptions();
