@@ -268,10 +268,11 @@ namespace Game.Tests
         /// Starts the game in the first prehub level and plays through them as the goal orbs do:
         /// each orb sets the next prehub level and reloads, the last one leaves for the lobby.
         /// </summary>
-        protected void ToLobby()
+        protected void ToLobby(System.Action inFirstLevel = null)
         {
             Activate();
             Frames(0.2f);
+            inFirstLevel?.Invoke();
             for (int i = 1; i < prehub.Length; i++)
             {
                 gm.TrySetNextPrehubLevel(true);

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -38,6 +40,46 @@ namespace Game.Tests
             Assert.True(portals[1].tickObject.activeSelf);
             Assert.Equal(3, gm.GetLevelsCompleted());
             Assert.True(steam.GetAchievement("COMPLETIONIST"));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void PrehubLevelsRunInOrderAndProgressIsCountedByTagPrefix()
+        {
+            // Only another slot has a save, so this one starts fresh in the first prehub level.
+            File.WriteAllText(Path.Combine(DataDir, "Save_Main_1.save"), JsonUtility.ToJson(new SaveData { inHubLevel = true, LevelName = "Ruin C" }));
+            BuildGame(slot: 2);
+            Activate();
+            Frames(0.2f);
+            Assert.Same(prehub[0], gm.currentLevelSO);
+            Assert.True(gm.inLevel && !gm.inHubLevel);
+            Assert.False(gm.PopulatePrehubLevelDatas(new List<LevelSO> { hubLevelA }));
+
+            for (int i = 1; i < prehub.Length; i++)
+            {
+                Assert.True(gm.TrySetNextPrehubLevel(true));
+                Assert.Same(prehub[i], gm.currentLevelSO);
+            }
+            // With one prehub level left, entering a level counts as a hub level.
+            Assert.Same(prehub[4], gm.unplayedPrehubLevels.Single());
+            lm.EnterLevel();
+            Assert.True(gm.inHubLevel && !gm.inLevel);
+            Assert.False(gm.TrySetNextPrehubLevel(true));
+            Assert.Empty(gm.unplayedPrehubLevels);
+            Assert.Same(hubLevelC, gm.FindLevelByName("Ruin C"));
+            Assert.Same(prehub[0], gm.FindLevelByName("Nowhere"));
+
+            gm.SetLevelVisited("1-1A");
+            gm.SetLevelCompleted();
+            gm.SetLevelSecretCompleted();
+            gm.SetLevelCompleted("9-9Z");
+            gm.PopulateLevelDatas(lm.hubs);
+            Assert.Equal(3, gm.levelDatas.Count);
+            Assert.True(gm.levelDatas[0].visited && gm.levelDatas[0].completed && gm.levelDatas[0].secretCompleted);
+            Assert.Equal(0.5f, gm.GetPercentageCompleted(new List<string> { "1-1" }));
+            // A tag matching two prefixes counts twice on both sides of the ratio.
+            Assert.Equal(0.4f, gm.GetPercentageCompleted(new List<string> { "1-", "1-1" }));
+            Assert.True(float.IsNaN(gm.GetPercentageCompleted(new List<string> { "2-" })));
             NoExceptions();
         }
     }

@@ -69,8 +69,41 @@ namespace Game.Tests
             NoExceptions();
         }
 
+        [Fact]
+        public void SavesInALevelKeepTheLevelAndTheHubStateBehindIt()
+        {
+            BuildGame(slot: 3);
+            SaveData first = null;
+            ToLobby(() => { gm.CreateSaveFile(); first = Saved(3); });
+            // In the first prehub level: the level name and the prehub count, and no hub state.
+            Assert.True(first.inPrehub);
+            Assert.Equal("Prehub 1", first.LevelName);
+            Assert.Equal(5, first.PrehubLevelsLeft);
+            Assert.Empty(first.EndPositionsX);
+
+            plm.transform.position = portals[1].transform.position;
+            Frames();
+            portals[1].LoadScene();
+            Frames(0.6f);
+            gm.CreateSaveFile();
+            var inRuin = Saved(3);
+            Assert.True(inRuin.inHubLevel && !inRuin.inPrehub);
+            Assert.Equal("Ruin B", inRuin.LevelName);
+            Assert.Equal("1-1B", inRuin.Leveltag);
+            Assert.Equal(new[] { -0.3f, 0.2f, 0f }, inRuin.PlayerLevelMapPos);
+            Assert.Equal(new[] { 2.3f, 1.2f }, inRuin.EndPositionsX);
+
+            // A save forced into the hub, as on leaving a level, says so while the player is still in it.
+            gm.CreateSaveFileWithDelay(0.25f, forceInHub: true);
+            Frames(0.3f);
+            var forced = Saved(3);
+            Assert.False(forced.inHubLevel || forced.inPrehub);
+            Assert.Equal("Ruin B", forced.LevelName);
+            NoExceptions();
+        }
+
         /// <summary>A lobby save as an earlier session would have left it in a slot.</summary>
-        void SeedLobbySave(int slot, string completedTag, int texts)
+        SaveData SeedLobbySave(int slot, string completedTag, int texts)
         {
             var save = new SaveData
             {
@@ -78,11 +111,12 @@ namespace Game.Tests
                 comicIndices = new List<int> { 0 }, textsIndicies = new List<int> { texts },
                 storyData = new List<string> { "true", "false", "false", "1", "false", "false", "false", "false", "false", "GoOn", "2", "3", "1", "1", "" },
                 isSwitchToggled = true, turquoiseOn = false, currenthubIndex = 1, HubsReached = 1,
-                PlayerLevelMapPos = new[] { 1.5f, -0.3f, 0f }, RotationFromNormal = 2, RotationAngle = 180, LevelName = "Prehub 5",
+                PlayerLevelMapPos = new[] { 1.5f, -0.3f, 0f }, RotationFromNormal = 2, RotationAngle = 180, LevelName = "Prehub 5", PrehubLevelsLeft = 1,
                 EndPositionsX = new List<float> { 0.7f, 4.1f }, EndPositionsY = new List<float> { 0.25f, -0.15f },
             };
             save.Levels.Find(l => l.levelTag == completedTag).completed = true;
             File.WriteAllText(SlotFile(slot), JsonUtility.ToJson(save));
+            return save;
         }
 
         [Fact]
@@ -99,7 +133,7 @@ namespace Game.Tests
             Assert.True(gm.inHub);
             Assert.Equal(1, gm.GetLevelsCompleted());
             Assert.True(gm.levelDatas.Single(l => l.levelTag == "1-1A").completed);
-            Assert.Empty(gm.unplayedPrehubLevels);
+            Assert.Same(prehub[4], gm.unplayedPrehubLevels.Single());
             Assert.Equal(new[] { 4 }, StoryEvents.current.textsGathered);
             Assert.True(StoryEvents.current.playerHasTranslator);
             Assert.Equal(3, DialogueLua.GetVariable("CurrentMiner").asInt);
@@ -113,6 +147,28 @@ namespace Game.Tests
             Near(new Vector3(0.7f, 0.25f, 0), blocks[1].transform.position);
             Near(new Vector3(1.5f, -0.3f, 0), plm.transform.position);
             Assert.Equal(Vector3.up, plm.gravityVector);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void AHubLevelSaveReopensThatLevelWithTheHubRestoredBehindIt()
+        {
+            var save = SeedLobbySave(2, "1-1A", texts: 4);
+            save.inHubLevel = true; save.LevelName = "Ruin B"; save.Leveltag = "1-1B";
+            File.WriteAllText(SlotFile(2), JsonUtility.ToJson(save));
+            BuildGame(slot: 2);
+            Activate();
+            Frames(0.5f);
+
+            Assert.True(level.activeSelf);
+            Assert.False(levelMap.activeSelf);
+            Assert.Same(hubLevelB, gm.currentLevelSO);
+            Assert.True(gm.inHubLevel && !gm.inLevel && !gm.inHub);
+            Assert.Equal("1-1B Ruin B", GameObject.Find("LevelName").GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.Single(Object.FindObjectsOfType<Player>());
+            Assert.Equal(new Vector3(1.5f, -0.3f, 0), gm.playerLevelMapPos);
+            Assert.Equal("1-1B", gm.currentLevelTag);
+            Assert.Equal(1, gm.GetLevelsCompleted());
             NoExceptions();
         }
     }
