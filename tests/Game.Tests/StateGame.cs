@@ -25,6 +25,7 @@ namespace Game.Tests
         protected GameObject levelMap, level;
         protected ObjectScript[] blocks;
         protected RuinLevelPortal[] portals;
+        protected RestartUI ring;
         protected LevelSO[] prehub;
         protected LevelSO hubLevelA, hubLevelB, hubLevelC;
         GameObject prefabs;
@@ -221,11 +222,13 @@ namespace Game.Tests
                 Set(sms, b, button);
             }
             var restart = Obj("RestartUI", canvas.transform, typeof(RestartUI), typeof(AudioSource));
-            var ring = With<RestartUI>(restart);
-            foreach (var part in new[] { "SmallCircle", "LargeCircle", "BlackCircle", "GreenLoop", "VioletLoop", "RestartProgress", "LeaveProgress", "RestartIcon", "LeaveIcon" })
+            ring = With<RestartUI>(restart);
+            // Each part has its own maximum alpha: 0.9, 0.85, ... 0.5.
+            var parts = new[] { "SmallCircle", "LargeCircle", "BlackCircle", "GreenLoop", "VioletLoop", "RestartProgress", "LeaveProgress", "RestartIcon", "LeaveIcon" };
+            for (int i = 0; i < parts.Length; i++)
             {
-                Set(ring, part, With<Image>(Obj(part, restart.transform, typeof(Image))));
-                Set(ring, part + "_MaxAlpha", 0.9f);
+                Set(ring, parts[i], With<Image>(Obj(parts[i], restart.transform, typeof(Image))));
+                Set(ring, parts[i] + "_MaxAlpha", 0.9f - 0.05f * i);
             }
             foreach (var list in new[] { "RestartProgressSprites", "LeaveProgressSprites", "RestartIconSprites", "LeaveIconSprites" })
                 Set(ring, list, new List<Sprite> { Art(), Art() });
