@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using HeathenEngineering.SteamworksIntegration;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -47,7 +48,7 @@ namespace Game.Tests
         static T With<T>(GameObject go) where T : Component => go.GetComponent<T>();
 
         /// <summary>Builds the scene in slot `slot`; the root stays inactive until Activate.</summary>
-        protected void BuildGame(int slot = 2, int prehubLevels = 5)
+        protected void BuildGame(int slot = 2)
         {
             gm = With<GameManager>(Obj("GameManager", typeof(GameManager)));
             With<GlobalInputManager>(Obj("GlobalInputManager", typeof(GlobalInputManager))).SaveNumber = slot;
@@ -57,18 +58,13 @@ namespace Game.Tests
             var sfx = Obj("SoundEffects", typeof(SoundEffects), typeof(AudioSource), typeof(AudioSource));
             With<SoundEffects>(sfx).startingVolumes = new List<float>();
 
-            // Story and hub NPCs: three variants of each.
-            Obj("StoryEvents", typeof(StoryEvents));
-            var npcs = With<NPCManager>(Obj("NPCManager", typeof(NPCManager)));
-            foreach (var kind in new[] { "HubArchaeologists", "HubAquas", "HubStrangers", "HubMiners" })
-                Set(npcs, kind, Enumerable.Range(0, 3).Select(i => Obj(kind + i, npcs.transform)).ToArray());
-            Set(npcs, "finalTextLog", Obj("FinalTextLog", npcs.transform));
+            Story();
 
             var steam = Obj("Steamworks", typeof(SteamWorksObjectScript));
-            Set(steam.GetComponent<SteamWorksObjectScript>(), "SteamBehaviour", Obj("SteamBehaviour", steam.transform, typeof(HeathenEngineering.SteamworksIntegration.SteamworksBehaviour)).GetComponent<HeathenEngineering.SteamworksIntegration.SteamworksBehaviour>());
+            Set(With<SteamWorksObjectScript>(steam), "SteamBehaviour", With<SteamworksBehaviour>(Obj("SteamBehaviour", steam.transform, typeof(SteamworksBehaviour))));
 
             var levelPrefab = LevelPrefab();
-            prehub = Enumerable.Range(1, prehubLevels).Select(i => Level("Prehub " + i, levelPrefab)).ToArray();
+            prehub = Enumerable.Range(1, 5).Select(i => Level("Prehub " + i, levelPrefab)).ToArray();
             hubLevelA = Level("Ruin A", levelPrefab);
             hubLevelB = Level("Ruin B", levelPrefab);
             hubLevelC = Level("Ruin C", levelPrefab);
@@ -140,6 +136,16 @@ namespace Game.Tests
                 Set(switcher, "defaultMaterial", matDefault);
                 Set(switcher, "altMaterial", matAlt);
             }
+        }
+
+        /// <summary>StoryEvents and NPCManager with three variants of each hub NPC, which GameManager shows on hub entry.</summary>
+        protected void Story()
+        {
+            Obj("StoryEvents", typeof(StoryEvents));
+            var npcs = With<NPCManager>(Obj("NPCManager", typeof(NPCManager)));
+            foreach (var kind in new[] { "HubArchaeologists", "HubAquas", "HubStrangers", "HubMiners" })
+                Set(npcs, kind, Enumerable.Range(0, 3).Select(i => Obj(kind + i, npcs.transform)).ToArray());
+            Set(npcs, "finalTextLog", Obj("FinalTextLog", npcs.transform));
         }
 
         /// <summary>A level: a cube of six faces under a PlaneManager, Pilo (Player) on face 0.</summary>

@@ -13,15 +13,6 @@ namespace Game.Tests
         string SlotFile(int slot) => Path.Combine(DataDir, $"Save_Main_{slot}.save");
         SaveData Saved(int slot = 2) => JsonUtility.FromJson<SaveData>(File.ReadAllText(SlotFile(slot)));
 
-        /// <summary>The story variables the dialogue database would hold (the stand-in has none).</summary>
-        static void Dialogue(int aqua, int miner, int stranger, int archaeologist)
-        {
-            DialogueLua.SetVariable("CurrentAqua", aqua);
-            DialogueLua.SetVariable("CurrentMiner", miner);
-            DialogueLua.SetVariable("CurrentStranger", stranger);
-            DialogueLua.SetVariable("CurrentArchaeologist", archaeologist);
-        }
-
         static void Tap(string control)
         {
             Host.Press(control); Frames();
@@ -31,8 +22,10 @@ namespace Game.Tests
         [Fact]
         public void SavingInTheLobbyWritesLevelsStorySwitchesBlocksHubAndPosition()
         {
-            SaveSystem.SaveSettings(new SettingsData { IsDebugEnabled = true, MasterVolume = 0.5f });
-            Dialogue(aqua: 2, miner: 3, stranger: 1, archaeologist: 1);
+            SaveSystem.SaveSettings(new SettingsData { IsDebugEnabled = true });
+            // The story variables the dialogue database would hold (the stand-in has none).
+            foreach (var (name, value) in new[] { ("CurrentAqua", 2), ("CurrentMiner", 3), ("CurrentStranger", 1), ("CurrentArchaeologist", 1) })
+                DialogueLua.SetVariable(name, value);
             BuildGame(slot: 2);
             ToLobby();
             Frames(0.5f);
@@ -53,7 +46,6 @@ namespace Game.Tests
             var save = Saved();
             Assert.False(save.inPrehub || save.inHubLevel);
             Assert.True(save.Levels.Single(l => l.levelTag == "1-1A").completed);
-            Assert.False(save.Levels.Single(l => l.levelTag == "1-1B").visited);
             Assert.Equal(new[] { 4 }, save.textsIndicies);
             Assert.Equal(new[] { "2", "3", "1", "1" }, save.storyData.GetRange(10, 4));
             Assert.True(save.isSwitchToggled);

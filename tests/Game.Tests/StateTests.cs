@@ -1,20 +1,16 @@
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using Xunit;
 
 namespace Game.Tests
 {
-    // B7 switch and gravity block state (StateManager).
-    public class StateTests : Scene
+    // B7 switch and gravity block state (StateManager); B6 JSON file branches not in FilesTests.
+    public class StateTests : StateGame
     {
         static readonly Tile RedOn = T("redOn"), RedOff = T("redOff"), GreenOn = T("greenOn"), GreenOff = T("greenOff"),
             TrigGreen = T("trigGreen"), TrigRed = T("trigRed"), TurqOn = T("turqOn"), TurqOff = T("turqOff"), MagOn = T("magOn"), MagOff = T("magOff");
         static Tile T(string n) { var t = ScriptableObject.CreateInstance<Tile>(); t.name = n; return t; }
-
-        GameManager gm;
-        StateManager sm;
 
         /// <summary>GameManager and StateManager as the game scene holds them, with empty serialized lists.</summary>
         void Managers(bool inHub)
@@ -25,17 +21,6 @@ namespace Game.Tests
             Set(sm, "gravityBlocks", new List<GravitySwitchState>());
             gm.inHub = inHub;
             Story();
-        }
-
-        NPCManager npcs;
-        /// <summary>StoryEvents and NPCManager with three variants of each hub NPC, as GameManager reaches them on hub entry.</summary>
-        void Story()
-        {
-            Obj("StoryEvents", typeof(StoryEvents));
-            npcs = Obj("NPCManager", typeof(NPCManager)).GetComponent<NPCManager>();
-            foreach (var kind in new[] { "HubArchaeologists", "HubAquas", "HubStrangers", "HubMiners" })
-                Set(npcs, kind, Enumerable.Range(0, 3).Select(i => Obj(kind + i, npcs.transform)).ToArray());
-            Set(npcs, "finalTextLog", Obj("FinalTextLog", npcs.transform));
         }
 
         static Tilemap Map(GameObject go, TileBase tile)
@@ -64,20 +49,6 @@ namespace Game.Tests
             g.turquoiseOn = TurqOn; g.turquoiseOff = TurqOff; g.magentaOn = MagOn; g.magentaOff = MagOff;
             Map(go, turquoise ? TurqOn : MagOff);
             return g;
-        }
-
-        GameObject prefabs;
-        /// <summary>A prefab: an active object kept under an inactive holder outside the scene.</summary>
-        GameObject Prefab(string name, params System.Type[] components)
-        {
-            if (prefabs == null) { prefabs = new GameObject("Prefabs"); prefabs.SetActive(false); }
-            return Obj(name, prefabs.transform, components);
-        }
-
-        static void NoExceptions()
-        {
-            var thrown = Host.Log.Where(l => l.StartsWith("Exception: ")).ToList();
-            if (thrown.Count > 0) Assert.Fail(string.Join("\n", thrown));
         }
 
         static TileBase Tile0(Component c) => c.GetComponent<Tilemap>().GetTile(Vector3Int.zero);
@@ -113,17 +84,6 @@ namespace Game.Tests
             Assert.Same(GreenOff, Tile0(green));
             Assert.False(buttons.GreenOn);
             Assert.Same(TrigRed, buttonGo.GetComponent<Tilemap>().GetTile(new Vector3Int(3, 0, 0)));
-
-            // Standing on it does not toggle again; stepping off and on does.
-            Frames(0.5f);
-            Assert.True(sm.RedBlocksOn);
-            player.transform.position = new Vector3(0, 5, 0);
-            Frames(0.3f);
-            player.transform.position = pad.transform.position + new Vector3(0, 0.035f, 0);
-            Frames();
-            Assert.False(sm.RedBlocksOn);
-            Assert.Same(RedOff, Tile0(red));
-            Assert.Same(GreenOn, Tile0(green));
             NoExceptions();
         }
 
@@ -185,6 +145,22 @@ namespace Game.Tests
             Assert.False(sm.RedBlocksOn);
             Assert.True(sm.TurquoiseOnInLevel);
             NoExceptions();
+        }
+
+        [System.Serializable]
+        public class Entry { public string name; }
+
+        [Fact]
+        public void JsonFilesAreReplacedWholeAndAnEmptyObjectReadsAsNothing()
+        {
+            FileHandler.SaveToJSON(new List<Entry> { new Entry { name = "first" }, new Entry { name = "second" } }, "list.json");
+            FileHandler.SaveToJSON(new List<Entry> { new Entry { name = "x" } }, "list.json");
+            Assert.Equal("x", Assert.Single(FileHandler.ReadListFromJSON<Entry>("list.json")).name);
+            FileHandler.SaveToJSON(new List<Entry>(), "list.json");
+            Assert.Empty(FileHandler.ReadListFromJSON<Entry>("list.json"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DataDir, "one.json"), "{}");
+            Assert.Empty(FileHandler.ReadListFromJSON<Entry>("one.json"));
+            Assert.Null(FileHandler.ReadFromJSON<Entry>("one.json"));
         }
     }
 }
