@@ -500,5 +500,51 @@ namespace Game.Tests
             Assert.True(jump.HintActive && Trigger(jump, "Activate"));
             Assert.Same(jump, HintsMessageManager.Instance.GetCurrentHint());
         }
+
+        [Fact]
+        public void FinaleStrangerComicLeadsToItsConversationAndTheFinaleStartsAndIsSaved()
+        {
+            var ev = Story(out _);
+            With(ev.comicStrips[1].GetComponent<StoryComicDisplay>(), "photoComic", false, "strangerReveal", true);
+            var music = Music().GetAudioSource();
+            Add<DialogueSystemController>("Dialogue Manager");
+            Add<UnityEngine.Rendering.Volume>("GlobalVolume");
+            Steam();
+            Saving();
+            var npc = Add<NPCManager>("NPCManager");
+            var hero = Hero();
+            var brother = Add<BoxCollider>("Brother");
+            for (int i = 0; i < 3; i++) Obj("Part" + i, brother.transform, typeof(Animator), typeof(SpriteRenderer));
+            Add<ReunionTrigger>("Reunion").brother = brother.transform;
+            GameObject Hidden(string name) { var g = Obj(name); g.SetActive(false); return g; }
+            GameObject stranger = Hidden("Stranger"), orb = Hidden("GoalOrb"), prompt = Obj("BrotherPrompt");
+            var finale = With(Add<FinaleStoryScript>("Finale"), "PlayerCharacter", hero.gameObject, "BrotherCharacter", brother.gameObject, "ReunionTriggerObj", Obj("ReunionTrigger"),
+                "BrotherPrompt", prompt, "StrangerCharacter", stranger, "StrangerStoryComicIndex", 1, "goalOrb", orb);
+            var fox = Add<SwitchFoxPosition>("Fox");
+            fox.foxLeft = Obj("FoxLeft"); fox.foxRight = Obj("FoxRight");
+            Activate();
+            Frames();
+            Assert.Equal("Song26", music.clip.name);
+            Assert.False(fox.foxLeft.activeSelf || fox.foxRight.activeSelf);
+
+            finale.ActivateStrangerComicStrip(); // as the brother's conversation asks
+            Assert.Equal("Song29", music.clip.name);
+            var comic = ev.currentComic;
+            for (int i = 0; i < 4; i++) Tap(Next); // three panels, the swallowed press, close
+            Assert.True(comic == null && stranger.activeSelf && !prompt.activeSelf && !brother.enabled);
+            Assert.Equal("Stranger - Finale", Get<string>(DialogueManager.instance, "activeConversation"));
+            Assert.True(Anim(hero).GetBool("Stranger") && Anim(brother, 2).GetBool("Stranger"));
+
+            DialogueManager.StopConversation();
+            ev.activateFinaleGoalOrb(); // as the stranger's conversation ends
+            Assert.True(npc.finaleStarted && orb.activeSelf);
+            Assert.True(!Anim(hero).GetBool("Stranger") && Anim(brother, 2).GetBool("EndAngry"));
+            Assert.Equal("true", SaveSystem.Load().storyData[8]);
+
+            fox.activateFox("LeftCollider"); // the fox sitter's conversation picks a side
+            fox.activateFox("Middle");
+            Assert.True(fox.foxLeft.activeSelf && !fox.foxRight.activeSelf);
+            Assert.Contains("Collider Not Recognised", Host.Log);
+        }
     }
 }
