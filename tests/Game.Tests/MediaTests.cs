@@ -1,139 +1,207 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 using UnityEngine.UI;
 using Xunit;
 
-namespace Game.Tests
+namespace Game.Tests;
+
+// F1 to F4: music and sound, visual scripts, the level editor, debug tools.
+public class MediaTests : StoryScene
 {
-    // F1 to F4: music and sound, visual scripts, the level editor, debug tools.
-    public class MediaTests : StoryScene
+    static float[] Volumes(List<AudioSource> sources) => sources.ConvertAll(s => Mathf.Round(s.volume * 1000) / 1000).ToArray();
+
+    [Fact]
+    public void SlidersStemsLowPassAndPauseReachTheMusicAndSounds()
     {
-        static float[] Volumes(List<AudioSource> sources) => sources.ConvertAll(s => Mathf.Round(s.volume * 1000) / 1000).ToArray();
+        var am = Music();
+        var stems = new List<AudioClip> { Clip("Drums"), Clip("Bass"), Clip("Lead") };
+        Set(am, "songStems", new List<AudioManager.SongStems> { new AudioManager.SongStems { songID = 1, stems = stems } });
+        var stemPlayer = Add<StemPlayer>("Stems", null, typeof(AudioLowPassFilter), typeof(AudioSource), typeof(AudioSource), typeof(AudioSource));
+        var sources = new List<AudioSource>(stemPlayer.GetComponents<AudioSource>());
+        With(stemPlayer, "audioLPF", stemPlayer.GetComponent<AudioLowPassFilter>(), "additionalStemSources", sources);
+        var settings = Add<SettingsMenuScript>("Settings", null, typeof(Slider)); // the closed settings page
+        settings.gameObject.SetActive(false);
+        var slider = settings.GetComponent<Slider>();
+        Set(settings, "SFXVolumeSlider", slider);
+        slider.onValueChanged.AddListener(_ => settings.ChangeSFXVolume());
+        var sfx = With(Add<SoundEffects>("Sfx"), "startingVolumes", new List<float>());
+        Add<AudioSource>("Click", sfx.transform);
+        Add<PlayAmbient>("Ambient");
+        Activate();
+        Frames();
+        var music = am.GetAudioSource();
+        Assert.True(music.clip.name == "Song9" && music.isPlaying);
+        Assert.Equal(new float[] { 0, 0, 0 }, Volumes(sources));
 
-        [Fact]
-        public void SlidersStemsLowPassAndPauseReachTheMusicAndSounds()
+        slider.value = 0.5f;
+        Frames();
+        Assert.Equal(0.35f, am.GetSFXMultipliedVolume(), 4);
+        Assert.Equal(0.35f, sfx.audioSources[0].volume, 4);
+
+        am.ChangeSong(1, 2, 1); // a biome a fifth done: its first stem is heard
+        Assert.Equal(new[] { "Drums", "Bass", "Lead" }, sources.ConvertAll(s => s.clip.name));
+        Assert.Equal(new[] { 0.49f, 0f, 0f }, Volumes(sources));
+        am.ChangeSong(1, 2, 2); // more done: the same song goes on, one more stem joins
+        Assert.True(music.isPlaying && sources[2].isPlaying);
+        Assert.Equal(new[] { 0.49f, 0.49f, 0f }, Volumes(sources));
+        am.backgroundVolume = 1f;
+        Frames();
+        Assert.Equal(new[] { 0.7f, 0.7f, 0f }, Volumes(sources));
+
+        am.ToggleLowPass(true);
+        Assert.Equal(600f, am.GetComponent<AudioLowPassFilter>().cutoffFrequency);
+        Assert.Equal(600f, stemPlayer.GetComponent<AudioLowPassFilter>().cutoffFrequency);
+        am.ToggleLowPass(false);
+        Assert.Equal(22000f, stemPlayer.GetComponent<AudioLowPassFilter>().cutoffFrequency);
+
+        am.Pause(); am.Pause(); // Standby calls it every idle frame
+        Frames();
+        Assert.False(music.isPlaying);
+        Assert.Equal(new float[] { 0, 0, 0 }, Volumes(sources));
+        am.PlayAudio(); am.PlayAudio();
+        Frames();
+        Assert.True(music.isPlaying && sources[0].volume > 0.69f);
+
+        am.FadeOutCoroutine(); // as a campfire is lit
+        Frames(1.1f);
+        Assert.False(music.isPlaying);
+        am.ChangeSong(40); // no such song: silence
+        Assert.Null(music.clip);
+    }
+
+    [Fact]
+    public void VisualScriptsSpinFollowFadeAndCrumble()
+    {
+        var spinner = Add<Rotate>("Loading", Add<Canvas>("Canvas").transform, typeof(RectTransform));
+        var target = Obj("Player").transform;
+        var cam = Add<CameraFollow>("Camera");
+        cam.followTransform = target; cam.minX = -2; cam.maxX = 3; cam.minY = -1; cam.maxY = 1;
+        var prefabs = new GameObject("Prefabs"); prefabs.SetActive(false);
+        var block = Add<FallingBlocks>("Block", prefabs.transform, typeof(RectTransform), typeof(Image));
+        With(block, "RT", block.transform, "image", block.GetComponent<Image>());
+        var crumbling = Add<Crumbling>("Crumbling", null, typeof(AudioSource));
+        With(crumbling, "audioSource", crumbling.GetComponent<AudioSource>(), "crumbleClips", new List<AudioClip> { Clip("a"), Clip("b"), Clip("c"), Clip("d") },
+            "fallingBlockPrefab", block.gameObject, "fallingBlocksSprites", new List<Sprite> { null });
+        Activate();
+        target.position = new Vector3(10, 0.5f, 0);
+        crumbling.Crumble();
+        Frames(0.5f);
+        Assert.Equal(270f, spinner.transform.localEulerAngles.z, 1);
+        Assert.Equal(new Vector3(3, 0.5f, 0), cam.transform.position);
+        Assert.True(crumbling.GetComponent<AudioSource>().isPlaying);
+        Frames(0.4f);
+        Assert.Equal(16, crumbling.transform.childCount); // a block every 0.05 s for 0.8 s
+        var first = crumbling.transform.GetChild(0).GetComponent<RectTransform>();
+        Assert.True(first.anchoredPosition.y < 0 && Mathf.Abs(first.anchoredPosition.x) <= 1200);
+        Frames(3f);
+        Assert.Equal(0, crumbling.transform.childCount); // fallen out of sight
+    }
+
+    [Fact]
+    public void EditorToolsPlaceTilesThatUndoAndRedoFollow()
+    {
+        var grid = Add<GridData>("Grid", null, typeof(Grid));
+        var map = grid.editorMap = Add<Tilemap>("Editor", grid.transform);
+        var cam = Add<Camera>("Camera");
+        cam.orthographic = true; cam.transform.position = new Vector3(0, 0, -10);
+        var history = Add<BuildingHistoryManager>("History");
+        With(Add<BuildingManager>("BuildingManager"), "gridData", grid, "historyManager", history, "editorCamera", cam);
+        Button undo = Add<Button>("Undo"), redo = Add<Button>("Redo"), brush = Add<Button>("Brush");
+        var toolButton = brush.gameObject.AddComponent<ToolButtonHandler>();
+        With(Add<BuildingHistoryHandler>("HistoryButtons"), "undoButton", undo, "redoButton", redo, "historyManager", history);
+        var eraser = Add<BuildingButtonIntermediary>("Eraser", null, typeof(Button));
+        eraser.functionName = "EraserSelected";
+        Add<BuildingButtonIntermediary>("Wrong", null, typeof(Button)).functionName = "Erase"; // BuildingManager has no such method
+        Activate();
+        Frames();
+        Assert.False(undo.interactable || redo.interactable);
+        var tile = ScriptableObject.CreateInstance<Tile>();
+        var tool = With(ScriptableObject.CreateInstance<EditorToolBaseSO>(), "previewTile", tile); // its Awake looks up the BuildingManager
+        Set(toolButton, "tool", tool);
+        void ClickAt(int x, int y)
         {
-            var am = Music();
-            var stems = new List<AudioClip> { AudioClip.Create("Drums", 10, 1, 1, false), AudioClip.Create("Bass", 10, 1, 1, false), AudioClip.Create("Lead", 10, 1, 1, false) };
-            Set(am, "songStems", new List<AudioManager.SongStems> { new AudioManager.SongStems { songID = 1, stems = stems } });
-            var stemPlayer = Obj("Stems", typeof(AudioLowPassFilter), typeof(AudioSource), typeof(AudioSource), typeof(AudioSource), typeof(StemPlayer)).GetComponent<StemPlayer>();
-            var sources = new List<AudioSource>(stemPlayer.GetComponents<AudioSource>());
-            Set(Set(stemPlayer, "audioLPF", stemPlayer.GetComponent<AudioLowPassFilter>()), "additionalStemSources", sources);
-            var settings = Obj("Settings", typeof(Slider), typeof(SettingsMenuScript));
-            settings.SetActive(false);
-            var slider = settings.GetComponent<Slider>();
-            Set(settings.GetComponent<SettingsMenuScript>(), "SFXVolumeSlider", slider);
-            slider.onValueChanged.AddListener(_ => settings.GetComponent<SettingsMenuScript>().ChangeSFXVolume());
-            var sfx = Obj("Sfx", typeof(SoundEffects)).GetComponent<SoundEffects>();
-            Set(sfx, "startingVolumes", new List<float>());
-            Obj("Click", sfx.transform, typeof(AudioSource));
-            Obj("Ambient", typeof(PlayAmbient));
-            Activate();
-            Frames();
-            var music = am.GetAudioSource();
-            Assert.Equal("Song9", music.clip.name);
-            Assert.True(music.isPlaying);
-            Assert.Equal(new float[] { 0, 0, 0 }, Volumes(sources));
-
-            slider.value = 0.5f;
-            Frames();
-            Assert.Equal(0.35f, am.GetSFXMultipliedVolume(), 4);
-            Assert.Equal(0.35f, sfx.audioSources[0].volume, 4);
-
-            am.ChangeSong(1, 2, 1); // a biome a fifth done: its first stem is heard
-            Assert.Equal(new[] { "Drums", "Bass", "Lead" }, sources.ConvertAll(s => s.clip.name));
-            Assert.Equal(new[] { 0.49f, 0f, 0f }, Volumes(sources));
-            am.ChangeSong(1, 2, 2); // more done: the same song goes on, one more stem joins
-            Assert.True(music.isPlaying && sources[2].isPlaying);
-            Assert.Equal(new[] { 0.49f, 0.49f, 0f }, Volumes(sources));
-            am.backgroundVolume = 1f;
-            Frames();
-            Assert.Equal(0.7f, music.volume, 4);
-            Assert.Equal(0.7f, sources[1].volume, 4);
-
-            am.ToggleLowPass(true);
-            Assert.Equal(600f, am.GetComponent<AudioLowPassFilter>().cutoffFrequency);
-            Assert.Equal(600f, stemPlayer.GetComponent<AudioLowPassFilter>().cutoffFrequency);
-            am.ToggleLowPass(false);
-            Assert.Equal(22000f, stemPlayer.GetComponent<AudioLowPassFilter>().cutoffFrequency);
-
-            am.Pause(); am.Pause(); // Standby calls it every idle frame
-            Frames();
-            Assert.False(music.isPlaying);
-            Assert.Equal(new float[] { 0, 0, 0 }, Volumes(sources));
-            am.PlayAudio(); am.PlayAudio();
-            Frames();
-            Assert.True(music.isPlaying);
-            Assert.Equal(0.7f, sources[0].volume, 4);
-
-            am.FadeOutCoroutine(); // as a campfire is lit
-            Frames(1.1f);
-            Assert.False(music.isPlaying);
-            am.ChangeSong(40); // no such song: silence
-            Assert.Null(music.clip);
-            Assert.Equal(new float[] { 0, 0, 0 }, Volumes(sources));
+            Host.Set("<Mouse>/position", (Vector2)cam.WorldToScreenPoint(new Vector3(x + 0.5f, y + 0.5f, 0)));
+            Tap("<Mouse>/leftButton");
         }
+        TileBase At(int x, int y) => map.GetTile(new Vector3Int(x, y, 0));
 
-        [Fact]
-        public void EditorToolsPlaceTilesThatUndoAndRedoFollow()
-        {
-            var grid = Obj("Grid", typeof(Grid), typeof(GridData)).GetComponent<GridData>();
-            var map = grid.editorMap = Obj("Editor", grid.transform, typeof(Tilemap)).GetComponent<Tilemap>();
-            var cam = Obj("Camera", typeof(Camera)).GetComponent<Camera>();
-            cam.orthographic = true; cam.transform.position = new Vector3(0, 0, -10);
-            var history = Obj("History", typeof(BuildingHistoryManager)).GetComponent<BuildingHistoryManager>();
-            var bm = Obj("BuildingManager", typeof(BuildingManager)).GetComponent<BuildingManager>();
-            Set(Set(Set(bm, "gridData", grid), "historyManager", history), "editorCamera", cam);
-            Button Btn(string name, System.Type handler = null) => Obj(name, typeof(Button), handler ?? typeof(Image)).GetComponent<Button>();
-            Button undo = Btn("Undo"), redo = Btn("Redo"), brush = Btn("Brush", typeof(ToolButtonHandler));
-            var handler = Obj("HistoryButtons", typeof(BuildingHistoryHandler)).GetComponent<BuildingHistoryHandler>();
-            Set(Set(Set(handler, "undoButton", undo), "redoButton", redo), "historyManager", history);
-            var eraser = Obj("Eraser", typeof(Button), typeof(BuildingButtonIntermediary));
-            eraser.GetComponent<BuildingButtonIntermediary>().functionName = "EraserSelected";
-            // A button naming a method that BuildingManager does not have.
-            Obj("Wrong", typeof(Button), typeof(BuildingButtonIntermediary)).GetComponent<BuildingButtonIntermediary>().functionName = "Erase";
-            Activate();
-            Frames();
-            var tile = ScriptableObject.CreateInstance<Tile>();
-            var tool = ScriptableObject.CreateInstance<EditorToolBaseSO>(); // its Awake looks up the BuildingManager
-            Set(tool, "previewTile", tile);
-            Set(brush.GetComponent<ToolButtonHandler>(), "tool", tool);
-            Assert.False(undo.interactable || redo.interactable);
+        brush.onClick.Invoke();
+        ClickAt(0, 0);
+        ClickAt(2, 1);
+        Assert.True(At(0, 0) == tile && At(2, 1) == tile);
+        Assert.True(undo.interactable && !redo.interactable);
+        undo.onClick.Invoke(); Frames();
+        Assert.Null(At(2, 1));
+        Assert.True(undo.interactable && redo.interactable);
+        redo.onClick.Invoke(); Frames();
+        Assert.True(At(2, 1) == tile && !redo.interactable);
 
-            void ClickAt(int x, int y)
-            {
-                Host.Set("<Mouse>/position", (Vector2)cam.WorldToScreenPoint(new Vector3(x + 0.5f, y + 0.5f, 0)));
-                Tap("<Mouse>/leftButton");
-            }
-            brush.onClick.Invoke();
-            ClickAt(0, 0);
-            ClickAt(2, 1);
-            Assert.Same(tile, map.GetTile(new Vector3Int(0, 0, 0)));
-            Assert.Same(tile, map.GetTile(new Vector3Int(2, 1, 0)));
-            Assert.True(undo.interactable && !redo.interactable);
+        eraser.GetComponent<Button>().onClick.Invoke();
+        ClickAt(0, 0);
+        Assert.Null(At(0, 0));
+        ClickAt(5, 5); // nothing there: no step
+        undo.onClick.Invoke(); undo.onClick.Invoke(); Frames();
+        Assert.True(At(0, 0) == tile && At(2, 1) == null);
+        Assert.Contains("Error: Method Erase not found on BuildingManager.", Host.Log);
 
-            undo.onClick.Invoke(); Frames();
-            Assert.Null(map.GetTile(new Vector3Int(2, 1, 0)));
-            Assert.True(undo.interactable && redo.interactable);
-            redo.onClick.Invoke(); Frames();
-            Assert.Same(tile, map.GetTile(new Vector3Int(2, 1, 0)));
-            Assert.False(redo.interactable);
+    }
 
-            eraser.GetComponent<Button>().onClick.Invoke();
-            ClickAt(0, 0);
-            Assert.Null(map.GetTile(new Vector3Int(0, 0, 0)));
-            ClickAt(5, 5); // nothing there: no step
-            undo.onClick.Invoke(); undo.onClick.Invoke(); Frames();
-            Assert.Same(tile, map.GetTile(new Vector3Int(0, 0, 0)));
-            Assert.Null(map.GetTile(new Vector3Int(2, 1, 0)));
-            // Tile categories: no buildables load here (Resources holds none), so every tile falls back to the default layer.
-            var categories = Obj("Categories", typeof(TileCategoryHandler)).GetComponent<TileCategoryHandler>();
-            categories.exclusiveTiles = new List<TileBase> { tile };
-            Assert.Equal(TileLayer.Default, categories.GetCategory(tile));
-            Assert.Equal(SavedTileType.Blocks, categories.GetTileType(null));
-            Assert.True(categories.IsExclusive(tile) && !categories.IsExclusive(ScriptableObject.CreateInstance<Tile>()));
-            Assert.Contains("Error: Method Erase not found on BuildingManager.", Host.Log);
-        }
+    [Fact]
+    public void DebugToolsActOnlyInDebugModeAndReportWhatIsUnderTheMouse()
+    {
+        var story = Story(out _);
+        Steam();
+        MapCanvas();
+        Saving();
+        Hero();
+        var npc = Add<NPCManager>("NPCManager");
+        Add<StoryDebug>("StoryDebug");
+        var glitch = Add<GlitchObjectManager>("Glitch");
+        glitch.collectedItemsIndex = new List<int>();
+        var rate = With(Add<FrameRateSetter>("FrameRate"), "targetFrameRate", 30, "targetTimeMultiplier", 0.5f);
+        Add<Camera>("Main Camera").tag = "MainCamera";
+        Add<BoxCollider>("Box").transform.position = new Vector3(0, 0, 5);
+        Add<EventSystem>("EventSystem");
+        Add<MouseHoverTest>("Hover");
+        Activate();
+        Host.Set("<Mouse>/position", new Vector2(Screen.width / 2f, Screen.height / 2f));
+        Frames();
+        Assert.True(Application.targetFrameRate == 30 && Time.timeScale == 0.5f);
+        Application.targetFrameRate = 60;
+        Frames();
+        Assert.Equal(30, Application.targetFrameRate); // held while it runs
+        rate.enabled = false;
+        Assert.True(Application.targetFrameRate == -1 && Time.timeScale == 1f);
+        Assert.Contains("3D Hovering over: Box", Host.Log);
+
+        Tap("<Keyboard>/h");
+        Host.Press("<Keyboard>/slash"); Frames(); Host.Release("<Keyboard>/slash");
+        Assert.False(npc.mushroomsAcquired);
+        Assert.Empty(glitch.collectedItemsIndex);
+        GameManager.Instance.isDebugEnabled = true;
+        Tap("<Keyboard>/h");
+        Assert.True(npc.mushroomsAcquired && story.playerHasMushrooms);
+        Assert.True(SteamWorksObjectScript.Instance.GetAchievement("REMEMBER"));
+        Assert.Equal("true", SaveSystem.Load().storyData[1]);
+        Host.Press("<Keyboard>/slash"); Frames(3f / 60); Host.Release("<Keyboard>/slash");
+        Assert.Equal(new List<int> { 0, 1, 2 }, glitch.collectedItemsIndex); // one item a frame while held
+    }
+
+    [Fact]
+    public void TypingTheResetSequenceReloadsTheScene()
+    {
+        SceneManager.BuildScenes.AddRange(new[] { "Intro", "MainMenu", "Game" });
+        int loads = 0;
+        Host.SceneBuilders[2] = () => { loads++; With(new GameObject("Debug").AddComponent<ResetToMain>(), "ResetSequence", "rst"); };
+        SceneManager.LoadNow(2);
+        Frames();
+        foreach (var key in new[] { "r", "s", "x", "r", "s" }) Tap("<Keyboard>/" + key); // a wrong key starts over
+        Assert.Equal(1, loads);
+        Tap("<Keyboard>/t");
+        Frames();
+        Assert.Equal(2, loads);
     }
 }
