@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
+using HeathenEngineering.SteamworksIntegration;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Localization;
@@ -20,7 +21,7 @@ namespace Game.Tests
     public abstract class HubScene : Scene
     {
         protected GameManager GM;
-        protected GameObject LevelMap, Level, Prefabs, Orb;
+        protected GameObject LevelMap, Level, Prefabs;
         protected PlayerLevelMap Plm;
         protected Rigidbody Rb;
         protected Animator Anim;
@@ -37,7 +38,6 @@ namespace Game.Tests
 
         protected GameObject Prefab(string name, params Type[] t) => Obj(name, Prefabs.transform, t);
         protected static T C<T>(GameObject go) where T : Component => go.GetComponent<T>() ?? go.AddComponent<T>();
-        /// <summary>A UI object (with a RectTransform) under the parent, with these components.</summary>
         protected static GameObject UI(string name, Transform parent, params Type[] t)
         {
             var go = new GameObject(name, typeof(RectTransform));
@@ -45,7 +45,6 @@ namespace Game.Tests
             foreach (var c in t) go.AddComponent(c);
             return go;
         }
-        GameObject Border(string name, Vector3 size) { var b = Prefab(name, typeof(BoxCollider)); C<BoxCollider>(b).size = size; return b; }
 
         protected void BuildHub(float x = 0.225f, bool ui = false, Action<GameObject> plane11 = null)
         {
@@ -58,8 +57,8 @@ namespace Game.Tests
             GM.currentLevelSO = Levels[0];
 
             var steam = new GameObject("Steam"); steam.SetActive(false);
-            var behaviour = Obj("Behaviour", steam.transform, typeof(HeathenEngineering.SteamworksIntegration.SteamworksBehaviour)); behaviour.SetActive(false);
-            Set(steam.AddComponent<SteamWorksObjectScript>(), "SteamBehaviour", behaviour.GetComponent<HeathenEngineering.SteamworksIntegration.SteamworksBehaviour>());
+            var behaviour = Obj("Behaviour", steam.transform, typeof(SteamworksBehaviour)); behaviour.SetActive(false);
+            Set(steam.AddComponent<SteamWorksObjectScript>(), "SteamBehaviour", behaviour.GetComponent<SteamworksBehaviour>());
             steam.SetActive(true);
             var audio = new GameObject("Audio"); audio.SetActive(false);
             Music = audio.AddComponent<AudioSource>();
@@ -71,16 +70,18 @@ namespace Game.Tests
             player.tag = "Player";
             player.transform.localScale = Vector3.one * 0.05f;
             Anim = Obj("Sprite", player.transform, typeof(Animator), typeof(SpriteRenderer)).GetComponent<Animator>();
-            Obj("Light", player.transform);
             Plm = player.AddComponent<PlayerLevelMap>();
             Rb = C<Rigidbody>(player);
             Set(Plm, "grabLength", 0.05f);
             Set(Plm, "PiloRightHand", Obj("RightHand", player.transform));
             Set(Plm, "PiloLeftHand", Obj("LeftHand", player.transform));
-            Plm.TopBorderPrefab = Border("TopBorder", new Vector3(20, 0.152f, 1));
-            Plm.BottomBorderPrefab = Border("BottomBorder", new Vector3(20, 0.152f, 1));
-            Plm.LeftBorderPrefab = Border("LeftBorder", new Vector3(0.152f, 20, 1));
-            Plm.RightBorderPrefab = Border("RightBorder", new Vector3(0.152f, 20, 1));
+            var sides = new[] { "Top", "Bottom", "Left", "Right" };
+            for (int i = 0; i < 4; i++)
+            {
+                var b = Prefab(sides[i] + "Border", typeof(BoxCollider));
+                C<BoxCollider>(b).size = i < 2 ? new Vector3(20, 0.152f, 1) : new Vector3(0.152f, 20, 1);
+                Set(Plm, sides[i] + "BorderPrefab", b);
+            }
             Plm.HubBoundaryGlow = Prefab("Glow");
             Plm.Shadow = Prefab("Shadow", typeof(SpriteRenderer));
             Set(Plm, "hubOffsets", new List<Vector3> { Vector3.zero, new Vector3(0, 10, 0) });
@@ -229,7 +230,7 @@ namespace Game.Tests
             return os;
         }
 
-        /// <summary>Activates the scene and runs the loading screen (level data, filter fade, first biome check).</summary>
+        // Activates the scene and runs the loading screen (level data, filter fade, first biome check).
         protected void Load()
         {
             Activate();
@@ -237,7 +238,6 @@ namespace Game.Tests
             Assert.True(LM.loadingFilterRemoved);
         }
 
-        /// <summary>Errors the game logged (exceptions caught by the frame loop, LogError).</summary>
         protected static string[] Errors() => Host.Log.Where(l => l.StartsWith("Exception") || l.StartsWith("Error")).ToArray();
 
         protected static void Tap(string path, float hold = 1f / 60f) { Host.Press(path); Frames(hold); Host.Release(path); Frames(); }

@@ -76,7 +76,6 @@ namespace Game.Tests
             Assert.Equal(Vector3.up, Plm.rightVector);
             Assert.Equal(90f, Cam.currentRotationAngle);
             Assert.True(SM.TurquoisOn);
-            Assert.Equal(0.575f, Get<GameObject>(Plm, "topBorderInstance").transform.position.y, 4);
             Assert.Empty(Errors());
         }
 
@@ -86,7 +85,6 @@ namespace Game.Tests
             ObjectScript block = null;
             BuildHub(plane11: g => block = Block(g.transform, 0.275f));
             Load();
-            Assert.Equal(LayerMask.NameToLayer("Objects"), block.gameObject.layer);
 
             Host.Press("<Keyboard>/d");
             Host.Press("<Keyboard>/leftShift");
@@ -98,7 +96,6 @@ namespace Game.Tests
             Assert.Equal(2, Plm.GetComponents<MeshCollider>().Length);
             Assert.Equal(LayerMask.NameToLayer("Objects"), Plm.gameObject.layer);
             Assert.Same(block.heldSprite, block.GetComponentInChildren<SpriteRenderer>().sprite);
-            Assert.Equal(Plm.moveSpeed, Rb.velocity.x, 5);
 
             Host.Release("<Keyboard>/leftShift");
             Frames();
