@@ -127,14 +127,13 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        // The layers the game names: Unity's built-in ones, then the project's, at the numbers the scripts
-        // also use directly (7 Player, 10 Objects, 11 EdgeBlockExtension, 22 OffPlaneObjects; HubPlane moves
-        // other planes' ground to 19, which the ice casts read as OtherPlanesBG).
+        // The layers the game names: Unity's built-in ones, then the project's, at the numbers the
+        // scripts also use directly (walls on 6, the hub player on 7, objects on 10, edge boxes on 11,
+        // frozen off-plane objects on 22).
         static readonly string[] names =
         {
-            "Default", "TransparentFX", "Ignore Raycast", "Floor", "Water", "UI", "", "Player", "", "",
-            "Objects", "EdgeBlockExtension", "Ice", "ObjectBoundary", "Switch", "", "", "", "OtherPlanesObjects", "OtherPlanesBG",
-            "", "", "OffPlaneObjects",
+            "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Floor", "Player", "Ice", "ObjectBoundary",
+            "Objects", "EdgeBlockExtension", "Switch", "", "", "", "", "", "OtherPlanesObjects", "OtherPlanesBG", "", "", "OffPlaneObjects",
         };
         int mask;
         public int value { get => mask; set => mask = value; }
