@@ -195,6 +195,9 @@ namespace UnityEngine
             var clone = CopyTree(srcGo.transform, holder.transform, map);
             foreach (var pair in map.ToList()) if (pair.Key is Component c0 && !(c0 is Transform)) CopySerialized(pair.Key, pair.Value, map);
             clone.name = srcGo.name + "(Clone)";
+            // Placed while held inactive, so Awake and OnEnable run once, at the final place.
+            bool activeSelf = clone.activeSelfFlag;
+            clone.activeSelfFlag = false;
             clone.transform.SetParent(null, false);
             if (parent != null) clone.transform.SetParent(parent, worldPositionStays);
             if (position.HasValue) clone.transform.position = position.Value;
@@ -203,6 +206,7 @@ namespace UnityEngine
             else if (parent == null || worldPositionStays) clone.transform.rotation = srcGo.transform.rotation;
             DestroyNow(holder);
             clone.sceneOf = SceneManager.GetActiveScene();
+            clone.activeSelfFlag = activeSelf;
             if (clone.activeInHierarchy) ActiveChanged(clone, true);
             return original is Component c ? (Object)map[c] : clone;
         }
