@@ -105,6 +105,7 @@ namespace Game.Tests
                 var fin = Obj("FinaleLevel", g[0], typeof(AudioSource));
                 Add<FinaleLevel>(fin, ("audioSource", fin.GetComponent<AudioSource>()), ("crumbleClips", Enumerable.Range(0, 4).Select(i => AudioClip.Create("c" + i, 9, 1, 9, false)).ToList()));
                 Trigger("FinaleGoalOrb", g[0]).AddComponent<FinaleGoalOrb>();
+                Trigger("LastOrb", g[0]).AddComponent<NewFinaleGoalOrb>();
             });
             initiator = Level("LevelA", g => Add<NewFinaleGoalOrb>(Trigger("NewFinaleGoalOrb", g[0]), ("levelSOLevel", finale), ("shouldCountdown", true), ("countdownTime", 2f)));
             BuildGame();
@@ -170,6 +171,12 @@ namespace Game.Tests
             FinaleTimerGO.SetActive(true);
             Object.FindObjectOfType<FinaleGoalOrb>().PlayCredits();
             Assert.True(Canvas.IsScrollingCreditsActive() && !FinaleTimerGO.activeSelf);
+
+            // An orb with no level to lead to ends the game at the main menu.
+            UnityEngine.SceneManagement.SceneManager.BuildScenes.AddRange(new[] { "Intro", "MainMenu", "Game" });
+            Enter(Object.FindObjectsOfType<NewFinaleGoalOrb>().Single(o => o.levelSOLevel == null), Player);
+            Frames();
+            Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         }
     }
 }
