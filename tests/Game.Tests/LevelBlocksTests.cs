@@ -267,18 +267,33 @@ namespace Game.Tests
         [Fact]
         public void ACustomLevelRunsItsBlockSetupThroughTheSequencerInOrder()
         {
+            var (ice, door) = (sw[0], sw[1]);
+            Tilemap doors = null;
             var level = Level("Custom", g =>
             {
                 Set(Walls(g[0], "Blocks", (0, 0)), "isCustomLevel", true);
                 Set(Set(Walls(g[0], "Ledges", (3, 3)), "isCustomLevel", true), "functionOrder", 20);
+                var bg = Tiles(g[0], "Background", ice, (1, 1), (2, 1), (2, 2));
+                bg.SetTile(new Vector3Int(5, 5, 0), Wall);
+                Add<BackgroundTiles>(bg.gameObject, ("isCustomLevel", true), ("functionOrder", 15), ("iceTileBase", ice),
+                    ("iceSlideTriggerPrefab", Obj("IceSlideTrigger", Assets, typeof(BoxCollider), typeof(IceSlideTrigger))));
+                // The player starts at the entrance; of several, the last one scanned.
+                doors = Tiles(g[0], "EntranceIndicators", door, (-4, 2), (6, -3));
+                Add<EntranceIndicatorTiles>(doors.gameObject, ("isCustomLevel", true), ("pilo", g[0].Find("Player").gameObject),
+                    ("EntranceIndicatorObjects", new List<GameObject> { Obj("Indicator", Assets) }), ("EntranceIndicatorTBs", new List<TileBase> { door }));
             }).levelObject;
             level.transform.SetParent(Root.transform, false);
             Steam();
             Obj("Sequencer", typeof(FunctionSequencer));
             Activate();
             Frames();
-            Assert.Equal(new[] { "Running Function: AwakeFunction with order 10", "Running Function: AwakeFunction with order 20" },
-                Host.Log.Where(l => l.StartsWith("Running Function")));
+            Assert.Equal(new[] { 10, 15, 20 }.Select(o => "Running Function: AwakeFunction with order " + o), Host.Log.Where(l => l.StartsWith("Running Function")));
+            var triggers = level.GetComponentsInChildren<IceSlideTrigger>().Select(t => t.transform).ToArray();
+            Assert.Equal(3, triggers.Length);
+            Near(doors.GetCellCenterWorld(new Vector3Int(2, 2, 0)) + doors.transform.forward * 0.05f, triggers[2].position);
+            Assert.Equal(Vector3.one * 0.05f, triggers[2].lossyScale);
+            Near(doors.GetCellCenterWorld(new Vector3Int(6, -3, 0)), Player.transform.position);
+            Assert.Equal(2, doors.transform.childCount);
             Assert.All(level.GetComponentsInChildren<BlockProperties>(), bp => Assert.Single(bp.GetComponentsInChildren<MeshCollider>()));
         }
     }

@@ -226,9 +226,13 @@ namespace Game.Tests
             Start(g =>
             {
                 Walls(g[0], "Blocks", (-10, -5));
-                var ice = Walls(g[0], "Ice", (-10, -1), (-10, -2), (-10, -3), (-10, -4));
-                ice.gameObject.layer = L("Ice");
-                ice.transform.localPosition = new Vector3(0f, 0f, 1.5f);
+                // The background's ice tiles get trigger boxes on the Ice layer, just behind the face.
+                var iceTile = ScriptableObject.CreateInstance<UnityEngine.Tilemaps.Tile>();
+                var ice = Tiles(g[0], "Background", iceTile, (-10, -1), (-10, -2), (-10, -3), (-10, -4));
+                var trigger = Obj("IceSlideTrigger", Assets, typeof(BoxCollider), typeof(IceSlideTrigger));
+                trigger.layer = L("Ice");
+                trigger.GetComponent<BoxCollider>().isTrigger = true;
+                Add<BackgroundTiles>(ice.gameObject, ("iceTileBase", iceTile), ("iceSlideTriggerPrefab", trigger));
             });
             var p = Player;
             float Width() => p.GetComponent<MeshCollider>().sharedMesh.bounds.size.x;
