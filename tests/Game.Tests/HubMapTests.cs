@@ -16,6 +16,7 @@ namespace Game.Tests
         public void MinimapPagesPreviewsByActKeyAndTeleportsToAReachedHub()
         {
             BuildHub(ui: true);
+            var hover = UI("Map", Minimap.transform, typeof(MinimapHovered)).GetComponent<MinimapHovered>();
             GM.HubsReached = 2;
             Load();
             var header = Get<TextMeshProUGUI>(Minimap, "HeaderText");
@@ -38,6 +39,17 @@ namespace Game.Tests
             Assert.True(prompt.activeSelf);
             Tap("<Keyboard>/3");
             Assert.Equal("Act 2", header.text);
+            // The pointer entering or leaving the map counts as input too: the preview lasts 15 s from the last.
+            var pointer = new UnityEngine.EventSystems.PointerEventData(null);
+            Frames(10f);
+            hover.OnPointerEnter(pointer);
+            Frames(10f);
+            hover.OnPointerExit(pointer);
+            Frames(10f);
+            Assert.True(prompt.activeSelf);
+            Frames(6f);
+            Assert.False(prompt.activeSelf);
+            Tap("<Keyboard>/2");
 
             Tap("<Keyboard>/enter");
             Frames(0.3f);

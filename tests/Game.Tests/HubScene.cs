@@ -82,7 +82,8 @@ namespace Game.Tests
                 C<BoxCollider>(b).size = i < 2 ? new Vector3(20, 0.152f, 1) : new Vector3(0.152f, 20, 1);
                 Set(Plm, sides[i] + "BorderPrefab", b);
             }
-            Plm.HubBoundaryGlow = Prefab("Glow");
+            Plm.HubBoundaryGlow = Prefab("Glow", typeof(HubBoundaryGlow));
+            Obj("GlowSprite", Plm.HubBoundaryGlow.transform, typeof(SpriteRenderer));
             Plm.Shadow = Prefab("Shadow", typeof(SpriteRenderer));
             Set(Plm, "hubOffsets", new List<Vector3> { Vector3.zero, new Vector3(0, 10, 0) });
             Set(Plm, "hubPiloStartPoints", new List<Vector3> { new Vector3(x, Floor, 0), new Vector3(0.025f, 10 + Floor, 0) });

@@ -176,7 +176,17 @@ namespace Game.Tests
         public void CameraSwitches3DAnd2DWithTheOtherPlanesTheirCollisionAndTheFollow()
         {
             BuildHub();
+            // Planes 1-1 and 1-2 have glow hints along their open edges.
+            var hint = Prefab("GlowHint", typeof(BoundaryHint));
+            Obj("Glow", hint.transform, typeof(SpriteRenderer));
+            foreach (var g in Grids.Take(2))
+                Set(Obj("BoundaryHintCreator", g.transform, typeof(BoundaryHintCreator)).GetComponent<BoundaryHintCreator>(), "isLevelMap", true).GlowHintPrefab = hint;
             Load();
+            bool[] Hints(int grid) => Grids[grid].GetComponentsInChildren<BoundaryHint>().Select(h => h.GetComponentInChildren<SpriteRenderer>().enabled).Distinct().ToArray();
+            Assert.Equal(new[] { false }, Hints(0));
+            // The edge glows around the player's run of planes pulse.
+            var glow = Plm.ActiveHubBoundaryGlows[0].GetComponentInChildren<SpriteRenderer>();
+            Assert.Equal(0.5f + 0.5f * Mathf.Sin(Time.time), glow.color.a, 3);
             int player = LayerMask.NameToLayer("Player"), offPlane = LayerMask.NameToLayer("OffPlaneObjects");
             Assert.False(Physics.GetIgnoreLayerCollision(player, offPlane));
             Assert.Equal(0.2f * 0.225f, Cam.transform.localPosition.x, 4);
@@ -184,11 +194,15 @@ namespace Game.Tests
             Tap("<Keyboard>/leftCtrl");
             Assert.False(Plm.viewMode3D);
             Assert.True(Physics.GetIgnoreLayerCollision(player, offPlane));
+            // In 2D the hints show on the player's plane only.
+            Assert.Equal(new[] { true }, Hints(0));
+            Assert.Equal(new[] { false }, Hints(1));
             Tap("<Keyboard>/leftCtrl");
             Assert.False(Cam.viewMode3D);
             Frames(0.8f);
             Assert.Equal(-0.1f, OtherPlanesMat.GetFloat("_DissolveAlpha"), 4);
             Assert.Equal(LayerMask.NameToLayer("OtherPlanesBG"), Grids[1].layer);
+            Assert.Equal(0, Grids[1].transform.Find("BoundaryHintCreator").gameObject.layer);
             Assert.Equal(0, Grids[0].layer);
             Assert.Equal(0f, Cam.transform.localPosition.x, 4);
 
