@@ -185,11 +185,20 @@ namespace Game.Tests
                 var tm = Tiles(g[0], "GravityTiles", arrows[1], (-10, -6));
                 tm.SetTile(Vector3Int.zero, arrows[2]);
                 Add<GravityTilesScript>(tm.gameObject, ("GravityTilePrefab", Obj("GravityTile", Assets, typeof(GravityTile))), ("GravityTiles", arrows.Cast<TileBase>().ToList()));
+                Carried(g[0]);
             });
             Assert.Equal(new[] { "GravityBlockRight", "GravityBlockUp" }, Object.FindObjectsOfType<GravityTile>().Select(t => t.name).OrderBy(n => n));
+            Grab();
+            // Carrying a block: a half turn keeps it, a quarter turn drops it.
+            StandAt(1.48f, 0.5f);
+            Frames(0.05f);
+            Assert.Equal(2, PM.gravityEdge);
+            Assert.True(Player.isGrabbing);
             StandAt(-9.52f, -4.5f);
             Frames(0.05f);
+            Assert.False(Player.isGrabbing);
             Assert.Equal(1, PM.gravityEdge);
+            Host.Release("<Keyboard>/leftShift");
             Near(Vector3.right, PM.gravityVector);
 
             // Still touching: turning gravity back by hand is not undone by the arrow.
@@ -203,16 +212,29 @@ namespace Game.Tests
             Assert.Equal(1, PM.gravityEdge);
         }
 
+        void Carried(Transform grid)
+        {
+            var block = Obj("Block", grid, typeof(Rigidbody), typeof(RoundedBoxMesh));
+            block.tag = "Objects";
+            block.transform.localPosition = new Vector3(-9.5f, -1.5f, 0f);
+            C<SpriteRenderer>("ObjectSprite", block.transform);
+            block.AddComponent<ObjectScript>();
+        }
+        void Grab()
+        {
+            Host.Press("<Keyboard>/d");
+            Host.Press("<Keyboard>/leftShift");
+            Frames(0.05f);
+            Host.Release("<Keyboard>/d");
+            Assert.True(Player.isGrabbing);
+        }
+
         [Fact]
         public void AGrillTakesACarriedBlockAndPutsItBack()
         {
             Start(g =>
             {
-                var block = Obj("Block", g[0], typeof(Rigidbody), typeof(RoundedBoxMesh));
-                block.tag = "Objects";
-                block.transform.localPosition = new Vector3(-9.5f, -1.5f, 0f);
-                C<SpriteRenderer>("ObjectSprite", block.transform);
-                block.AddComponent<ObjectScript>();
+                Carried(g[0]);
                 var grill = Obj("Grill", Assets, typeof(GrillScript));
                 grill.AddComponent<BoxCollider>().isTrigger = true;
                 var tm = Tiles(g[0], "Grills", Wall, (-10, -8));
@@ -221,11 +243,7 @@ namespace Game.Tests
             });
             var os = Object.FindObjectOfType<ObjectScript>();
             var start = os.transform.position;
-            Host.Press("<Keyboard>/d");
-            Host.Press("<Keyboard>/leftShift");
-            Frames(0.05f);
-            Host.Release("<Keyboard>/d");
-            Assert.True(Player.isGrabbing);
+            Grab();
             Assert.Same(Player.transform, os.transform.parent);
 
             // Carried onto the grill (the walk is the engine's part); the player alone is ignored.
