@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.Tilemaps;
 using System.Collections.Generic;
 /// <summary>
-/// Gives every occupied tile of this tilemap a locked colour, then either holds it orange or shifts
+/// Unlocks the colour of every occupied tile of this tilemap, then either holds it orange or shifts
 /// its hue each frame.
 /// </summary>
 public class BlockEffectsProperties : MonoBehaviour
@@ -35,9 +35,9 @@ public class BlockEffectsProperties : MonoBehaviour
 
         foreach(var tilePosition in ExistingTilesPos)
         {
-            // LockColor is set before any SetColor so the tile asset's own flags cannot override
-            // the per-cell colours set below and in Update.
-            tilemap.SetTileFlags(tilePosition, TileFlags.LockColor);
+            // The flags are cleared before any SetColor: a tile asset locks its cell's colour by
+            // default, and a locked colour ignores the per-cell colours set below and in Update.
+            tilemap.SetTileFlags(tilePosition, TileFlags.None);
         }
 
         tilemap = GetComponent<Tilemap>();
