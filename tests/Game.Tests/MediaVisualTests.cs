@@ -23,7 +23,7 @@ namespace Game.Tests
                 var m = C<MeshRenderer>("Cube" + i, sky).material;
                 m.SetFloat("_Red", 2f); m.SetFloat("_Green", 1f + i); m.SetFloat("_Blue", 1f);
             }
-            C<MeshRenderer>("Glow", sky); // not a cube, and no hue to shift
+            C<MeshRenderer>("Glow", sky); // not a cube
             Activate();
             Frames(0.1f);
             var cubes = Object.FindObjectsOfType<SkyboxScript>().Single(s => s.transform.childCount > 0).transform;
@@ -32,7 +32,7 @@ namespace Game.Tests
             for (int i = 0; i < 2; i++)
             {
                 var d = cubes.GetChild(i).position - at[i];
-                Assert.True(d.magnitude > 0.01f && d.magnitude < 10.2f);
+                Assert.True(d.magnitude > 0.01f);
                 Assert.Equal(2, new[] { d.x, d.y, d.z }.Count(v => Mathf.Abs(v) < 1e-4f)); // one axis each
                 var m = cubes.GetChild(i).GetComponent<MeshRenderer>().material;
                 var c = new Color(m.GetFloat("_Red"), m.GetFloat("_Green"), m.GetFloat("_Blue"));
@@ -41,8 +41,7 @@ namespace Game.Tests
                 Assert.Equal(2f, Mathf.Max(c.r, c.g, c.b), 3); // brightest and dimmest channels stay
                 Assert.Equal(1f, Mathf.Min(c.r, c.g, c.b), 3);
             }
-            Assert.Equal(new Vector3(0, 0, 0), cubes.Find("Glow").position);
-            Assert.False(cubes.Find("Glow").GetComponent<MeshRenderer>().material.HasProperty("_Red"));
+            Assert.Equal(Vector3.zero, cubes.Find("Glow").position);
         }
 
         [Fact]

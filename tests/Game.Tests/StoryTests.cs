@@ -292,6 +292,7 @@ public class StoryTests : StoryScene
         Saving();
         Obj("Journal", typeof(HandlePanels)).SetActive(false);
         var hero = Hero().GetComponent<Collider>();
+        Anim(hero).gameObject.AddComponent<CutsceneAnimationFinished>();
         var logs = Array.ConvertAll(new[] { 3, 14, 5 }, i => With(Add<TextLogPickup>("Log" + i, null, typeof(BoxCollider)), "textLogIndex", i));
         Activate();
         Frames();
@@ -299,7 +300,9 @@ public class StoryTests : StoryScene
 
         logs[0].SendMessage("OnTriggerEnter", hero);
         Assert.False(logs[0].gameObject.activeSelf);
-        Assert.True(Anim(hero).GetBool("Collecting") && tab.activeSelf);
+        Assert.True(Anim(hero).GetBool("Collecting") && tab.activeSelf && !Get<bool>(hero.GetComponent<Player>(), "inputsEnabled"));
+        Anim(hero).GetComponent<CutsceneAnimationFinished>().OnCutsceneAnimationFinished(); // the collect animation's end
+        Assert.True(!Anim(hero).GetBool("Collecting") && !Anim(hero).GetBool("Cutscene") && Get<bool>(hero.GetComponent<Player>(), "inputsEnabled"));
         Assert.False(DialogueLua.GetVariable("TextLogMilestoneReached").asBool);
         Assert.Equal(14, SaveSystem.Load().textsIndicies.Count);
 
@@ -324,9 +327,21 @@ public class StoryTests : StoryScene
         npc.interactMessage = Obj("Prompt", npc.transform);
         npc.playerCharacter = player.gameObject;
         npc.maxCooldown = 1f;
-        With(npc, "inputManager", ScriptableObject.CreateInstance<typography.InputManager>(), "IsGlitchObject", true, "objectInteract", item, "ConnectedHint", volume);
+        With(npc, "inputManager", ScriptableObject.CreateInstance<typography.InputManager>(), "IsGlitchObject", true, "objectInteract", item, "ConnectedHint", volume,
+            "animator", Add<Animator>("Sprite", npc.transform), "startIsMining", true);
+        var art = new List<Sprite>();
+        for (int i = 0; i < 6; i++) art.Add(Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero));
+        npc.bag = With(Add<Bag>("Bag", npc.transform, typeof(SpriteRenderer)), "fillAmount", 2); // two thirds full
+        npc.bag.bagSpritesWithPickaxe = art.GetRange(0, 3); npc.bag.bagSpritesWithoutPickaxe = art.GetRange(3, 3);
+        Sprite Bag() => npc.bag.GetComponent<SpriteRenderer>().sprite;
         Activate();
         Frames();
+        Assert.Same(art[4], Bag());
+        npc.bag.SendMessage("OnTriggerEnter", player); // bumped: it squishes and settles
+        Frames(0.2f);
+        Assert.True(npc.bag.transform.localScale.y > 1.1f && npc.bag.transform.localScale.x < 0.9f);
+        Frames(0.3f);
+        Assert.Equal(Vector3.one, npc.bag.transform.localScale);
         Tap("<Keyboard>/e");
         Assert.False(DialogueManager.IsConversationActive || npc.interactMessage.activeSelf); // not in reach yet
 
@@ -335,6 +350,7 @@ public class StoryTests : StoryScene
         Assert.True(npc.interactMessage.activeSelf);
         Tap("<Keyboard>/e");
         Assert.Equal("Miner 1", Get<string>(DialogueManager.instance, "activeConversation"));
+        Assert.True(Bag() == art[1] && !Anim(npc, 1).GetBool("Mining")); // the pickaxe put in the bag to talk
         Assert.Equal("Keyboard", DialogueLua.GetVariable("InputDevice").asString);
         Assert.False(GameManager.Instance.inGame);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Another conversation is already active"));
@@ -342,6 +358,7 @@ public class StoryTests : StoryScene
         Tap("<Keyboard>/backspace");
         Assert.True(!DialogueManager.IsConversationActive && GameManager.Instance.inGame);
         Assert.True(item == null);
+        Assert.True(Bag() == art[4] && Anim(npc, 1).GetBool("Mining"));
         Assert.Equal(new List<int> { 4 }, glitch.collectedItemsIndex);
         Assert.True(Get<bool>(volume, "DoesSuppressHint")); // switched once, not back and forth
         Tap("<Keyboard>/e");
@@ -507,7 +524,10 @@ public class StoryTests : StoryScene
         With(ev.comicStrips[1].GetComponent<StoryComicDisplay>(), "photoComic", false, "strangerReveal", true);
         var music = Music().GetAudioSource();
         Add<DialogueSystemController>("Dialogue Manager");
-        Add<UnityEngine.Rendering.Volume>("GlobalVolume");
+        var vignette = ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.Vignette>();
+        var toning = ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.SplitToning>();
+        vignette.active = toning.active = false;
+        Add<UnityEngine.Rendering.Volume>("GlobalVolume").profile.components.AddRange(new UnityEngine.Rendering.VolumeComponent[] { vignette, toning });
         Steam();
         Saving();
         var npc = Add<NPCManager>("NPCManager");
@@ -526,6 +546,12 @@ public class StoryTests : StoryScene
         Assert.Equal("Song26", music.clip.name);
         Assert.False(fox.foxLeft.activeSelf || fox.foxRight.activeSelf);
 
+        finale.ActivateBrotherConversation(); // talking to the brother
+        Assert.Equal("Brother 2", Get<string>(DialogueManager.instance, "activeConversation"));
+        DialogueManager.StopConversation();
+        finale.ActivatePhotoComicStrip(); // as his conversation asks, the photo first
+        for (int i = 0; i < 4; i++) Tap(Next);
+        Assert.Equal(new List<int> { 0 }, ev.shownComics);
         finale.ActivateStrangerComicStrip(); // as the brother's conversation asks
         Assert.Equal("Song29", music.clip.name);
         var comic = ev.currentComic;
@@ -533,16 +559,66 @@ public class StoryTests : StoryScene
         Assert.True(comic == null && stranger.activeSelf && !prompt.activeSelf && !brother.enabled);
         Assert.Equal("Stranger - Finale", Get<string>(DialogueManager.instance, "activeConversation"));
         Assert.True(Anim(hero).GetBool("Stranger") && Anim(brother, 2).GetBool("Stranger"));
+        Assert.True(vignette.active && toning.active && vignette.intensity.value == 0.2f);
 
         DialogueManager.StopConversation();
         ev.activateFinaleGoalOrb(); // as the stranger's conversation ends
         Assert.True(npc.finaleStarted && orb.activeSelf);
         Assert.True(!Anim(hero).GetBool("Stranger") && Anim(brother, 2).GetBool("EndAngry"));
         Assert.Equal("true", SaveSystem.Load().storyData[8]);
+        finale.gameObject.SetActive(false); orb.SetActive(false); vignette.active = false;
+        finale.gameObject.SetActive(true); // the finale area entered again: no brother, stranger or reunion, the orb waits
+        Assert.True(orb.activeSelf && vignette.active && !brother.gameObject.activeSelf && !stranger.activeSelf);
+        Assert.False(Get<GameObject>(finale, "ReunionTriggerObj").activeSelf);
 
         fox.activateFox("LeftCollider"); // the fox sitter's conversation picks a side
         fox.activateFox("Middle");
         Assert.True(fox.foxLeft.activeSelf && !fox.foxRight.activeSelf);
         Assert.Contains("Collider Not Recognised", Host.Log);
+    }
+
+    [Fact]
+    public void TheEndingComicFollowsTheFinalChoiceAndTheEndScreenWaitsUntilItCloses()
+    {
+        var ev = Story(out var canvas);
+        ev.comicStrips = new[] { null, null, null, null, null, null, ev.comicStrips[0], ev.comicStrips[1] };
+        Add<DialogueSystemController>("Dialogue Manager");
+        var end = Obj("EndScene"); end.SetActive(false);
+        Set(canvas.AddComponent<FinaleComicScript>(), "endSceneCanvas", end);
+        Activate();
+        DialogueLua.SetVariable("FinalChoiceGoHome", true);
+        Frames();
+        Assert.Equal(new List<int> { 6 }, ev.shownComics); // the way home
+        for (int i = 0; i < 3; i++) Tap(Next);
+        Assert.False(end.activeSelf);
+        Tap(Next);
+        Assert.True(ev.currentComic == null && !canvas.activeSelf && end.activeSelf);
+    }
+
+    [Fact]
+    public void AMemoryShardFliesToTheCentreThenBurstsIntoShardsAndItsComicStrip()
+    {
+        var prefabs = new GameObject("Prefabs"); prefabs.SetActive(false);
+        var strip = Add<StoryComics>("Strip", prefabs.transform);
+        strip.imagePositions = new List<Vector3> { Vector3.left, Vector3.right };
+        strip.comicImages = new List<Sprite>();
+        for (int i = 0; i < 2; i++) strip.comicImages.Add(Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero));
+        strip.spriteRenderers = new List<SpriteRenderer> { Add<SpriteRenderer>("Left", strip.transform), Add<SpriteRenderer>("Right", strip.transform) };
+        var shard = Add<MemoryShards>("Shard", null, typeof(SphereCollider));
+        shard.transform.position = new Vector3(3, 4, 0.5f);
+        shard.shardSprite = Obj("Sprite", shard.transform);
+        shard.cosmeticShardsToSpawn = Obj("Bit", prefabs.transform); shard.comicPrefab = strip.gameObject; shard.translateSpeed = 10f;
+        var player = Add<BoxCollider>("Player");
+        Activate();
+        Frames(0.5f);
+        Assert.Equal(new Vector3(3, 4, 0.5f), shard.transform.position); // it waits to be touched
+        shard.SendMessage("OnTriggerEnter", player);
+        Frames(0.25f);
+        Assert.True(Vector3.Distance(new Vector3(1.5f, 2f, 0.5f), shard.transform.position) < 1e-4f); // 10 units a second
+        Frames(0.3f);
+        Assert.True(shard.shardSprite == null && shard.transform.position == new Vector3(0, 0, 0.5f));
+        Assert.Equal(201, shard.transform.childCount);
+        var shown = shard.GetComponentInChildren<StoryComics>();
+        Assert.Equal(strip.comicImages, shown.spriteRenderers.ConvertAll(r => r.sprite));
     }
 }
