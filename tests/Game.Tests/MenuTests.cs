@@ -56,7 +56,7 @@ namespace Game.Tests
             GameObject Btn(string n, Transform p) => Ui(n, p, typeof(Button), typeof(Image));
             var newGame = Btn("NewGame", main.transform); var cont = Btn("Continue", main.transform);
             var settingsButton = Btn("SettingsButton", main.transform); var quit = Btn("Quit", main.transform);
-            Settings = BuildSettings(canvas.transform);
+            Settings = BuildSettings(canvas.transform, On, Off);
             var newSel = Hidden(Ui("NewGameSelection", canvas.transform));
             var contSel = Hidden(Ui("ContinueSelection", canvas.transform));
             Btn("Back", contSel.transform);
@@ -94,7 +94,7 @@ namespace Game.Tests
             var camera = Obj("UICamera", root.transform);
             var canvas = Ui("LevelMapCanvas", root.transform);
             Ui("HUD", canvas.transform); Hidden(Ui("Dialogue", canvas.transform));
-            Settings = BuildSettings(canvas.transform);
+            Settings = BuildSettings(canvas.transform, On, Off);
             var name = Ui("LevelName", canvas.transform, typeof(TextMeshProUGUI), typeof(Animator));
             Hidden(Ui("TMP_NewHints IntroComic", canvas.transform, typeof(CustomHintScript)));
             canvas.AddComponent<GraphicRaycaster>(); canvas.AddComponent<AudioSource>();
@@ -116,7 +116,7 @@ namespace Game.Tests
         }
 
         /// <summary>The settings menu: pages (6 and a save prompt), the side buttons, the language menu.</summary>
-        SettingsMenuScript BuildSettings(Transform parent)
+        internal static SettingsMenuScript BuildSettings(Transform parent, Sprite On, Sprite Off)
         {
             var go = Hidden(Ui("Settings", parent));
             var pages = Ui("Pages", go.transform);
