@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -30,6 +31,7 @@ public class MediaTests : StoryScene
         var sfx = With(Add<SoundEffects>("Sfx"), "startingVolumes", new List<float>());
         Add<AudioSource>("Click", sfx.transform);
         Add<PlayAmbient>("Ambient");
+        HubLevels(1);
         Activate();
         Frames();
         var music = am.GetAudioSource();
@@ -70,6 +72,15 @@ public class MediaTests : StoryScene
         Assert.False(music.isPlaying);
         am.ChangeSong(40); // no such song: silence
         Assert.Null(music.clip);
+
+        Add<StrangerTheme>("StrangerArea"); // the stranger's place starts his theme
+        Frames();
+        Assert.True(music.clip.name == "Song29" && music.isPlaying);
+        am.ToggleLowPass(true);
+        Add<RefreshHubMusic>("Hub"); // a hub starting up plays its biome's song, unfiltered
+        Frames();
+        Assert.True(music.clip.name == "Song1" && music.isPlaying);
+        Assert.Equal(22000f, stemPlayer.GetComponent<AudioLowPassFilter>().cutoffFrequency);
     }
 
     [Fact]
@@ -115,6 +126,8 @@ public class MediaTests : StoryScene
         var eraser = Add<BuildingButtonIntermediary>("Eraser", null, typeof(Button));
         eraser.functionName = "EraserSelected";
         Add<BuildingButtonIntermediary>("Wrong", null, typeof(Button)).functionName = "Erase"; // BuildingManager has no such method
+        var toolbarEraser = Add<Button>("ToolbarEraser");
+        toolbarEraser.onClick.AddListener(Add<ToolManager>("ToolManager").Eraser); // wired in the inspector
         Activate();
         Frames();
         Assert.False(undo.interactable || redo.interactable);
@@ -146,7 +159,12 @@ public class MediaTests : StoryScene
         undo.onClick.Invoke(); undo.onClick.Invoke(); Frames();
         Assert.True(At(0, 0) == tile && At(2, 1) == null);
         Assert.Contains("Error: Method Erase not found on BuildingManager.", Host.Log);
-
+        brush.onClick.Invoke();
+        ClickAt(3, 3);
+        Assert.True(At(3, 3) == tile);
+        toolbarEraser.onClick.Invoke();
+        ClickAt(3, 3);
+        Assert.Null(At(3, 3));
     }
 
     [Fact]
@@ -166,6 +184,8 @@ public class MediaTests : StoryScene
         Add<BoxCollider>("Box").transform.position = new Vector3(0, 0, 5);
         Add<EventSystem>("EventSystem");
         Add<MouseHoverTest>("Hover");
+        Add<RaycastLogger>("RaycastLogger");
+        var picture = Add<TestingVariables>("Picture").gameObject;
         Activate();
         Host.Set("<Mouse>/position", new Vector2(Screen.width / 2f, Screen.height / 2f));
         Frames();
@@ -176,6 +196,11 @@ public class MediaTests : StoryScene
         rate.enabled = false;
         Assert.True(Application.targetFrameRate == -1 && Time.timeScale == 1f);
         Assert.Contains("3D Hovering over: Box", Host.Log);
+        Assert.Contains("EventSystem exists: EventSystem", Host.Log);
+        Assert.True(picture.activeSelf);
+        DialogueLua.SetVariable("PictureOfPilo", true); // hidden once the dialogue sets its variable
+        Frames();
+        Assert.False(picture.activeSelf);
 
         Tap("<Keyboard>/h");
         Host.Press("<Keyboard>/slash"); Frames(); Host.Release("<Keyboard>/slash");
@@ -186,6 +211,8 @@ public class MediaTests : StoryScene
         Assert.True(npc.mushroomsAcquired && story.playerHasMushrooms);
         Assert.True(SteamWorksObjectScript.Instance.GetAchievement("REMEMBER"));
         Assert.Equal("true", SaveSystem.Load().storyData[1]);
+        Tap("<Keyboard>/t");
+        Assert.True(npc.translatorAcquired && story.playerHasTranslator);
         Host.Press("<Keyboard>/slash"); Frames(3f / 60); Host.Release("<Keyboard>/slash");
         Assert.Equal(new List<int> { 0, 1, 2 }, glitch.collectedItemsIndex); // one item a frame while held
     }
