@@ -53,7 +53,7 @@ namespace Game.Tests
             Obj("EventSystem", root.transform, typeof(EventSystem));
             var canvas = Ui("Canvas", root.transform);
             var main = Ui("MainMenuSelection", canvas.transform);
-            GameObject Btn(string n, Transform p) => Ui(n, p, typeof(Button), typeof(Image));
+            GameObject Btn(string n, Transform p) => Ui(n, p, typeof(Button), typeof(Image), typeof(RefreshButtonOnSelect));
             var newGame = Btn("NewGame", main.transform); var cont = Btn("Continue", main.transform);
             var settingsButton = Btn("SettingsButton", main.transform); var quit = Btn("Quit", main.transform);
             Settings = BuildSettings(canvas.transform, On, Off);
@@ -66,6 +66,7 @@ namespace Game.Tests
             Btn("KeepOff", start.transform); Btn("KeepOn", start.transform);
             canvas.AddComponent<GraphicRaycaster>();
             canvas.AddComponent<AudioSource>(); canvas.AddComponent<AudioSource>();
+            canvas.AddComponent<CursorSetter>().cursorTexture = new Texture2D(1, 1);
             Menu = canvas.AddComponent<MainMenuScript>();
             Set(Menu, "NewGameButton", newGame); Set(Menu, "Continue_Button", cont);
             Set(Menu, "NewGameSelection", newSel); Set(Menu, "ContinueSelection", contSel); Set(Menu, "MainMenuSelection", main);
@@ -102,6 +103,7 @@ namespace Game.Tests
             Set(lmc, "tmp_levelName", name.GetComponent<TextMeshProUGUI>()); Set(lmc, "settingsMenuScript", Settings);
             Set(lmc, "ScrollingCredits", Hidden(Ui("Credits", canvas.transform))); Set(lmc, "FinaleTimer", Hidden(Ui("FinaleTimer", canvas.transform)));
             Obj("StoryEvents", root.transform, typeof(StoryEvents));
+            Obj("DialogueManager", root.transform, typeof(RegisterMyControls));
             var steam = NewRoot("Steam").AddComponent<SteamWorksObjectScript>();
             Set(steam, "SteamBehaviour", Hidden(Obj("SteamBehaviour", steam.transform, typeof(HeathenEngineering.SteamworksIntegration.SteamworksBehaviour))).GetComponent<HeathenEngineering.SteamworksIntegration.SteamworksBehaviour>());
             var state = Obj("StateManager", root.transform).AddComponent<StateManager>();
@@ -121,6 +123,8 @@ namespace Game.Tests
             var go = Hidden(Ui("Settings", parent));
             var pages = Ui("Pages", go.transform);
             var p = Enumerable.Range(0, 7).Select(i => Ui(i == 6 ? "SavePrompt" : "Page" + i, pages.transform).transform).ToArray();
+            p[5].gameObject.AddComponent<HorizontalLayoutGroup>(); // the save/load/lobby row, laid out again on each opening
+            p[5].gameObject.AddComponent<LayoutGroupRefresher>();
             var side = Ui("Side", go.transform);
             foreach (var n in new[] { "Back", "General", "Graphics", "Controls", "Audio", "Extra" }) Ui(n, side.transform, typeof(Button), typeof(Image));
             var langs = Hidden(Ui("Languages", go.transform));
