@@ -18,7 +18,6 @@ namespace TMPro
     public class TextMeshProUGUI : TMP_Text { }
     public class TextMeshPro : TMP_Text { }
 
-    public class TMP_SpriteAsset : ScriptableObject { }
 
     public class TMP_InputField : Selectable
     {
