@@ -246,7 +246,6 @@ namespace UnityEngine.InputSystem
         internal readonly List<InputActionMap> maps = new List<InputActionMap>();
         InputActionAsset() { InputRuntime.assets.Add(this); }
 
-        public IReadOnlyList<InputActionMap> actionMaps => maps;
         public void Enable() { foreach (var m in maps) m.Enable(); }
         public void Disable() { foreach (var m in maps) m.Disable(); }
 

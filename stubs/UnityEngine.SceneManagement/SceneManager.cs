@@ -14,8 +14,6 @@ namespace UnityEngine.SceneManagement
         internal string sceneName;
         public int buildIndex => index;
         public string name => sceneName;
-        public bool isLoaded => SceneManager.GetActiveScene().index == index;
-        public bool IsValid() => sceneName != null;
         public GameObject[] GetRootGameObjects()
         {
             int i = index;
@@ -33,7 +31,6 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
         public static int sceneCountInBuildSettings => BuildScenes.Count;
-        public static int sceneCount => 1;
         public static Scene GetActiveScene() => active;
 
         static int IndexOf(string name)

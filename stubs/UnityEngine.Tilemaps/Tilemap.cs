@@ -95,10 +95,6 @@ namespace UnityEngine.Tilemaps
             var t = tile as Tile;
             cells = cells.SetItem(position, new Cell { tile = tile, color = t != null ? t.color : Color.white, flags = t != null ? t.flags : TileFlags.None, matrix = t != null ? t.transform : Matrix4x4.identity });
         }
-        public void SetTiles(Vector3Int[] positionArray, TileBase[] tileArray)
-        {
-            for (int i = 0; i < positionArray.Length && i < tileArray.Length; i++) SetTile(positionArray[i], tileArray[i]);
-        }
         public void ClearAllTiles() { cells = cells.Clear(); bounds = null; }
 
         /// <summary>The tight box around the set tiles (as after CompressBounds).</summary>
@@ -118,9 +114,7 @@ namespace UnityEngine.Tilemaps
             }
         }
         public void CompressBounds() { }
-        public void RefreshAllTiles() { }
 
-        public Sprite GetSprite(Vector3Int position) => (GetTile(position) as Tile)?.sprite;
         public Color GetColor(Vector3Int position) => cells.TryGetValue(position, out var c) ? c.color : Color.white;
         /// <summary>Changes the cell's colour unless its flags lock it.</summary>
         public void SetColor(Vector3Int position, Color color)
@@ -130,11 +124,6 @@ namespace UnityEngine.Tilemaps
         public void SetTileFlags(Vector3Int position, TileFlags flags)
         {
             if (cells.TryGetValue(position, out var c)) { c.flags = flags; cells = cells.SetItem(position, c); }
-        }
-        public Matrix4x4 GetTransformMatrix(Vector3Int position) => cells.TryGetValue(position, out var c) ? c.matrix : Matrix4x4.identity;
-        public void SetTransformMatrix(Vector3Int position, Matrix4x4 transform)
-        {
-            if (cells.TryGetValue(position, out var c) && (c.flags & TileFlags.LockTransform) == 0) { c.matrix = transform; cells = cells.SetItem(position, c); }
         }
     }
 }

@@ -71,7 +71,6 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
         float current, min, max = 1f;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public float minValue { get => min; set { min = value; Set(current, true); } }
         public float maxValue { get => max; set { max = value; Set(current, true); } }
         public float value { get => current; set => Set(value, true); }
         void Set(float input, bool notify)

@@ -16,9 +16,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad => time - levelLoadTime;
         public static int frameCount { get; private set; }
         static float levelLoadTime;
         internal static void Advance(float dt)
@@ -44,12 +42,9 @@ namespace UnityEngine
         public static void LogWarning(object m, Object context) => Write("Warning: ", m);
         public static void LogError(object m) => Write("Error: ", m);
         public static void LogError(object m, Object context) => Write("Error: ", m);
-        public static void LogFormat(string f, params object[] args) => Write("", string.Format(f, args));
         public static void LogException(Exception e) => Write("Exception: ", e);
         public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
         public static void DrawLine(Vector3 a, Vector3 b, Color color = default, float duration = 0f) { }
-        public static void Break() { }
-        public static bool isDebugBuild => true;
     }
 
     public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, WindowsEditor }
@@ -65,12 +60,10 @@ namespace UnityEngine
                 return dir;
             }
         }
-        public static string dataPath => persistentDataPath;
         public static string version { get; set; } = "1.0";
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
         public static bool isPlaying => true;
-        public static bool isEditor => false;
         public static bool isFocused { get; set; } = true;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static bool QuitRequested { get; private set; }
@@ -99,14 +92,9 @@ namespace UnityEngine
         }
         static void Put(string key, object v) { Values[key] = JsonSerializer.SerializeToElement(v); Save(); }
         public static void SetString(string key, string v) => Put(key, v);
-        public static void SetInt(string key, int v) => Put(key, v);
         public static void SetFloat(string key, float v) => Put(key, v);
         public static string GetString(string key, string def = "") => Values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.String ? e.GetString() : def;
-        public static int GetInt(string key, int def = 0) => Values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Number ? (int)e.GetDouble() : def;
         public static float GetFloat(string key, float def = 0f) => Values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Number ? (float)e.GetDouble() : def;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
         internal static void Reset() { values = null; Application.Reset(); }
     }
@@ -125,8 +113,6 @@ namespace UnityEngine
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
-        public static Resolution currentResolution => new Resolution { width = width, height = height };
-        public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720 }, new Resolution { width = 1920, height = 1080 } };
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
         public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed; }
     }

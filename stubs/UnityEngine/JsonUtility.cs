@@ -38,13 +38,6 @@ namespace UnityEngine
             var obj = New(type);
             return ReadObject(doc.RootElement, obj, type, 0);
         }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-            if (string.IsNullOrWhiteSpace(json)) return;
-            using var doc = Parse(json);
-            ReadObject(doc.RootElement, objectToOverwrite, objectToOverwrite.GetType(), 0);
-        }
 
         static JsonDocument Parse(string json)
         {

@@ -42,11 +42,6 @@ namespace UnityEngine
     {
         public PhysicMaterial() { name = ""; }
         public PhysicMaterial(string name) { this.name = name; }
-        public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
-        public float bounciness { get; set; }
-        public PhysicMaterialCombine frictionCombine { get; set; }
-        public PhysicMaterialCombine bounceCombine { get; set; }
     }
 
     public class Collider : Component
@@ -152,7 +147,6 @@ namespace UnityEngine
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = -1;
         static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
         static readonly HashSet<(Collider, Collider)> ignoredPairs = new HashSet<(Collider, Collider)>();
         static Physics() { Host.ResetHooks += Reset; }
