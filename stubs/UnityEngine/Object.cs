@@ -9,7 +9,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
     public enum FindObjectsInactive { Exclude, Include }
     public enum FindObjectsSortMode { None, InstanceID }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
@@ -115,9 +114,6 @@ namespace UnityEngine
             c.gameObject = this;
             c.name = name;
             components.Add(c);
-            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { req.m_Type0, req.m_Type1 })
-                    if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             Host.ComponentAdded(c);
             return c;
         }
@@ -245,7 +241,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
