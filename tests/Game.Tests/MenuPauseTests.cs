@@ -23,7 +23,7 @@ namespace Game.Tests
             var lmc = canvas.GetComponent<LevelMapCanvas>();
             Object.DestroyImmediate(Get<SettingsMenuScript>(lmc, "settingsMenuScript").gameObject);
             canvas.gameObject.AddComponent<AudioSource>();
-            Obj("HUD", canvas).transform.SetAsFirstSibling(); // Escape hides it while paused
+            Obj("HUD", canvas).transform.SetSiblingIndex(0); // Escape hides it while paused
             var art = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
             settings = MenuScene.BuildSettings(canvas, art, art);
             Set(lmc, "settingsMenuScript", settings);
