@@ -8,6 +8,7 @@ namespace Game.Tests
     public class MenuPauseTests : StateGame
     {
         SettingsMenuScript settings;
+        GameObject timer;
         Button PauseButton(string name) => Get<GameObject>(settings, name).GetComponent<Button>();
 
         static void Tap(string control) { Host.Press(control); Frames(); Host.Release(control); Frames(); }
@@ -27,9 +28,11 @@ namespace Game.Tests
             var art = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
             settings = MenuScene.BuildSettings(canvas, art, art);
             Set(lmc, "settingsMenuScript", settings);
-            Set(lmc, "FinaleTimer", Obj("FinaleTimer", canvas));
-            Set(lmc, "ScrollingCredits", Obj("Credits", canvas));
-            Get<GameObject>(lmc, "ScrollingCredits").SetActive(false);
+            Set(lmc, "FinaleTimer", timer = Obj("FinaleTimer", canvas));
+            var credits = Obj("Credits", canvas);
+            credits.SetActive(false);
+            Set(lmc, "ScrollingCredits", credits);
+            // The minimap's rects, which it resizes as the menu opens and closes.
             var mini = Get<GameObject>(lmc, "HubMinimap").GetComponent<HubMinimap>();
             Set(mini, "mapRT", mini.transform.GetChild(0));
             Set(mini, "headerRT", mini.transform.GetChild(0).GetChild(0));
@@ -80,7 +83,6 @@ namespace Game.Tests
             Frames(0.5f);
 
             // In the lobby the save's place comes back, and the portal Pilo stood at and the finale timer are let go.
-            var timer = Get<GameObject>(ring.transform.parent.GetComponent<LevelMapCanvas>(), "FinaleTimer");
             plm.transform.position = new Vector3(1.5f, -0.3f, 0);
             Tap("<Keyboard>/escape");
             PauseButton("SaveButton").onClick.Invoke();
