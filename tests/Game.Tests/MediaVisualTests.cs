@@ -38,8 +38,8 @@ namespace Game.Tests
                 var c = new Color(m.GetFloat("_Red"), m.GetFloat("_Green"), m.GetFloat("_Blue"));
                 float start = Hue(new Color(2f, 1f + i, 1f)), shift = Mathf.Abs(Mathf.DeltaAngle(start * 360, Hue(c) * 360)) / 360;
                 Assert.InRange(shift, 1e-4f, 0.08f);
-                Assert.Equal(2f, Mathf.Max(c.r, c.g, c.b), 3); // brightest and dimmest channels stay
-                Assert.Equal(1f, Mathf.Min(c.r, c.g, c.b), 3);
+                Assert.Equal(2f, Mathf.Max(c.r, Mathf.Max(c.g, c.b)), 3); // brightest and dimmest channels stay
+                Assert.Equal(1f, Mathf.Min(c.r, Mathf.Min(c.g, c.b)), 3);
             }
             Assert.Equal(Vector3.zero, cubes.Find("Glow").position);
         }
