@@ -9,7 +9,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
     public enum FindObjectsInactive { Exclude, Include }
     public enum FindObjectsSortMode { None, InstanceID }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
@@ -23,7 +22,6 @@ namespace UnityEngine
         string objName;
 
         public virtual string name { get => objName; set => objName = value; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().Name + ")";
         public override int GetHashCode() => id;
@@ -81,7 +79,6 @@ namespace UnityEngine
         public Transform transform { get; private set; }
         public string tag { get; set; } = "Untagged";
         public int layer { get => layerValue; set => layerValue = value; }
-        public bool isStatic { get; set; }
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] types) : this(name, false, types) { }
@@ -117,9 +114,6 @@ namespace UnityEngine
             c.gameObject = this;
             c.name = name;
             components.Add(c);
-            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { req.m_Type0, req.m_Type1 })
-                    if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             Host.ComponentAdded(c);
             return c;
         }
@@ -199,7 +193,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken, started;
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Host.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName)
@@ -218,7 +211,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName) => Host.CancelInvoke(this, methodName);
         public bool IsInvoking(string methodName) => Host.IsInvoking(this, methodName);
         public bool IsInvoking() => Host.IsInvoking(this, null);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -249,7 +241,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
