@@ -1,10 +1,12 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Tilemaps;
 using Xunit;
 
 namespace Game.Tests
 {
-    // C1 walk, jump, sit; C2 edge rotation; C3 grab; C4 ice; C7 hub camera.
+    // C1 walk, jump, sit; C2 edge rotation; C3 grab; C4 ice; C7 hub camera; D7 gravity arrows in the hub.
     // Rigidbodies do not move here: movement is read as the velocity the code sets.
     public class HubTests : HubScene
     {
@@ -169,6 +171,41 @@ namespace Game.Tests
             Assert.True(block.sliding);
             Assert.Equal(Vector3.left, block.GetComponent<Rigidbody>().velocity);
             Assert.Equal(0.99f, mesh.sharedMesh.bounds.size.x, 4);
+            Assert.Empty(Errors());
+        }
+
+        [Fact]
+        public void AGravityArrowTurnsTheHubsGravityOnlyOnThePlayersPlaneAndAQuarterTurnDropsTheBlock()
+        {
+            var arrows = Enumerable.Range(0, 4).Select(_ => ScriptableObject.CreateInstance<Tile>()).ToList<TileBase>();
+            ObjectScript block = null;
+            BuildHub(plane11: g => block = Block(g.transform, 0.175f));
+            var prefab = Prefab("GravityTile", typeof(GravityTile));
+            foreach (var (grid, cell, arrow) in new[] { (0, -6, 1), (1, -10, 2) })
+            {
+                Grids[grid].AddComponent<Grid>().cellSize = Vector3.one * 0.05f;
+                var tm = Obj("GravityTiles", Grids[grid].transform, typeof(Tilemap)).GetComponent<Tilemap>();
+                tm.SetTile(new Vector3Int(cell, -10, 0), arrows[arrow]);
+                var gts = tm.gameObject.AddComponent<GravityTilesScript>();
+                Set(Set(gts, "GravityTilePrefab", prefab), "GravityTiles", arrows);
+            }
+            Load();
+            Host.Press("<Keyboard>/a");
+            Host.Press("<Keyboard>/leftShift");
+            Frames(0.05f);
+            Host.Release("<Keyboard>/a");
+            Assert.True(Plm.isGrabbing);
+
+            // At the seam, touching the next plane's arrow does nothing.
+            Plm.transform.position = new Vector3(0.475f, Floor, 0);
+            Frames(0.1f);
+            Assert.Equal(Vector3.down, Plm.gravityVector);
+            Assert.True(Get<bool>(Grids[1].GetComponentInChildren<GravityTile>(), "IsAlreadyTriggered"));
+            Plm.transform.position = new Vector3(-0.175f, Floor, 0);
+            Frames(0.1f);
+            Assert.Equal(Vector3.right, Plm.gravityVector);
+            Assert.False(Plm.isGrabbing);
+            Assert.Same(Grids[0].transform, block.transform.parent);
             Assert.Empty(Errors());
         }
 
