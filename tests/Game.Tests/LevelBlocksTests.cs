@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // D5 walls and edge boxes from tilemaps, D6 switches, D7 gravity arrows, D8 grill, D11 glow hints,
+    // D5 walls and edge boxes from tilemaps, D6 switches, D7 gravity arrows, D8 grill, portals, D11 glow hints,
     // D13 custom-level setup order.
     public class LevelBlocksTests : LevelScene
     {
@@ -258,6 +258,37 @@ namespace Game.Tests
             Host.Release("<Keyboard>/leftShift");
             Frames(1.1f);
             Assert.True(os.isInteractible);
+        }
+
+        [Fact]
+        public void APortalShrinksThePlayerAndGrowsHimAtItsTwinOnAnotherFace()
+        {
+            var portal = Obj("Portal", Assets, typeof(BoxCollider), typeof(PortalObjectScript));
+            portal.GetComponent<PortalObjectScript>().changeSpeed = 1f;
+            Start(g =>
+            {
+                foreach (var grid in g.Take(2))
+                    Add<Portals>(Tiles(grid, "Portals", sw[0], (-10, -7)).gameObject, ("PortalPrefab", portal), ("PortalTileBases", new List<TileBase> { sw[0] }));
+            });
+            var ends = Object.FindObjectsOfType<PortalObjectScript>().OrderBy(p => p.transform.parent.parent.parent.name).ToArray();
+            Frames();
+            Assert.Same(ends[1], ends[0].Connected);
+            ends[0].SendMessage("OnTriggerEnter", Player.GetComponent<Collider>());
+            Assert.True(ends[1].isTempDisabled);
+            Frames(0.3f);
+            Assert.InRange(Player.transform.localScale.x, 0.6f, 0.8f);
+            Assert.True(Player.rb.isKinematic);
+
+            // At half size he is moved to the twin's face, then grows back there with gravity and the flat view restored.
+            Frames(1.7f);
+            Assert.Same(PM.AllPlanes[1].plane, PM.currentPlane.plane);
+            Near(ends[1].transform.position, Player.transform.position);
+            Assert.Equal(Vector3.one, Player.transform.localScale);
+            Assert.False(Player.rb.isKinematic || Cam.gnomonic);
+            Assert.Equal(PM.gravityVector * 5f, Physics.gravity);
+            ends[1].SendMessage("OnTriggerExit", Player.GetComponent<Collider>());
+            Frames(0.6f);
+            Assert.False(ends[1].isTempDisabled);
         }
 
         [Fact]
