@@ -99,10 +99,10 @@ namespace Game.Tests
             Assert.True(Passes());
         }
 
-        void Switches(Transform grid, TileBase tile, params (int, int)[] cells)
+        SwitchToggleTiles Switches(Transform grid, TileBase tile, params (int, int)[] cells)
         {
             GameObject Trigger(bool held) { var t = Obj("Switch", Assets, typeof(AudioSource)); Add<SwitchToggleHeld>(t, ("isHeldSwitch", held)); return t; }
-            Add<SwitchToggleTiles>(Tiles(grid, "Switches", tile, cells).gameObject, ("GreenOn", true), ("SwitchTrigger", Trigger(false)), ("SwitchTriggerHeld", Trigger(true)),
+            return Add<SwitchToggleTiles>(Tiles(grid, "Switches", tile, cells).gameObject, ("GreenOn", true), ("SwitchTrigger", Trigger(false)), ("SwitchTriggerHeld", Trigger(true)),
                 ("triggerGreen", sw[0]), ("triggerRed", sw[1]), ("heldTriggerGreen", sw[2]), ("heldTriggerRed", sw[3]));
         }
         void Coloured(Transform grid, string name, bool green, params (int, int)[] cells) => Add<SwitchState>(Walls(grid, name, cells).gameObject,
@@ -149,6 +149,33 @@ namespace Game.Tests
             StandAt(-9.52f, -0.5f);
             Frames(0.1f);
             Assert.False(SM.RedBlocksOn);
+        }
+
+        [Fact]
+        public void OnALightLevelSwitchTilesShowAndKeepTheirBlackVersions()
+        {
+            var black = Ts(4);
+            // A plain and a held switch, both green.
+            var level = Level("LevelA", g =>
+            {
+                var st = Switches(g[0], sw[0], (-10, -6));
+                st.GetComponent<Tilemap>().SetTile(new Vector3Int(-10, 4, 0), sw[2]);
+                (st.triggerGreenBlack, st.triggerRedBlack, st.heldTriggerGreenBlack, st.heldTriggerRedBlack) = (black[0], black[1], black[2], black[3]);
+            });
+            level.levelObject.GetComponent<PlaneManager>().blackVer = true;
+            BuildGame(level, Level("LevelB"));
+            Activate();
+            Frames(0.1f);
+            TileBase[] Shown() => new[] { -6, 4 }.Select(y => Object.FindObjectOfType<SwitchToggleTiles>().GetComponent<Tilemap>().GetTile(new Vector3Int(-10, y, 0))).ToArray();
+            Assert.Equal(new[] { black[0], black[2] }, Shown());
+            StandAt(-9.52f, -4.5f);
+            Frames(0.1f);
+            Assert.Equal(new[] { black[1], black[3] }, Shown());
+            StandAt(-9.52f, -0.5f);
+            Frames(0.3f);
+            StandAt(-9.52f, -4.5f);
+            Frames(0.1f);
+            Assert.Equal(new[] { black[0], black[2] }, Shown());
         }
 
         [Fact]
