@@ -27,10 +27,22 @@ namespace Game.Tests
             var eit = tiles.AddComponent<EntranceIndicatorTiles>();
             eit.EntranceIndicatorObjects = new() { indicator };
             eit.EntranceIndicatorTBs = new() { door };
+            // A switch on the lobby's first plane, turned red there. It registers on enable, so StateManager wakes first.
+            sm.transform.SetSiblingIndex(0);
+            var (green, red) = (ScriptableObject.CreateInstance<Tile>(), ScriptableObject.CreateInstance<Tile>());
+            var hubSwitch = Obj("Switches", levelMap.transform.GetChild(0), typeof(Tilemap)).AddComponent<SwitchToggleTiles>();
+            (hubSwitch.GreenOn, hubSwitch.triggerGreen, hubSwitch.triggerRed) = (true, green, red);
+            hubSwitch.SwitchTrigger = Prefab("SwitchTrigger", typeof(SwitchToggleHeld), typeof(AudioSource));
+            hubSwitch.GetComponent<Tilemap>().SetTile(new Vector3Int(3, 0, 0), green);
             ToLobby();
+            sm.ToggleSwitchStates();
+            Assert.False(hubSwitch.GreenOn);
             var at = plm.transform.position;
             portals[0].LoadScene();
             Frames(1.5f);
+            // The ruin's own switches go red and back to green.
+            sm.ToggleSwitchStates();
+            sm.ToggleSwitchStates();
             var player = Object.FindObjectOfType<Player>();
             var entrance = level.GetComponentsInChildren<BoxCollider>().Single(c => c.GetComponent<LevelEntrance>());
             Assert.Null(level.GetComponentInChildren<EntranceIndicatorTiles>().GetComponent<Tilemap>().GetTile(new Vector3Int(-10, 5, 0)));
@@ -49,6 +61,8 @@ namespace Game.Tests
             Assert.True(levelMap.activeSelf && !level.activeSelf && gm.inHub && gm.inGame);
             Assert.True(player == null);
             Near(at, plm.transform.position);
+            Assert.False(hubSwitch.GreenOn);
+            Assert.Same(red, hubSwitch.GetComponent<Tilemap>().GetTile(new Vector3Int(3, 0, 0)));
             var save = SaveSystem.Load();
             Assert.False(save.inHubLevel);
             Assert.True(save.Levels.Single(l => l.levelTag == "1-1A").visited);
