@@ -189,6 +189,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnArrowAtTheScreensEdgePointsToTheGoalUntilThePlayerReachesItsFace()
+        {
+            Start(g => Obj("GoalOrb", g[2]));
+            // A scene holding the level with its camera and arrow, as the level design scene does.
+            Cam.tag = "MainCamera";
+            var image = Obj("ArrowImage", LevelGO.transform);
+            var goal = PM.AllPlanes[2].plane.GetComponentsInChildren<Transform>().Single(t => t.name == "GoalOrb");
+            Add<GnomonicArrowPointer>(Obj("ArrowPointer", LevelGO.transform), ("goal", goal), ("arrowImage", image),
+                ("referenceCamera", Cam.GetComponent<Camera>()), ("playingCube", PM.gameObject));
+            Frames();
+            var toGoal = goal.position - Player.transform.position;
+            Assert.True(image.activeSelf);
+            Assert.Equal(Screen.width * 0.45f, image.transform.localPosition.x, 1);
+            Assert.Equal(Mathf.Atan2(toGoal.y, toGoal.x) * Mathf.Rad2Deg, image.transform.localEulerAngles.z, 1);
+
+            // In 3D the goal is out of view, so the arrow stays; on the goal's face it goes.
+            Hold("<Keyboard>/leftCtrl");
+            Frames(0.6f);
+            Assert.True(image.activeSelf);
+            StandAt(-5.52f, -10.1f);
+            Frames(0.6f);
+            Hold("<Keyboard>/leftCtrl");
+            Frames(0.05f);
+            Assert.Same(PM.AllPlanes[2], PM.currentPlane);
+            Assert.False(image.activeSelf);
+        }
+
+        [Fact]
         public void InDebugModeRewindPlaysTheRecordBackAndUndoesAGravityTurn()
         {
             SaveSystem.SaveSettings(new SettingsData { IsDebugEnabled = true });
