@@ -54,12 +54,16 @@ namespace Game.Tests
             Frames(0.6f);
             Assert.True(level.activeSelf && loader.levelLoaded);
 
+            // This ruin asks for the lobby's biome to be rebuilt on leaving: a new floating skybox replaces the old.
+            hubLevelA.refreshHubBiomeAfterExit = true;
+            var sky = lm.spawnedSkybox;
+            Assert.True(sky != null);
             player.SendMessage("OnTriggerEnter", entrance);
             Host.Press("<Keyboard>/e"); Frames(); Host.Release("<Keyboard>/e");
             Assert.True(player.rb.isKinematic && !gm.inHubLevel);
             Frames(1.2f);
             Assert.True(levelMap.activeSelf && !level.activeSelf && gm.inHub && gm.inGame);
-            Assert.True(player == null);
+            Assert.True(player == null && sky == null && lm.spawnedSkybox.transform.parent == levelMap.transform);
             Near(at, plm.transform.position);
             Assert.False(hubSwitch.GreenOn);
             Assert.Same(red, hubSwitch.GetComponent<Tilemap>().GetTile(new Vector3Int(3, 0, 0)));
