@@ -74,7 +74,7 @@ namespace Game.Tests
             var save = SaveSystem.Load();
             Assert.False(save.inHubLevel || save.inPrehub);
             Assert.True(save.Levels.Single(l => l.levelTag == "1-1A").completed);
-            // At 0.5 s LevelManager.ExitLevel swaps to the hub, which this scene does not hold.
+            // At 0.5 s LevelManager.ExitLevel swaps to the hub, which this scene does not hold (StateExitTests goes on).
             Assert.True(LM.IsInvoking("ExitLevel"));
         }
 

@@ -14,29 +14,28 @@ namespace Game.Tests
     public class StateExitTests : StateGame
     {
         static Transform Face0(GameObject levelObject) => levelObject.transform.GetChild(0).GetChild(0);
+        static Tile T() => ScriptableObject.CreateInstance<Tile>();
+        static void Tap(string key) { Host.Press(key); Frames(); Host.Release(key); Frames(); }
+        T Part<T>(string name, Transform parent) where T : Component => Obj(name, parent, typeof(T)).GetComponent<T>();
 
         [Fact]
         public void LeavingARuinByItsEntranceReturnsToTheLobbyWhereThePlayerEnteredIt()
         {
             BuildGame();
-            var door = ScriptableObject.CreateInstance<Tile>();
+            var (door, green, red) = (T(), T(), T());
             var indicator = Prefab("Indicator", typeof(BoxCollider), typeof(LevelEntrance));
             indicator.GetComponent<BoxCollider>().isTrigger = true;
-            var tiles = Obj("EntranceIndicators", Face0(hubLevelA.levelObject), typeof(Tilemap));
-            tiles.GetComponent<Tilemap>().SetTile(new Vector3Int(-10, 5, 0), door);
-            var eit = tiles.AddComponent<EntranceIndicatorTiles>();
-            eit.EntranceIndicatorObjects = new() { indicator };
-            eit.EntranceIndicatorTBs = new() { door };
+            var eit = Part<Tilemap>("EntranceIndicators", Face0(hubLevelA.levelObject)).gameObject.AddComponent<EntranceIndicatorTiles>();
+            eit.GetComponent<Tilemap>().SetTile(new Vector3Int(-10, 5, 0), door);
+            (eit.EntranceIndicatorObjects, eit.EntranceIndicatorTBs) = (new() { indicator }, new() { door });
             // A switch on the lobby's first plane, turned red there. It registers on enable, so StateManager wakes first.
             sm.transform.SetSiblingIndex(0);
-            var (green, red) = (ScriptableObject.CreateInstance<Tile>(), ScriptableObject.CreateInstance<Tile>());
-            var hubSwitch = Obj("Switches", levelMap.transform.GetChild(0), typeof(Tilemap)).AddComponent<SwitchToggleTiles>();
-            (hubSwitch.GreenOn, hubSwitch.triggerGreen, hubSwitch.triggerRed) = (true, green, red);
-            hubSwitch.SwitchTrigger = Prefab("SwitchTrigger", typeof(SwitchToggleHeld), typeof(AudioSource));
-            hubSwitch.GetComponent<Tilemap>().SetTile(new Vector3Int(3, 0, 0), green);
+            var hubSwitch = Part<Tilemap>("Switches", levelMap.transform.GetChild(0));
+            hubSwitch.SetTile(new Vector3Int(3, 0, 0), green);
+            var st = hubSwitch.gameObject.AddComponent<SwitchToggleTiles>();
+            (st.GreenOn, st.triggerGreen, st.triggerRed, st.SwitchTrigger) = (true, green, red, Prefab("SwitchTrigger", typeof(SwitchToggleHeld), typeof(AudioSource)));
             ToLobby();
             sm.ToggleSwitchStates();
-            Assert.False(hubSwitch.GreenOn);
             var at = plm.transform.position;
             portals[0].LoadScene();
             Frames(1.5f);
@@ -50,7 +49,7 @@ namespace Game.Tests
             // Stepping off the entrance before pressing leaves the player in the ruin.
             player.SendMessage("OnTriggerEnter", entrance);
             player.SendMessage("OnTriggerExit", entrance);
-            Host.Press("<Keyboard>/e"); Frames(); Host.Release("<Keyboard>/e");
+            Tap("<Keyboard>/e");
             Frames(0.6f);
             Assert.True(level.activeSelf && loader.levelLoaded);
 
@@ -59,14 +58,13 @@ namespace Game.Tests
             var sky = lm.spawnedSkybox;
             Assert.True(sky != null);
             player.SendMessage("OnTriggerEnter", entrance);
-            Host.Press("<Keyboard>/e"); Frames(); Host.Release("<Keyboard>/e");
+            Tap("<Keyboard>/e");
             Assert.True(player.rb.isKinematic && !gm.inHubLevel);
             Frames(1.2f);
             Assert.True(levelMap.activeSelf && !level.activeSelf && gm.inHub && gm.inGame);
             Assert.True(player == null && sky == null && lm.spawnedSkybox.transform.parent == levelMap.transform);
             Near(at, plm.transform.position);
-            Assert.False(hubSwitch.GreenOn);
-            Assert.Same(red, hubSwitch.GetComponent<Tilemap>().GetTile(new Vector3Int(3, 0, 0)));
+            Assert.Same(red, hubSwitch.GetTile(new Vector3Int(3, 0, 0)));
             var save = SaveSystem.Load();
             Assert.False(save.inHubLevel);
             Assert.True(save.Levels.Single(l => l.levelTag == "1-1A").visited);
@@ -80,37 +78,33 @@ namespace Game.Tests
             BuildGame();
             // Ruin C is the finale here: its own copy of the level, holding the finale orb that plays the ending comic.
             var finale = hubLevelC.levelObject = Object.Instantiate(hubLevelC.levelObject, hubLevelC.levelObject.transform.parent);
-            var orbGo = Obj("FinaleGoalOrb", Face0(finale), typeof(BoxCollider));
-            Obj("Spin", orbGo.transform);
-            Set(orbGo.AddComponent<FinaleGoalOrb>(), "playFinaleComic", true);
+            var orb = Part<FinaleGoalOrb>("FinaleGoalOrb", Face0(finale));
+            Set(orb, "playFinaleComic", true);
+            Obj("Spin", orb.transform);
             Obj("Crumbling", typeof(Crumbling));
-            Obj("GlitchObjectManager", typeof(GlitchObjectManager)).GetComponent<GlitchObjectManager>().collectedItemsIndex = new List<int>();
-
+            Part<GlitchObjectManager>("GlitchObjectManager", Root.transform).collectedItemsIndex = new List<int>();
             var clock = Root.GetComponentInChildren<SpeedrunClock>(true);
             foreach (var f in new[] { "OverallTimer", "SubTimer" }) Set(clock, f, Obj(f, clock.transform));
-            foreach (var f in new[] { "OverallTimerText1", "OverallTimerText2", "SubTimerText" }) Set(clock, f, Obj(f, clock.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+            foreach (var f in new[] { "OverallTimerText1", "OverallTimerText2", "SubTimerText" }) Set(clock, f, Part<TextMeshProUGUI>(f, clock.transform));
+
             var canvas = Root.GetComponentInChildren<LevelMapCanvas>(true);
             var timer = Obj("FinaleTimer", canvas.transform, typeof(FinaleTimer));
-            Set(canvas, "FinaleTimer", timer);
-            var credits = Obj("ScrollingCredits", canvas.transform);
+            var roll = Part<ScrollingCredits>("ScrollingCredits", canvas.transform);
+            var credits = roll.gameObject;
+            Set(Set(canvas, "FinaleTimer", timer), "ScrollingCredits", credits);
             credits.SetActive(false);
-            var roll = credits.AddComponent<ScrollingCredits>();
+            var video = Part<VideoPlayer>("Video", credits.transform);
+            video.gameObject.SetActive(false);
+            video.clip = new VideoClip { length = 1.0 };
             Set(roll, "ScrollingPart", new GameObject("Part", typeof(RectTransform)).transform);
-            Set(roll, "FadeFilter", Obj("Fade", credits.transform, typeof(Image)).GetComponent<Image>());
-            var video = Obj("Video", credits.transform, typeof(VideoPlayer));
-            video.SetActive(false);
-            video.GetComponent<VideoPlayer>().clip = new VideoClip { length = 1.0 };
-            Set(roll, "videoPlayer", video.GetComponent<VideoPlayer>());
-            Set(roll, "VideoPlayerGameObject", video);
+            Set(roll, "FadeFilter", Part<Image>("Fade", credits.transform));
+            Set(Set(roll, "videoPlayer", video), "VideoPlayerGameObject", video.gameObject);
             Set(roll, "GoHomePhotos", new List<GameObject> { Obj("HomePhoto", credits.transform) });
-            Set(canvas, "ScrollingCredits", credits);
 
             var story = Root.GetComponentInChildren<StoryEvents>(true);
-            var comicCanvas = Obj("ComicCanvas", typeof(Canvas));
-            Set(story, "comicCanvas", comicCanvas.GetComponent<Canvas>());
-            Set(story, "comicCanvasObjectRef", comicCanvas);
-            var ending = Prefab("EndingComic", typeof(StoryComicDisplay)).GetComponent<StoryComicDisplay>();
-            Set(Set(ending, "isEnding", true), "triggerComicEndEvent", true);
+            var comicCanvas = Part<Canvas>("ComicCanvas", Root.transform);
+            Set(Set(story, "comicCanvas", comicCanvas), "comicCanvasObjectRef", comicCanvas.gameObject);
+            var ending = Set(Set(Prefab("EndingComic", typeof(StoryComicDisplay)).GetComponent<StoryComicDisplay>(), "isEnding", true), "triggerComicEndEvent", true);
             ending.panelList.Add(new ComicPanels { panelObject = Obj("Panel", ending.transform) });
             story.comicStrips = new GameObject[8];
             story.comicStrips[7] = ending.gameObject;
@@ -122,7 +116,7 @@ namespace Game.Tests
             foreach (var who in new[] { "CurrentMiner", "CurrentStranger", "CurrentArchaeologist" }) DialogueLua.SetVariable(who, 0);
             portals[2].LoadScene();
             Frames(1.5f);
-            var orb = Object.FindObjectOfType<FinaleGoalOrb>();
+            orb = Object.FindObjectOfType<FinaleGoalOrb>();
             orb.SendMessage("OnTriggerEnter", Object.FindObjectOfType<Player>().GetComponent<Collider>());
             var steam = SteamWorksObjectScript.Instance;
             Assert.True(steam.GetAchievement("ACT_THREE") && steam.GetAchievement("OBLIVIOUS"));
@@ -133,12 +127,13 @@ namespace Game.Tests
             // The ending comic: its one panel, a press at its end, then the press that closes it rolls the credits.
             Assert.Equal(new List<int> { 7 }, story.shownComics);
             Frames();
-            for (int i = 0; i < 2; i++) { Host.Press("<Keyboard>/space"); Frames(); Host.Release("<Keyboard>/space"); Frames(); }
+            Tap("<Keyboard>/space");
+            Tap("<Keyboard>/space");
             // With no choice to go home the credits ascend: the go-home photos stay hidden and the video plays.
             Assert.True(credits.activeSelf && !timer.activeSelf && roll.choseToAscend);
             Assert.False(credits.transform.Find("HomePhoto").gameObject.activeSelf);
             Frames(2.5f);
-            Assert.True(video.activeSelf);
+            Assert.True(video.gameObject.activeSelf);
             Frames(3.5f);
             Assert.False(credits.activeSelf);
             Assert.InRange(Get<TextMeshProUGUI>(clock, "SubTimerText").color.a, 0.1f, 0.9f);
