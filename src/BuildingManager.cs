@@ -48,17 +48,17 @@ public class BuildingManager : Singleton<BuildingManager>
         {
             if (erasing)
             {
-                EraseUnderPointer();
+                SetTileUnderPointer(null);
             }
-            else
+            else if (currentTool != null && currentTool.PreviewTile != null)
             {
-                PlaceUnderPointer();
+                SetTileUnderPointer(currentTool.PreviewTile);
             }
         }
 
         if (eraseAction.WasPressedThisFrame())
         {
-            EraseUnderPointer();
+            SetTileUnderPointer(null);
         }
     }
 
@@ -118,33 +118,21 @@ public class BuildingManager : Singleton<BuildingManager>
 
     #region Placing
 
-    private void PlaceUnderPointer()
+    /// <summary>
+    /// Puts nextTile (null erases) on the cell under the pointer in the current layer's map; a
+    /// cell that already holds it is left alone and adds no step.
+    /// </summary>
+    private void SetTileUnderPointer(TileBase nextTile)
     {
-        if (currentTool == null || currentTool.PreviewTile == null) return;
-
         Tilemap map = GetLayerMap(currentLayer);
         if (map == null) return;
 
         Vector3Int cell = GetCellUnderPointer(map);
         TileBase previousTile = map.GetTile(cell);
-        TileBase nextTile = currentTool.PreviewTile;
         if (previousTile == nextTile) return;
 
         map.SetTile(cell, nextTile);
         AddStep(map, previousTile, nextTile, cell);
-    }
-
-    private void EraseUnderPointer()
-    {
-        Tilemap map = GetLayerMap(currentLayer);
-        if (map == null) return;
-
-        Vector3Int cell = GetCellUnderPointer(map);
-        TileBase previousTile = map.GetTile(cell);
-        if (previousTile == null) return;
-
-        map.SetTile(cell, null);
-        AddStep(map, previousTile, null, cell);
     }
 
     private void AddStep(Tilemap map, TileBase previousTile, TileBase nextTile, Vector3Int cell)
