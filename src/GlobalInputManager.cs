@@ -15,6 +15,8 @@ public class GlobalInputManager : Singleton<GlobalInputManager>
 
     private InputActions actions;
     private InputDevice lastActiveDevice;
+    // The clock of the current scene, looked up again once a scene load has destroyed it.
+    private SpeedrunClock currentSpeedrunClock;
 
     private bool clockRunning;
     private float overallTime;
@@ -53,7 +55,7 @@ public class GlobalInputManager : Singleton<GlobalInputManager>
             LoadTime();
         }
 
-        SpeedrunClock speedrunClock = FindObjectOfType<SpeedrunClock>(true);
+        SpeedrunClock speedrunClock = GetSpeedrunClock();
         // A clock that appears with a new scene is told once that the times are ready.
         if (speedrunClock != null && !speedrunClock.TDLoaded)
         {
@@ -67,6 +69,15 @@ public class GlobalInputManager : Singleton<GlobalInputManager>
             sectionTime += Time.deltaTime;
             speedrunClock?.UpdateDisplayTime(overallTime, sectionTime);
         }
+    }
+
+    private SpeedrunClock GetSpeedrunClock()
+    {
+        if (currentSpeedrunClock == null)
+        {
+            currentSpeedrunClock = FindObjectOfType<SpeedrunClock>(true);
+        }
+        return currentSpeedrunClock;
     }
 
     private void LoadTime()
@@ -95,7 +106,7 @@ public class GlobalInputManager : Singleton<GlobalInputManager>
     {
         clockEnded = true;
         clockRunning = false;
-        FindObjectOfType<SpeedrunClock>(true)?.EndClock();
+        GetSpeedrunClock()?.EndClock();
         SaveTime();
     }
 
