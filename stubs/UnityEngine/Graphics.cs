@@ -140,9 +140,9 @@ namespace UnityEngine
         public Bounds bounds => WorldBox(transform, LocalBounds());
         internal virtual Bounds LocalBounds() => new Bounds();
 
-        internal static Bounds WorldBox(Transform t, Bounds local)
+        internal static Bounds WorldBox(Transform t, Bounds local) => WorldBox(t.localToWorldMatrix, local);
+        internal static Bounds WorldBox(Matrix4x4 m, Bounds local)
         {
-            var m = t.localToWorldMatrix;
             Vector3 mn = local.min, mx = local.max;
             var b = new Bounds(m.MultiplyPoint3x4(mn), Vector3.zero);
             for (int i = 1; i < 8; i++)

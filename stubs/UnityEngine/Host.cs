@@ -54,7 +54,7 @@ namespace UnityEngine
                 if (!includeInactive && !go.activeInHierarchy) continue;
                 if (type == typeof(GameObject)) { yield return go; continue; }
                 foreach (var c in go.components.ToList())
-                    if (!c.destroyed && type.IsInstanceOfType(c) && (includeInactive || !(c is Behaviour b) || true)) yield return c;
+                    if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
             }
         }
 
@@ -105,16 +105,18 @@ namespace UnityEngine
         }
         internal static void ActiveChanged(GameObject go, bool nowActive)
         {
-            var all = go.transform.SelfAndDescendants().Where(t => t == go.transform || t.gameObject.activeSelf).ToList();
+            // The object and the descendants that change with it: those not held off by their own
+            // inactive self or an inactive object between.
+            var subtree = ActiveSubtree(go.transform, true).ToList();
             if (nowActive)
             {
-                foreach (var t in ActiveSubtree(go.transform))
+                foreach (var t in subtree)
                     foreach (var c in t.gameObject.components.ToList())
                         if (c is MonoBehaviour mb) Wake(mb);
             }
             else
             {
-                foreach (var t in all)
+                foreach (var t in subtree)
                 {
                     foreach (var c in t.gameObject.components.ToList())
                         if (c is MonoBehaviour mb && mb.enabled && mb.awoken) Call(mb, "OnDisable");
@@ -122,9 +124,9 @@ namespace UnityEngine
                 }
             }
         }
-        static IEnumerable<Transform> ActiveSubtree(Transform t)
+        static IEnumerable<Transform> ActiveSubtree(Transform t, bool root = false)
         {
-            if (!t.gameObject.activeSelf) yield break;
+            if (!root && !t.gameObject.activeSelf) yield break;
             yield return t;
             foreach (var c in t.children.ToList()) foreach (var d in ActiveSubtree(c)) yield return d;
         }

@@ -53,16 +53,8 @@ namespace UnityEngine
         internal bool Live => enabled && gameObject != null && gameObject.activeInHierarchy;
         internal virtual Bounds LocalBounds() => new Bounds();
         internal Bounds WorldBounds() => Renderer.WorldBox(transform, LocalBounds());
-        internal Bounds WorldBoundsAt(Vector3 position, Quaternion rotation)
-        {
-            var local = LocalBounds();
-            var m = Matrix4x4.TRS(position, rotation, transform.lossyScale);
-            Vector3 mn = local.min, mx = local.max;
-            var b = new Bounds(m.MultiplyPoint3x4(mn), Vector3.zero);
-            for (int i = 1; i < 8; i++)
-                b.Encapsulate(m.MultiplyPoint3x4(new Vector3((i & 1) != 0 ? mx.x : mn.x, (i & 2) != 0 ? mx.y : mn.y, (i & 4) != 0 ? mx.z : mn.z)));
-            return b;
-        }
+        internal Bounds WorldBoundsAt(Vector3 position, Quaternion rotation) =>
+            Renderer.WorldBox(Matrix4x4.TRS(position, rotation, transform.lossyScale), LocalBounds());
     }
 
     public class BoxCollider : Collider
