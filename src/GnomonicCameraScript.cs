@@ -133,10 +133,6 @@ public class GnomonicCameraScript : MonoBehaviour
 
     private void Start() 
     {
-        // Start runs after OnEnable, so this replaces the saved mouse sensitivity loaded there
-        // until the next enable.
-        mouseSensitivity = 4f;
-
         thisCamera = GetComponent<Camera>();
 
         // Children 0 to 3 must each carry a Camera. Every projection change below is mirrored onto

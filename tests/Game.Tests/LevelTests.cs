@@ -154,6 +154,7 @@ namespace Game.Tests
         [Fact]
         public void TheCameraBlendsTo3DLooksAroundAndHoldsStillWhenFrozen()
         {
+            SaveSystem.SaveSettings(new SettingsData { MouseSensitivity = 2f });
             Start();
             var cam = Cam.GetComponent<Camera>();
             var flat = cam.projectionMatrix;
@@ -169,7 +170,7 @@ namespace Game.Tests
             float Turned() => Quaternion.Angle(still, Cam.transform.localRotation);
             void Look() { Host.Press("<Mouse>/middleButton"); Host.Set("<Mouse>/delta", new Vector2(40f, 0f)); Frames(0.1f); }
             Look();
-            Assert.True(Turned() > 1f);
+            Assert.Equal(40f * 2f / 60f, Turned(), 2);
             Host.Release("<Mouse>/middleButton");
             Frames(1f);
             Assert.True(Turned() < 0.1f);
