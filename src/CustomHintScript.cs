@@ -4,6 +4,7 @@ using TMPro;
 using System;
 using typography;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.DualShock;
 using System.Text.RegularExpressions;
 using UnityEngine.SceneManagement;
 using UnityEngine.Localization;
@@ -478,14 +479,14 @@ If this is left blank, the hint will disable itself to avoid compilation errors"
         {
             InputDevice device = GlobalInputManager.Instance.GetDevice();
 
-            // Mouse counts as keyboard; any other gamepad-derived device takes the Xbox prompts,
-            // so the PlayStation branch gets only devices that are not gamepads.
-            if (device is Keyboard || device is Mouse)
+            // Mouse and no input yet (no device) count as keyboard; a PlayStation pad takes the
+            // PlayStation prompts, any other gamepad the Xbox prompts.
+            if (device is Keyboard || device is Mouse || device == null)
             {
                 Control = KeyboardSprite;
                 Control2 = SecondKeyboardSprite;
             }
-            else if(device is Gamepad)
+            else if(device is Gamepad && !(device is DualShockGamepad))
             {
                 Control = XboxSprite;
                 Control2 = SecondXboxSprite;

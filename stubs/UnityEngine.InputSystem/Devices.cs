@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using UnityEngine.InputSystem.Controls;
+using UnityEngine.InputSystem.DualShock;
 
 namespace UnityEngine.InputSystem
 {
@@ -169,14 +170,20 @@ namespace UnityEngine.InputSystem
             Vector("leftStick"); Vector("rightStick");
         }
     }
+}
 
+namespace UnityEngine.InputSystem.DualShock
+{
     /// <summary>A PlayStation pad: a Gamepad to every binding, a PSController to the typography helper.
     /// The host reaches it as "&lt;DualShockGamepad&gt;/...".</summary>
-    internal class DualShockGamepad : Gamepad
+    public class DualShockGamepad : Gamepad
     {
         internal DualShockGamepad() : base("DualShockGamepad", "Gamepad") { }
     }
+}
 
+namespace UnityEngine.InputSystem
+{
     public static class InputSystem
     {
         public static IReadOnlyList<InputDevice> devices => InputRuntime.devices;

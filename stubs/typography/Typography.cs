@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.DualShock;
 
 /// <summary>The kind of device prompts are drawn for (the helper declares it outside its namespace).</summary>
 public enum GetDeviceType { Keyboard, Mouse, Gamepad, PSController }

@@ -482,7 +482,7 @@ public class StoryTests : StoryScene
         _ = GlobalInputManager.Instance; // up since the main menu, it follows the device in use
         var canvas = Obj("Canvas").transform;
         var jump = With(Hint("TMP_NewHints Jump", canvas, "Gameplay/Jump"), "AutomaticallyGenerateSprite", true, "LocalizationKey", "Press TAG to jump", "PriorityLevel", 1);
-        var reset = With(Hint("TMP_NewHints Reset", canvas, "Gameplay/ReloadScene"), "KeyboardSprite", "[R]", "XboxSprite", "[Dpad]", "LocalizationKey", "Hold TAG to restart", "PriorityLevel", 2);
+        var reset = With(Hint("TMP_NewHints Reset", canvas, "Gameplay/ReloadScene"), "KeyboardSprite", "[R]", "XboxSprite", "[Dpad]", "PlaystationSprite", "[PS]", "LocalizationKey", "Hold TAG to restart", "PriorityLevel", 2);
         foreach (var h in new[] { jump, reset }) With(h, "ActiveEverywhere", true, "UsesDefaultDisableCase", true);
         var player = Add<BoxCollider>("Player"); player.gameObject.tag = "Player";
         var jumpVolume = With(Add<ActivateHintsOnCollision>("JumpVolume"), "HintObjectName", "TMP_NewHints Jump");
@@ -492,7 +492,6 @@ public class StoryTests : StoryScene
         Steam();
         Activate();
         Frames();
-        Tap("<Keyboard>/leftArrow"); // the keyboard in use
 
         jumpVolume.SendMessage("OnTriggerEnter", player);
         Assert.True(jump.HintActive && Trigger(jump, "Activate"));
@@ -503,12 +502,15 @@ public class StoryTests : StoryScene
         Assert.True(SteamWorksObjectScript.Instance.GetAchievement("OH_WELL"));
         Assert.True(reset.HintActive && Trigger(jump, "FastDeactivate")); // the higher priority takes the screen
         Assert.Same(reset, HintsMessageManager.Instance.GetCurrentHint());
+        Assert.Equal("Hold [R] to restart", Text(reset)); // no input yet: the keyboard's prompts
         jump.ActivateHint(); // a lower one waits while it shows
         Assert.True(Trigger(jump, "FastDeactivate") && jump.IsInvoking("ActivateHint"));
 
         Tap("<Gamepad>/buttonEast"); // another device: the prompts follow it
         Assert.Equal("Hold [Dpad] to restart", Text(reset));
         Assert.Equal("Press <sprite name=\"buttonSouth\"> to jump", Text(jump));
+        Tap("<DualShockGamepad>/buttonEast");
+        Assert.Equal("Hold [PS] to restart", Text(reset));
 
         Host.Press("<Keyboard>/r"); Frames(); Frames(); Host.Release("<Keyboard>/r");
         Assert.True(!reset.HintActive && Trigger(reset, "Deactivate"));
