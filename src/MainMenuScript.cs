@@ -164,6 +164,10 @@ public class MainMenuScript : MonoBehaviour, UnityEngine.EventSystems.IPointerEn
             // undo.
             File.Delete(path);
         }
+        if (File.Exists(SaveSystem.pathTime))
+        {
+            File.Delete(SaveSystem.pathTime);
+        }
         Singleton<GlobalInputManager>.Instance.clockEnded = false;
         Singleton<GlobalInputManager>.Instance.timerWasLoaded = false;
 

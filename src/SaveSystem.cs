@@ -126,7 +126,7 @@ public static class SaveSystem
 
     // time saving methods
 
-    private static string pathTime
+    public static string pathTime
     {
         get
         {

@@ -258,6 +258,7 @@ namespace Game.Tests
         {
             MultipleSaves = false;
             SaveSystem.Save(new SaveData { HubsReached = 4 });
+            SaveSystem.SaveTime(500f, null, true); // the old run's clock, ended
             SceneManager.LoadNow(1);
             Frames();
             MainButton(1).onClick.Invoke();
@@ -274,6 +275,7 @@ namespace Game.Tests
             Frames();
             Assert.Equal("Game", SceneManager.GetActiveScene().name);
             Assert.Null(SaveSystem.Load());
+            Assert.False(GlobalInputManager.Instance.clockEnded);
         }
 
         [Fact]
