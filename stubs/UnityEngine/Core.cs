@@ -128,9 +128,9 @@ namespace UnityEngine
     }
     public static class Resources
     {
-        public static T Load<T>(string path) where T : Object => null;
+        public static T Load<T>(string path) where T : Object => Host.Assets.TryGetValue(path, out var asset) ? asset as T : null;
         public static Object Load(string path) => null;
-        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
+        public static T[] LoadAll<T>(string path) where T : Object => Host.Assets.Where(a => a.Key.StartsWith(path + "/")).Select(a => a.Value).OfType<T>().ToArray();
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Finish(); return op; }
     }
 

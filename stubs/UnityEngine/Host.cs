@@ -22,6 +22,8 @@ namespace UnityEngine
 
         /// <summary>Builds the objects of a build scene, by build index, when SceneManager loads it.</summary>
         public static readonly Dictionary<int, Action> SceneBuilders = new Dictionary<int, Action>();
+        /// <summary>What the project's Resources folders hold, by path ("Folder/Name", no extension): Resources.Load and LoadAll answer these.</summary>
+        public static readonly Dictionary<string, Object> Assets = new Dictionary<string, Object>();
         /// <summary>What Debug.Log and its kin printed, in order.</summary>
         public static readonly List<string> Log = new List<string>();
         public static bool EchoLog { get; set; }
@@ -34,7 +36,7 @@ namespace UnityEngine
             foreach (var go in objects.ToList()) go.destroyed = true;
             foreach (var go in objects) foreach (var c in go.components) c.destroyed = true;
             objects.Clear(); coroutines.Clear(); toDestroy.Clear(); invokes.Clear(); Log.Clear();
-            SceneBuilders.Clear(); BeforeUpdate = null; FrameEnded = null;
+            SceneBuilders.Clear(); Assets.Clear(); BeforeUpdate = null; FrameEnded = null;
             fixedAccumulator = 0f;
             Time.Reset();
             SceneManager.Reset();

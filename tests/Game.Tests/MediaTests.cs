@@ -168,6 +168,22 @@ public class MediaTests : StoryScene
     }
 
     [Fact]
+    public void TileCategoriesComeFromTheBuildablesInResources()
+    {
+        Tile back = ScriptableObject.CreateInstance<Tile>(), decor = ScriptableObject.CreateInstance<Tile>();
+        void Buildable(string name, params object[] f) => Host.Assets["LevelEditorScriptables/Buildables/" + name] = With(ScriptableObject.CreateInstance<BuildingTileBaseSO>(), f);
+        Buildable("Back", "tileBase", back, "tileLayer", TileLayer.Background, "savedTileType", SavedTileType.Background);
+        Buildable("Door", "isNonTileObject", true); // no tile
+        Buildable("Decor", "tileBase", decor, "tileLayer", TileLayer.Decor, "savedTileType", SavedTileType.GravityTiles);
+        var h = With(Add<TileCategoryHandler>("TileCategories"), "exclusiveTiles", new List<TileBase> { decor });
+        Activate();
+        (TileLayer, SavedTileType, bool) Of(TileBase t) => (h.GetCategory(t), h.GetTileType(t), h.IsExclusive(t));
+        Assert.Equal((TileLayer.Background, SavedTileType.Background, false), Of(back));
+        Assert.Equal((TileLayer.Decor, SavedTileType.GravityTiles, true), Of(decor));
+        Assert.Equal((TileLayer.Default, SavedTileType.Blocks, false), Of(ScriptableObject.CreateInstance<Tile>()));
+    }
+
+    [Fact]
     public void DebugToolsActOnlyInDebugModeAndReportWhatIsUnderTheMouse()
     {
         var story = Story(out _);
