@@ -173,7 +173,7 @@ namespace Game.Tests
             BuildHub(ui: true);
             Plm.CollectSFXs = Enumerable.Range(0, 3).Select(i => AudioClip.Create("collect" + i, 1, 1, 1, false)).ToList();
             var timer = UI("Timer", Canvas.transform, typeof(FinaleTimer));
-            UI("Time", timer.transform, typeof(TextMeshProUGUI));
+            Set(timer.GetComponent<FinaleTimer>(), "timerText", UI("Time", timer.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
             timer.SetActive(false);
             Set(Canvas, "FinaleTimer", timer);
             var credits = UI("Credits", Canvas.transform);

@@ -61,8 +61,7 @@ namespace Game.Tests
             Set(steam.AddComponent<SteamWorksObjectScript>(), "SteamBehaviour", behaviour.GetComponent<SteamworksBehaviour>());
             steam.SetActive(true);
             var audio = new GameObject("Audio"); audio.SetActive(false);
-            Music = audio.AddComponent<AudioSource>();
-            Set(audio.AddComponent<AudioManager>(), "songs", Enumerable.Range(0, 4).Select(i => AudioClip.Create("song" + i, 44100, 1, 44100, false)).ToList());
+            Music = Set(MusicPlayer(audio), "songs", Enumerable.Range(0, 4).Select(i => AudioClip.Create("song" + i, 44100, 1, 44100, false)).ToList()).GetAudioSource();
             audio.SetActive(true);
 
             LevelMap = Obj("LevelMap");

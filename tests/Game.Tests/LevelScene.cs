@@ -50,6 +50,7 @@ namespace Game.Tests
         {
             GM = C<GameManager>("GameManager");
             Obj("EventSystem", typeof(EventSystem));
+            MusicPlayer(Obj("AudioManager"));
             var clock = Obj("SpeedrunClock").transform;
             Add<SpeedrunClock>(clock.gameObject, ("OverallTimer", Obj("O", clock)), ("SubTimer", Obj("S", clock)), ("OverallTimerText1", C<TextMeshProUGUI>("1", clock)),
                 ("OverallTimerText2", C<TextMeshProUGUI>("2", clock)), ("SubTimerText", C<TextMeshProUGUI>("3", clock)));
@@ -96,7 +97,7 @@ namespace Game.Tests
                 Set(sms, b, button);
             }
             FinaleTimerGO = Obj("FinaleTimer", canvas, typeof(FinaleTimer));
-            C<TextMeshProUGUI>("Time", FinaleTimerGO.transform);
+            Set(FinaleTimerGO.GetComponent<FinaleTimer>(), "timerText", C<TextMeshProUGUI>("Time", FinaleTimerGO.transform));
             FinaleTimerGO.SetActive(false);
             Canvas = Add<LevelMapCanvas>(canvas.gameObject, ("tmp_levelName", Obj("LevelName", canvas, typeof(TextMeshProUGUI), typeof(Animator)).GetComponent<TextMeshProUGUI>()),
                 ("settingsMenuScript", sms), ("HubMinimap", Obj("HubMinimap", canvas)), ("FinaleTimer", FinaleTimerGO));

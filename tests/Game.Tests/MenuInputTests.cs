@@ -133,6 +133,7 @@ namespace Game.Tests
             var black = Obj("Black");
             var standby = Obj("Standby").AddComponent<Standby>();
             Set(standby, "StandbyTimer", 5f); Set(standby, "VideoPlayer", video); Set(standby, "Canvas", menu); Set(standby, "BlackBG", black);
+            MusicPlayer(Obj("AudioManager"));
             Activate();
             Frames(1f);
             var music = AudioManager.Instance.GetAudioSource();

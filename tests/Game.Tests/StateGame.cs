@@ -53,7 +53,7 @@ namespace Game.Tests
             gm = With<GameManager>(Obj("GameManager", typeof(GameManager)));
             With<GlobalInputManager>(Obj("GlobalInputManager", typeof(GlobalInputManager))).SaveNumber = slot;
             Obj("EventSystem", typeof(EventSystem));
-            Obj("AudioManager", typeof(AudioManager), typeof(AudioSource));
+            MusicPlayer(Obj("AudioManager"));
             Obj("SpeedrunClock", typeof(SpeedrunClock));
             var sfx = Obj("SoundEffects", typeof(SoundEffects), typeof(AudioSource), typeof(AudioSource));
             With<SoundEffects>(sfx).startingVolumes = new List<float>();

@@ -57,10 +57,10 @@ public abstract class StoryScene : Scene
     // The music: 32 blank songs of 10 s; the campfire's guitar song (28) lasts 96 s.
     protected AudioManager Music()
     {
-        var am = Add<AudioManager>("AudioManager", null, typeof(AudioSource), typeof(AudioLowPassFilter));
+        var am = MusicPlayer(Obj("AudioManager"));
         var songs = new List<AudioClip>();
         for (int i = 0; i < 32; i++) songs.Add(Clip("Song" + i, i == 28 ? 96 : 10));
-        return With(am, "songs", songs, "musicSource", am.GetComponent<AudioSource>());
+        return With(am, "songs", songs);
     }
 
     protected void Steam()
@@ -103,7 +103,7 @@ public abstract class StoryScene : Scene
 
     protected CustomHintScript Hint(string name, Transform parent, params string[] actions) =>
         With(Add<CustomHintScript>(name, parent, typeof(TextMeshProUGUI), typeof(Animator)), "InputActionName", new List<string>(actions), "HintBuild", new List<string>(),
-            "LevelNameSpecific", "", "GameObjectNameSpecific", "", "InputManager", ScriptableObject.CreateInstance<typography.InputManager>());
+            "LevelNameSpecific", "", "GameObjectNameSpecific", "", "InputManager", With(ScriptableObject.CreateInstance<typography.InputManager>(), "actions", new InputActions().asset));
 
     // The level map canvas as its Awake reads it: level name, intro and comic hints, the closed settings
     // page's toggles, and the tab notification that a pickup shows.
@@ -441,6 +441,7 @@ public class StoryTests : StoryScene
             With(fire, "fire", flames[i].transform, "fireGrowSound", fire.GetComponent<AudioSource>(), "planeManager", cubes[i] = Cube(i));
         }
         var guitar = Add<Guitar>("Guitar", campsite.transform, typeof(SpriteRenderer)).transform;
+        With(campsite, "guitar", guitar.GetComponent<Guitar>());
         float Rock() => Mathf.DeltaAngle(0, guitar.localEulerAngles.z);
         Activate();
         Frames();
