@@ -61,10 +61,6 @@ public class AudioManager : Singleton<AudioManager>
         // A duplicate is destroyed by the base class and sets nothing up.
         if (Instance != this) return;
 
-        if (musicSource == null) musicSource = GetComponent<AudioSource>();
-        if (musicSource == null) musicSource = gameObject.AddComponent<AudioSource>();
-        if (musicLPF == null) musicLPF = GetComponent<AudioLowPassFilter>();
-        if (musicLPF == null) musicLPF = gameObject.AddComponent<AudioLowPassFilter>();
         if (songs == null) songs = new List<AudioClip>();
         if (songStems == null) songStems = new List<SongStems>();
     }

@@ -31,15 +31,6 @@ public class CampsiteManager : MonoBehaviour
                 fires.Add(fire);
             }
         }
-
-        if (guitar == null)
-        {
-            guitar = GetComponentInChildren<Guitar>(true);
-        }
-        if (guitar == null)
-        {
-            guitar = FindObjectOfType<Guitar>();
-        }
     }
 
     void Start()

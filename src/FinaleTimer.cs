@@ -13,14 +13,6 @@ public class FinaleTimer : MonoBehaviour
     private bool counting = false;
     private LevelSO initiatorSOLevel;
 
-    void Awake()
-    {
-        if (timerText == null)
-        {
-            timerText = GetComponentInChildren<TMP_Text>(true);
-        }
-    }
-
     void Update()
     {
         if (!counting) return;
@@ -65,8 +57,6 @@ public class FinaleTimer : MonoBehaviour
 
     private void UpdateText()
     {
-        if (timerText == null) return;
-
         // Whole seconds rounded up, so "0:00" shows only when the time is out; for example 65.2 s
         // left gives "1:06".
         int seconds = Mathf.CeilToInt(timeLeft);
@@ -87,32 +77,16 @@ public class FinaleTimer : MonoBehaviour
             Singleton<GameManager>.Instance.currentLevelSO = initiatorSOLevel;
         }
 
-        if (levelManager != null)
-        {
-            levelManager.SceneFadeOutAndInCoroutine(false);
-        }
-        if (levelLoader != null)
-        {
-            levelLoader.NextLevelDelay(0.5f);
-        }
+        levelManager.SceneFadeOutAndInCoroutine(false);
+        levelLoader.NextLevelDelay(0.5f);
 
-        if (stateManager != null)
-        {
-            stateManager.ResetBoolForLevel();
-            stateManager.UpdateState();
-            stateManager.UpdateGravityBlocks();
-        }
+        stateManager.ResetBoolForLevel();
+        stateManager.UpdateState();
+        stateManager.UpdateGravityBlocks();
 
         Singleton<GameManager>.Instance.inGame = true;
 
         LevelMapCanvas levelMapCanvas = FindObjectOfType<LevelMapCanvas>();
-        if (levelMapCanvas != null)
-        {
-            levelMapCanvas.CloseFinaleTimer();
-        }
-        else
-        {
-            gameObject.SetActive(false);
-        }
+        levelMapCanvas.CloseFinaleTimer();
     }
 }

@@ -164,7 +164,6 @@ public partial class @InputActions : IEnumerable<InputAction>
         public void Enable() { Get().Enable(); }
         public void Disable() { Get().Disable(); }
         public bool enabled => Get().enabled;
-        public static implicit operator InputActionMap(GameplayActions set) { return set.Get(); }
     }
     public GameplayActions @Gameplay => new GameplayActions(this);
 
@@ -196,7 +195,6 @@ public partial class @InputActions : IEnumerable<InputAction>
         public void Enable() { Get().Enable(); }
         public void Disable() { Get().Disable(); }
         public bool enabled => Get().enabled;
-        public static implicit operator InputActionMap(MinimapActions set) { return set.Get(); }
     }
     public MinimapActions @Minimap => new MinimapActions(this);
 
@@ -212,7 +210,6 @@ public partial class @InputActions : IEnumerable<InputAction>
         public void Enable() { Get().Enable(); }
         public void Disable() { Get().Disable(); }
         public bool enabled => Get().enabled;
-        public static implicit operator InputActionMap(SettingsMenuActions set) { return set.Get(); }
     }
     public SettingsMenuActions @SettingsMenu => new SettingsMenuActions(this);
 
@@ -240,7 +237,6 @@ public partial class @InputActions : IEnumerable<InputAction>
         public void Enable() { Get().Enable(); }
         public void Disable() { Get().Disable(); }
         public bool enabled => Get().enabled;
-        public static implicit operator InputActionMap(UIActions set) { return set.Get(); }
     }
     public UIActions @UI => new UIActions(this);
 
@@ -260,7 +256,6 @@ public partial class @InputActions : IEnumerable<InputAction>
         public void Enable() { Get().Enable(); }
         public void Disable() { Get().Disable(); }
         public bool enabled => Get().enabled;
-        public static implicit operator InputActionMap(UIMainMenuActions set) { return set.Get(); }
     }
     public UIMainMenuActions @UIMainMenu => new UIMainMenuActions(this);
 }
