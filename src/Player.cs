@@ -4,6 +4,7 @@ using UnityEngine.InputSystem;
 using System;
 using UnityEngine.UI;
 using System.Linq;
+using Unity.VisualScripting;
 using UnityEngine.EventSystems;
 using PixelCrushers.DialogueSystem;
 
