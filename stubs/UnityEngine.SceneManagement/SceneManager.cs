@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
@@ -14,11 +14,6 @@ namespace UnityEngine.SceneManagement
         internal string sceneName;
         public int buildIndex => index;
         public string name => sceneName;
-        public GameObject[] GetRootGameObjects()
-        {
-            int i = index;
-            return Object.FindObjectsOfType<Transform>(true).Where(t => t.parent == null && t.gameObject.scene.index == i).Select(t => t.gameObject).ToArray();
-        }
     }
 
     public static class SceneManager
@@ -43,9 +38,7 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string name) => Queue(IndexOf(name));
         public static AsyncOperation LoadSceneAsync(int index) => Queue(index);
         public static AsyncOperation LoadSceneAsync(string name) => Queue(IndexOf(name));
-        public static AsyncOperation LoadSceneAsync(int index, LoadSceneMode mode) => Queue(index);
         public static AsyncOperation UnloadSceneAsync(int index) { var op = new AsyncOperation(); op.Finish(); return op; }
-        public static AsyncOperation UnloadSceneAsync(string name) => UnloadSceneAsync(0);
 
         static AsyncOperation Queue(int index)
         {

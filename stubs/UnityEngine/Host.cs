@@ -15,7 +15,7 @@ namespace UnityEngine
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(Object obj, float at)> toDestroy = new List<(Object, float)>();
-        class InvokeEntry { public MonoBehaviour target; public string method; public float at, repeat; }
+        class InvokeEntry { public MonoBehaviour target; public string method; public float at; }
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static float fixedAccumulator;
@@ -180,7 +180,7 @@ namespace UnityEngine
         }
 
         // ---------- instantiate ----------
-        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldPositionStays = false)
+        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation)
         {
             if (!(original is GameObject) && !(original is Component))
             {
@@ -201,13 +201,12 @@ namespace UnityEngine
             bool activeSelf = clone.activeSelfFlag;
             clone.activeSelfFlag = false;
             clone.transform.SetParent(null, false);
-            if (parent != null) clone.transform.SetParent(parent, worldPositionStays);
+            if (parent != null) clone.transform.SetParent(parent, false);
             if (position.HasValue) clone.transform.position = position.Value;
-            else if (parent == null || worldPositionStays) clone.transform.position = srcGo.transform.position;
+            else if (parent == null) clone.transform.position = srcGo.transform.position;
             if (rotation.HasValue) clone.transform.rotation = rotation.Value;
-            else if (parent == null || worldPositionStays) clone.transform.rotation = srcGo.transform.rotation;
+            else if (parent == null) clone.transform.rotation = srcGo.transform.rotation;
             DestroyNow(holder);
-            clone.sceneOf = SceneManager.GetActiveScene();
             clone.activeSelfFlag = activeSelf;
             if (clone.activeInHierarchy) ActiveChanged(clone, true);
             return original is Component c ? (Object)map[c] : clone;
@@ -287,14 +286,6 @@ namespace UnityEngine
             Advance(co);
             return co;
         }
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (var co in coroutines.Where(c => c.owner == owner && c.stack.Contains(routine))) co.stopped = true;
-        }
-        internal static void StopCoroutine(MonoBehaviour owner, string name)
-        {
-            foreach (var co in coroutines.Where(c => c.owner == owner && c.stack.Last().GetType().Name.Contains("<" + name + ">"))) co.stopped = true;
-        }
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             foreach (var co in coroutines.Where(c => c.owner == owner)) co.stopped = true;
@@ -310,7 +301,6 @@ namespace UnityEngine
                     return Time.time >= w.until - 1e-5f;
                 case Coroutine c: return c.done || c.stopped;
                 case AsyncOperation op: return op.isDone;
-                case IEnumerator e: return !e.MoveNext();
                 default: return true;
             }
         }
@@ -329,7 +319,7 @@ namespace UnityEngine
                 catch (Exception e) { Debug.LogException(e); co.stopped = true; break; }
                 if (!more) { co.stack.Pop(); continue; }
                 var cur = top.Current;
-                if (cur is IEnumerator nested && !(cur is CustomYieldInstruction)) { co.stack.Push(nested); continue; }
+                if (cur is IEnumerator nested) { co.stack.Push(nested); continue; }
                 if (cur is WaitForSeconds w) w.until = Time.time + w.seconds;
                 co.waitingOn = cur ?? NextFrame;
                 return;
@@ -338,10 +328,10 @@ namespace UnityEngine
         }
         static readonly object NextFrame = new object();
 
-        internal static void AddInvoke(MonoBehaviour mb, string name, float time, float repeat) =>
-            invokes.Add(new InvokeEntry { target = mb, method = name, at = Time.time + time, repeat = repeat });
+        internal static void AddInvoke(MonoBehaviour mb, string name, float time) =>
+            invokes.Add(new InvokeEntry { target = mb, method = name, at = Time.time + time });
         internal static void CancelInvoke(MonoBehaviour mb, string name) => invokes.RemoveAll(i => i.target == mb && (name == null || i.method == name));
-        internal static bool IsInvoking(MonoBehaviour mb, string name) => invokes.Any(i => i.target == mb && (name == null || i.method == name));
+        internal static bool IsInvoking(MonoBehaviour mb, string name) => invokes.Any(i => i.target == mb && i.method == name);
 
         // ---------- frames ----------
         /// <summary>Runs frames until `seconds` of game time have passed, at most 1/60 s a frame.</summary>
@@ -380,7 +370,7 @@ namespace UnityEngine
             foreach (var inv in invokes.ToList())
             {
                 if (!invokes.Contains(inv) || Time.time < inv.at - 1e-5f) continue;
-                if (inv.repeat > 0f) inv.at += inv.repeat; else invokes.Remove(inv);
+                invokes.Remove(inv);
                 if (!inv.target.destroyed) Call(inv.target, inv.method);
             }
             foreach (var mb in Behaviours().ToList()) if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "LateUpdate");
