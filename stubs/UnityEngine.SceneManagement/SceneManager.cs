@@ -54,7 +54,6 @@ namespace UnityEngine.SceneManagement
             Host.DestroySceneObjects();
             if (active.index >= 0) sceneUnloaded?.Invoke(active);
             active = new Scene { index = index, sceneName = BuildScenes[index] };
-            Time.LevelLoaded();
             if (Host.SceneBuilders.TryGetValue(index, out var build)) build();
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
         }

@@ -18,14 +18,12 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
-        static float levelLoadTime;
         internal static void Advance(float dt)
         {
             unscaledDeltaTime = dt; deltaTime = dt * timeScale;
             time += deltaTime; unscaledTime += dt; realtimeSinceStartup += dt; frameCount++;
         }
-        internal static void LevelLoaded() => levelLoadTime = time;
-        internal static void Reset() { time = unscaledTime = deltaTime = unscaledDeltaTime = realtimeSinceStartup = levelLoadTime = 0f; timeScale = 1f; fixedDeltaTime = 0.02f; frameCount = 0; }
+        internal static void Reset() { time = unscaledTime = deltaTime = unscaledDeltaTime = realtimeSinceStartup = 0f; timeScale = 1f; fixedDeltaTime = 0.02f; frameCount = 0; }
     }
 
     public static class Debug
@@ -37,11 +35,8 @@ namespace UnityEngine
             if (Host.EchoLog) Console.WriteLine(line);
         }
         public static void Log(object m) => Write("", m);
-        public static void Log(object m, Object context) => Write("", m);
         public static void LogWarning(object m) => Write("Warning: ", m);
-        public static void LogWarning(object m, Object context) => Write("Warning: ", m);
         public static void LogError(object m) => Write("Error: ", m);
-        public static void LogError(object m, Object context) => Write("Error: ", m);
         public static void LogException(Exception e) => Write("Exception: ", e);
         public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
         public static void DrawLine(Vector3 a, Vector3 b, Color color = default, float duration = 0f) { }
@@ -62,8 +57,6 @@ namespace UnityEngine
         public static string version { get; set; } = "1.0";
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
-        public static bool isPlaying => true;
-        public static bool isFocused { get; set; } = true;
         public static bool QuitRequested { get; private set; }
         public static string LastOpenedURL { get; private set; }
         public static void Quit() { QuitRequested = true; Host.Quit(); }
@@ -90,32 +83,20 @@ namespace UnityEngine
         }
         static void Put(string key, object v) { Values[key] = JsonSerializer.SerializeToElement(v); Save(); }
         public static void SetString(string key, string v) => Put(key, v);
-        public static void SetFloat(string key, float v) => Put(key, v);
         public static string GetString(string key, string def = "") => Values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.String ? e.GetString() : def;
-        public static float GetFloat(string key, float def = 0f) => Values.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Number ? (float)e.GetDouble() : def;
         public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
         internal static void Reset() { values = null; Application.Reset(); }
     }
 
-    public struct Resolution
-    {
-        public int width, height;
-        public RefreshRate refreshRateRatio;
-        public int refreshRate;
-    }
-    public struct RefreshRate { public uint numerator, denominator; public double value => denominator == 0 ? 0 : (double)numerator / denominator; }
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
     public static class Screen
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; } = true;
-        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed; }
     }
-    public enum CursorLockMode { None, Locked, Confined }
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum CursorLockMode { None, Locked }
+    public enum CursorMode { ForceSoftware }
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
@@ -129,7 +110,6 @@ namespace UnityEngine
     public static class Resources
     {
         public static T Load<T>(string path) where T : Object => null;
-        public static Object Load(string path) => null;
         public static T[] LoadAll<T>(string path) where T : Object => new T[0];
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Finish(); return op; }
     }
