@@ -50,7 +50,7 @@ namespace UnityEngine.EventSystems
             set { if (value == null) return; systems.Remove(value); systems.Insert(0, value); }
         }
         public GameObject currentSelectedGameObject => selected;
-        public bool alreadySelecting { get; private set; }
+        bool alreadySelecting;
 
         void OnEnable() { if (!systems.Contains(this)) systems.Add(this); }
         void OnDisable() => systems.Remove(this);

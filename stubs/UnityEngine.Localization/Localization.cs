@@ -24,11 +24,6 @@ namespace UnityEngine.Localization
         public delegate void ChangeHandler(string value);
         readonly List<ChangeHandler> handlers = new List<ChangeHandler>();
 
-        public LocalizedString() { }
-        public LocalizedString(TableReference tableReference, TableEntryReference entryReference)
-        {
-            TableReference = tableReference; TableEntryReference = entryReference;
-        }
         public TableReference TableReference { get; set; }
         public TableEntryReference TableEntryReference { get; set; }
 
@@ -80,7 +75,7 @@ namespace UnityEngine.Localization.Tables
 
 namespace UnityEngine.Localization.Settings
 {
-    public enum FallbackBehavior { UseProjectSettings, DontUseFallback, UseFallback }
+    public enum FallbackBehavior { UseProjectSettings }
 
     public class LocalesProvider
     {

@@ -1,6 +1,6 @@
 // Stand-in for Unity's Tilemap package (UnityEngine.Tilemaps: Tilemap, TileBase, Tile, TileFlags,
 // TilemapRenderer) and the Grid it lays out on (UnityEngine: GridLayout, Grid): cells are real. A tilemap
-// keeps its tiles and their colours, flags and matrices; cellBounds is the tight box around the set tiles;
+// keeps its tiles and their colours and flags; cellBounds is the tight box around the set tiles;
 // cells and world points convert by the parent Grid's cell size and the tilemap's transform. Nothing is drawn.
 using System.Collections.Immutable;
 using UnityEngine.Tilemaps;
@@ -10,7 +10,6 @@ namespace UnityEngine
     public class GridLayout : Behaviour
     {
         internal virtual Vector3 LayoutCellSize => Vector3.one;
-        public Vector3 cellSize => LayoutCellSize;
 
         public Vector3 CellToLocal(Vector3Int cellPosition)
         {
@@ -23,7 +22,6 @@ namespace UnityEngine
             int Axis(float v, float size) => size == 0f ? 0 : Mathf.FloorToInt(v / size + 1e-5f);
             return new Vector3Int(Axis(localPosition.x, s.x), Axis(localPosition.y, s.y), Axis(localPosition.z, s.z));
         }
-        public Vector3 CellToWorld(Vector3Int cellPosition) => transform.TransformPoint(CellToLocal(cellPosition));
         public Vector3Int WorldToCell(Vector3 worldPosition) => LocalToCell(transform.InverseTransformPoint(worldPosition));
         /// <summary>The middle of a cell (the tile anchor, half a cell in x and y), in world space.</summary>
         public Vector3 GetCellCenterWorld(Vector3Int position) => transform.TransformPoint(GetCellCenterLocal(position));
@@ -38,22 +36,20 @@ namespace UnityEngine
     {
         Vector3 size = new Vector3(1f, 1f, 0f);
         internal override Vector3 LayoutCellSize => size;
-        public new Vector3 cellSize { get => size; set => size = value; }
+        public Vector3 cellSize { get => size; set => size = value; }
     }
 }
 
 namespace UnityEngine.Tilemaps
 {
     [System.Flags]
-    public enum TileFlags { None = 0, LockColor = 1, LockTransform = 2, LockAll = 3 }
+    public enum TileFlags { None = 0, LockColor = 1 }
 
     public abstract class TileBase : ScriptableObject { }
 
     public class Tile : TileBase
     {
-        public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public Matrix4x4 transform { get; set; } = Matrix4x4.identity;
         public TileFlags flags { get; set; } = TileFlags.LockColor;
     }
 
@@ -61,7 +57,7 @@ namespace UnityEngine.Tilemaps
 
     public sealed class Tilemap : GridLayout
     {
-        struct Cell { public TileBase tile; public Color color; public TileFlags flags; public Matrix4x4 matrix; }
+        struct Cell { public TileBase tile; public Color color; public TileFlags flags; }
 
         // Kept in a struct so that Instantiate copies it (Unity serializes the cells); the table is
         // immutable, so copies may share it.
@@ -86,14 +82,12 @@ namespace UnityEngine.Tilemaps
         internal override Vector3 LayoutCellSize => layoutGrid != null ? layoutGrid.cellSize : Vector3.one;
 
         public TileBase GetTile(Vector3Int position) => cells.TryGetValue(position, out var c) ? c.tile : null;
-        public T GetTile<T>(Vector3Int position) where T : TileBase => GetTile(position) as T;
-        public bool HasTile(Vector3Int position) => cells.ContainsKey(position);
         public void SetTile(Vector3Int position, TileBase tile)
         {
             bounds = null;
             if (tile == null) { cells = cells.Remove(position); return; }
             var t = tile as Tile;
-            cells = cells.SetItem(position, new Cell { tile = tile, color = t != null ? t.color : Color.white, flags = t != null ? t.flags : TileFlags.None, matrix = t != null ? t.transform : Matrix4x4.identity });
+            cells = cells.SetItem(position, new Cell { tile = tile, color = t != null ? t.color : Color.white, flags = t != null ? t.flags : TileFlags.None });
         }
         public void ClearAllTiles() { cells = cells.Clear(); bounds = null; }
 
@@ -113,7 +107,6 @@ namespace UnityEngine.Tilemaps
                 return (bounds = new BoundsInt(mn, mx - mn + Vector3Int.one)).Value;
             }
         }
-        public void CompressBounds() { }
 
         public Color GetColor(Vector3Int position) => cells.TryGetValue(position, out var c) ? c.color : Color.white;
         /// <summary>Changes the cell's colour unless its flags lock it.</summary>

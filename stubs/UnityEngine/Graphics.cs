@@ -61,7 +61,6 @@ namespace UnityEngine
 
         /// <summary>True once the property has a value (no shaders ship, so a value set by the host stands for one).</summary>
         public bool HasProperty(int nameID) => t.props.ContainsKey(nameID);
-        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public void SetFloat(int nameID, float value) => t.props = t.props.SetItem(nameID, value);
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public float GetFloat(int nameID) => t.props.TryGetValue(nameID, out var v) && v is float f ? f : 0f;
@@ -77,14 +76,12 @@ namespace UnityEngine
     public sealed class Mesh : Object
     {
         Vector3[] verts = new Vector3[0];
-        Vector3[] norms = new Vector3[0];
         int[] tris = new int[0];
 
         public Mesh() { name = ""; }
         // Arrays are copied in and out, as Unity does, so a copied mesh never shares them.
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set => verts = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public int[] triangles { get => (int[])tris.Clone(); set => tris = (int[])(value ?? new int[0]).Clone(); }
-        public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = (Vector3[])(value ?? new Vector3[0]).Clone(); }
 
         /// <summary>The box around the vertices (always current).</summary>
         public Bounds bounds
@@ -98,18 +95,7 @@ namespace UnityEngine
             }
         }
         public void RecalculateBounds() { }
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[verts.Length];
-            for (int i = 0; i + 2 < tris.Length; i += 3)
-            {
-                int a = tris[i], b = tris[i + 1], c = tris[i + 2];
-                var face = Vector3.Cross(verts[b] - verts[a], verts[c] - verts[a]);
-                n[a] += face; n[b] += face; n[c] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            norms = n;
-        }
+        public void RecalculateNormals() { }
     }
 
     public sealed class MeshFilter : Component
@@ -172,7 +158,7 @@ namespace UnityEngine
         public static Material skybox { get; set; }
     }
 
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
 
     public sealed class Camera : Behaviour
     {

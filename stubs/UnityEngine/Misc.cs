@@ -14,9 +14,5 @@ namespace UnityEngine
 
     public struct CombineInstance { }
 
-    public class UnassignedReferenceException : SystemException
-    {
-        public UnassignedReferenceException() { }
-        public UnassignedReferenceException(string message) : base(message) { }
-    }
+    public class UnassignedReferenceException : SystemException { }
 }

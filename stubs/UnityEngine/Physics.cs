@@ -29,19 +29,11 @@ namespace UnityEngine
 
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+    public enum CollisionDetectionMode { Discrete }
     [Flags]
-    public enum RigidbodyConstraints
-    {
-        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
-    }
+    public enum RigidbodyConstraints { None = 0, FreezePosition = 14, FreezeRotation = 112 }
 
-    public class PhysicMaterial : Object
-    {
-        public PhysicMaterial() { name = ""; }
-        public PhysicMaterial(string name) { this.name = name; }
-    }
+    public class PhysicMaterial : Object { }
 
     public class Collider : Component
     {
@@ -121,10 +113,8 @@ namespace UnityEngine
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Floor", "Player", "Ice", "ObjectBoundary",
             "Objects", "EdgeBlockExtension", "Switch", "", "", "", "", "", "OtherPlanesObjects", "OtherPlanesBG", "", "", "OffPlaneObjects",
         };
-        int mask;
-        public int value { get => mask; set => mask = value; }
-        public static implicit operator int(LayerMask m) => m.mask;
-        public static implicit operator LayerMask(int i) => new LayerMask { mask = i };
+        // No caller reads a mask back, so the value is not kept.
+        public static implicit operator LayerMask(int i) => new LayerMask();
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName) is var i && i >= 0 && layerName != "" ? i : -1;
         public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] : "";
         public static int GetMask(params string[] layerNames)
