@@ -81,11 +81,11 @@ namespace PixelCrushers.DialogueSystem
         public event TransformDelegate conversationEnded;
 
         internal string activeConversation;
-        internal Transform actor, conversant;
+        internal Transform actor;
 
         internal bool isConversationActive => activeConversation != null;
 
-        internal void StartConversation(string title, Transform actor, Transform conversant)
+        internal void StartConversation(string title, Transform actor)
         {
             if (isConversationActive)
             {
@@ -94,26 +94,15 @@ namespace PixelCrushers.DialogueSystem
             }
             activeConversation = title;
             this.actor = actor;
-            this.conversant = conversant;
-            Notify("OnConversationStart");
         }
 
         internal void StopConversation()
         {
             if (!isConversationActive) return;
-            Notify("OnConversationEnd");
             var endedActor = actor;
             activeConversation = null;
-            actor = conversant = null;
+            actor = null;
             conversationEnded?.Invoke(endedActor);
-        }
-
-        /// <summary>Sends the message to each participant (with the other one) and to the Dialogue Manager.</summary>
-        void Notify(string message)
-        {
-            if (actor != null) actor.gameObject.SendMessage(message, conversant, SendMessageOptions.DontRequireReceiver);
-            if (conversant != null && conversant != actor) conversant.gameObject.SendMessage(message, actor, SendMessageOptions.DontRequireReceiver);
-            if (transform != actor && transform != conversant) gameObject.SendMessage(message, actor, SendMessageOptions.DontRequireReceiver);
         }
     }
 
@@ -138,7 +127,7 @@ namespace PixelCrushers.DialogueSystem
         public static void StartConversation(string title, Transform actor, Transform conversant)
         {
             if (instance == null) { Debug.LogWarning($"Dialogue System: No Dialogue Manager in the scene. Not starting '{title}'."); return; }
-            instance.StartConversation(title, actor, conversant);
+            instance.StartConversation(title, actor);
         }
 
         public static void StopConversation()

@@ -1,8 +1,6 @@
 // Stand-in for Unity's video player (UnityEngine.Video): plain, nothing is decoded or shown. A
 // playing VideoPlayer advances its time by the frame's Time.deltaTime and raises loopPointReached
 // when it reaches its clip's length.
-using System.Collections.Generic;
-
 namespace UnityEngine.Video
 {
     public class VideoClip : Object
@@ -15,9 +13,6 @@ namespace UnityEngine.Video
     {
         public delegate void EventHandler(VideoPlayer source);
         public event EventHandler loopPointReached;
-
-        readonly Dictionary<ushort, float> volumes = new Dictionary<ushort, float>();
-        readonly Dictionary<ushort, AudioSource> targets = new Dictionary<ushort, AudioSource>();
 
         public VideoClip clip { get; set; }
         public bool playOnAwake { get; set; } = true;
@@ -35,8 +30,8 @@ namespace UnityEngine.Video
             isPlaying = true;
         }
         public void Stop() { isPlaying = false; isPrepared = false; time = 0.0; }
-        public void SetDirectAudioVolume(ushort trackIndex, float volume) => volumes[trackIndex] = volume;
-        public void SetTargetAudioSource(ushort trackIndex, AudioSource source) => targets[trackIndex] = source;
+        public void SetDirectAudioVolume(ushort trackIndex, float volume) { }
+        public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { }
 
         void OnEnable() { if (playOnAwake) Play(); }
         void OnDisable() => Stop();

@@ -220,7 +220,7 @@ namespace UnityEngine
             go.activeSelfFlag = src.gameObject.activeSelf;
             go.transform.SetParent(parent, false);
             go.transform.localPosition = src.localPosition; go.transform.localRotation = src.localRotation; go.transform.localScale = src.localScale;
-            if (src is RectTransform sr && go.transform is RectTransform dr) { dr.sizeDelta = sr.sizeDelta; dr.anchorMin = sr.anchorMin; dr.anchorMax = sr.anchorMax; dr.pivot = sr.pivot; }
+            if (src is RectTransform sr && go.transform is RectTransform dr) { dr.sizeDelta = sr.sizeDelta; dr.pivot = sr.pivot; }
             foreach (var c in src.gameObject.components.Where(c => !(c is Transform) && !c.destroyed).ToList())
             {
                 var copy = (Component)Activator.CreateInstance(c.GetType(), true);
