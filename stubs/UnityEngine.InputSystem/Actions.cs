@@ -11,7 +11,7 @@ using System.Text;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionType { Value, Button, PassThrough }
+    public enum InputActionType { Value, Button }
 
     public struct InputBinding
     {
@@ -36,14 +36,9 @@ namespace UnityEngine.InputSystem
         {
             internal InputAction m_Action;
             internal InputControl m_Control;
-            internal Phase m_Phase;
             internal bool m_HasValue, m_IsVector;
             internal Vector2 m_Value;
-            public InputAction action => m_Action;
             public InputControl control => m_Control;
-            public bool started => m_Phase == Phase.Started;
-            public bool performed => m_Phase == Phase.Performed;
-            public bool canceled => m_Phase == Phase.Canceled;
             public TValue ReadValue<TValue>() where TValue : struct => Read<TValue>(m_Action, m_HasValue, m_IsVector, m_Value);
         }
 
@@ -65,7 +60,6 @@ namespace UnityEngine.InputSystem
         public string name { get; }
         public IReadOnlyList<InputBinding> bindings => bindingList;
         public bool enabled { get; private set; }
-        public bool triggered => WasPerformedThisFrame();
         public event Action<CallbackContext> started, performed, canceled;
         internal string fullName => map != null ? map.name + "/" + name : name;
         public override string ToString() => fullName ?? "<Unnamed>";
@@ -107,7 +101,6 @@ namespace UnityEngine.InputSystem
             throw new InvalidOperationException($"Cannot read value of type '{typeof(TValue).Name}' from action '{action}': its control gives values of type '{(isVector ? "Vector2" : "Single")}'");
         }
 
-        public bool IsPressed() => enabled && pressed;
         public bool IsInProgress() => phase == Phase.Started || phase == Phase.Performed;
         public bool WasPressedThisFrame() => pressedFrame == Time.frameCount;
         public bool WasReleasedThisFrame() => releasedFrame == Time.frameCount;
@@ -211,7 +204,7 @@ namespace UnityEngine.InputSystem
             phase = p;
             var handler = p == Phase.Started ? started : p == Phase.Performed ? performed : canceled;
             if (handler == null) return;
-            var ctx = new CallbackContext { m_Action = this, m_Control = control, m_Phase = p, m_HasValue = hasValue, m_IsVector = valueIsVector, m_Value = value };
+            var ctx = new CallbackContext { m_Action = this, m_Control = control, m_HasValue = hasValue, m_IsVector = valueIsVector, m_Value = value };
             foreach (Action<CallbackContext> h in handler.GetInvocationList())
             {
                 try { h(ctx); }
@@ -227,7 +220,6 @@ namespace UnityEngine.InputSystem
         internal readonly List<InputAction> list = new List<InputAction>();
         internal InputActionMap(string name) { this.name = name; }
         public string name { get; }
-        public IReadOnlyList<InputAction> actions => list;
         /// <summary>True while any of the map's actions is enabled.</summary>
         public bool enabled => list.Any(a => a.enabled);
         public void Enable() { foreach (var a in list.ToList()) a.Enable(); }
@@ -244,8 +236,6 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset : ScriptableObject, IEnumerable<InputAction>
     {
         internal readonly List<InputActionMap> maps = new List<InputActionMap>();
-        InputActionAsset() { InputRuntime.assets.Add(this); }
-
         public void Enable() { foreach (var m in maps) m.Enable(); }
         public void Disable() { foreach (var m in maps) m.Disable(); }
 

@@ -106,8 +106,6 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public IReadOnlyList<InputControl> allControls => controls;
-        /// <summary>Time.realtimeSinceStartup of the device's last state change.</summary>
-        public double lastUpdateTime { get; internal set; }
         public override string ToString() => name;
 
         internal InputControl Find(string localPath) => byPath.TryGetValue(localPath, out var c) ? c : null;
@@ -159,7 +157,6 @@ namespace UnityEngine.InputSystem
 
     public class Gamepad : InputDevice
     {
-        public static Gamepad current { get; internal set; }
         internal Gamepad(params string[] layouts) : base(layouts.Length == 0 ? new[] { "Gamepad" } : layouts)
         {
             foreach (var b in new[] { "buttonSouth", "buttonEast", "buttonWest", "buttonNorth", "leftShoulder", "rightShoulder",
@@ -191,7 +188,6 @@ namespace UnityEngine.InputSystem
         internal static readonly List<InputAction> enabledActions = new List<InputAction>();
         internal static readonly List<InputActionRebindingExtensions.RebindingOperation> rebinds = new List<InputActionRebindingExtensions.RebindingOperation>();
         internal static readonly List<(int frame, char c)> typed = new List<(int, char)>();
-        internal static readonly List<InputActionAsset> assets = new List<InputActionAsset>();
         internal static InputDevice lastUsed;
         /// <summary>Raised when another device becomes the last one used.</summary>
         internal static event Action lastUsedChanged;
@@ -204,9 +200,8 @@ namespace UnityEngine.InputSystem
         {
             devices.Add(Keyboard.current = new Keyboard());
             devices.Add(Mouse.current = new Mouse());
-            devices.Add(Gamepad.current = new Gamepad());
+            devices.Add(new Gamepad());
             devices.Add(new DualShockGamepad());
-            InputHooks.Setter = (path, value) => Set(path, value);
             Host.ResetHooks += Reset;
             HookFrames();
         }
@@ -215,9 +210,8 @@ namespace UnityEngine.InputSystem
         static void Reset()
         {
             foreach (var a in enabledActions.ToList()) a.ResetSilently();
-            enabledActions.Clear(); rebinds.Clear(); typed.Clear(); assets.Clear();
-            foreach (var d in devices) { d.lastUpdateTime = 0; foreach (var c in d.allControls) c.Clear(); }
-            Gamepad.current = (Gamepad)devices[2];
+            enabledActions.Clear(); rebinds.Clear(); typed.Clear();
+            foreach (var d in devices) foreach (var c in d.allControls) c.Clear();
             lastUsed = null; lastUsedChanged = null;
             beforeUpdateFrame = endedFrame = 0;
             HookFrames();
@@ -256,7 +250,7 @@ namespace UnityEngine.InputSystem
             return device?.Find(local);
         }
 
-        static void Set(string path, object value)
+        internal static void Set(string path, object value)
         {
             var control = FindForHost(path) ?? throw new ArgumentException($"No input control at '{path}'");
             Change(control, value, true);
@@ -282,8 +276,6 @@ namespace UnityEngine.InputSystem
             var actions = enabledActions.ToList();
             if (byPlayer)
             {
-                device.lastUpdateTime = Time.realtimeSinceStartup;
-                if (device is Gamepad pad) Gamepad.current = pad;
                 if (lastUsed != device) { lastUsed = device; lastUsedChanged?.Invoke(); }
                 foreach (var op in rebinds.ToList()) op.Consider(control);
             }

@@ -26,8 +26,8 @@ namespace UnityEngine
         public static readonly List<string> Log = new List<string>();
         public static bool EchoLog { get; set; }
         /// <summary>Raised before each frame's input flags are reset, after the Input System update.</summary>
-        public static event Action BeforeUpdate;
-        public static event Action FrameEnded;
+        internal static event Action BeforeUpdate;
+        internal static event Action FrameEnded;
 
         public static void Reset()
         {
@@ -42,7 +42,7 @@ namespace UnityEngine
             ResetHooks?.Invoke();
         }
         /// <summary>Other stand-ins' statics that Reset clears.</summary>
-        public static event Action ResetHooks;
+        internal static event Action ResetHooks;
 
         // ---------- registry ----------
         internal static void Register(GameObject go) => objects.Add(go);
@@ -403,20 +403,8 @@ namespace UnityEngine
 
         // ---------- input ----------
         /// <summary>Presses a control by path, e.g. "&lt;Keyboard&gt;/space".</summary>
-        public static void Press(string path) => InputHooks.Set(path, 1f);
-        public static void Release(string path) => InputHooks.Set(path, 0f);
-        public static void Set(string path, object value) => InputHooks.Set(path, value);
+        public static void Press(string path) => InputSystem.InputRuntime.Set(path, 1f);
+        public static void Release(string path) => InputSystem.InputRuntime.Set(path, 0f);
+        public static void Set(string path, object value) => InputSystem.InputRuntime.Set(path, value);
     }
-
-    /// <summary>Join between the host and the Input System stand-in.</summary>
-    public static class InputHooks
-    {
-        public static Action<string, object> Setter;
-        internal static void Set(string path, object value)
-        {
-            if (Setter == null) throw new InvalidOperationException("Input System stand-in not loaded");
-            Setter(path, value);
-        }
-    }
-
 }

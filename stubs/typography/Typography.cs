@@ -1,8 +1,6 @@
 // Stand-in for the `typography` button-prompt helper (outside code): a small working replacement that
 // follows the device last used and swaps {Map/Action} tags in a text for TextMeshPro sprite tags.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -15,8 +13,7 @@ namespace typography
     /// <summary>Follows the device that the player used last: Keyboard until any input arrives.</summary>
     public class InputManager : ScriptableObject
     {
-        /// <summary>The actions whose bindings prompts show; when unset, the newest actions asset that holds
-        /// the asked action.</summary>
+        /// <summary>The actions whose bindings prompts show.</summary>
         public InputActionAsset actions;
 
         public GetDeviceType GetActiveDevice() => TypeOf(InputRuntime.lastUsed);
@@ -36,34 +33,17 @@ namespace typography
             _ => GetDeviceType.Keyboard
         };
 
-        internal InputAction FindAction(string name) =>
-            actions != null ? actions.FindAction(name) : InputRuntime.assets.AsEnumerable().Reverse().Select(a => a.FindAction(name)).FirstOrDefault(a => a != null);
+        internal InputAction FindAction(string name) => actions != null ? actions.FindAction(name) : null;
     }
 
-    /// <summary>The TextMeshPro sprite asset that draws each device's button glyphs; a glyph is named after
-    /// its control ("space", "buttonSouth").</summary>
-    public class ListOfSpriteAssets : ScriptableObject
-    {
-        [Serializable]
-        public class DeviceSprites
-        {
-            public GetDeviceType device;
-            public string spriteAsset;
-        }
-        public List<DeviceSprites> SpriteAssets = new List<DeviceSprites>();
-
-        internal string SpriteTag(GetDeviceType device, string controlName)
-        {
-            var asset = SpriteAssets.FirstOrDefault(s => s.device == device)?.spriteAsset;
-            return string.IsNullOrEmpty(asset) ? $"<sprite name=\"{controlName}\">" : $"<sprite=\"{asset}\" name=\"{controlName}\">";
-        }
-    }
+    /// <summary>The TextMeshPro sprite assets of the devices' button glyphs; none ship.</summary>
+    public class ListOfSpriteAssets : ScriptableObject { }
 
     public static class CompleteTextWithButtonPromptSprite
     {
         /// <summary>Replaces each {Map/Action} in the text with the sprite tag of that action's binding on the
-        /// active device (a keyboard or mouse binding for those, a gamepad binding for pads); a tag with no
-        /// such action or binding is left as it is.</summary>
+        /// active device (a keyboard or mouse binding for those, a gamepad binding for pads), the glyph named
+        /// after its control ("space", "buttonSouth"); a tag with no such action or binding is left as it is.</summary>
         public static string ReplaceActiveBindings(string text, InputManager inputManager, ListOfSpriteAssets sprites)
         {
             if (string.IsNullOrEmpty(text) || inputManager == null) return text;
@@ -76,12 +56,8 @@ namespace typography
                 foreach (var b in action.bindings)
                 {
                     if (b.isComposite || !InputRuntime.Parse(b.effectivePath, out var layout, out var local) || local.Length == 0) continue;
-                    bool isPad = string.Equals(layout, "Gamepad", StringComparison.OrdinalIgnoreCase);
-                    bool isMouse = string.Equals(layout, "Mouse", StringComparison.OrdinalIgnoreCase);
-                    if (isPad != pad) continue;
-                    var device = isPad ? active : isMouse ? GetDeviceType.Mouse : GetDeviceType.Keyboard;
-                    var glyph = local.Replace('/', '_');
-                    return sprites != null ? sprites.SpriteTag(device, glyph) : $"<sprite name=\"{glyph}\">";
+                    if (string.Equals(layout, "Gamepad", StringComparison.OrdinalIgnoreCase) != pad) continue;
+                    return $"<sprite name=\"{local.Replace('/', '_')}\">";
                 }
                 return m.Value;
             });
