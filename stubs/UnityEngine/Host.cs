@@ -80,7 +80,7 @@ namespace UnityEngine
         }
         static object DefaultOf(Type t) => t.IsValueType ? Activator.CreateInstance(t) : null;
 
-        internal static void Send(GameObject go, string name, object value, SendMessageOptions options)
+        internal static void Send(GameObject go, string name, object value)
         {
             bool found = false;
             foreach (var c in go.components.ToList())
@@ -89,7 +89,7 @@ namespace UnityEngine
                     found = true;
                     Call(mb, name, value, value != null);
                 }
-            if (!found && options == SendMessageOptions.RequireReceiver)
+            if (!found)
                 Debug.LogError($"SendMessage {name} has no receiver!");
         }
 
