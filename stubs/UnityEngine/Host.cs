@@ -15,7 +15,7 @@ namespace UnityEngine
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(Object obj, float at)> toDestroy = new List<(Object, float)>();
-        class InvokeEntry { public MonoBehaviour target; public string method; public float at, repeat; }
+        class InvokeEntry { public MonoBehaviour target; public string method; public float at; }
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static float fixedAccumulator;
@@ -28,8 +28,8 @@ namespace UnityEngine
         public static readonly List<string> Log = new List<string>();
         public static bool EchoLog { get; set; }
         /// <summary>Raised before each frame's input flags are reset, after the Input System update.</summary>
-        public static event Action BeforeUpdate;
-        public static event Action FrameEnded;
+        internal static event Action BeforeUpdate;
+        internal static event Action FrameEnded;
 
         public static void Reset()
         {
@@ -44,7 +44,7 @@ namespace UnityEngine
             ResetHooks?.Invoke();
         }
         /// <summary>Other stand-ins' statics that Reset clears.</summary>
-        public static event Action ResetHooks;
+        internal static event Action ResetHooks;
 
         // ---------- registry ----------
         internal static void Register(GameObject go) => objects.Add(go);
@@ -82,7 +82,7 @@ namespace UnityEngine
         }
         static object DefaultOf(Type t) => t.IsValueType ? Activator.CreateInstance(t) : null;
 
-        internal static void Send(GameObject go, string name, object value, SendMessageOptions options)
+        internal static void Send(GameObject go, string name, object value)
         {
             bool found = false;
             foreach (var c in go.components.ToList())
@@ -91,7 +91,7 @@ namespace UnityEngine
                     found = true;
                     Call(mb, name, value, value != null);
                 }
-            if (!found && options == SendMessageOptions.RequireReceiver)
+            if (!found)
                 Debug.LogError($"SendMessage {name} has no receiver!");
         }
 
@@ -182,7 +182,7 @@ namespace UnityEngine
         }
 
         // ---------- instantiate ----------
-        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldPositionStays = false)
+        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation)
         {
             if (!(original is GameObject) && !(original is Component))
             {
@@ -203,13 +203,12 @@ namespace UnityEngine
             bool activeSelf = clone.activeSelfFlag;
             clone.activeSelfFlag = false;
             clone.transform.SetParent(null, false);
-            if (parent != null) clone.transform.SetParent(parent, worldPositionStays);
+            if (parent != null) clone.transform.SetParent(parent, false);
             if (position.HasValue) clone.transform.position = position.Value;
-            else if (parent == null || worldPositionStays) clone.transform.position = srcGo.transform.position;
+            else if (parent == null) clone.transform.position = srcGo.transform.position;
             if (rotation.HasValue) clone.transform.rotation = rotation.Value;
-            else if (parent == null || worldPositionStays) clone.transform.rotation = srcGo.transform.rotation;
+            else if (parent == null) clone.transform.rotation = srcGo.transform.rotation;
             DestroyNow(holder);
-            clone.sceneOf = SceneManager.GetActiveScene();
             clone.activeSelfFlag = activeSelf;
             if (clone.activeInHierarchy) ActiveChanged(clone, true);
             return original is Component c ? (Object)map[c] : clone;
@@ -223,7 +222,7 @@ namespace UnityEngine
             go.activeSelfFlag = src.gameObject.activeSelf;
             go.transform.SetParent(parent, false);
             go.transform.localPosition = src.localPosition; go.transform.localRotation = src.localRotation; go.transform.localScale = src.localScale;
-            if (src is RectTransform sr && go.transform is RectTransform dr) { dr.sizeDelta = sr.sizeDelta; dr.anchorMin = sr.anchorMin; dr.anchorMax = sr.anchorMax; dr.pivot = sr.pivot; }
+            if (src is RectTransform sr && go.transform is RectTransform dr) { dr.sizeDelta = sr.sizeDelta; dr.pivot = sr.pivot; }
             foreach (var c in src.gameObject.components.Where(c => !(c is Transform) && !c.destroyed).ToList())
             {
                 var copy = (Component)Activator.CreateInstance(c.GetType(), true);
@@ -289,14 +288,6 @@ namespace UnityEngine
             Advance(co);
             return co;
         }
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (var co in coroutines.Where(c => c.owner == owner && c.stack.Contains(routine))) co.stopped = true;
-        }
-        internal static void StopCoroutine(MonoBehaviour owner, string name)
-        {
-            foreach (var co in coroutines.Where(c => c.owner == owner && c.stack.Last().GetType().Name.Contains("<" + name + ">"))) co.stopped = true;
-        }
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             foreach (var co in coroutines.Where(c => c.owner == owner)) co.stopped = true;
@@ -312,7 +303,6 @@ namespace UnityEngine
                     return Time.time >= w.until - 1e-5f;
                 case Coroutine c: return c.done || c.stopped;
                 case AsyncOperation op: return op.isDone;
-                case IEnumerator e: return !e.MoveNext();
                 default: return true;
             }
         }
@@ -331,7 +321,7 @@ namespace UnityEngine
                 catch (Exception e) { Debug.LogException(e); co.stopped = true; break; }
                 if (!more) { co.stack.Pop(); continue; }
                 var cur = top.Current;
-                if (cur is IEnumerator nested && !(cur is CustomYieldInstruction)) { co.stack.Push(nested); continue; }
+                if (cur is IEnumerator nested) { co.stack.Push(nested); continue; }
                 if (cur is WaitForSeconds w) w.until = Time.time + w.seconds;
                 co.waitingOn = cur ?? NextFrame;
                 return;
@@ -340,10 +330,10 @@ namespace UnityEngine
         }
         static readonly object NextFrame = new object();
 
-        internal static void AddInvoke(MonoBehaviour mb, string name, float time, float repeat) =>
-            invokes.Add(new InvokeEntry { target = mb, method = name, at = Time.time + time, repeat = repeat });
+        internal static void AddInvoke(MonoBehaviour mb, string name, float time) =>
+            invokes.Add(new InvokeEntry { target = mb, method = name, at = Time.time + time });
         internal static void CancelInvoke(MonoBehaviour mb, string name) => invokes.RemoveAll(i => i.target == mb && (name == null || i.method == name));
-        internal static bool IsInvoking(MonoBehaviour mb, string name) => invokes.Any(i => i.target == mb && (name == null || i.method == name));
+        internal static bool IsInvoking(MonoBehaviour mb, string name) => invokes.Any(i => i.target == mb && i.method == name);
 
         // ---------- frames ----------
         /// <summary>Runs frames until `seconds` of game time have passed, at most 1/60 s a frame.</summary>
@@ -382,7 +372,7 @@ namespace UnityEngine
             foreach (var inv in invokes.ToList())
             {
                 if (!invokes.Contains(inv) || Time.time < inv.at - 1e-5f) continue;
-                if (inv.repeat > 0f) inv.at += inv.repeat; else invokes.Remove(inv);
+                invokes.Remove(inv);
                 if (!inv.target.destroyed) Call(inv.target, inv.method);
             }
             foreach (var mb in Behaviours().ToList()) if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "LateUpdate");
@@ -415,20 +405,8 @@ namespace UnityEngine
 
         // ---------- input ----------
         /// <summary>Presses a control by path, e.g. "&lt;Keyboard&gt;/space".</summary>
-        public static void Press(string path) => InputHooks.Set(path, 1f);
-        public static void Release(string path) => InputHooks.Set(path, 0f);
-        public static void Set(string path, object value) => InputHooks.Set(path, value);
+        public static void Press(string path) => InputSystem.InputRuntime.Set(path, 1f);
+        public static void Release(string path) => InputSystem.InputRuntime.Set(path, 0f);
+        public static void Set(string path, object value) => InputSystem.InputRuntime.Set(path, value);
     }
-
-    /// <summary>Join between the host and the Input System stand-in.</summary>
-    public static class InputHooks
-    {
-        public static Action<string, object> Setter;
-        internal static void Set(string path, object value)
-        {
-            if (Setter == null) throw new InvalidOperationException("Input System stand-in not loaded");
-            Setter(path, value);
-        }
-    }
-
 }
