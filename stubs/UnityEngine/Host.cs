@@ -39,6 +39,7 @@ namespace UnityEngine
             SceneBuilders.Clear(); Assets.Clear(); BeforeUpdate = null; FrameEnded = null;
             fixedAccumulator = 0f;
             Time.Reset();
+            Random.Reset();
             SceneManager.Reset();
             PlayerPrefs.Reset();
             ResetHooks?.Invoke();
