@@ -402,6 +402,13 @@ namespace UnityEngine
         internal static void Quit() { foreach (var mb in Behaviours()) Call(mb, "OnApplicationQuit"); }
 
         // ---------- scenes ----------
+        /// <summary>Activates a scene's root objects together, as a scene load does: all are active before the first Awake.</summary>
+        public static void Activate(IEnumerable<GameObject> roots)
+        {
+            var woken = roots.Where(g => !g.activeSelf).ToList();
+            foreach (var go in woken) go.activeSelfFlag = true;
+            foreach (var go in woken) if (go.activeInHierarchy) ActiveChanged(go, true);
+        }
         internal static void DestroySceneObjects()
         {
             foreach (var go in objects.Where(g => g.transform.parent == null && !g.dontDestroy && !g.destroyed).ToList()) DestroyNow(go);

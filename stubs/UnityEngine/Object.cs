@@ -42,7 +42,7 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target is Component c ? c.gameObject : target as GameObject;
-            if (go != null) go.transform.root.gameObject.dontDestroy = true;
+            if (go != null && go.transform.parent == null) go.dontDestroy = true;
         }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Host.Clone(original, null, null, null);

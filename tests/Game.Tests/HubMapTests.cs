@@ -79,7 +79,7 @@ namespace Game.Tests
             orb.SendMessage("OnTriggerEnter", Plm.GetComponent<Collider>());
             Assert.Equal(2, Plm.currentHubIndex);
             Assert.True(LM.sceneTransitioning);
-            Assert.False(Root.transform.Find("NPCs/HubStrangers0").gameObject.activeSelf);
+            Assert.False(NPCManager.current.transform.Find("HubStrangers0").gameObject.activeSelf);
             Frames(0.3f);
             orb.SendMessage("OnTriggerEnter", Plm.GetComponent<Collider>());
             Frames(1.5f);
@@ -264,7 +264,7 @@ namespace Game.Tests
             var panel = Obj("Panel", comic.transform);
             panel.SetActive(false);
             comic.GetComponent<StoryComicDisplay>().panelList.Add(new ComicPanels { panelObject = panel });
-            var story = Root.GetComponentInChildren<StoryEvents>(true);
+            var story = Object.FindObjectOfType<StoryEvents>(true);
             story.comicStrips = new[] { comic };
             var canvas = Obj("ComicCanvas", typeof(Canvas));
             Set(story, "comicCanvasObjectRef", canvas);
@@ -313,7 +313,7 @@ namespace Game.Tests
                 block = Block(g.transform, 0.175f);
             });
             Load();
-            var ends = Root.GetComponentsInChildren<PortalObjectScript>().OrderBy(p => p.transform.position.x).ToArray();
+            var ends = Object.FindObjectsOfType<PortalObjectScript>().OrderBy(p => p.transform.position.x).ToArray();
             Assert.Equal(new Vector3(0.925f, Floor, 0), ends[1].transform.position);
             Assert.Same(ends[1], ends[0].Connected);
 

@@ -51,19 +51,16 @@ namespace Game.Tests
             GM = GameManager.Instance;
             GM.inHub = true;
             GM.playerLevelMapPos = new Vector3(x, Floor, 0);
-            Prefabs = Obj("Prefabs");
-            Prefabs.SetActive(false);
+            Prefabs = Hidden(Obj("Prefabs"));
             for (int i = 0; i < 4; i++) { var so = ScriptableObject.CreateInstance<LevelSO>(); so.name = so.levelDisplayName = "Level" + i; Levels.Add(so); }
             GM.currentLevelSO = Levels[0];
 
-            var steam = new GameObject("Steam"); steam.SetActive(false);
+            var steam = Obj("Steam");
             var behaviour = Obj("Behaviour", steam.transform, typeof(SteamworksBehaviour)); behaviour.SetActive(false);
             Set(steam.AddComponent<SteamWorksObjectScript>(), "SteamBehaviour", behaviour.GetComponent<SteamworksBehaviour>());
-            steam.SetActive(true);
-            var audio = new GameObject("Audio"); audio.SetActive(false);
+            var audio = Obj("Audio");
             Music = audio.AddComponent<AudioSource>();
             Set(audio.AddComponent<AudioManager>(), "songs", Enumerable.Range(0, 4).Select(i => AudioClip.Create("song" + i, 44100, 1, 44100, false)).ToList());
-            audio.SetActive(true);
 
             LevelMap = Obj("LevelMap");
             var player = Obj("Player", LevelMap.transform, typeof(Rigidbody), typeof(RoundedBoxMesh), typeof(MeshFilter), typeof(AudioSource), typeof(AudioSource), typeof(AudioSource));
@@ -98,8 +95,7 @@ namespace Game.Tests
                 }
             plane11?.Invoke(Grids[0]);
             Obj("Skybox", LevelMap.transform, typeof(SkyboxScript));
-            Level = Obj("Level");
-            Level.SetActive(false);
+            Level = Hidden(Obj("Level"));
 
             var cam = Obj("LevelMapCamera", typeof(Camera), typeof(AudioSource));
             cam.transform.position = new Vector3(0, 0, -10);
@@ -163,7 +159,7 @@ namespace Game.Tests
         void BuildUI()
         {
             var inputManager = ScriptableObject.CreateInstance<typography.InputManager>();
-            var canvas = UI("LevelMapCanvas", Root.transform);
+            var canvas = Root(UI("LevelMapCanvas", null));
             var mm = UI("HubMinimap", canvas.transform);
             Minimap = mm.AddComponent<HubMinimap>();
             var hubUIType = typeof(HubMinimap).GetNestedType("HubUI", System.Reflection.BindingFlags.NonPublic);

@@ -27,8 +27,7 @@ namespace Game.Tests
             player = go.AddComponent<PlayerStartMap>();
             rb = go.GetComponent<Rigidbody>();
             player.IceSlide = ice;
-            player.Shadow = Obj("Shadow", typeof(SpriteRenderer));
-            player.Shadow.SetActive(false);
+            player.Shadow = Hidden(Obj("Shadow", typeof(SpriteRenderer)));
             player.SceneBlack = (RectTransform)new GameObject("Black", typeof(RectTransform)).transform;
             Set(player, "sceneTransitionSpeed", 0.5f);
             Set(player, "templeSceneBuildIndex", 2);
@@ -101,6 +100,7 @@ namespace Game.Tests
             foreach (var c in platform.GetComponents<BoxCollider>()) c.size = new Vector3(1, 0.1f, 1);
             platform.GetComponent<BoxCollider>().isTrigger = true;
             platform.AddComponent<OneWayBehavior>().findPlayerStartMap = true;
+            Activate();
             Frames();
             var body = player.GetComponent<Collider>();
             Assert.True(Physics.GetIgnoreCollision(solid, body));

@@ -358,7 +358,7 @@ namespace Game.Tests
                 Add<EntranceIndicatorTiles>(doors.gameObject, ("isCustomLevel", true), ("pilo", g[0].Find("Player").gameObject),
                     ("EntranceIndicatorObjects", new List<GameObject> { Obj("Indicator", Assets) }), ("EntranceIndicatorTBs", new List<TileBase> { door }));
             }).levelObject;
-            level.transform.SetParent(Root.transform, false);
+            Root(level);
             Steam();
             Obj("Sequencer", typeof(FunctionSequencer));
             Activate();

@@ -32,8 +32,7 @@ namespace Game.Tests
 
         protected LevelScene()
         {
-            Assets = Obj("Assets").transform;
-            Assets.gameObject.SetActive(false);
+            Assets = Hidden(Obj("Assets")).transform;
         }
 
         protected static int L(string name) => LayerMask.NameToLayer(name);
@@ -43,7 +42,7 @@ namespace Game.Tests
             foreach (var (f, v) in fields) Set(c, f, v);
             return c;
         }
-        protected T C<T>(string name, Transform parent = null) where T : Component => Obj(name, parent ?? Root.transform, typeof(T)).GetComponent<T>();
+        protected T C<T>(string name, Transform parent = null) where T : Component => (parent == null ? Obj(name, typeof(T)) : Obj(name, parent, typeof(T))).GetComponent<T>();
 
         /// <summary>Builds the scene; the given levels are the prehub levels the game opens with.</summary>
         protected void BuildGame(params LevelSO[] prehub)
@@ -63,8 +62,7 @@ namespace Game.Tests
             var levelMap = Obj("LevelMap");
             C<SkyboxScript>("HubSkybox", levelMap.transform);
 
-            LevelGO = Obj("Level");
-            LevelGO.SetActive(false);
+            LevelGO = Hidden(Obj("Level"));
             var camGO = Obj("LevelCamera", LevelGO.transform, typeof(Camera), typeof(AudioSource));
             for (int i = 0; i < 4; i++) C<Camera>("Cam" + i, camGO.transform);
             Cam = Add<GnomonicCameraScript>(camGO, ("cameraTransformationSFX", camGO.GetComponent<AudioSource>()));

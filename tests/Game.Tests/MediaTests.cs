@@ -24,7 +24,7 @@ public class MediaTests : StoryScene
         var sources = new List<AudioSource>(stemPlayer.GetComponents<AudioSource>());
         With(stemPlayer, "audioLPF", stemPlayer.GetComponent<AudioLowPassFilter>(), "additionalStemSources", sources);
         var settings = Add<SettingsMenuScript>("Settings", null, typeof(Slider)); // the closed settings page
-        settings.gameObject.SetActive(false);
+        Hidden(settings.gameObject);
         var slider = settings.GetComponent<Slider>();
         Set(settings, "SFXVolumeSlider", slider);
         slider.onValueChanged.AddListener(_ => settings.ChangeSFXVolume());
@@ -74,10 +74,12 @@ public class MediaTests : StoryScene
         Assert.Null(music.clip);
 
         Add<StrangerTheme>("StrangerArea"); // the stranger's place starts his theme
+        Activate();
         Frames();
         Assert.True(music.clip.name == "Song29" && music.isPlaying);
         am.ToggleLowPass(true);
         Add<RefreshHubMusic>("Hub"); // a hub starting up plays its biome's song, unfiltered
+        Activate();
         Frames();
         Assert.True(music.clip.name == "Song1" && music.isPlaying);
         Assert.Equal(22000f, stemPlayer.GetComponent<AudioLowPassFilter>().cutoffFrequency);

@@ -16,9 +16,9 @@ namespace Game.Tests
         static TMP_Text Text(SpeedrunClock c, string f) => Get<TextMeshProUGUI>(c, f);
         static bool Shown(SpeedrunClock c, string f) => Get<GameObject>(c, f).activeSelf;
 
-        static void BuildClock(Transform root)
+        static void BuildClock()
         {
-            var go = Ui("Clock", root);
+            var go = Root(Ui("Clock", null));
             var clock = go.AddComponent<SpeedrunClock>();
             foreach (var (timer, texts) in new[] { ("OverallTimer", new[] { "OverallTimerText1", "OverallTimerText2" }), ("SubTimer", new[] { "SubTimerText" }) })
             {

@@ -17,7 +17,7 @@ namespace Game.Tests
         {
             var jump = new InputActions().FindAction("Gameplay/Jump");
             Assert.Equal(new[] { "<Keyboard>/space", "<Gamepad>/buttonSouth" }, jump.bindings.Select(b => b.effectivePath));
-            GameExtras = root => Obj("Rebinding", root, typeof(RebindingManager)).GetComponent<RebindingManager>().Actions = new InputActions().asset;
+            GameExtras = () => Obj("Rebinding", typeof(RebindingManager)).GetComponent<RebindingManager>().Actions = new InputActions().asset;
             SceneManager.LoadNow(2);
             Frames();
             var rm = Object.FindObjectOfType<RebindingManager>();
@@ -77,9 +77,9 @@ namespace Game.Tests
         [Fact]
         public void CreditsScrollFasterWhileHeldThenGoHomeOrAscendThroughTheVideo()
         {
-            GameExtras = root =>
+            GameExtras = () =>
             {
-                var c = root.GetComponentsInChildren<Transform>(true).First(t => t.name == "Credits");
+                var c = Get<GameObject>(Object.FindObjectOfType<LevelMapCanvas>(true), "ScrollingCredits").transform;
                 var sc = c.gameObject.AddComponent<ScrollingCredits>();
                 var part = (RectTransform)Ui("Scrolling", c).transform;
                 part.sizeDelta = new Vector2(800, 1000);
@@ -88,8 +88,7 @@ namespace Game.Tests
                 Set(sc, "ScrollingPart", part); Set(sc, "VideoPlayerGameObject", vp.gameObject); Set(sc, "videoPlayer", vp);
                 Set(sc, "FadeFilter", Ui("Fade", c, typeof(Image)).GetComponent<Image>()); Set(sc, "EndingPhoto", Ui("Photo", c, typeof(Image)).GetComponent<Image>());
                 Set(sc, "GoHomePhotos", new List<GameObject> { Ui("HomePhoto", c) });
-                Ui("FinaleOrb", root, typeof(FinaleGoalOrb));
-                Ui("Spin", root.GetChild(root.childCount - 1));
+                Ui("Spin", Obj("FinaleOrb", typeof(FinaleGoalOrb)).transform);
             };
             ScrollingCredits Open(bool ascend)
             {

@@ -1,10 +1,12 @@
+using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
-    // A6 pause menu in the game scene of StateGame: back to the lobby, load game.
+    // A6 pause menu in the game scene of StateGame: back to the lobby, quit to the main menu, load game.
     public class MenuPauseTests : StateGame
     {
         SettingsMenuScript settings;
@@ -42,8 +44,13 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FromARuinThePauseMenuLeadsBackToTheLobby()
+        public void FromARuinThePauseMenuLeadsBackToTheLobbyAndQuitsToTheMenuWhoseContinueCountsOnTheSlotsTime()
         {
+            SaveSystem.SaveSettings(new SettingsData { ResSelection = 2, SpeedrunClockMode = 2 });
+            SceneManager.BuildScenes.AddRange(new[] { "Intro", "MainMenu", "Game" });
+            MainMenuScript menu = null;
+            Host.SceneBuilders[1] = () => menu = MenuScene.BuildMenu(true, null, null);
+            Host.SceneBuilders[2] = () => { BuildWithPauseMenu(); Activate(); };
             BuildWithPauseMenu();
             ToLobby();
             portals[0].LoadScene();
@@ -59,6 +66,17 @@ namespace Game.Tests
             Assert.False(settings.gameObject.activeSelf);
             Tap("<Keyboard>/escape"); // in the lobby there is no lobby button
             Assert.False(Get<GameObject>(settings, "LobbyButton").activeSelf);
+
+            // Main Menu, then Continue in this slot (2): the new game scene's clock counts on from the 2.5 s saved.
+            Assert.InRange(SaveSystem.LoadTime().overallTime, 2.4f, 2.5f);
+            PauseButton("MainMenuButton").onClick.Invoke();
+            Frames();
+            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+            Get<GameObject>(menu, "Continue_Button").GetComponent<Button>().onClick.Invoke();
+            Get<GameObject>(menu, "ContinueSelection").transform.GetChild(2).GetComponent<Button>().onClick.Invoke();
+            Frames(2f); // the loading screen, then 1.3 s of play
+            Assert.Single(Object.FindObjectsOfType<SpeedrunClock>());
+            Assert.Equal(("0:03", "0:01"), (Get<TextMeshProUGUI>(clock, "OverallTimerText1").text, Get<TextMeshProUGUI>(clock, "SubTimerText").text));
             NoExceptions();
         }
 

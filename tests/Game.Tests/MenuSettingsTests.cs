@@ -17,7 +17,7 @@ namespace Game.Tests
         [Fact]
         public void ChangedSettingsAreSavedReachTheGameAndComeBackOnTheNextLoad()
         {
-            GameExtras = root => Obj("HubCamera", root, typeof(Camera), typeof(GnomonicCameraScriptLevelMap));
+            GameExtras = () => Obj("HubCamera", typeof(Camera), typeof(GnomonicCameraScriptLevelMap));
             SceneManager.LoadNow(2);
             Settings.gameObject.SetActive(true);
             var cam = Object.FindObjectOfType<GnomonicCameraScriptLevelMap>();
@@ -96,7 +96,7 @@ namespace Game.Tests
         [Fact]
         public void EscapeOpensAndClosesThePauseMenuAndLosingFocusPauses()
         {
-            GameExtras = root => Obj("Block", root, typeof(Rigidbody));
+            GameExtras = () => Obj("Block", typeof(Rigidbody));
             SceneManager.LoadNow(2);
             Frames();
             Assert.False(Settings.gameObject.activeSelf);

@@ -24,12 +24,17 @@ namespace Game.Tests
         protected readonly Sprite Off = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
         protected int MenuLoads;
         /// <summary>More objects of the game scene, added before it wakes.</summary>
-        protected Action<Transform> GameExtras;
+        protected Action GameExtras;
 
         protected MenuScene()
         {
             SceneManager.BuildScenes.AddRange(new[] { "Intro", "MainMenu", "Game" });
-            Host.SceneBuilders[1] = BuildMenu;
+            Host.SceneBuilders[1] = () =>
+            {
+                MenuLoads++;
+                Menu = BuildMenu(MultipleSaves, On, Off);
+                Settings = Get<SettingsMenuScript>(Menu, "settingsMenuScript");
+            };
             Host.SceneBuilders[2] = BuildGame;
         }
 
@@ -40,23 +45,19 @@ namespace Game.Tests
             foreach (var t in types) go.AddComponent(t);
             return go;
         }
-        protected static GameObject Hidden(GameObject go) { go.SetActive(false); return go; }
         protected static string SavePath(int slot) => Path.Combine(Application.persistentDataPath, $"Save_Main_{slot}.save");
         protected static string TimePath(int slot) => Path.Combine(Application.persistentDataPath, $"SaveTime_Main_{slot}.save");
 
-        protected static GameObject NewRoot(string name) { var r = new GameObject(name); r.SetActive(false); return r; }
-
-        void BuildMenu()
+        /// <summary>The main menu scene: its buttons, slot panels, start options and settings menu.</summary>
+        internal static MainMenuScript BuildMenu(bool multipleSaves, Sprite on, Sprite off)
         {
-            MenuLoads++;
-            var root = NewRoot("MenuScene");
-            Obj("EventSystem", root.transform, typeof(EventSystem));
-            var canvas = Ui("Canvas", root.transform);
+            Obj("EventSystem", typeof(EventSystem));
+            var canvas = Root(Ui("Canvas", null));
             var main = Ui("MainMenuSelection", canvas.transform);
             GameObject Btn(string n, Transform p) => Ui(n, p, typeof(Button), typeof(Image), typeof(RefreshButtonOnSelect));
             var newGame = Btn("NewGame", main.transform); var cont = Btn("Continue", main.transform);
             var settingsButton = Btn("SettingsButton", main.transform); var quit = Btn("Quit", main.transform);
-            Settings = BuildSettings(canvas.transform, On, Off);
+            var settings = BuildSettings(canvas.transform, on, off);
             var newSel = Hidden(Ui("NewGameSelection", canvas.transform));
             var contSel = Hidden(Ui("ContinueSelection", canvas.transform));
             Btn("Back", contSel.transform);
@@ -67,13 +68,12 @@ namespace Game.Tests
             canvas.AddComponent<GraphicRaycaster>();
             canvas.AddComponent<AudioSource>(); canvas.AddComponent<AudioSource>();
             canvas.AddComponent<CursorSetter>().cursorTexture = new Texture2D(1, 1);
-            Menu = canvas.AddComponent<MainMenuScript>();
-            Set(Menu, "NewGameButton", newGame); Set(Menu, "Continue_Button", cont);
-            Set(Menu, "NewGameSelection", newSel); Set(Menu, "ContinueSelection", contSel); Set(Menu, "MainMenuSelection", main);
-            Set(Menu, "IsUsingMultipleSaves", MultipleSaves); Set(Menu, "startOptions", start);
-            Set(Menu, "loadingScreen", Hidden(Ui("Loading", canvas.transform))); Set(Menu, "settingsMenuScript", Settings);
-            Set(Settings, "SettingsButtonForMainMenu", settingsButton);
-            var m = Menu;
+            var m = canvas.AddComponent<MainMenuScript>();
+            Set(m, "NewGameButton", newGame); Set(m, "Continue_Button", cont);
+            Set(m, "NewGameSelection", newSel); Set(m, "ContinueSelection", contSel); Set(m, "MainMenuSelection", main);
+            Set(m, "IsUsingMultipleSaves", multipleSaves); Set(m, "startOptions", start);
+            Set(m, "loadingScreen", Hidden(Ui("Loading", canvas.transform))); Set(m, "settingsMenuScript", settings);
+            Set(settings, "SettingsButtonForMainMenu", settingsButton);
             newGame.GetComponent<Button>().onClick.AddListener(m.NewGame);
             cont.GetComponent<Button>().onClick.AddListener(m.Continue);
             settingsButton.GetComponent<Button>().onClick.AddListener(m.ToggleSettings);
@@ -85,15 +85,15 @@ namespace Game.Tests
                 contSel.transform.GetChild(i).GetComponent<Button>().onClick.AddListener(() => m.ContinueFromSave(n));
             }
             start.transform.GetChild(0).GetComponent<Button>().onClick.AddListener(m.NewGameStart);
-            root.SetActive(true);
+            Activate();
+            return m;
         }
 
         void BuildGame()
         {
-            var root = NewRoot("GameScene");
-            Obj("EventSystem", root.transform, typeof(EventSystem));
-            var camera = Obj("UICamera", root.transform);
-            var canvas = Ui("LevelMapCanvas", root.transform);
+            Obj("EventSystem", typeof(EventSystem));
+            var camera = Obj("UICamera");
+            var canvas = Root(Ui("LevelMapCanvas", null));
             Ui("HUD", canvas.transform); Hidden(Ui("Dialogue", canvas.transform));
             Settings = BuildSettings(canvas.transform, On, Off);
             var name = Ui("LevelName", canvas.transform, typeof(TextMeshProUGUI), typeof(Animator));
@@ -102,19 +102,18 @@ namespace Game.Tests
             var lmc = canvas.AddComponent<LevelMapCanvas>();
             Set(lmc, "tmp_levelName", name.GetComponent<TextMeshProUGUI>()); Set(lmc, "settingsMenuScript", Settings);
             Set(lmc, "ScrollingCredits", Hidden(Ui("Credits", canvas.transform))); Set(lmc, "FinaleTimer", Hidden(Ui("FinaleTimer", canvas.transform)));
-            Obj("StoryEvents", root.transform, typeof(StoryEvents));
-            Obj("DialogueManager", root.transform, typeof(RegisterMyControls));
-            var steam = NewRoot("Steam").AddComponent<SteamWorksObjectScript>();
+            Obj("StoryEvents", typeof(StoryEvents));
+            Obj("DialogueManager", typeof(RegisterMyControls));
+            var steam = Obj("Steam").AddComponent<SteamWorksObjectScript>();
             Set(steam, "SteamBehaviour", Hidden(Obj("SteamBehaviour", steam.transform, typeof(HeathenEngineering.SteamworksIntegration.SteamworksBehaviour))).GetComponent<HeathenEngineering.SteamworksIntegration.SteamworksBehaviour>());
-            var state = Obj("StateManager", root.transform).AddComponent<StateManager>();
+            var state = Obj("StateManager").AddComponent<StateManager>();
             Set(state, "Moveableblocks", new List<ObjectScript>()); Set(state, "gravityBlocks", new List<GravitySwitchState>());
             camera.AddComponent<AudioSource>();
             UiCamera = camera.AddComponent<UICamera>();
             UiCamera.Canvas = canvas;
             Set(UiCamera, "settingsTransform", Settings.transform);
-            GameExtras?.Invoke(root.transform);
-            root.SetActive(true);
-            steam.gameObject.SetActive(true);
+            GameExtras?.Invoke();
+            Activate();
         }
 
         /// <summary>The settings menu: pages (6 and a save prompt), the side buttons, the language menu.</summary>
@@ -175,15 +174,14 @@ namespace Game.Tests
         Button MainButton(int i) => Menu.transform.GetChild(0).GetChild(i).GetComponent<Button>();
         void Intro(double length, bool allowSkip = true, bool videoRuns = true)
         {
-            var root = NewRoot("IntroScene");
-            var vp = Obj("Intro", root.transform, typeof(VideoPlayer)).GetComponent<VideoPlayer>();
+            var vp = Obj("Intro", typeof(VideoPlayer)).GetComponent<VideoPlayer>();
             vp.playOnAwake = false;
             vp.clip = new VideoClip { length = length };
             vp.enabled = videoRuns;
             var intro = vp.gameObject.AddComponent<PreMenuVideoPlayer>();
             intro.videoPlayer = vp;
             intro.allowSkip = allowSkip;
-            root.SetActive(true);
+            Activate();
         }
 
         [Fact]

@@ -28,8 +28,7 @@ namespace Game.Tests
             var eit = Part<Tilemap>("EntranceIndicators", Face0(hubLevelA.levelObject)).gameObject.AddComponent<EntranceIndicatorTiles>();
             eit.GetComponent<Tilemap>().SetTile(new Vector3Int(-10, 5, 0), door);
             (eit.EntranceIndicatorObjects, eit.EntranceIndicatorTBs) = (new() { indicator }, new() { door });
-            // A switch on the lobby's first plane, turned red there. It registers on enable, so StateManager wakes first.
-            sm.transform.SetSiblingIndex(0);
+            // A switch on the lobby's first plane, turned red there.
             var hubSwitch = Part<Tilemap>("Switches", levelMap.transform.GetChild(0));
             hubSwitch.SetTile(new Vector3Int(3, 0, 0), green);
             var st = hubSwitch.gameObject.AddComponent<SwitchToggleTiles>();
@@ -82,12 +81,9 @@ namespace Game.Tests
             Set(orb, "playFinaleComic", true);
             Obj("Spin", orb.transform);
             Obj("Crumbling", typeof(Crumbling));
-            Part<GlitchObjectManager>("GlitchObjectManager", Root.transform).collectedItemsIndex = new List<int>();
-            var clock = Root.GetComponentInChildren<SpeedrunClock>(true);
-            foreach (var f in new[] { "OverallTimer", "SubTimer" }) Set(clock, f, Obj(f, clock.transform));
-            foreach (var f in new[] { "OverallTimerText1", "OverallTimerText2", "SubTimerText" }) Set(clock, f, Part<TextMeshProUGUI>(f, clock.transform));
+            Obj("GlitchObjectManager", typeof(GlitchObjectManager)).GetComponent<GlitchObjectManager>().collectedItemsIndex = new List<int>();
 
-            var canvas = Root.GetComponentInChildren<LevelMapCanvas>(true);
+            var canvas = Object.FindObjectOfType<LevelMapCanvas>(true);
             var timer = Obj("FinaleTimer", canvas.transform, typeof(FinaleTimer));
             var roll = Part<ScrollingCredits>("ScrollingCredits", canvas.transform);
             var credits = roll.gameObject;
@@ -101,8 +97,8 @@ namespace Game.Tests
             Set(Set(roll, "videoPlayer", video), "VideoPlayerGameObject", video.gameObject);
             Set(roll, "GoHomePhotos", new List<GameObject> { Obj("HomePhoto", credits.transform) });
 
-            var story = Root.GetComponentInChildren<StoryEvents>(true);
-            var comicCanvas = Part<Canvas>("ComicCanvas", Root.transform);
+            var story = Object.FindObjectOfType<StoryEvents>(true);
+            var comicCanvas = Obj("ComicCanvas", typeof(Canvas)).GetComponent<Canvas>();
             Set(Set(story, "comicCanvas", comicCanvas), "comicCanvasObjectRef", comicCanvas.gameObject);
             var ending = Set(Set(Prefab("EndingComic", typeof(StoryComicDisplay)).GetComponent<StoryComicDisplay>(), "isEnding", true), "triggerComicEndEvent", true);
             ending.panelList.Add(new ComicPanels { panelObject = Obj("Panel", ending.transform) });

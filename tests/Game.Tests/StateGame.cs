@@ -27,6 +27,7 @@ namespace Game.Tests
         protected ObjectScript[] blocks;
         protected RuinLevelPortal[] portals;
         protected RestartUI ring;
+        protected SpeedrunClock clock;
         protected LevelSO[] prehub;
         protected LevelSO hubLevelA, hubLevelB, hubLevelC;
         GameObject prefabs;
@@ -54,7 +55,9 @@ namespace Game.Tests
             With<GlobalInputManager>(Obj("GlobalInputManager", typeof(GlobalInputManager))).SaveNumber = slot;
             Obj("EventSystem", typeof(EventSystem));
             Obj("AudioManager", typeof(AudioManager), typeof(AudioSource));
-            Obj("SpeedrunClock", typeof(SpeedrunClock));
+            clock = With<SpeedrunClock>(Obj("SpeedrunClock", typeof(SpeedrunClock)));
+            foreach (var f in new[] { "OverallTimer", "SubTimer" }) Set(clock, f, Obj(f, clock.transform));
+            foreach (var f in new[] { "OverallTimerText1", "OverallTimerText2", "SubTimerText" }) Set(clock, f, With<TextMeshProUGUI>(Obj(f, clock.transform, typeof(TextMeshProUGUI))));
             var sfx = Obj("SoundEffects", typeof(SoundEffects), typeof(AudioSource), typeof(AudioSource));
             With<SoundEffects>(sfx).startingVolumes = new List<float>();
 
@@ -62,6 +65,10 @@ namespace Game.Tests
 
             var steam = Obj("Steamworks", typeof(SteamWorksObjectScript));
             Set(With<SteamWorksObjectScript>(steam), "SteamBehaviour", With<SteamworksBehaviour>(Obj("SteamBehaviour", steam.transform, typeof(SteamworksBehaviour))));
+
+            // Before the lobby: its switches register with StateManager as they wake.
+            sm = With<StateManager>(Obj("StateManager", typeof(StateManager)));
+            Set(sm, "gravityBlocks", new List<GravitySwitchState>());
 
             var levelPrefab = LevelPrefab();
             prehub = Enumerable.Range(1, 5).Select(i => Level("Prehub " + i, levelPrefab)).ToArray();
@@ -93,13 +100,10 @@ namespace Game.Tests
             portals = new[] { Portal(hubLevelA, 0, 0.3f), Portal(hubLevelB, 0, -0.3f), Portal(hubLevelC, 1, 0) };
             blocks = new[] { Block(1, new Vector3(1.2f, 0.1f, 0)), Block(0, new Vector3(2.3f, -0.2f, 0)) };
 
-            sm = With<StateManager>(Obj("StateManager", typeof(StateManager)));
             Set(sm, "Moveableblocks", blocks.ToList());
-            Set(sm, "gravityBlocks", new List<GravitySwitchState>());
 
             // Level view, shown while in a level.
-            level = Obj("Level");
-            level.SetActive(false);
+            level = Hidden(Obj("Level"));
             loader = With<LevelLoader>(Obj("LevelLoader", level.transform, typeof(LevelLoader), typeof(Volume)));
             Set(loader, "globalVolume", With<Volume>(loader.gameObject));
             var levelCamera = Obj("LevelCamera", level.transform, typeof(Camera), typeof(AudioSource), typeof(GnomonicCameraScript));

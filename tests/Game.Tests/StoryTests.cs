@@ -21,7 +21,7 @@ public abstract class StoryScene : Scene
     protected T Add<T>(string name, Transform parent = null, params Type[] more) where T : Component
     {
         var go = Array.IndexOf(more, typeof(RectTransform)) >= 0 ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
-        go.transform.SetParent(parent ?? Root.transform, false);
+        if (parent == null) Root(go); else go.transform.SetParent(parent, false);
         foreach (var c in more) if (c != typeof(RectTransform)) go.AddComponent(c);
         return go.AddComponent<T>();
     }
@@ -231,7 +231,7 @@ public class StoryTests : StoryScene
         var ui = Add<UICamera>("UICamera");
         ui.Canvas = Obj("PauseCanvas"); Obj("Pause", ui.Canvas.transform);
         var pause = Obj("SettingsPage", ui.Canvas.transform); pause.SetActive(false);
-        var menu = Obj("StoryMenu"); menu.SetActive(false);
+        var menu = Hidden(Obj("StoryMenu"));
         With(ui, "settingsTransform", pause.transform, "StoryMenu", menu);
         Set(ev, "storyMenuObject", menu);
         var assets = Add<StoneAssets>("StoneAssets", menu.transform);
@@ -290,7 +290,7 @@ public class StoryTests : StoryScene
         Steam();
         var tab = Get<GameObject>(MapCanvas(), "TabNotif");
         Saving();
-        Obj("Journal", typeof(HandlePanels)).SetActive(false);
+        Hidden(Obj("Journal", typeof(HandlePanels)));
         var hero = Hero().GetComponent<Collider>();
         Anim(hero).gameObject.AddComponent<CutsceneAnimationFinished>();
         var logs = Array.ConvertAll(new[] { 3, 14, 5 }, i => With(Add<TextLogPickup>("Log" + i, null, typeof(BoxCollider)), "textLogIndex", i));
@@ -535,8 +535,7 @@ public class StoryTests : StoryScene
         var brother = Add<BoxCollider>("Brother");
         for (int i = 0; i < 3; i++) Obj("Part" + i, brother.transform, typeof(Animator), typeof(SpriteRenderer));
         Add<ReunionTrigger>("Reunion").brother = brother.transform;
-        GameObject Hidden(string name) { var g = Obj(name); g.SetActive(false); return g; }
-        GameObject stranger = Hidden("Stranger"), orb = Hidden("GoalOrb"), prompt = Obj("BrotherPrompt");
+        GameObject stranger = Hidden(Obj("Stranger")), orb = Hidden(Obj("GoalOrb")), prompt = Obj("BrotherPrompt");
         var finale = With(Add<FinaleStoryScript>("Finale"), "PlayerCharacter", hero.gameObject, "BrotherCharacter", brother.gameObject, "ReunionTriggerObj", Obj("ReunionTrigger"),
             "BrotherPrompt", prompt, "StrangerCharacter", stranger, "StrangerStoryComicIndex", 1, "goalOrb", orb);
         var fox = Add<SwitchFoxPosition>("Fox");
@@ -583,7 +582,7 @@ public class StoryTests : StoryScene
         var ev = Story(out var canvas);
         ev.comicStrips = new[] { null, null, null, null, null, null, ev.comicStrips[0], ev.comicStrips[1] };
         Add<DialogueSystemController>("Dialogue Manager");
-        var end = Obj("EndScene"); end.SetActive(false);
+        var end = Hidden(Obj("EndScene"));
         Set(canvas.AddComponent<FinaleComicScript>(), "endSceneCanvas", end);
         Activate();
         DialogueLua.SetVariable("FinalChoiceGoHome", true);
