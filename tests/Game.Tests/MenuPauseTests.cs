@@ -67,16 +67,16 @@ namespace Game.Tests
             Tap("<Keyboard>/escape"); // in the lobby there is no lobby button
             Assert.False(Get<GameObject>(settings, "LobbyButton").activeSelf);
 
-            // Main Menu, then Continue in this slot (2): the new game scene's clock counts on from the 2.5 s saved.
-            Assert.InRange(SaveSystem.LoadTime().overallTime, 2.4f, 2.5f);
+            // Main Menu, then Continue in this slot (2): the new game scene's clock counts on from the 4.7 s saved.
+            Assert.InRange(SaveSystem.LoadTime().overallTime, 4.6f, 4.7f);
             PauseButton("MainMenuButton").onClick.Invoke();
             Frames();
             Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
             Get<GameObject>(menu, "Continue_Button").GetComponent<Button>().onClick.Invoke();
             Get<GameObject>(menu, "ContinueSelection").transform.GetChild(2).GetComponent<Button>().onClick.Invoke();
-            Frames(2f); // the loading screen, then 1.3 s of play
+            Frames(2.2f); // the loading screen, then 1.5 s of play
             Assert.Single(Object.FindObjectsOfType<SpeedrunClock>());
-            Assert.Equal(("0:03", "0:01"), (Get<TextMeshProUGUI>(clock, "OverallTimerText1").text, Get<TextMeshProUGUI>(clock, "SubTimerText").text));
+            Assert.Equal(("0:06", "0:01"), (Get<TextMeshProUGUI>(clock, "OverallTimerText1").text, Get<TextMeshProUGUI>(clock, "SubTimerText").text));
             NoExceptions();
         }
 

@@ -70,8 +70,11 @@ namespace Game.Tests
             sm = With<StateManager>(Obj("StateManager", typeof(StateManager)));
             Set(sm, "gravityBlocks", new List<GravitySwitchState>());
 
+            // The prehub levels' goal orbs lead on to the next level; the last one's, as the ruins', to the lobby.
             var levelPrefab = LevelPrefab();
-            prehub = Enumerable.Range(1, 5).Select(i => Level("Prehub " + i, levelPrefab)).ToArray();
+            var onward = Object.Instantiate(levelPrefab, levelPrefab.transform.parent);
+            Set(onward.GetComponentInChildren<GoalOrb>(true), "goToHub", false);
+            prehub = Enumerable.Range(1, 5).Select(i => Level("Prehub " + i, i < 5 ? onward : levelPrefab)).ToArray();
             hubLevelA = Level("Ruin A", levelPrefab);
             hubLevelB = Level("Ruin B", levelPrefab);
             hubLevelC = Level("Ruin C", levelPrefab);
@@ -277,24 +280,21 @@ namespace Game.Tests
             return go;
         }
 
-        /// <summary>
-        /// Starts the game in the first prehub level and plays through them as the goal orbs do:
-        /// each orb sets the next prehub level and reloads, the last one leaves for the lobby.
-        /// </summary>
+        /// <summary>Starts the game in the first prehub level and plays through the prehub levels left, touching each goal orb.</summary>
         protected void ToLobby(System.Action inFirstLevel = null)
         {
             Activate();
             Frames(0.2f);
             inFirstLevel?.Invoke();
-            for (int i = 1; i < prehub.Length; i++)
-            {
-                gm.TrySetNextPrehubLevel(true);
-                loader.NextLevelDelay(0f);
-                Frames(0.05f);
-            }
-            gm.CreateSaveFileWithDelay(0.25f);
-            lm.ExitLevelDelay(0.5f);
-            Frames(1f);
+            for (int i = gm.unplayedPrehubLevels.Count; i > 0; i--) TouchGoal();
+            Frames(0.4f);
+        }
+
+        /// <summary>The player touches the level's goal orb; 0.6 s pass.</summary>
+        protected void TouchGoal()
+        {
+            Object.FindObjectOfType<GoalOrb>().SendMessage("OnTriggerEnter", Object.FindObjectOfType<Player>().GetComponent<Collider>());
+            Frames(0.6f);
         }
 
         protected static void Near(Vector3 expected, Vector3 actual) =>
