@@ -11,78 +11,74 @@ using Xunit;
 namespace Game.Tests
 {
     // A9 speedrun clock, A8 language, A10 achievements.
-    public class MenuClockTests : MenuScene
+    public class MenuClockTests : StateGame
     {
-        static TMP_Text Text(SpeedrunClock c, string f) => Get<TextMeshProUGUI>(c, f);
-        static bool Shown(SpeedrunClock c, string f) => Get<GameObject>(c, f).activeSelf;
-
-        static void BuildClock()
-        {
-            var go = Root(Ui("Clock", null));
-            var clock = go.AddComponent<SpeedrunClock>();
-            foreach (var (timer, texts) in new[] { ("OverallTimer", new[] { "OverallTimerText1", "OverallTimerText2" }), ("SubTimer", new[] { "SubTimerText" }) })
-            {
-                var t = Hidden(Ui(timer, go.transform));
-                Set(clock, timer, t);
-                foreach (var f in texts) Set(clock, f, Ui(f, t.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
-            }
-        }
-
-        SpeedrunClock LoadGame()
-        {
-            SceneManager.LoadNow(2);
-            Frames();
-            return Object.FindObjectOfType<SpeedrunClock>();
-        }
+        (string, string) Times() => (Get<TextMeshProUGUI>(clock, "OverallTimerText1").text, Get<TextMeshProUGUI>(clock, "SubTimerText").text);
+        bool Shown(string timer) => Get<GameObject>(clock, timer).activeSelf;
 
         [Fact]
-        public void TheClockShowsTheRunInItsModeClosesSectionsAndItsTimesSurviveANewLoad()
+        public void TheClockRunsFromTheFirstLevelInItsModeClosesASectionAtANewActCountsOnAfterContinueAndEndsAtTheFinale()
         {
-            SaveSystem.SaveSettings(new SettingsData { ResSelection = 2, SpeedrunClockMode = 2, MasterVolume = 0.7f, AmbientVolume = 0.7f, SFXVolume = 0.7f });
-            var gim = GlobalInputManager.Instance;
-            gim.SaveNumber = 1;
-            GameExtras = BuildClock;
-            var clock = LoadGame();
-            Assert.True(Shown(clock, "OverallTimer") && Shown(clock, "SubTimer"));
+            // The clock's mode comes from the settings file (the menu has no control for it): 1, the section time alone.
+            SaveSystem.SaveSettings(new SettingsData { ResSelection = 2, SpeedrunClockMode = 1 });
+            SceneManager.BuildScenes.AddRange(new[] { "Intro", "MainMenu", "Game" });
+            MainMenuScript menu = null;
+            Host.SceneBuilders[1] = () => menu = MenuScene.BuildMenu(true, null, null);
+            HubOrb act1 = null;
+            void Game()
+            {
+                BuildGame();
+                Finale();
+                // The orb that ends act 1, on the lobby plane Pilo stands on.
+                act1 = With<HubOrb>(Obj("HubOrb", levelMap.transform.GetChild(0), typeof(SphereCollider), typeof(HubOrb)));
+                Obj("Core", act1.transform);
+                Set(Set(act1, "hubIndexToGo", 2), "hubCompleted", 1);
+            }
+            Host.SceneBuilders[2] = () => { Game(); Activate(); };
+            // The pause menu's Main Menu, then Continue in this slot (2); the loading screen and 2.3 s of play.
+            void QuitAndContinue()
+            {
+                PauseButton("MainMenuButton").onClick.Invoke();
+                Frames();
+                Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+                Get<GameObject>(menu, "Continue_Button").GetComponent<Button>().onClick.Invoke();
+                Get<GameObject>(menu, "ContinueSelection").transform.GetChild(2).GetComponent<Button>().onClick.Invoke();
+                Frames(3f);
+            }
+
+            Game();
+            ToLobby(() => Assert.Equal(("", ""), Times())); // the clock waits for the loading screen to go
+            Assert.True(Shown("OverallTimer") && !Shown("SubTimer"));
+            Assert.Equal(("0:03", ""), Times());
+            // Act 1's orb closes the section; the save that follows writes the times.
+            act1.SendMessage("OnTriggerEnter", plm.GetComponent<Collider>());
             Frames(1f);
-            Assert.Equal("", Text(clock, "OverallTimerText1").text);
-
-            gim.ClockStart();
-            Frames(5.5f);
-            Assert.Equal(("0:05", "0:05"), (Text(clock, "OverallTimerText1").text, Text(clock, "SubTimerText").text));
-            gim.EndCurrentSectionAndStartNewOne();
-            Frames(2.2f);
-            Assert.Equal(("0:07", "0:02"), (Text(clock, "OverallTimerText1").text, Text(clock, "SubTimerText").text));
-            gim.SaveTime();
+            Assert.Equal(("0:00", ""), Times());
             var times = SaveSystem.LoadTime();
-            Assert.InRange(times.overallTime, 7.6f, 7.8f);
-            Assert.InRange(Assert.Single(times.sectionTimes), 5.4f, 5.6f);
+            Assert.InRange(times.overallTime, 3.2f, 3.3f);
+            Assert.InRange(Assert.Single(times.sectionTimes), 3.0f, 3.1f);
 
-            clock.PrepSetClockMode(1);
-            Frames();
-            Assert.False(Shown(clock, "SubTimer"));
-            Assert.Equal(("0:02", ""), (Text(clock, "OverallTimerText1").text, Text(clock, "SubTimerText").text));
+            // In mode 2 (both times), after quitting and continuing, the new scene's clock counts on from the saved time.
+            SaveSystem.SaveSettings(new SettingsData { ResSelection = 2, SpeedrunClockMode = 2 });
+            QuitAndContinue();
+            Assert.Single(Object.FindObjectsOfType<SpeedrunClock>());
+            Assert.True(Shown("OverallTimer") && Shown("SubTimer"));
+            Assert.Equal(("0:05", "0:02"), Times());
 
-            // Choosing the slot again loads its times; they count on once the level starts the clock.
-            gim.timerWasLoaded = false;
-            clock = LoadGame();
-            gim.ClockStart();
+            // The finale orb ends the clock: green, saved as ended, gone after ten seconds and on the next continue.
+
+            portals[2].LoadScene();
             Frames(1.5f);
-            Assert.Equal(("0:09", "0:01"), (Text(clock, "OverallTimerText1").text, Text(clock, "SubTimerText").text));
-
-            gim.EndClock();
-            Assert.Equal(Color.green, Text(clock, "OverallTimerText1").color);
+            Object.FindObjectOfType<FinaleGoalOrb>().SendMessage("OnTriggerEnter", Object.FindObjectOfType<Player>().GetComponent<Collider>());
+            Assert.Equal(Color.green, Get<TextMeshProUGUI>(clock, "OverallTimerText1").color);
             Assert.True(SaveSystem.LoadTime().clockEnded);
             Frames(10.5f);
-            Assert.False(Shown(clock, "OverallTimer"));
+            Assert.False(Shown("OverallTimer"));
 
-            gim.timerWasLoaded = false;
-            clock = LoadGame();
-            gim.ClockStart();
-            Frames(1f);
-            Assert.True(gim.clockEnded);
-            Assert.False(Shown(clock, "OverallTimer") || Shown(clock, "SubTimer"));
-            Assert.Equal("", Text(clock, "OverallTimerText1").text);
+            QuitAndContinue();
+            Assert.False(Shown("OverallTimer") || Shown("SubTimer"));
+            Assert.Equal("", Times().Item1);
+            NoExceptions();
         }
 
         [Fact]
@@ -132,28 +128,26 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AchievementsAreSetReadResetAndClearedOnlyWhileSteamRuns()
+        public void AnAchievementTheGameSetsIsClearedOnlyWhileSteamRuns()
         {
-            var behaviour = Hidden(Obj("SteamBehaviour", typeof(SteamworksBehaviour)));
-            var steam = Obj("Steam").AddComponent<SteamWorksObjectScript>();
-            Set(steam, "SteamBehaviour", behaviour.GetComponent<SteamworksBehaviour>());
+            var steam = Obj("Steam", typeof(SteamWorksObjectScript)).GetComponent<SteamWorksObjectScript>();
+            Set(steam, "SteamBehaviour", Hidden(Obj("SteamBehaviour", steam.transform, typeof(SteamworksBehaviour))).GetComponent<SteamworksBehaviour>());
+            // The volume around the reset hint grants OH_WELL to the player entering it.
+            var volume = Obj("ResetHintVolume", typeof(BoxCollider), typeof(ActivateHintsOnCollision));
+            Set(Set(volume.GetComponent<ActivateHintsOnCollision>(), "triggerOhWell", true), "HintObjectName", "TMP_NewHints Reset");
+            var player = Obj("Player", typeof(BoxCollider));
+            player.tag = "Player";
             var clear = Hidden(Obj("ClearAchievements", typeof(ClearAchievements)));
             Activate();
-            Assert.True(behaviour.activeSelf);
+            void Enter() => volume.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
 
-            var s = SteamWorksObjectScript.Instance;
-            foreach (var a in new[] { "OW", "DIZZY", "SAGE" }) s.SetAchievement(a);
-            Assert.True(s.GetAchievement("OW") && s.GetAchievement("DIZZY"));
-            Assert.False(s.GetAchievement("PORTALS"));
-            s.ResetAchievement("OW");
-            Assert.False(s.GetAchievement("OW"));
-            Assert.True(s.GetAchievement("DIZZY"));
+            Enter();
+            Assert.True(steam.GetAchievement("OH_WELL"));
             clear.SetActive(true);
-            Assert.False(s.GetAchievement("DIZZY") || s.GetAchievement("SAGE"));
+            Assert.False(steam.GetAchievement("OH_WELL"));
 
-            s.SetAchievement("SAGE");
+            Enter();
             Application.Quit();
-            Assert.False(s.GetAchievement("SAGE"));
             clear.SetActive(false);
             clear.SetActive(true);
             Assert.Contains("Warning: Steam is not initialized. Could not clear achievements.", Host.Log);

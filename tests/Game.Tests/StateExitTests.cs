@@ -75,20 +75,12 @@ namespace Game.Tests
         public void TheFinaleOrbsEndingComicRollsTheCreditsWhoseEndLeavesTheFinaleForTheLobby()
         {
             BuildGame();
-            // Ruin C is the finale here: its own copy of the level, holding the finale orb that plays the ending comic.
-            var finale = hubLevelC.levelObject = Object.Instantiate(hubLevelC.levelObject, hubLevelC.levelObject.transform.parent);
-            var orb = Part<FinaleGoalOrb>("FinaleGoalOrb", Face0(finale));
-            Set(orb, "playFinaleComic", true);
-            Obj("Spin", orb.transform);
-            Obj("Crumbling", typeof(Crumbling));
+            // Ruin C is the finale; its orb plays the ending comic.
+            Set(Finale(), "playFinaleComic", true);
             Obj("GlitchObjectManager", typeof(GlitchObjectManager)).GetComponent<GlitchObjectManager>().collectedItemsIndex = new List<int>();
 
-            var canvas = Object.FindObjectOfType<LevelMapCanvas>(true);
-            var timer = Obj("FinaleTimer", canvas.transform, typeof(FinaleTimer));
-            var roll = Part<ScrollingCredits>("ScrollingCredits", canvas.transform);
-            var credits = roll.gameObject;
-            Set(Set(canvas, "FinaleTimer", timer), "ScrollingCredits", credits);
-            credits.SetActive(false);
+            var credits = Get<GameObject>(Object.FindObjectOfType<LevelMapCanvas>(true), "ScrollingCredits");
+            var roll = credits.AddComponent<ScrollingCredits>();
             var video = Part<VideoPlayer>("Video", credits.transform);
             video.gameObject.SetActive(false);
             video.clip = new VideoClip { length = 1.0 };
@@ -109,11 +101,9 @@ namespace Game.Tests
             // A player who helped no one through act two.
             NPCManager.current.ActTwoComplete();
             DialogueLua.SetVariable("CurrentAqua", 2);
-            foreach (var who in new[] { "CurrentMiner", "CurrentStranger", "CurrentArchaeologist" }) DialogueLua.SetVariable(who, 0);
             portals[2].LoadScene();
             Frames(1.5f);
-            orb = Object.FindObjectOfType<FinaleGoalOrb>();
-            orb.SendMessage("OnTriggerEnter", Object.FindObjectOfType<Player>().GetComponent<Collider>());
+            Object.FindObjectOfType<FinaleGoalOrb>().SendMessage("OnTriggerEnter", Object.FindObjectOfType<Player>().GetComponent<Collider>());
             var steam = SteamWorksObjectScript.Instance;
             Assert.True(steam.GetAchievement("ACT_THREE") && steam.GetAchievement("OBLIVIOUS"));
             Assert.True(GlobalInputManager.Instance.clockEnded && Object.FindObjectOfType<Player>().creditsPlaying);

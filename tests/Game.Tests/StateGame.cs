@@ -13,8 +13,9 @@ namespace Game.Tests
 {
     /// <summary>
     /// The game scene (build scene 2) as far as saving, loading and restarting reach it: the
-    /// managers, the lobby (level map with one hub of six planes, Pilo, its camera and two wooden
-    /// blocks), the level view with its loader, the hub canvas and the restart ring.
+    /// managers, the lobby (level map with two hubs of six planes, Pilo, its camera and two wooden
+    /// blocks), the level view with its loader, the hub canvas with the pause menu and the restart
+    /// ring, and the UICamera that opens the pause menu.
     /// </summary>
     public abstract class StateGame : Scene
     {
@@ -28,9 +29,18 @@ namespace Game.Tests
         protected RuinLevelPortal[] portals;
         protected RestartUI ring;
         protected SpeedrunClock clock;
+        protected SettingsMenuScript settings;
+        protected GameObject timer;
         protected LevelSO[] prehub;
         protected LevelSO hubLevelA, hubLevelB, hubLevelC;
         GameObject prefabs;
+
+        // The story variables the dialogue database would hold (the stand-in has none).
+        protected StateGame()
+        {
+            foreach (var name in new[] { "CurrentAqua", "CurrentMiner", "CurrentStranger", "CurrentArchaeologist" })
+                PixelCrushers.DialogueSystem.DialogueLua.SetVariable(name, 0);
+        }
 
         protected GameObject Prefab(string name, params System.Type[] components)
         {
@@ -46,7 +56,8 @@ namespace Game.Tests
         }
 
         static Sprite Art() => Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
-        static T With<T>(GameObject go) where T : Component => go.GetComponent<T>();
+        protected static T With<T>(GameObject go) where T : Component => go.GetComponent<T>();
+        protected Button PauseButton(string name) => Get<GameObject>(settings, name).GetComponent<Button>();
 
         /// <summary>Builds the scene in slot `slot`; the root stays inactive until Activate.</summary>
         protected void BuildGame(int slot = 2)
@@ -79,13 +90,13 @@ namespace Game.Tests
             hubLevelB = Level("Ruin B", levelPrefab);
             hubLevelC = Level("Ruin C", levelPrefab);
 
-            // Lobby: one hub of six planes in a row, named as the minimap expects.
+            // Lobby: two hubs of six planes in a row, hub 2 ten units up, named as the minimap expects.
             levelMap = Obj("LevelMap");
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < 12; i++)
             {
-                var grid = Obj("1-" + (i + 1), levelMap.transform, typeof(HubPlane));
+                var grid = Obj(1 + i / 6 + "-" + (i % 6 + 1), levelMap.transform, typeof(HubPlane));
                 grid.tag = "LevelMap";
-                grid.transform.position = new Vector3(i, 0, 0);
+                grid.transform.position = new Vector3(i % 6, i / 6 * 10, 0);
             }
             var camera = Obj("LevelMapCamera", levelMap.transform, typeof(Camera), typeof(GnomonicCameraScriptLevelMap), typeof(AudioSource));
             With<GnomonicCameraScriptLevelMap>(camera).cameraTransformationSFX = With<AudioSource>(camera);
@@ -97,9 +108,9 @@ namespace Game.Tests
             foreach (var border in new[] { "TopBorder", "BottomBorder", "LeftBorder", "RightBorder" })
                 Set(plm, border + "Prefab", Prefab(border, typeof(BoxCollider)));
             plm.HubBoundaryGlow = Prefab("Glow");
-            Set(plm, "hubOffsets", new List<Vector3> { Vector3.zero });
-            Set(plm, "hubPiloStartPoints", new List<Vector3> { new Vector3(0.2f, -0.3f, 0) });
-            Set(plm, "hubStartGravityVectors", new List<Vector3> { Vector3.down });
+            Set(plm, "hubOffsets", new List<Vector3> { Vector3.zero, new Vector3(0, 10, 0) });
+            Set(plm, "hubPiloStartPoints", new List<Vector3> { new Vector3(0.2f, -0.3f, 0), new Vector3(0.2f, 9.7f, 0) });
+            Set(plm, "hubStartGravityVectors", new List<Vector3> { Vector3.down, Vector3.down });
             portals = new[] { Portal(hubLevelA, 0, 0.3f), Portal(hubLevelB, 0, -0.3f), Portal(hubLevelC, 1, 0) };
             blocks = new[] { Block(1, new Vector3(1.2f, 0.1f, 0)), Block(0, new Vector3(2.3f, -0.2f, 0)) };
 
@@ -122,7 +133,8 @@ namespace Game.Tests
             lm = lmGo.AddComponent<LevelManager>();
             lm.prehubLevels = prehub.ToList();
             lm.hubs = new List<Hub> { new Hub { hubName = "Hub 1", planes = new List<Plane> {
-                new Plane { levels = new List<LevelSO> { hubLevelA, hubLevelB } }, new Plane { levels = new List<LevelSO> { hubLevelC } } } } };
+                new Plane { levels = new List<LevelSO> { hubLevelA, hubLevelB } }, new Plane { levels = new List<LevelSO> { hubLevelC } } } },
+                new Hub { hubName = "Hub 2", planes = new List<Plane> { new Plane() } } };
             lm.Biomes = new List<Biome> { new Biome { biomeType = BiomeType.Temple } };
             lm.floatingPrefabs = new List<GameObject> { skyPrefab };
             lm.skyboxMaterials = new List<Material> { new Material((Shader)null) };
@@ -218,22 +230,24 @@ namespace Game.Tests
             return block;
         }
 
-        /// <summary>The hub canvas: level title, hub minimap and the pause menu's settings page (closed).</summary>
+        /// <summary>
+        /// The hub canvas: the HUD (which Escape hides while paused), level title, hub minimap, the
+        /// pause menu of MenuScene (closed), finale timer and credits (hidden), and the UICamera.
+        /// </summary>
         void HubCanvas()
         {
-            var canvas = Obj("LevelMapCanvas", typeof(Canvas), typeof(GraphicRaycaster));
+            var canvas = Obj("LevelMapCanvas", typeof(Canvas), typeof(GraphicRaycaster), typeof(AudioSource));
+            Obj("HUD", canvas.transform);
             var title = Obj("LevelName", canvas.transform, typeof(TextMeshProUGUI), typeof(Animator));
             title.tag = "LevelNameUI";
             Obj("TMP_NewHints IntroComic", canvas.transform, typeof(TextMeshProUGUI), typeof(CustomHintScript)).SetActive(false);
-            var settings = Obj("SettingsMenu", canvas.transform, typeof(SettingsMenuScript));
-            settings.SetActive(false);
-            var sms = With<SettingsMenuScript>(settings);
-            foreach (var b in new[] { "DebugButton", "RunInBackgroundButton", "FullScreenButton", "ScreenTiltButton", "VSyncButton" })
-            {
-                var button = Obj(b, settings.transform);
-                Obj("Label", button.transform); Obj("State", button.transform, typeof(Image));
-                Set(sms, b, button);
-            }
+            settings = MenuScene.BuildSettings(canvas.transform, Art(), Art());
+            timer = Obj("FinaleTimer", canvas.transform, typeof(FinaleTimer));
+            var credits = Obj("Credits", canvas.transform);
+            credits.SetActive(false);
+            var ui = With<UICamera>(Obj("UICamera", typeof(AudioSource), typeof(UICamera)));
+            ui.Canvas = canvas;
+            Set(ui, "settingsTransform", settings.transform);
             var restart = Obj("RestartUI", canvas.transform, typeof(RestartUI), typeof(AudioSource));
             ring = With<RestartUI>(restart);
             // Each part has its own maximum alpha: 0.9, 0.85, ... 0.5.
@@ -247,11 +261,11 @@ namespace Game.Tests
                 Set(ring, list, new List<Sprite> { Art(), Art() });
             var lmc = canvas.AddComponent<LevelMapCanvas>();
             Set(lmc, "tmp_levelName", With<TextMeshProUGUI>(title));
-            Set(lmc, "settingsMenuScript", sms);
+            Set(Set(Set(lmc, "settingsMenuScript", settings), "FinaleTimer", timer), "ScrollingCredits", credits);
             Set(lmc, "HubMinimap", Minimap(canvas.transform));
         }
 
-        /// <summary>The minimap of hub 1: six plane tiles, each with its inner image.</summary>
+        /// <summary>The minimap of hubs 1 and 2: six plane tiles each, each with its inner image.</summary>
         GameObject Minimap(Transform canvas)
         {
             RectTransform Rect(string n, Transform p, System.Type t = null)
@@ -264,20 +278,35 @@ namespace Game.Tests
             var go = Rect("HubMinimap", canvas, typeof(HubMinimap)).gameObject;
             var mini = With<HubMinimap>(go);
             var uiType = typeof(HubMinimap).GetNestedType("HubUI", System.Reflection.BindingFlags.NonPublic);
-            var ui = System.Activator.CreateInstance(uiType, true);
-            var hub = Rect("Hub1", go.transform);
-            Set(ui, "hub", hub); Set(ui, "hubName", "Hub 1");
-            Set(ui, "GridBGRectTransform", Rect("GridBG", hub)); Set(ui, "RotationRectTransform", Rect("Rotation", hub));
-            Set(ui, "PlaneRectTransforms", Enumerable.Range(1, 6).Select(i => { var r = Rect("Plane" + i, hub); Rect("Inner", r); return r; }).ToList());
             var uis = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(uiType));
-            uis.Add(ui);
+            for (int h = 1; h <= 2; h++)
+            {
+                var ui = System.Activator.CreateInstance(uiType, true);
+                var hub = Rect("Hub" + h, go.transform);
+                Set(ui, "hub", hub); Set(ui, "hubName", "Hub " + h);
+                Set(ui, "GridBGRectTransform", Rect("GridBG", hub)); Set(ui, "RotationRectTransform", Rect("Rotation", hub));
+                Set(ui, "PlaneRectTransforms", Enumerable.Range(1, 6).Select(i => { var r = Rect("Plane" + i, hub); Rect("Inner", r); return r; }).ToList());
+                uis.Add(ui);
+            }
             Set(mini, "hubUIs", uis);
+            // The rects it resizes as the pause menu opens and closes.
+            Set(Set(mini, "mapRT", go.transform.GetChild(0)), "headerRT", go.transform.GetChild(0).GetChild(0));
             Set(mini, "inputManager", ScriptableObject.CreateInstance<typography.InputManager>());
             foreach (var n in new[] { "HeaderText", "TeleportConfirmText", "TeleportCancelText" }) Set(mini, n, With<TextMeshProUGUI>(Obj(n, go.transform, typeof(TextMeshProUGUI))));
             Set(mini, "KeyboardPrompts", new List<string> { "Enter", "Esc" });
             foreach (var n in new[] { "Arrow_L_Prompt", "Arrow_R_Prompt" }) Set(mini, n, With<Image>(Rect(n, go.transform).gameObject));
             foreach (var n in new[] { "TeleportPrompt", "Lock", "TeleportButton", "CancelButton" }) Set(mini, n, Obj(n, go.transform));
             return go;
+        }
+
+        /// <summary>Ruin C becomes the finale: its own copy of the level, holding the finale orb, and the Crumbling the orb stops.</summary>
+        protected FinaleGoalOrb Finale()
+        {
+            var finale = hubLevelC.levelObject = Object.Instantiate(hubLevelC.levelObject, hubLevelC.levelObject.transform.parent);
+            var orb = Obj("FinaleGoalOrb", finale.transform.GetChild(0).GetChild(0), typeof(FinaleGoalOrb));
+            Obj("Spin", orb.transform);
+            Obj("Crumbling", typeof(Crumbling));
+            return With<FinaleGoalOrb>(orb);
         }
 
         /// <summary>Starts the game in the first prehub level and plays through the prehub levels left, touching each goal orb.</summary>

@@ -15,9 +15,8 @@ namespace Game.Tests
             portal.LoadScene();
             Frames(0.6f);
             Assert.True(level.activeSelf);
-            var orb = Object.FindObjectOfType<GoalOrb>();
-            orb.gameObject.SendMessage("OnTriggerEnter", Object.FindObjectOfType<Player>().GetComponent<SphereCollider>());
-            Frames(0.7f);
+            TouchGoal();
+            Frames(0.1f);
             Assert.True(levelMap.activeSelf);
         }
 
