@@ -142,11 +142,18 @@ namespace Game.Tests
         {
             BuildHub();
             GM.levelDatas.Add(new LevelInfo.LevelData("1-2A") { completed = true });
+            // The StemPlayer, and song 3's three stems: as much of the biome done, as many stems heard.
+            var stems = Obj("Stems", typeof(AudioLowPassFilter), typeof(AudioSource), typeof(AudioSource), typeof(AudioSource), typeof(StemPlayer));
+            var sources = stems.GetComponents<AudioSource>();
+            Set(Set(stems.GetComponent<StemPlayer>(), "audioLPF", stems.GetComponent<AudioLowPassFilter>()), "additionalStemSources", sources.ToList());
+            Set(Music.GetComponent<AudioManager>(), "songStems", new List<AudioManager.SongStems> { new AudioManager.SongStems { songID = 3,
+                stems = new[] { "Drums", "Bass", "Lead" }.Select(n => AudioClip.Create(n, 44100, 1, 44100, false)).ToList() } });
+            float[] Heard() => sources.Select(s => Mathf.Round(s.volume * 100) / 100).ToArray();
             Load();
-            var am = AudioManager.Instance;
             Assert.Equal("temple", RenderSettings.skybox.name);
             Assert.Equal("song1", Music.clip.name);
-            Assert.Equal(600f, am.GetComponent<AudioLowPassFilter>().cutoffFrequency);
+            Assert.Equal(600f, Music.GetComponent<AudioLowPassFilter>().cutoffFrequency);
+            Assert.Equal(600f, stems.GetComponent<AudioLowPassFilter>().cutoffFrequency);
 
             Plm.transform.position = new Vector3(1f, Floor, 0);
             Frames();
@@ -154,7 +161,8 @@ namespace Game.Tests
             Assert.Equal("OtherSky(Clone)", sky.name);
             Assert.Equal("other", RenderSettings.skybox.name);
             Assert.Equal("song3", Music.clip.name);
-            Assert.Equal(1, Get<int>(am, "currentStems"));
+            Assert.True(sources.All(s => s.isPlaying) && sources[2].clip.name == "Lead");
+            Assert.Equal(new[] { 0.49f, 0f, 0f }, Heard()); // 1-2A of 1-2's two levels done: the first stem
 
             Plm.transform.position = new Vector3(2f, Floor, 0);
             Frames();
@@ -163,7 +171,7 @@ namespace Game.Tests
             Plm.transform.position = new Vector3(5f, Floor, 0);
             Frames();
             Assert.Equal("song2", Music.clip.name);
-            Assert.Equal(0, Get<int>(am, "currentMode"));
+            Assert.Equal(new[] { 0f, 0f, 0f }, Heard()); // the Neon Silent biome's song plays without stems
             Assert.Empty(Errors());
         }
 

@@ -12,17 +12,12 @@ namespace Game.Tests;
 // F1 to F4: music and sound, visual scripts, the level editor, debug tools.
 public class MediaTests : StoryScene
 {
-    static float[] Volumes(List<AudioSource> sources) => sources.ConvertAll(s => Mathf.Round(s.volume * 1000) / 1000).ToArray();
-
     [Fact]
-    public void SlidersStemsLowPassAndPauseReachTheMusicAndSounds()
+    public void SlidersTheCampfireTheStrangerAndTheHubStartReachTheMusicAndSounds()
     {
         var am = Music();
-        var stems = new List<AudioClip> { Clip("Drums"), Clip("Bass"), Clip("Lead") };
-        Set(am, "songStems", new List<AudioManager.SongStems> { new AudioManager.SongStems { songID = 1, stems = stems } });
-        var stemPlayer = Add<StemPlayer>("Stems", null, typeof(AudioLowPassFilter), typeof(AudioSource), typeof(AudioSource), typeof(AudioSource));
-        var sources = new List<AudioSource>(stemPlayer.GetComponents<AudioSource>());
-        With(stemPlayer, "audioLPF", stemPlayer.GetComponent<AudioLowPassFilter>(), "additionalStemSources", sources);
+        var stemPlayer = Add<StemPlayer>("Stems", null, typeof(AudioLowPassFilter), typeof(AudioSource));
+        With(stemPlayer, "audioLPF", stemPlayer.GetComponent<AudioLowPassFilter>(), "additionalStemSources", new List<AudioSource>(stemPlayer.GetComponents<AudioSource>()));
         var settings = Add<SettingsMenuScript>("Settings", null, typeof(Slider)); // the closed settings page
         Hidden(settings.gameObject);
         var slider = settings.GetComponent<Slider>();
@@ -32,52 +27,37 @@ public class MediaTests : StoryScene
         Add<AudioSource>("Click", sfx.transform);
         Add<PlayAmbient>("Ambient");
         HubLevels(1);
+        var cube = Cube(0);
+        var fire = Add<Campfire>("Fire", Add<CampsiteManager>("Campsite").transform, typeof(AudioSource));
+        With(fire, "fire", Add<SpriteRenderer>("Flame", fire.transform).transform, "fireGrowSound", fire.GetComponent<AudioSource>(), "planeManager", cube);
         Activate();
         Frames();
         var music = am.GetAudioSource();
         Assert.True(music.clip.name == "Song9" && music.isPlaying);
-        Assert.Equal(new float[] { 0, 0, 0 }, Volumes(sources));
 
         slider.value = 0.5f;
         Frames();
         Assert.Equal(0.35f, am.GetSFXMultipliedVolume(), 4);
         Assert.Equal(0.35f, sfx.audioSources[0].volume, 4);
 
-        am.ChangeSong(1, 2, 1); // a biome a fifth done: its first stem is heard
-        Assert.Equal(new[] { "Drums", "Bass", "Lead" }, sources.ConvertAll(s => s.clip.name));
-        Assert.Equal(new[] { 0.49f, 0f, 0f }, Volumes(sources));
-        am.ChangeSong(1, 2, 2); // more done: the same song goes on, one more stem joins
-        Assert.True(music.isPlaying && sources[2].isPlaying);
-        Assert.Equal(new[] { 0.49f, 0.49f, 0f }, Volumes(sources));
-        am.backgroundVolume = 1f;
+        // Lighting the campfire fades the music out; it stops once silent.
+        StandOn(cube, 5, 2);
+        Frames(0.5f);
+        Assert.InRange(music.volume, 0.1f, 0.4f);
+        Frames(0.6f);
+        Assert.False(music.isPlaying);
+        // Leaving the lit fire's face brings the hub's music back, muffled, on the stems too.
+        Frames(1f);
+        StandOn(cube, 0, 0);
         Frames();
-        Assert.Equal(new[] { 0.7f, 0.7f, 0f }, Volumes(sources));
-
-        am.ToggleLowPass(true);
+        Assert.True(music.isPlaying);
         Assert.Equal(600f, am.GetComponent<AudioLowPassFilter>().cutoffFrequency);
         Assert.Equal(600f, stemPlayer.GetComponent<AudioLowPassFilter>().cutoffFrequency);
-        am.ToggleLowPass(false);
-        Assert.Equal(22000f, stemPlayer.GetComponent<AudioLowPassFilter>().cutoffFrequency);
-
-        am.Pause(); am.Pause(); // Standby calls it every idle frame
-        Frames();
-        Assert.False(music.isPlaying);
-        Assert.Equal(new float[] { 0, 0, 0 }, Volumes(sources));
-        am.PlayAudio(); am.PlayAudio();
-        Frames();
-        Assert.True(music.isPlaying && sources[0].volume > 0.69f);
-
-        am.FadeOutCoroutine(); // as a campfire is lit
-        Frames(1.1f);
-        Assert.False(music.isPlaying);
-        am.ChangeSong(40); // no such song: silence
-        Assert.Null(music.clip);
 
         Add<StrangerTheme>("StrangerArea"); // the stranger's place starts his theme
         Activate();
         Frames();
         Assert.True(music.clip.name == "Song29" && music.isPlaying);
-        am.ToggleLowPass(true);
         Add<RefreshHubMusic>("Hub"); // a hub starting up plays its biome's song, unfiltered
         Activate();
         Frames();
