@@ -111,6 +111,7 @@ namespace Game.Tests
             BuildGame();
             GM.FinaleLevelSO = finale;
             Add<NPCManager>(Obj("NPCManager"), ("storyDataToSave", Enumerable.Repeat("x", 15).ToList()));
+            Add<AudioManager>(Obj("AudioManager", typeof(AudioSource)), ("songs", Enumerable.Range(0, 23).Select(i => AudioClip.Create("Song" + i, 1, 1, 1, false)).ToList()));
             var block = new GameObject("FallingBlock", typeof(RectTransform), typeof(UnityEngine.UI.Image));
             block.transform.SetParent(Assets, false);
             Add<FallingBlocks>(block, ("RT", block.transform), ("image", block.GetComponent<UnityEngine.UI.Image>()));
@@ -131,7 +132,7 @@ namespace Game.Tests
             Assert.Equal("0:02", TimerText);
             Frames(0.6f);
             Assert.Equal("Finale(Clone)", PM.name);
-            Assert.Equal(22, Get<int>(AudioManager.Instance, "currentSongID"));
+            Assert.Equal("Song22", AudioManager.Instance.GetAudioSource().clip.name); // the finale's song
             Frames(0.5f);
             Assert.Equal("0:01", TimerText);
 
@@ -145,7 +146,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ReachingTheFinaleOrbOrLeavingForTheLobbyStopsTheCountdownWithNoReturn()
+        public void ReachingTheFinaleOrbStopsTheCountdownWithNoReturn()
         {
             Finale();
             Frames(0.6f);
@@ -158,14 +159,6 @@ namespace Game.Tests
             Assert.True(FinaleTimerGO.activeSelf);
             Assert.Equal("0:02", TimerText);
             Assert.False(SaveSystem.Load().inHubLevel);
-
-            // Back to the lobby from the pause menu while a countdown runs.
-            Canvas.OpenFinaleTimer(2f, initiator);
-            Object.FindObjectOfType<FinaleTimer>().StopCountdown();
-            Assert.False(FinaleTimerGO.activeSelf);
-            Frames(3f);
-            Assert.Same(finale, GM.currentLevelSO);
-            Assert.Equal("Finale(Clone)", PM.name);
 
             // The story's end (StoryEvents) rolls the credits.
             FinaleTimerGO.SetActive(true);

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // A6 pause menu in the game scene of StateGame: back to the lobby, load game.
+    // A6 pause menu in the game scene of StateGame: back to the lobby (a finale countdown stops), load game.
     public class MenuPauseTests : StateGame
     {
         static void Tap(string control) { Host.Press(control); Frames(); Host.Release(control); Frames(); }
@@ -15,6 +15,8 @@ namespace Game.Tests
             ToLobby();
             portals[0].LoadScene();
             Frames(0.6f);
+            // A finale countdown runs, which would send the player back to this ruin after 2 s.
+            Object.FindObjectOfType<LevelMapCanvas>().OpenFinaleTimer(2f, hubLevelA);
             Tap("<Keyboard>/escape");
             Assert.True(settings.gameObject.activeSelf);
             Assert.True(Get<GameObject>(settings, "LobbyButton").activeSelf);
@@ -23,7 +25,9 @@ namespace Game.Tests
             Frames(1f);
             Assert.True(levelMap.activeSelf && !level.activeSelf);
             Assert.True(gm.inHub && !gm.inHubLevel);
-            Assert.False(settings.gameObject.activeSelf);
+            Assert.False(settings.gameObject.activeSelf || timer.activeSelf);
+            Frames(1.5f);
+            Assert.True(levelMap.activeSelf && !level.activeSelf);
             Tap("<Keyboard>/escape"); // in the lobby there is no lobby button
             Assert.False(Get<GameObject>(settings, "LobbyButton").activeSelf);
             NoExceptions();
