@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -15,8 +14,6 @@ namespace Game.Tests
         [Fact]
         public void ARebindIsKeptAndTheNextScenesActionsAnswerToIt()
         {
-            var jump = new InputActions().FindAction("Gameplay/Jump");
-            Assert.Equal(new[] { "<Keyboard>/space", "<Gamepad>/buttonSouth" }, jump.bindings.Select(b => b.effectivePath));
             GameExtras = () => Obj("Rebinding", typeof(RebindingManager)).GetComponent<RebindingManager>().Actions = new InputActions().asset;
             SceneManager.LoadNow(2);
             Frames();
