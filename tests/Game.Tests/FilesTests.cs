@@ -52,8 +52,12 @@ namespace Game.Tests
             FileHandler.SaveToJSON(new Entry { name = "one", score = 7 }, "one.json");
             Assert.Equal(7, FileHandler.ReadFromJSON<Entry>("one.json").score);
 
+            // A missing file, or one holding an empty object, reads as nothing.
             Assert.Empty(FileHandler.ReadListFromJSON<Entry>("missing.json"));
             Assert.Null(FileHandler.ReadFromJSON<Entry>("missing.json"));
+            File.WriteAllText(Path.Combine(DataDir, "empty.json"), "{}");
+            Assert.Empty(FileHandler.ReadListFromJSON<Entry>("empty.json"));
+            Assert.Null(FileHandler.ReadFromJSON<Entry>("empty.json"));
         }
     }
 }

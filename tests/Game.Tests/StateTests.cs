@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // B7 switch and gravity block state (StateManager); B6 JSON file branches not in FilesTests.
+    // B7 switch and gravity block state (StateManager).
     public class StateTests : StateGame
     {
         static readonly Tile RedOn = T("redOn"), RedOff = T("redOff"), GreenOn = T("greenOn"), GreenOff = T("greenOff"),
@@ -145,22 +145,6 @@ namespace Game.Tests
             Assert.False(sm.RedBlocksOn);
             Assert.True(sm.TurquoiseOnInLevel);
             NoExceptions();
-        }
-
-        [System.Serializable]
-        public class Entry { public string name; }
-
-        [Fact]
-        public void JsonFilesAreReplacedWholeAndAnEmptyObjectReadsAsNothing()
-        {
-            FileHandler.SaveToJSON(new List<Entry> { new Entry { name = "first" }, new Entry { name = "second" } }, "list.json");
-            FileHandler.SaveToJSON(new List<Entry> { new Entry { name = "x" } }, "list.json");
-            Assert.Equal("x", Assert.Single(FileHandler.ReadListFromJSON<Entry>("list.json")).name);
-            FileHandler.SaveToJSON(new List<Entry>(), "list.json");
-            Assert.Empty(FileHandler.ReadListFromJSON<Entry>("list.json"));
-            System.IO.File.WriteAllText(System.IO.Path.Combine(DataDir, "one.json"), "{}");
-            Assert.Empty(FileHandler.ReadListFromJSON<Entry>("one.json"));
-            Assert.Null(FileHandler.ReadFromJSON<Entry>("one.json"));
         }
     }
 }
