@@ -15,7 +15,7 @@ namespace Game.Tests
         [Fact]
         public void MinimapPagesPreviewsByActKeyAndTeleportsToAReachedHub()
         {
-            BuildHub(ui: true);
+            BuildHub();
             var hover = UI("Map", Minimap.transform, typeof(MinimapHovered)).GetComponent<MinimapHovered>();
             GM.HubsReached = 2;
             Load();
@@ -64,7 +64,7 @@ namespace Game.Tests
         [Fact]
         public void HubOrbCompletesTheActAndSwitchesHubOnceWhileThePlayerStaysInIt()
         {
-            BuildHub(ui: true);
+            BuildHub();
             var orb = Obj("Orb", Grids[0].transform, typeof(SphereCollider));
             Obj("Core", orb.transform);
             orb.transform.position = new Vector3(0.225f, Floor, 0);
@@ -72,6 +72,7 @@ namespace Game.Tests
             Set(orb.GetComponent<HubOrb>(), "hubCompleted", 1);
             var stone = Obj("Stone", typeof(BoxCollider));
             Load();
+            int saves = Saves();
 
             orb.SendMessage("OnTriggerEnter", stone.GetComponent<Collider>());
             Assert.Equal(1, Plm.currentHubIndex);
@@ -83,7 +84,7 @@ namespace Game.Tests
             Frames(0.3f);
             orb.SendMessage("OnTriggerEnter", Plm.GetComponent<Collider>());
             Frames(1.5f);
-            Assert.Equal(1, Saves());
+            Assert.Equal(saves + 1, Saves());
             Assert.False(LM.sceneTransitioning);
             var save = SaveSystem.Load();
             Assert.Equal(2, save.currenthubIndex);
@@ -110,7 +111,7 @@ namespace Game.Tests
         public void InteractingAtARuinEntersItsLevelAndSavesIt()
         {
             RuinLevelPortal done = null, ruin = null;
-            BuildHub(0.325f, ui: true, plane11: g => { done = Ruin(g.transform, 0.125f, Levels[0]); ruin = Ruin(g.transform, 0.325f, Levels[1]); });
+            BuildHub(0.325f, plane11: g => { done = Ruin(g.transform, 0.125f, Levels[0]); ruin = Ruin(g.transform, 0.325f, Levels[1]); });
             GM.levelDatas.Add(new LevelInfo.LevelData("1-1A") { visited = true, completed = true });
             Load();
             Assert.True(done.tickObject.activeSelf);
@@ -178,7 +179,7 @@ namespace Game.Tests
         [Fact]
         public void HubCanvasShowsTitleTabNoteIntroComicFinaleTimerAndCredits()
         {
-            BuildHub(ui: true);
+            BuildHub();
             Plm.CollectSFXs = Enumerable.Range(0, 3).Select(i => AudioClip.Create("collect" + i, 1, 1, 1, false)).ToList();
             var timer = UI("Timer", Canvas.transform, typeof(FinaleTimer));
             UI("Time", timer.transform, typeof(TextMeshProUGUI));
@@ -192,11 +193,9 @@ namespace Game.Tests
             var homePhoto = UI("Home", credits.transform);
             Set(roll, "GoHomePhotos", new List<GameObject> { homePhoto });
             Set(Canvas, "ScrollingCredits", credits);
-            var hero = Obj("Hero", Level.transform);
-            Obj("Sprite", hero.transform, typeof(Animator), typeof(SpriteRenderer));
-            hero.AddComponent<Player>().enabled = false;
-            GM.firstLoaded = false;
-            Load();
+            // The intro comic opens once, in the level named "Beginning", and holds the hero.
+            Prehub.levelDisplayName = "Beginning";
+            Load(() => Assert.True(Get<GameObject>(Canvas, "IntroComicGO").activeSelf && Object.FindObjectOfType<Player>().comicPlaying && Canvas.ControlsDisplayed));
 
             var title = Get<TMP_Text>(Canvas, "tmp_levelName");
             var titleAnim = title.GetComponent<Animator>();
@@ -225,17 +224,6 @@ namespace Game.Tests
             Assert.False(homePhoto.activeSelf);
             Canvas.CloseScrollingCredits();
             Assert.False(Canvas.IsScrollingCreditsActive());
-
-            // The intro comic opens once, in the level named "Beginning", and holds the hero.
-            Assert.False(Get<GameObject>(Canvas, "IntroComicGO").activeSelf);
-            Levels[2].levelDisplayName = "Beginning";
-            GM.currentLevelSO = Levels[2];
-            GM.inHub = false;
-            Level.SetActive(true);
-            Frames();
-            Assert.True(Get<GameObject>(Canvas, "IntroComicGO").activeSelf);
-            Assert.True(hero.GetComponent<Player>().comicPlaying);
-            Assert.True(Canvas.ControlsDisplayed);
             Assert.Empty(Errors());
         }
 
@@ -266,8 +254,6 @@ namespace Game.Tests
             BuildHub(plane11: g => { barrier = Barrier(Grids[1].transform, true); part = Barrier(Grids[2].transform, false); });
             Obj("Comic", barrier.transform, typeof(ComicTrigger));
             Set(barrier, "childrenBoundaryBlocks", new List<BoundaryBlocks> { part });
-            var sfx = Obj("Sfx", typeof(AudioSource), typeof(SoundEffects));
-            sfx.GetComponent<SoundEffects>().startingVolumes = new List<float>();
             var comic = Prefab("ComicStrip", typeof(StoryComicDisplay));
             var panel = Obj("Panel", comic.transform);
             panel.SetActive(false);

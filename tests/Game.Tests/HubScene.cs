@@ -15,8 +15,8 @@ namespace Game.Tests
     /// The hub part of the game scene, as far as the hub scripts look things up: the LevelMap with the
     /// player and the planes "h-p" (six per hub, one unit apart along x; hub 2 at y = 10), the map
     /// camera, the other planes' dissolve, LevelManager with its fades and biomes, StateManager, the
-    /// story and NPC managers, Steam, and the minimap and hub canvas when asked.
-    /// Cells are 0.05; the player (scale 0.05) stands on plane 1-1's bottom border.
+    /// story and NPC managers, Steam, the minimap and hub canvas, and the level view with the prehub
+    /// level the game opens in. Cells are 0.05; Pilo (scale 0.05) starts on plane 1-1's bottom border.
     /// </summary>
     public abstract class HubScene : Scene
     {
@@ -34,6 +34,7 @@ namespace Game.Tests
         protected Material OtherPlanesMat;
         protected readonly List<GameObject> Grids = new List<GameObject>();
         protected readonly List<LevelSO> Levels = new List<LevelSO>();
+        protected LevelSO Prehub;
         protected const float Floor = -0.475f;
 
         protected GameObject Prefab(string name, params Type[] t) => Obj(name, Prefabs.transform, t);
@@ -46,14 +47,16 @@ namespace Game.Tests
             return go;
         }
 
-        protected void BuildHub(float x = 0.225f, bool ui = false, Action<GameObject> plane11 = null)
+        protected void BuildHub(float x = 0.225f, Action<GameObject> plane11 = null)
         {
             GM = GameManager.Instance;
-            GM.inHub = true;
-            GM.playerLevelMapPos = new Vector3(x, Floor, 0);
             Prefabs = Hidden(Obj("Prefabs"));
-            for (int i = 0; i < 4; i++) { var so = ScriptableObject.CreateInstance<LevelSO>(); so.name = so.levelDisplayName = "Level" + i; Levels.Add(so); }
-            GM.currentLevelSO = Levels[0];
+            // The levels' cube. The game opens in its last prehub level, whose goal orb (the special one) leads to the lobby.
+            var cube = StateGame.LevelPrefab(Prefabs.transform);
+            Prehub = ScriptableObject.CreateInstance<LevelSO>();
+            Prehub.levelObject = UnityEngine.Object.Instantiate(cube, Prefabs.transform);
+            Set(Prehub.levelObject.GetComponentInChildren<GoalOrb>(true), "isSpecialOrb", true);
+            for (int i = 0; i < 4; i++) { var so = ScriptableObject.CreateInstance<LevelSO>(); so.name = so.levelDisplayName = "Level" + i; so.levelObject = cube; Levels.Add(so); }
 
             var steam = Obj("Steam");
             var behaviour = Obj("Behaviour", steam.transform, typeof(SteamworksBehaviour)); behaviour.SetActive(false);
@@ -96,6 +99,8 @@ namespace Game.Tests
             plane11?.Invoke(Grids[0]);
             Obj("Skybox", LevelMap.transform, typeof(SkyboxScript));
             Level = Hidden(Obj("Level"));
+            StateGame.LevelView(Level.transform);
+            C<SoundEffects>(Obj("SoundEffects", typeof(AudioSource), typeof(AudioSource))).startingVolumes = new List<float>();
 
             var cam = Obj("LevelMapCamera", typeof(Camera), typeof(AudioSource));
             cam.transform.position = new Vector3(0, 0, -10);
@@ -121,7 +126,7 @@ namespace Game.Tests
             }
             LM.LevelMap = LevelMap;
             LM.Level = Level;
-            LM.prehubLevels = new List<LevelSO>();
+            LM.prehubLevels = new List<LevelSO> { Prehub };
             LM.hubs = new List<Hub>();
             for (int h = 0; h < 2; h++)
             {
@@ -153,7 +158,7 @@ namespace Game.Tests
             foreach (var f in new[] { "HubArchaeologists", "HubAquas", "HubStrangers", "HubMiners" })
                 Set(npc, f, Enumerable.Range(0, 3).Select(i => Obj(f + i, npcs.transform)).ToArray());
             Set(npc, "finalTextLog", Obj("FinalTextLog", npcs.transform));
-            if (ui) BuildUI();
+            BuildUI();
         }
 
         void BuildUI()
@@ -190,21 +195,12 @@ namespace Game.Tests
 
             Canvas = canvas.AddComponent<LevelMapCanvas>();
             Set(Canvas, "tmp_levelName", UI("LevelName", canvas.transform, typeof(TextMeshProUGUI), typeof(Animator)).GetComponent<TextMeshProUGUI>());
+            Canvas.transform.Find("LevelName").tag = "LevelNameUI";
             UI("TMP_NewHints IntroComic", canvas.transform, typeof(CustomHintScript)).SetActive(false);
             Set(Canvas, "HubMinimap", mm);
             Set(Canvas, "inputManager", inputManager);
             foreach (var f in new[] { "IntroComicGO", "TabNotif", "FinaleTimer" }) { var o = UI(f, canvas.transform); o.SetActive(false); Set(Canvas, f, o); }
-            var settings = UI("Settings", canvas.transform);
-            settings.SetActive(false);
-            var sms = settings.AddComponent<SettingsMenuScript>();
-            foreach (var f in new[] { "DebugButton", "RunInBackgroundButton", "FullScreenButton", "ScreenTiltButton", "VSyncButton" })
-            {
-                var b = UI(f, settings.transform);
-                UI("Label", b.transform);
-                UI("State", b.transform, typeof(Image));
-                Set(sms, f, b);
-            }
-            Set(Canvas, "settingsMenuScript", sms);
+            Set(Canvas, "settingsMenuScript", Set(MenuScene.ClosedSettings(canvas.transform), "MouseControlSensitivity", 4f));
         }
 
         protected static GameObject Box(string name, Transform parent, Vector3 at, Vector3 size, string layer = "Default")
@@ -227,12 +223,16 @@ namespace Game.Tests
             return os;
         }
 
-        // Activates the scene and runs the loading screen (level data, filter fade, first biome check).
-        protected void Load()
+        // Activates the scene and runs the loading screen into the prehub level, whose goal orb the player touches:
+        // after the special orb's fade-in the lobby opens, Pilo at hub 1's start.
+        protected void Load(Action inPrehub = null)
         {
             Activate();
             Frames(0.7f);
-            Assert.True(LM.loadingFilterRemoved);
+            inPrehub?.Invoke();
+            UnityEngine.Object.FindObjectOfType<GoalOrb>().SendMessage("OnTriggerEnter", UnityEngine.Object.FindObjectOfType<Player>().GetComponent<Collider>());
+            Frames(4f);
+            Assert.True(LM.loadingFilterRemoved && GM.inHub);
         }
 
         protected static string[] Errors() => Host.Log.Where(l => l.StartsWith("Exception") || l.StartsWith("Error")).ToArray();

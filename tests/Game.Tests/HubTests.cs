@@ -13,9 +13,8 @@ namespace Game.Tests
         public void PlayerWalksJumpsAndSitsDownWhenIdle()
         {
             BuildHub();
-            SaveSystem.Save(new SaveData { PlayerLevelMapPos = new[] { 0.325f, Floor, 5f } });
             Load();
-            Assert.Equal(new Vector3(0.325f, Floor, 0), Plm.transform.position);
+            Assert.Equal(new Vector3(0.225f, Floor, 0), Plm.transform.position); // hub 1's start
 
             Host.Press("<Keyboard>/d");
             Frames();
@@ -51,8 +50,8 @@ namespace Game.Tests
         public void InTwoDTheBorderHitOrTouchedBecomesTheFloor()
         {
             BuildHub(0.475f, plane11: g => Box("Ledge", g.transform, new Vector3(0.475f, 0.4f, 0), new Vector3(0.3f, 0.102f, 1)));
-            GM.playerLevelMapPos = new Vector3(0.475f, 0.475f, 0);
             Load();
+            Plm.transform.position = new Vector3(0.475f, 0.475f, 0); // jumped up under the top border
             Tap("<Keyboard>/leftCtrl");
             Assert.False(Plm.viewMode3D);
 

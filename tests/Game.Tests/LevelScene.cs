@@ -84,15 +84,7 @@ namespace Game.Tests
 
             var canvas = Obj("LevelMapCanvas").transform;
             Obj("TMP_NewHints IntroComic", canvas, typeof(CustomHintScript)).SetActive(false);
-            var settings = Obj("Settings", canvas);
-            settings.SetActive(false);
-            var sms = settings.AddComponent<SettingsMenuScript>();
-            foreach (var b in new[] { "DebugButton", "RunInBackgroundButton", "FullScreenButton", "ScreenTiltButton", "VSyncButton" })
-            {
-                var button = Obj(b, settings.transform);
-                Obj("Label", button.transform); C<Image>("State", button.transform);
-                Set(sms, b, button);
-            }
+            var sms = MenuScene.ClosedSettings(canvas);
             FinaleTimerGO = Obj("FinaleTimer", canvas, typeof(FinaleTimer));
             C<TextMeshProUGUI>("Time", FinaleTimerGO.transform);
             FinaleTimerGO.SetActive(false);

@@ -116,6 +116,19 @@ namespace Game.Tests
             Activate();
         }
 
+        /// <summary>A closed settings page with only the toggles LevelMapCanvas sets up, each with its label and state image.</summary>
+        internal static SettingsMenuScript ClosedSettings(Transform parent)
+        {
+            var s = Hidden(Ui("Settings", parent)).AddComponent<SettingsMenuScript>();
+            foreach (var f in new[] { "DebugButton", "RunInBackgroundButton", "FullScreenButton", "ScreenTiltButton", "VSyncButton" })
+            {
+                var b = Ui(f, s.transform);
+                Ui("Label", b.transform); Ui("State", b.transform, typeof(Image));
+                Set(s, f, b);
+            }
+            return s;
+        }
+
         /// <summary>The settings menu: pages (6 and a save prompt), the side buttons, the language menu.</summary>
         internal static SettingsMenuScript BuildSettings(Transform parent, Sprite On, Sprite Off)
         {

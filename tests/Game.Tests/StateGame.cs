@@ -82,7 +82,7 @@ namespace Game.Tests
             Set(sm, "gravityBlocks", new List<GravitySwitchState>());
 
             // The prehub levels' goal orbs lead on to the next level; the last one's, as the ruins', to the lobby.
-            var levelPrefab = LevelPrefab();
+            var levelPrefab = LevelPrefab(Prefab("Levels").transform);
             var onward = Object.Instantiate(levelPrefab, levelPrefab.transform.parent);
             Set(onward.GetComponentInChildren<GoalOrb>(true), "goToHub", false);
             prehub = Enumerable.Range(1, 5).Select(i => Level("Prehub " + i, i < 5 ? onward : levelPrefab)).ToArray();
@@ -118,12 +118,7 @@ namespace Game.Tests
 
             // Level view, shown while in a level.
             level = Hidden(Obj("Level"));
-            loader = With<LevelLoader>(Obj("LevelLoader", level.transform, typeof(LevelLoader), typeof(Volume)));
-            Set(loader, "globalVolume", With<Volume>(loader.gameObject));
-            var levelCamera = Obj("LevelCamera", level.transform, typeof(Camera), typeof(AudioSource), typeof(GnomonicCameraScript));
-            for (int i = 0; i < 4; i++) Obj("OtherCamera" + i, levelCamera.transform, typeof(Camera));
-            loader.gnomonicCameraScript = With<GnomonicCameraScript>(levelCamera);
-            loader.gnomonicCameraScript.cameraTransformationSFX = With<AudioSource>(levelCamera);
+            loader = LevelView(level.transform);
 
             var skyPrefab = Prefab("Skybox", typeof(SkyboxScript));
             Obj("Skybox", typeof(SkyboxScript));
@@ -167,15 +162,27 @@ namespace Game.Tests
             Set(npcs, "finalTextLog", Obj("FinalTextLog", npcs.transform));
         }
 
-        /// <summary>A level: a cube of six faces under a PlaneManager, Pilo (Player) on face 0.</summary>
-        GameObject LevelPrefab()
+        /// <summary>The level view under `level`: the loader and its gnomonic camera, with the camera's four others.</summary>
+        internal static LevelLoader LevelView(Transform level)
         {
-            var root = Prefab("LevelObject", typeof(AudioSource), typeof(PlaneManager));
+            var loader = With<LevelLoader>(Obj("LevelLoader", level, typeof(LevelLoader), typeof(Volume)));
+            Set(loader, "globalVolume", With<Volume>(loader.gameObject));
+            var levelCamera = Obj("LevelCamera", level, typeof(Camera), typeof(AudioSource), typeof(GnomonicCameraScript));
+            for (int i = 0; i < 4; i++) Obj("OtherCamera" + i, levelCamera.transform, typeof(Camera));
+            loader.gnomonicCameraScript = With<GnomonicCameraScript>(levelCamera);
+            loader.gnomonicCameraScript.cameraTransformationSFX = With<AudioSource>(levelCamera);
+            return loader;
+        }
+
+        /// <summary>A level prefab under `prefabs`: a cube of six faces under a PlaneManager, Pilo (Player) and a goal orb on face 0.</summary>
+        internal static GameObject LevelPrefab(Transform prefabs)
+        {
+            var root = Obj("LevelObject", prefabs, typeof(AudioSource), typeof(PlaneManager));
             var pm = With<PlaneManager>(root);
             pm.isPlatonicSolid = true; pm.regularSidesNum = 4; pm.sideDist = 1f;
             foreach (var kind in new[] { "boundaryPrefab", "objectBoundaryPrefab" })
             {
-                var edge = Prefab(kind, typeof(BoxCollider), typeof(SpriteRenderer), typeof(BoundaryProperties));
+                var edge = Obj(kind, prefabs, typeof(BoxCollider), typeof(SpriteRenderer), typeof(BoundaryProperties));
                 Obj("Glow", edge.transform, typeof(SpriteRenderer));
                 Set(pm, kind, edge);
             }

@@ -111,14 +111,7 @@ public abstract class StoryScene : Scene
     {
         var map = Add<LevelMapCanvas>("LevelMapCanvas");
         Hint("TMP_NewHints IntroComic", map.transform);
-        var settings = Add<SettingsMenuScript>("Settings", map.transform);
-        settings.gameObject.SetActive(false);
-        foreach (var name in new[] { "DebugButton", "RunInBackgroundButton", "FullScreenButton", "ScreenTiltButton", "VSyncButton" })
-        {
-            var button = Obj(name, settings.transform);
-            Obj("Label", button.transform); Obj("State", button.transform, typeof(Image));
-            Set(settings, name, button);
-        }
+        var settings = MenuScene.ClosedSettings(map.transform);
         var tab = Add<Image>("TabNotif", map.transform, typeof(RectTransform)).gameObject;
         Add<Image>("Exclamation", tab.transform, typeof(RectTransform));
         Add<TextMeshProUGUI>("Glyph", tab.transform, typeof(RectTransform));
