@@ -15,7 +15,7 @@ namespace Game.Tests
         [Fact]
         public void MinimapPagesPreviewsByActKeyAndTeleportsToAReachedHub()
         {
-            BuildHub(ui: true);
+            BuildHub();
             var hover = UI("Map", Minimap.transform, typeof(MinimapHovered)).GetComponent<MinimapHovered>();
             GM.HubsReached = 2;
             Load();
@@ -64,7 +64,7 @@ namespace Game.Tests
         [Fact]
         public void HubOrbCompletesTheActAndSwitchesHubOnceWhileThePlayerStaysInIt()
         {
-            BuildHub(ui: true);
+            BuildHub();
             var orb = Obj("Orb", Grids[0].transform, typeof(SphereCollider));
             Obj("Core", orb.transform);
             orb.transform.position = new Vector3(0.225f, Floor, 0);
@@ -72,6 +72,7 @@ namespace Game.Tests
             Set(orb.GetComponent<HubOrb>(), "hubCompleted", 1);
             var stone = Obj("Stone", typeof(BoxCollider));
             Load();
+            int saves = Saves();
 
             orb.SendMessage("OnTriggerEnter", stone.GetComponent<Collider>());
             Assert.Equal(1, Plm.currentHubIndex);
@@ -79,11 +80,11 @@ namespace Game.Tests
             orb.SendMessage("OnTriggerEnter", Plm.GetComponent<Collider>());
             Assert.Equal(2, Plm.currentHubIndex);
             Assert.True(LM.sceneTransitioning);
-            Assert.False(Root.transform.Find("NPCs/HubStrangers0").gameObject.activeSelf);
+            Assert.False(NPCManager.current.transform.Find("HubStrangers0").gameObject.activeSelf);
             Frames(0.3f);
             orb.SendMessage("OnTriggerEnter", Plm.GetComponent<Collider>());
             Frames(1.5f);
-            Assert.Equal(1, Saves());
+            Assert.Equal(saves + 1, Saves());
             Assert.False(LM.sceneTransitioning);
             var save = SaveSystem.Load();
             Assert.Equal(2, save.currenthubIndex);
@@ -110,7 +111,7 @@ namespace Game.Tests
         public void InteractingAtARuinEntersItsLevelAndSavesIt()
         {
             RuinLevelPortal done = null, ruin = null;
-            BuildHub(0.325f, ui: true, plane11: g => { done = Ruin(g.transform, 0.125f, Levels[0]); ruin = Ruin(g.transform, 0.325f, Levels[1]); });
+            BuildHub(0.325f, plane11: g => { done = Ruin(g.transform, 0.125f, Levels[0]); ruin = Ruin(g.transform, 0.325f, Levels[1]); });
             GM.levelDatas.Add(new LevelInfo.LevelData("1-1A") { visited = true, completed = true });
             Load();
             Assert.True(done.tickObject.activeSelf);
@@ -142,11 +143,18 @@ namespace Game.Tests
         {
             BuildHub();
             GM.levelDatas.Add(new LevelInfo.LevelData("1-2A") { completed = true });
+            // The StemPlayer, and song 3's three stems: as much of the biome done, as many stems heard.
+            var stems = Obj("Stems", typeof(AudioLowPassFilter), typeof(AudioSource), typeof(AudioSource), typeof(AudioSource), typeof(StemPlayer));
+            var sources = stems.GetComponents<AudioSource>();
+            Set(Set(stems.GetComponent<StemPlayer>(), "audioLPF", stems.GetComponent<AudioLowPassFilter>()), "additionalStemSources", sources.ToList());
+            Set(Music.GetComponent<AudioManager>(), "songStems", new List<AudioManager.SongStems> { new AudioManager.SongStems { songID = 3,
+                stems = new[] { "Drums", "Bass", "Lead" }.Select(n => AudioClip.Create(n, 44100, 1, 44100, false)).ToList() } });
+            float[] Heard() => sources.Select(s => Mathf.Round(s.volume * 100) / 100).ToArray();
             Load();
-            var am = AudioManager.Instance;
             Assert.Equal("temple", RenderSettings.skybox.name);
             Assert.Equal("song1", Music.clip.name);
-            Assert.Equal(600f, am.GetComponent<AudioLowPassFilter>().cutoffFrequency);
+            Assert.Equal(600f, Music.GetComponent<AudioLowPassFilter>().cutoffFrequency);
+            Assert.Equal(600f, stems.GetComponent<AudioLowPassFilter>().cutoffFrequency);
 
             Plm.transform.position = new Vector3(1f, Floor, 0);
             Frames();
@@ -154,7 +162,8 @@ namespace Game.Tests
             Assert.Equal("OtherSky(Clone)", sky.name);
             Assert.Equal("other", RenderSettings.skybox.name);
             Assert.Equal("song3", Music.clip.name);
-            Assert.Equal(1, Get<int>(am, "currentStems"));
+            Assert.True(sources.All(s => s.isPlaying) && sources[2].clip.name == "Lead");
+            Assert.Equal(new[] { 0.49f, 0f, 0f }, Heard()); // 1-2A of 1-2's two levels done: the first stem
 
             Plm.transform.position = new Vector3(2f, Floor, 0);
             Frames();
@@ -163,14 +172,14 @@ namespace Game.Tests
             Plm.transform.position = new Vector3(5f, Floor, 0);
             Frames();
             Assert.Equal("song2", Music.clip.name);
-            Assert.Equal(0, Get<int>(am, "currentMode"));
+            Assert.Equal(new[] { 0f, 0f, 0f }, Heard()); // the Neon Silent biome's song plays without stems
             Assert.Empty(Errors());
         }
 
         [Fact]
         public void HubCanvasShowsTitleTabNoteIntroComicFinaleTimerAndCredits()
         {
-            BuildHub(ui: true);
+            BuildHub();
             Plm.CollectSFXs = Enumerable.Range(0, 3).Select(i => AudioClip.Create("collect" + i, 1, 1, 1, false)).ToList();
             var timer = UI("Timer", Canvas.transform, typeof(FinaleTimer));
             Set(timer.GetComponent<FinaleTimer>(), "timerText", UI("Time", timer.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
@@ -184,11 +193,9 @@ namespace Game.Tests
             var homePhoto = UI("Home", credits.transform);
             Set(roll, "GoHomePhotos", new List<GameObject> { homePhoto });
             Set(Canvas, "ScrollingCredits", credits);
-            var hero = Obj("Hero", Level.transform);
-            Obj("Sprite", hero.transform, typeof(Animator), typeof(SpriteRenderer));
-            hero.AddComponent<Player>().enabled = false;
-            GM.firstLoaded = false;
-            Load();
+            // The intro comic opens once, in the level named "Beginning", and holds the hero.
+            Prehub.levelDisplayName = "Beginning";
+            Load(() => Assert.True(Get<GameObject>(Canvas, "IntroComicGO").activeSelf && Object.FindObjectOfType<Player>().comicPlaying && Canvas.ControlsDisplayed));
 
             var title = Get<TMP_Text>(Canvas, "tmp_levelName");
             var titleAnim = title.GetComponent<Animator>();
@@ -217,17 +224,6 @@ namespace Game.Tests
             Assert.False(homePhoto.activeSelf);
             Canvas.CloseScrollingCredits();
             Assert.False(Canvas.IsScrollingCreditsActive());
-
-            // The intro comic opens once, in the level named "Beginning", and holds the hero.
-            Assert.False(Get<GameObject>(Canvas, "IntroComicGO").activeSelf);
-            Levels[2].levelDisplayName = "Beginning";
-            GM.currentLevelSO = Levels[2];
-            GM.inHub = false;
-            Level.SetActive(true);
-            Frames();
-            Assert.True(Get<GameObject>(Canvas, "IntroComicGO").activeSelf);
-            Assert.True(hero.GetComponent<Player>().comicPlaying);
-            Assert.True(Canvas.ControlsDisplayed);
             Assert.Empty(Errors());
         }
 
@@ -258,13 +254,11 @@ namespace Game.Tests
             BuildHub(plane11: g => { barrier = Barrier(Grids[1].transform, true); part = Barrier(Grids[2].transform, false); });
             Obj("Comic", barrier.transform, typeof(ComicTrigger));
             Set(barrier, "childrenBoundaryBlocks", new List<BoundaryBlocks> { part });
-            var sfx = Obj("Sfx", typeof(AudioSource), typeof(SoundEffects));
-            sfx.GetComponent<SoundEffects>().startingVolumes = new List<float>();
             var comic = Prefab("ComicStrip", typeof(StoryComicDisplay));
             var panel = Obj("Panel", comic.transform);
             panel.SetActive(false);
             comic.GetComponent<StoryComicDisplay>().panelList.Add(new ComicPanels { panelObject = panel });
-            var story = Root.GetComponentInChildren<StoryEvents>(true);
+            var story = Object.FindObjectOfType<StoryEvents>(true);
             story.comicStrips = new[] { comic };
             var canvas = Obj("ComicCanvas", typeof(Canvas));
             Set(story, "comicCanvasObjectRef", canvas);
@@ -313,7 +307,7 @@ namespace Game.Tests
                 block = Block(g.transform, 0.175f);
             });
             Load();
-            var ends = Root.GetComponentsInChildren<PortalObjectScript>().OrderBy(p => p.transform.position.x).ToArray();
+            var ends = Object.FindObjectsOfType<PortalObjectScript>().OrderBy(p => p.transform.position.x).ToArray();
             Assert.Equal(new Vector3(0.925f, Floor, 0), ends[1].transform.position);
             Assert.Same(ends[1], ends[0].Connected);
 

@@ -1,53 +1,22 @@
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
-    // A6 pause menu in the game scene of StateGame: back to the lobby, load game.
+    // A6 pause menu in the game scene of StateGame: back to the lobby (a finale countdown stops), load game.
     public class MenuPauseTests : StateGame
     {
-        SettingsMenuScript settings;
-        GameObject timer;
-        Button PauseButton(string name) => Get<GameObject>(settings, name).GetComponent<Button>();
-
         static void Tap(string control) { Host.Press(control); Frames(); Host.Release(control); Frames(); }
-
-        /// <summary>The game scene with the full pause menu of MenuScene and the UICamera that opens it.</summary>
-        void BuildWithPauseMenu()
-        {
-            // The story variables the dialogue database would hold (the stand-in has none).
-            foreach (var name in new[] { "CurrentAqua", "CurrentMiner", "CurrentStranger", "CurrentArchaeologist" })
-                PixelCrushers.DialogueSystem.DialogueLua.SetVariable(name, 0);
-            BuildGame();
-            var canvas = ring.transform.parent;
-            var lmc = canvas.GetComponent<LevelMapCanvas>();
-            Object.DestroyImmediate(Get<SettingsMenuScript>(lmc, "settingsMenuScript").gameObject);
-            canvas.gameObject.AddComponent<AudioSource>();
-            Obj("HUD", canvas).transform.SetSiblingIndex(0); // Escape hides it while paused
-            var art = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
-            settings = MenuScene.BuildSettings(canvas, art, art);
-            Set(lmc, "settingsMenuScript", settings);
-            Set(lmc, "FinaleTimer", timer = Obj("FinaleTimer", canvas));
-            var credits = Obj("Credits", canvas);
-            credits.SetActive(false);
-            Set(lmc, "ScrollingCredits", credits);
-            // The minimap's rects, which it resizes as the menu opens and closes.
-            var mini = Get<GameObject>(lmc, "HubMinimap").GetComponent<HubMinimap>();
-            Set(mini, "mapRT", mini.transform.GetChild(0));
-            Set(mini, "headerRT", mini.transform.GetChild(0).GetChild(0));
-            var ui = Obj("UICamera", typeof(AudioSource), typeof(UICamera)).GetComponent<UICamera>();
-            ui.Canvas = canvas.gameObject;
-            Set(ui, "settingsTransform", settings.transform);
-        }
 
         [Fact]
         public void FromARuinThePauseMenuLeadsBackToTheLobby()
         {
-            BuildWithPauseMenu();
+            BuildGame();
             ToLobby();
             portals[0].LoadScene();
             Frames(0.6f);
+            // A finale countdown runs, which would send the player back to this ruin after 2 s.
+            Object.FindObjectOfType<LevelMapCanvas>().OpenFinaleTimer(2f, hubLevelA);
             Tap("<Keyboard>/escape");
             Assert.True(settings.gameObject.activeSelf);
             Assert.True(Get<GameObject>(settings, "LobbyButton").activeSelf);
@@ -56,7 +25,9 @@ namespace Game.Tests
             Frames(1f);
             Assert.True(levelMap.activeSelf && !level.activeSelf);
             Assert.True(gm.inHub && !gm.inHubLevel);
-            Assert.False(settings.gameObject.activeSelf);
+            Assert.False(settings.gameObject.activeSelf || timer.activeSelf);
+            Frames(1.5f);
+            Assert.True(levelMap.activeSelf && !level.activeSelf);
             Tap("<Keyboard>/escape"); // in the lobby there is no lobby button
             Assert.False(Get<GameObject>(settings, "LobbyButton").activeSelf);
             NoExceptions();
@@ -65,7 +36,7 @@ namespace Game.Tests
         [Fact]
         public void LoadGameGoesBackToTheSavedLevelOrTheSavedPlaceInTheLobby()
         {
-            BuildWithPauseMenu();
+            BuildGame();
             ToLobby(() =>
             {
                 // Saved in the first prehub level, loaded from the second: the first is played again.

@@ -28,8 +28,7 @@ namespace Game.Tests
             var eit = Part<Tilemap>("EntranceIndicators", Face0(hubLevelA.levelObject)).gameObject.AddComponent<EntranceIndicatorTiles>();
             eit.GetComponent<Tilemap>().SetTile(new Vector3Int(-10, 5, 0), door);
             (eit.EntranceIndicatorObjects, eit.EntranceIndicatorTBs) = (new() { indicator }, new() { door });
-            // A switch on the lobby's first plane, turned red there. It registers on enable, so StateManager wakes first.
-            sm.transform.SetSiblingIndex(0);
+            // A switch on the lobby's first plane, turned red there.
             var hubSwitch = Part<Tilemap>("Switches", levelMap.transform.GetChild(0));
             hubSwitch.SetTile(new Vector3Int(3, 0, 0), green);
             var st = hubSwitch.gameObject.AddComponent<SwitchToggleTiles>();
@@ -76,23 +75,12 @@ namespace Game.Tests
         public void TheFinaleOrbsEndingComicRollsTheCreditsWhoseEndLeavesTheFinaleForTheLobby()
         {
             BuildGame();
-            // Ruin C is the finale here: its own copy of the level, holding the finale orb that plays the ending comic.
-            var finale = hubLevelC.levelObject = Object.Instantiate(hubLevelC.levelObject, hubLevelC.levelObject.transform.parent);
-            var orb = Part<FinaleGoalOrb>("FinaleGoalOrb", Face0(finale));
-            Set(orb, "playFinaleComic", true);
-            Obj("Spin", orb.transform);
-            Obj("Crumbling", typeof(Crumbling));
-            Part<GlitchObjectManager>("GlitchObjectManager", Root.transform).collectedItemsIndex = new List<int>();
-            var clock = Root.GetComponentInChildren<SpeedrunClock>(true);
-            foreach (var f in new[] { "OverallTimer", "SubTimer" }) Set(clock, f, Obj(f, clock.transform));
-            foreach (var f in new[] { "OverallTimerText1", "OverallTimerText2", "SubTimerText" }) Set(clock, f, Part<TextMeshProUGUI>(f, clock.transform));
+            // Ruin C is the finale; its orb plays the ending comic.
+            Set(Finale(), "playFinaleComic", true);
+            Obj("GlitchObjectManager", typeof(GlitchObjectManager)).GetComponent<GlitchObjectManager>().collectedItemsIndex = new List<int>();
 
-            var canvas = Root.GetComponentInChildren<LevelMapCanvas>(true);
-            var timer = Obj("FinaleTimer", canvas.transform, typeof(FinaleTimer));
-            var roll = Part<ScrollingCredits>("ScrollingCredits", canvas.transform);
-            var credits = roll.gameObject;
-            Set(Set(canvas, "FinaleTimer", timer), "ScrollingCredits", credits);
-            credits.SetActive(false);
+            var credits = Get<GameObject>(Object.FindObjectOfType<LevelMapCanvas>(true), "ScrollingCredits");
+            var roll = credits.AddComponent<ScrollingCredits>();
             var video = Part<VideoPlayer>("Video", credits.transform);
             video.gameObject.SetActive(false);
             video.clip = new VideoClip { length = 1.0 };
@@ -101,8 +89,8 @@ namespace Game.Tests
             Set(Set(roll, "videoPlayer", video), "VideoPlayerGameObject", video.gameObject);
             Set(roll, "GoHomePhotos", new List<GameObject> { Obj("HomePhoto", credits.transform) });
 
-            var story = Root.GetComponentInChildren<StoryEvents>(true);
-            var comicCanvas = Part<Canvas>("ComicCanvas", Root.transform);
+            var story = Object.FindObjectOfType<StoryEvents>(true);
+            var comicCanvas = Obj("ComicCanvas", typeof(Canvas)).GetComponent<Canvas>();
             Set(Set(story, "comicCanvas", comicCanvas), "comicCanvasObjectRef", comicCanvas.gameObject);
             var ending = Set(Set(Prefab("EndingComic", typeof(StoryComicDisplay)).GetComponent<StoryComicDisplay>(), "isEnding", true), "triggerComicEndEvent", true);
             ending.panelList.Add(new ComicPanels { panelObject = Obj("Panel", ending.transform) });
@@ -113,11 +101,9 @@ namespace Game.Tests
             // A player who helped no one through act two.
             NPCManager.current.ActTwoComplete();
             DialogueLua.SetVariable("CurrentAqua", 2);
-            foreach (var who in new[] { "CurrentMiner", "CurrentStranger", "CurrentArchaeologist" }) DialogueLua.SetVariable(who, 0);
             portals[2].LoadScene();
             Frames(1.5f);
-            orb = Object.FindObjectOfType<FinaleGoalOrb>();
-            orb.SendMessage("OnTriggerEnter", Object.FindObjectOfType<Player>().GetComponent<Collider>());
+            Object.FindObjectOfType<FinaleGoalOrb>().SendMessage("OnTriggerEnter", Object.FindObjectOfType<Player>().GetComponent<Collider>());
             var steam = SteamWorksObjectScript.Instance;
             Assert.True(steam.GetAchievement("ACT_THREE") && steam.GetAchievement("OBLIVIOUS"));
             Assert.True(GlobalInputManager.Instance.clockEnded && Object.FindObjectOfType<Player>().creditsPlaying);

@@ -13,8 +13,9 @@ namespace Game.Tests
 {
     /// <summary>
     /// The game scene (build scene 2) as far as saving, loading and restarting reach it: the
-    /// managers, the lobby (level map with one hub of six planes, Pilo, its camera and two wooden
-    /// blocks), the level view with its loader, the hub canvas and the restart ring.
+    /// managers, the lobby (level map with two hubs of six planes, Pilo, its camera and two wooden
+    /// blocks), the level view with its loader, the hub canvas with the pause menu and the restart
+    /// ring, and the UICamera that opens the pause menu.
     /// </summary>
     public abstract class StateGame : Scene
     {
@@ -27,9 +28,19 @@ namespace Game.Tests
         protected ObjectScript[] blocks;
         protected RuinLevelPortal[] portals;
         protected RestartUI ring;
+        protected SpeedrunClock clock;
+        protected SettingsMenuScript settings;
+        protected GameObject timer;
         protected LevelSO[] prehub;
         protected LevelSO hubLevelA, hubLevelB, hubLevelC;
         GameObject prefabs;
+
+        // The story variables the dialogue database would hold (the stand-in has none).
+        protected StateGame()
+        {
+            foreach (var name in new[] { "CurrentAqua", "CurrentMiner", "CurrentStranger", "CurrentArchaeologist" })
+                PixelCrushers.DialogueSystem.DialogueLua.SetVariable(name, 0);
+        }
 
         protected GameObject Prefab(string name, params System.Type[] components)
         {
@@ -45,7 +56,8 @@ namespace Game.Tests
         }
 
         static Sprite Art() => Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
-        static T With<T>(GameObject go) where T : Component => go.GetComponent<T>();
+        protected static T With<T>(GameObject go) where T : Component => go.GetComponent<T>();
+        protected Button PauseButton(string name) => Get<GameObject>(settings, name).GetComponent<Button>();
 
         /// <summary>Builds the scene in slot `slot`; the root stays inactive until Activate.</summary>
         protected void BuildGame(int slot = 2)
@@ -54,7 +66,9 @@ namespace Game.Tests
             With<GlobalInputManager>(Obj("GlobalInputManager", typeof(GlobalInputManager))).SaveNumber = slot;
             Obj("EventSystem", typeof(EventSystem));
             MusicPlayer(Obj("AudioManager"));
-            Obj("SpeedrunClock", typeof(SpeedrunClock));
+            clock = With<SpeedrunClock>(Obj("SpeedrunClock", typeof(SpeedrunClock)));
+            foreach (var f in new[] { "OverallTimer", "SubTimer" }) Set(clock, f, Obj(f, clock.transform));
+            foreach (var f in new[] { "OverallTimerText1", "OverallTimerText2", "SubTimerText" }) Set(clock, f, With<TextMeshProUGUI>(Obj(f, clock.transform, typeof(TextMeshProUGUI))));
             var sfx = Obj("SoundEffects", typeof(SoundEffects), typeof(AudioSource), typeof(AudioSource));
             With<SoundEffects>(sfx).startingVolumes = new List<float>();
 
@@ -63,19 +77,26 @@ namespace Game.Tests
             var steam = Obj("Steamworks", typeof(SteamWorksObjectScript));
             Set(With<SteamWorksObjectScript>(steam), "SteamBehaviour", With<SteamworksBehaviour>(Obj("SteamBehaviour", steam.transform, typeof(SteamworksBehaviour))));
 
-            var levelPrefab = LevelPrefab();
-            prehub = Enumerable.Range(1, 5).Select(i => Level("Prehub " + i, levelPrefab)).ToArray();
+            // Before the lobby: its switches register with StateManager as they wake.
+            sm = With<StateManager>(Obj("StateManager", typeof(StateManager)));
+            Set(sm, "gravityBlocks", new List<GravitySwitchState>());
+
+            // The prehub levels' goal orbs lead on to the next level; the last one's, as the ruins', to the lobby.
+            var levelPrefab = LevelPrefab(Prefab("Levels").transform);
+            var onward = Object.Instantiate(levelPrefab, levelPrefab.transform.parent);
+            Set(onward.GetComponentInChildren<GoalOrb>(true), "goToHub", false);
+            prehub = Enumerable.Range(1, 5).Select(i => Level("Prehub " + i, i < 5 ? onward : levelPrefab)).ToArray();
             hubLevelA = Level("Ruin A", levelPrefab);
             hubLevelB = Level("Ruin B", levelPrefab);
             hubLevelC = Level("Ruin C", levelPrefab);
 
-            // Lobby: one hub of six planes in a row, named as the minimap expects.
+            // Lobby: two hubs of six planes in a row, hub 2 ten units up, named as the minimap expects.
             levelMap = Obj("LevelMap");
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < 12; i++)
             {
-                var grid = Obj("1-" + (i + 1), levelMap.transform, typeof(HubPlane));
+                var grid = Obj(1 + i / 6 + "-" + (i % 6 + 1), levelMap.transform, typeof(HubPlane));
                 grid.tag = "LevelMap";
-                grid.transform.position = new Vector3(i, 0, 0);
+                grid.transform.position = new Vector3(i % 6, i / 6 * 10, 0);
             }
             var camera = Obj("LevelMapCamera", levelMap.transform, typeof(Camera), typeof(GnomonicCameraScriptLevelMap), typeof(AudioSource));
             With<GnomonicCameraScriptLevelMap>(camera).cameraTransformationSFX = With<AudioSource>(camera);
@@ -87,25 +108,17 @@ namespace Game.Tests
             foreach (var border in new[] { "TopBorder", "BottomBorder", "LeftBorder", "RightBorder" })
                 Set(plm, border + "Prefab", Prefab(border, typeof(BoxCollider)));
             plm.HubBoundaryGlow = Prefab("Glow");
-            Set(plm, "hubOffsets", new List<Vector3> { Vector3.zero });
-            Set(plm, "hubPiloStartPoints", new List<Vector3> { new Vector3(0.2f, -0.3f, 0) });
-            Set(plm, "hubStartGravityVectors", new List<Vector3> { Vector3.down });
+            Set(plm, "hubOffsets", new List<Vector3> { Vector3.zero, new Vector3(0, 10, 0) });
+            Set(plm, "hubPiloStartPoints", new List<Vector3> { new Vector3(0.2f, -0.3f, 0), new Vector3(0.2f, 9.7f, 0) });
+            Set(plm, "hubStartGravityVectors", new List<Vector3> { Vector3.down, Vector3.down });
             portals = new[] { Portal(hubLevelA, 0, 0.3f), Portal(hubLevelB, 0, -0.3f), Portal(hubLevelC, 1, 0) };
             blocks = new[] { Block(1, new Vector3(1.2f, 0.1f, 0)), Block(0, new Vector3(2.3f, -0.2f, 0)) };
 
-            sm = With<StateManager>(Obj("StateManager", typeof(StateManager)));
             Set(sm, "Moveableblocks", blocks.ToList());
-            Set(sm, "gravityBlocks", new List<GravitySwitchState>());
 
             // Level view, shown while in a level.
-            level = Obj("Level");
-            level.SetActive(false);
-            loader = With<LevelLoader>(Obj("LevelLoader", level.transform, typeof(LevelLoader), typeof(Volume)));
-            Set(loader, "globalVolume", With<Volume>(loader.gameObject));
-            var levelCamera = Obj("LevelCamera", level.transform, typeof(Camera), typeof(AudioSource), typeof(GnomonicCameraScript));
-            for (int i = 0; i < 4; i++) Obj("OtherCamera" + i, levelCamera.transform, typeof(Camera));
-            loader.gnomonicCameraScript = With<GnomonicCameraScript>(levelCamera);
-            loader.gnomonicCameraScript.cameraTransformationSFX = With<AudioSource>(levelCamera);
+            level = Hidden(Obj("Level"));
+            loader = LevelView(level.transform);
 
             var skyPrefab = Prefab("Skybox", typeof(SkyboxScript));
             Obj("Skybox", typeof(SkyboxScript));
@@ -115,7 +128,8 @@ namespace Game.Tests
             lm = lmGo.AddComponent<LevelManager>();
             lm.prehubLevels = prehub.ToList();
             lm.hubs = new List<Hub> { new Hub { hubName = "Hub 1", planes = new List<Plane> {
-                new Plane { levels = new List<LevelSO> { hubLevelA, hubLevelB } }, new Plane { levels = new List<LevelSO> { hubLevelC } } } } };
+                new Plane { levels = new List<LevelSO> { hubLevelA, hubLevelB } }, new Plane { levels = new List<LevelSO> { hubLevelC } } } },
+                new Hub { hubName = "Hub 2", planes = new List<Plane> { new Plane() } } };
             lm.Biomes = new List<Biome> { new Biome { biomeType = BiomeType.Temple } };
             lm.floatingPrefabs = new List<GameObject> { skyPrefab };
             lm.skyboxMaterials = new List<Material> { new Material((Shader)null) };
@@ -148,15 +162,27 @@ namespace Game.Tests
             Set(npcs, "finalTextLog", Obj("FinalTextLog", npcs.transform));
         }
 
-        /// <summary>A level: a cube of six faces under a PlaneManager, Pilo (Player) on face 0.</summary>
-        GameObject LevelPrefab()
+        /// <summary>The level view under `level`: the loader and its gnomonic camera, with the camera's four others.</summary>
+        internal static LevelLoader LevelView(Transform level)
         {
-            var root = Prefab("LevelObject", typeof(AudioSource), typeof(PlaneManager));
+            var loader = With<LevelLoader>(Obj("LevelLoader", level, typeof(LevelLoader), typeof(Volume)));
+            Set(loader, "globalVolume", With<Volume>(loader.gameObject));
+            var levelCamera = Obj("LevelCamera", level, typeof(Camera), typeof(AudioSource), typeof(GnomonicCameraScript));
+            for (int i = 0; i < 4; i++) Obj("OtherCamera" + i, levelCamera.transform, typeof(Camera));
+            loader.gnomonicCameraScript = With<GnomonicCameraScript>(levelCamera);
+            loader.gnomonicCameraScript.cameraTransformationSFX = With<AudioSource>(levelCamera);
+            return loader;
+        }
+
+        /// <summary>A level prefab under `prefabs`: a cube of six faces under a PlaneManager, Pilo (Player) and a goal orb on face 0.</summary>
+        internal static GameObject LevelPrefab(Transform prefabs)
+        {
+            var root = Obj("LevelObject", prefabs, typeof(AudioSource), typeof(PlaneManager));
             var pm = With<PlaneManager>(root);
             pm.isPlatonicSolid = true; pm.regularSidesNum = 4; pm.sideDist = 1f;
             foreach (var kind in new[] { "boundaryPrefab", "objectBoundaryPrefab" })
             {
-                var edge = Prefab(kind, typeof(BoxCollider), typeof(SpriteRenderer), typeof(BoundaryProperties));
+                var edge = Obj(kind, prefabs, typeof(BoxCollider), typeof(SpriteRenderer), typeof(BoundaryProperties));
                 Obj("Glow", edge.transform, typeof(SpriteRenderer));
                 Set(pm, kind, edge);
             }
@@ -211,22 +237,25 @@ namespace Game.Tests
             return block;
         }
 
-        /// <summary>The hub canvas: level title, hub minimap and the pause menu's settings page (closed).</summary>
+        /// <summary>
+        /// The hub canvas: the HUD (which Escape hides while paused), level title, hub minimap, the
+        /// pause menu of MenuScene (closed), finale timer and credits (hidden), and the UICamera.
+        /// </summary>
         void HubCanvas()
         {
-            var canvas = Obj("LevelMapCanvas", typeof(Canvas), typeof(GraphicRaycaster));
+            var canvas = Obj("LevelMapCanvas", typeof(Canvas), typeof(GraphicRaycaster), typeof(AudioSource));
+            Obj("HUD", canvas.transform);
             var title = Obj("LevelName", canvas.transform, typeof(TextMeshProUGUI), typeof(Animator));
             title.tag = "LevelNameUI";
             Obj("TMP_NewHints IntroComic", canvas.transform, typeof(TextMeshProUGUI), typeof(CustomHintScript)).SetActive(false);
-            var settings = Obj("SettingsMenu", canvas.transform, typeof(SettingsMenuScript));
-            settings.SetActive(false);
-            var sms = With<SettingsMenuScript>(settings);
-            foreach (var b in new[] { "DebugButton", "RunInBackgroundButton", "FullScreenButton", "ScreenTiltButton", "VSyncButton" })
-            {
-                var button = Obj(b, settings.transform);
-                Obj("Label", button.transform); Obj("State", button.transform, typeof(Image));
-                Set(sms, b, button);
-            }
+            settings = MenuScene.BuildSettings(canvas.transform, Art(), Art());
+            timer = Obj("FinaleTimer", canvas.transform, typeof(FinaleTimer));
+            Set(With<FinaleTimer>(timer), "timerText", With<TextMeshProUGUI>(Obj("Time", timer.transform, typeof(TextMeshProUGUI))));
+            var credits = Obj("Credits", canvas.transform);
+            credits.SetActive(false);
+            var ui = With<UICamera>(Obj("UICamera", typeof(AudioSource), typeof(UICamera)));
+            ui.Canvas = canvas;
+            Set(ui, "settingsTransform", settings.transform);
             var restart = Obj("RestartUI", canvas.transform, typeof(RestartUI), typeof(AudioSource));
             ring = With<RestartUI>(restart);
             // Each part has its own maximum alpha: 0.9, 0.85, ... 0.5.
@@ -240,11 +269,11 @@ namespace Game.Tests
                 Set(ring, list, new List<Sprite> { Art(), Art() });
             var lmc = canvas.AddComponent<LevelMapCanvas>();
             Set(lmc, "tmp_levelName", With<TextMeshProUGUI>(title));
-            Set(lmc, "settingsMenuScript", sms);
+            Set(Set(Set(lmc, "settingsMenuScript", settings), "FinaleTimer", timer), "ScrollingCredits", credits);
             Set(lmc, "HubMinimap", Minimap(canvas.transform));
         }
 
-        /// <summary>The minimap of hub 1: six plane tiles, each with its inner image.</summary>
+        /// <summary>The minimap of hubs 1 and 2: six plane tiles each, each with its inner image.</summary>
         GameObject Minimap(Transform canvas)
         {
             RectTransform Rect(string n, Transform p, System.Type t = null)
@@ -257,14 +286,19 @@ namespace Game.Tests
             var go = Rect("HubMinimap", canvas, typeof(HubMinimap)).gameObject;
             var mini = With<HubMinimap>(go);
             var uiType = typeof(HubMinimap).GetNestedType("HubUI", System.Reflection.BindingFlags.NonPublic);
-            var ui = System.Activator.CreateInstance(uiType, true);
-            var hub = Rect("Hub1", go.transform);
-            Set(ui, "hub", hub); Set(ui, "hubName", "Hub 1");
-            Set(ui, "GridBGRectTransform", Rect("GridBG", hub)); Set(ui, "RotationRectTransform", Rect("Rotation", hub));
-            Set(ui, "PlaneRectTransforms", Enumerable.Range(1, 6).Select(i => { var r = Rect("Plane" + i, hub); Rect("Inner", r); return r; }).ToList());
             var uis = (System.Collections.IList)System.Activator.CreateInstance(typeof(List<>).MakeGenericType(uiType));
-            uis.Add(ui);
+            for (int h = 1; h <= 2; h++)
+            {
+                var ui = System.Activator.CreateInstance(uiType, true);
+                var hub = Rect("Hub" + h, go.transform);
+                Set(ui, "hub", hub); Set(ui, "hubName", "Hub " + h);
+                Set(ui, "GridBGRectTransform", Rect("GridBG", hub)); Set(ui, "RotationRectTransform", Rect("Rotation", hub));
+                Set(ui, "PlaneRectTransforms", Enumerable.Range(1, 6).Select(i => { var r = Rect("Plane" + i, hub); Rect("Inner", r); return r; }).ToList());
+                uis.Add(ui);
+            }
             Set(mini, "hubUIs", uis);
+            // The rects it resizes as the pause menu opens and closes.
+            Set(Set(mini, "mapRT", go.transform.GetChild(0)), "headerRT", go.transform.GetChild(0).GetChild(0));
             Set(mini, "inputManager", ScriptableObject.CreateInstance<typography.InputManager>());
             foreach (var n in new[] { "HeaderText", "TeleportConfirmText", "TeleportCancelText" }) Set(mini, n, With<TextMeshProUGUI>(Obj(n, go.transform, typeof(TextMeshProUGUI))));
             Set(mini, "KeyboardPrompts", new List<string> { "Enter", "Esc" });
@@ -273,24 +307,31 @@ namespace Game.Tests
             return go;
         }
 
-        /// <summary>
-        /// Starts the game in the first prehub level and plays through them as the goal orbs do:
-        /// each orb sets the next prehub level and reloads, the last one leaves for the lobby.
-        /// </summary>
+        /// <summary>Ruin C becomes the finale: its own copy of the level, holding the finale orb, and the Crumbling the orb stops.</summary>
+        protected FinaleGoalOrb Finale()
+        {
+            var finale = hubLevelC.levelObject = Object.Instantiate(hubLevelC.levelObject, hubLevelC.levelObject.transform.parent);
+            var orb = Obj("FinaleGoalOrb", finale.transform.GetChild(0).GetChild(0), typeof(FinaleGoalOrb));
+            Obj("Spin", orb.transform);
+            Obj("Crumbling", typeof(Crumbling));
+            return With<FinaleGoalOrb>(orb);
+        }
+
+        /// <summary>Starts the game in the first prehub level and plays through the prehub levels left, touching each goal orb.</summary>
         protected void ToLobby(System.Action inFirstLevel = null)
         {
             Activate();
             Frames(0.2f);
             inFirstLevel?.Invoke();
-            for (int i = 1; i < prehub.Length; i++)
-            {
-                gm.TrySetNextPrehubLevel(true);
-                loader.NextLevelDelay(0f);
-                Frames(0.05f);
-            }
-            gm.CreateSaveFileWithDelay(0.25f);
-            lm.ExitLevelDelay(0.5f);
-            Frames(1f);
+            for (int i = gm.unplayedPrehubLevels.Count; i > 0; i--) TouchGoal();
+            Frames(0.4f);
+        }
+
+        /// <summary>The player touches the level's goal orb; 0.6 s pass.</summary>
+        protected void TouchGoal()
+        {
+            Object.FindObjectOfType<GoalOrb>().SendMessage("OnTriggerEnter", Object.FindObjectOfType<Player>().GetComponent<Collider>());
+            Frames(0.6f);
         }
 
         protected static void Near(Vector3 expected, Vector3 actual) =>
