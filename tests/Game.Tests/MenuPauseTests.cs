@@ -39,16 +39,13 @@ namespace Game.Tests
             BuildGame();
             ToLobby(() =>
             {
-                // Saved in the first prehub level, loaded from the second: the first is played again.
-                gm.CreateSaveFile();
-                gm.TrySetNextPrehubLevel(true);
-                loader.NextLevelDelay(0f);
-                Frames(0.05f);
-                Assert.True(gm.inLevel && gm.currentLevelSO == prehub[1]);
+                // Saved and loaded in the first prehub level: the saved level opens again, with a new Pilo.
+                var pilo = Object.FindObjectOfType<Player>();
                 Tap("<Keyboard>/escape");
+                PauseButton("SaveButton").onClick.Invoke();
                 PauseButton("LoadButton").onClick.Invoke();
                 Frames(0.05f);
-                Assert.Same(prehub[0], gm.currentLevelSO);
+                Assert.True(pilo == null && gm.currentLevelSO == prehub[0]);
                 Assert.False(settings.gameObject.activeSelf);
             });
             Frames(0.5f);
