@@ -57,9 +57,11 @@ namespace Game.Tests
             Set(end, "input", input); Set(end, "MainMenuButton", button);
             Set(end, "unblinkSprite", On); Set(end, "blinkSprite", Off);
             foreach (var f in new[] { "priletecLogoImage", "piloImage", "QRImage" }) Set(end, f, Ui(f, canvas.transform, typeof(Image)).GetComponent<Image>());
+            // Song 8 is the end scene's.
+            Set(MusicPlayer(Obj("AudioManager")), "songs", new List<AudioClip>(new AudioClip[8]) { AudioClip.Create("End", 1, 1, 1, false) });
             Activate();
             Frames();
-            Assert.Equal(8, Get<int>(AudioManager.Instance, "currentSongID"));
+            Assert.Equal("End", AudioManager.Instance.GetAudioSource().clip.name);
 
             Tap("<Keyboard>/enter");
             Frames(0.5f);
