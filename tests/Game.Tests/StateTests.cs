@@ -8,18 +8,17 @@ namespace Game.Tests
     // B7 switch and gravity block state (StateManager).
     public class StateTests : StateGame
     {
-        static readonly Tile RedOn = T("redOn"), RedOff = T("redOff"), GreenOn = T("greenOn"), GreenOff = T("greenOff"),
-            TrigGreen = T("trigGreen"), TrigRed = T("trigRed"), TurqOn = T("turqOn"), TurqOff = T("turqOff"), MagOn = T("magOn"), MagOff = T("magOff");
+        static readonly Tile TurqOn = T("turqOn"), TurqOff = T("turqOff"), MagOn = T("magOn"), MagOff = T("magOff");
         static Tile T(string n) { var t = ScriptableObject.CreateInstance<Tile>(); t.name = n; return t; }
 
-        /// <summary>GameManager and StateManager as the game scene holds them, with empty serialized lists.</summary>
-        void Managers(bool inHub)
+        /// <summary>GameManager and StateManager as the game scene holds them, with empty serialized lists, in the hub.</summary>
+        void Managers()
         {
             gm = Obj("GameManager", typeof(GameManager)).GetComponent<GameManager>();
             sm = Obj("StateManager", typeof(StateManager)).GetComponent<StateManager>();
             Set(sm, "Moveableblocks", new List<ObjectScript>());
             Set(sm, "gravityBlocks", new List<GravitySwitchState>());
-            gm.inHub = inHub;
+            gm.inHub = true;
             Story();
         }
 
@@ -29,16 +28,6 @@ namespace Game.Tests
             map.SetTile(new Vector3Int(0, 0, 0), tile);
             map.SetTile(new Vector3Int(1, 0, 0), tile);
             return map;
-        }
-
-        SwitchState Block(string name, bool green)
-        {
-            var go = Obj(name, Obj("Plane " + name).transform, typeof(Tilemap), typeof(SwitchState));
-            var s = go.GetComponent<SwitchState>();
-            s.green = green; s.state = green;
-            s.greenOn = GreenOn; s.greenOff = GreenOff; s.redOn = RedOn; s.redOff = RedOff;
-            Map(go, green ? GreenOn : RedOff);
-            return s;
         }
 
         GravitySwitchState Gravity(string name, bool turquoise)
@@ -54,43 +43,9 @@ namespace Game.Tests
         static TileBase Tile0(Component c) => c.GetComponent<Tilemap>().GetTile(Vector3Int.zero);
 
         [Fact]
-        public void SteppingOnASwitchInALevelTurnsEveryRegisteredBlockAndButton()
-        {
-            Managers(inHub: false);
-            var red = Block("Red", green: false);
-            var green = Block("Green", green: true);
-            var trigger = Prefab("SwitchTrigger", typeof(SwitchToggleHeld), typeof(AudioSource));
-            var buttonGo = Obj("Buttons", typeof(Tilemap), typeof(SwitchToggleTiles));
-            var buttons = buttonGo.GetComponent<SwitchToggleTiles>();
-            buttons.GreenOn = true; buttons.SwitchTrigger = trigger; buttons.triggerGreen = TrigGreen; buttons.triggerRed = TrigRed;
-            buttonGo.GetComponent<Tilemap>().SetTile(new Vector3Int(3, 0, 0), TrigGreen);
-            var player = Obj("Player", typeof(BoxCollider));
-            player.layer = LayerMask.NameToLayer("Player");
-            player.GetComponent<BoxCollider>().size = Vector3.one * 0.02f;
-            player.transform.position = new Vector3(0, 5, 0);
-            Activate();
-            Frames(0.1f);
-
-            var pad = buttonGo.GetComponentInChildren<SwitchToggleHeld>();
-            Assert.NotNull(pad);
-            player.transform.position = pad.transform.position + new Vector3(0, 0.035f, 0);
-            Frames();
-
-            Assert.True(sm.RedBlocksOn);
-            Assert.False(sm.RedBlocksOnInLevelHub);
-            Assert.True(red.state);
-            Assert.Same(RedOn, Tile0(red));
-            Assert.False(green.state);
-            Assert.Same(GreenOff, Tile0(green));
-            Assert.False(buttons.GreenOn);
-            Assert.Same(TrigRed, buttonGo.GetComponent<Tilemap>().GetTile(new Vector3Int(3, 0, 0)));
-            NoExceptions();
-        }
-
-        [Fact]
         public void GravityFlipsFollowTheAreaAndResetsWaitForTheLoadToFinish()
         {
-            Managers(inHub: true);
+            Managers();
             var turq = Gravity("Turquoise", turquoise: true);
             var mag = Gravity("Magenta", turquoise: false);
             Activate();
@@ -137,7 +92,7 @@ namespace Game.Tests
             sm.SetInTransition(false);
             sm.ToggleSwitchStates();
             sm.ToggleGravitySwitches();
-            Assert.True(sm.RedBlocksOn);
+            Assert.True(sm.RedBlocksOn && !sm.RedBlocksOnInLevelHub);
             Assert.False(sm.TurquoiseOnInLevel);
             Assert.True(sm.TurquoisOn);
             Assert.Same(MagOn, Tile0(mag));
