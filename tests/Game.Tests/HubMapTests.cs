@@ -21,12 +21,12 @@ namespace Game.Tests
             Load();
             var header = Get<TextMeshProUGUI>(Minimap, "HeaderText");
             var prompt = Get<GameObject>(Minimap, "TeleportPrompt");
-            Assert.Equal("Act 1", header.text);
+            Assert.Equal("Hub 1", header.text);
 
             GM.paused = true;
             Tap("<Gamepad>/rightShoulder");
             Assert.True(prompt.activeSelf);
-            Assert.Equal("Act 2", header.text);
+            Assert.Equal("Hub 2", header.text);
             Assert.False(Minimap.transform.Find("Hub1").gameObject.activeSelf);
             Tap("<Keyboard>/backspace");
             Assert.False(prompt.activeSelf);
@@ -38,7 +38,7 @@ namespace Game.Tests
             Frames(0.1f);
             Assert.True(prompt.activeSelf);
             Tap("<Keyboard>/3");
-            Assert.Equal("Act 2", header.text);
+            Assert.Equal("Hub 2", header.text);
             // The pointer entering or leaving the map counts as input too: the preview lasts 15 s from the last.
             var pointer = new UnityEngine.EventSystems.PointerEventData(null);
             Frames(10f);

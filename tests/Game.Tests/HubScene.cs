@@ -151,12 +151,7 @@ namespace Game.Tests
             Set(SM, "gravityBlocks", new List<GravitySwitchState>());
             Obj("SpeedrunClock", typeof(SpeedrunClock));
             Obj("EventSystem", typeof(EventSystem));
-            Obj("Story", typeof(StoryEvents));
-            var npcs = Obj("NPCs");
-            var npc = npcs.AddComponent<NPCManager>();
-            foreach (var f in new[] { "HubArchaeologists", "HubAquas", "HubStrangers", "HubMiners" })
-                Set(npc, f, Enumerable.Range(0, 3).Select(i => Obj(f + i, npcs.transform)).ToArray());
-            Set(npc, "finalTextLog", Obj("FinalTextLog", npcs.transform));
+            StateGame.Story();
             BuildUI();
         }
 
@@ -164,33 +159,8 @@ namespace Game.Tests
         {
             var inputManager = ScriptableObject.CreateInstance<typography.InputManager>();
             var canvas = Root(UI("LevelMapCanvas", null));
-            var mm = UI("HubMinimap", canvas.transform);
-            Minimap = mm.AddComponent<HubMinimap>();
-            var hubUIType = typeof(HubMinimap).GetNestedType("HubUI", System.Reflection.BindingFlags.NonPublic);
-            var hubUIs = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(hubUIType));
-            for (int h = 1; h <= 2; h++)
-            {
-                var ui = Activator.CreateInstance(hubUIType);
-                var hub = UI("Hub" + h, mm.transform);
-                Set(ui, "hub", hub.transform);
-                Set(ui, "hubName", "Act " + h);
-                Set(ui, "GridBGRectTransform", UI("GridBG", hub.transform).transform);
-                Set(ui, "RotationRectTransform", UI("Rotation", hub.transform).transform);
-                var planes = Get<List<RectTransform>>(ui, "PlaneRectTransforms");
-                for (int p = 1; p <= 6; p++)
-                {
-                    var rt = UI("Plane" + p, hub.transform, typeof(Image));
-                    UI("Icon", rt.transform, typeof(Image));
-                    planes.Add((RectTransform)rt.transform);
-                }
-                hubUIs.Add(ui);
-            }
-            Set(Minimap, "hubUIs", hubUIs);
-            Set(Minimap, "inputManager", inputManager);
-            foreach (var f in new[] { "HeaderText", "TeleportConfirmText", "TeleportCancelText" }) Set(Minimap, f, UI(f, mm.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
-            foreach (var f in new[] { "TeleportPrompt", "Lock", "TeleportButton", "CancelButton" }) { var o = UI(f, mm.transform); o.SetActive(false); Set(Minimap, f, o); }
-            foreach (var f in new[] { "Arrow_L_Prompt", "Arrow_R_Prompt" }) Set(Minimap, f, UI(f, mm.transform, typeof(Image)).GetComponent<Image>());
-            foreach (var f in new[] { "KeyboardPrompts", "XBoxPrompts", "PlaystationPrompts" }) Set(Minimap, f, new List<string> { "Enter", "Back" });
+            var mm = StateGame.Minimap(canvas.transform);
+            Minimap = mm.GetComponent<HubMinimap>();
 
             Canvas = canvas.AddComponent<LevelMapCanvas>();
             Set(Canvas, "tmp_levelName", UI("LevelName", canvas.transform, typeof(TextMeshProUGUI), typeof(Animator)).GetComponent<TextMeshProUGUI>());

@@ -153,7 +153,7 @@ namespace Game.Tests
         }
 
         /// <summary>StoryEvents and NPCManager with three variants of each hub NPC, which GameManager shows on hub entry.</summary>
-        protected void Story()
+        internal static void Story()
         {
             Obj("StoryEvents", typeof(StoryEvents));
             var npcs = With<NPCManager>(Obj("NPCManager", typeof(NPCManager)));
@@ -274,7 +274,7 @@ namespace Game.Tests
         }
 
         /// <summary>The minimap of hubs 1 and 2: six plane tiles each, each with its inner image.</summary>
-        GameObject Minimap(Transform canvas)
+        internal static GameObject Minimap(Transform canvas)
         {
             RectTransform Rect(string n, Transform p, System.Type t = null)
             {
@@ -301,9 +301,9 @@ namespace Game.Tests
             Set(Set(mini, "mapRT", go.transform.GetChild(0)), "headerRT", go.transform.GetChild(0).GetChild(0));
             Set(mini, "inputManager", ScriptableObject.CreateInstance<typography.InputManager>());
             foreach (var n in new[] { "HeaderText", "TeleportConfirmText", "TeleportCancelText" }) Set(mini, n, With<TextMeshProUGUI>(Obj(n, go.transform, typeof(TextMeshProUGUI))));
-            Set(mini, "KeyboardPrompts", new List<string> { "Enter", "Esc" });
+            foreach (var n in new[] { "KeyboardPrompts", "XBoxPrompts", "PlaystationPrompts" }) Set(mini, n, new List<string> { "Enter", "Esc" });
             foreach (var n in new[] { "Arrow_L_Prompt", "Arrow_R_Prompt" }) Set(mini, n, With<Image>(Rect(n, go.transform).gameObject));
-            foreach (var n in new[] { "TeleportPrompt", "Lock", "TeleportButton", "CancelButton" }) Set(mini, n, Obj(n, go.transform));
+            foreach (var n in new[] { "TeleportPrompt", "Lock", "TeleportButton", "CancelButton" }) Set(mini, n, Hidden(Obj(n, go.transform)));
             return go;
         }
 
