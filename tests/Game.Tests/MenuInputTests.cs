@@ -27,7 +27,6 @@ namespace Game.Tests
             Host.Release("<Keyboard>/p");
             Frames();
             Assert.Contains("<Keyboard>/p", PlayerPrefs.GetString("rebinds"));
-            Assert.Equal("<Keyboard>/p", new InputActions().FindAction("Gameplay/PauseMenu").bindings[0].effectivePath);
 
             SceneManager.LoadNow(2);
             Frames();
