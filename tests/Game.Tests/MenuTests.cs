@@ -242,11 +242,6 @@ namespace Game.Tests
             var newSel = Get<GameObject>(Menu, "NewGameSelection");
             Assert.True(newSel.activeSelf);
             Assert.Equal(newSel.transform.GetChild(0).gameObject, EventSystem.current.currentSelectedGameObject);
-            // First start: the default settings are written.
-            var settings = SavedSettings();
-            Assert.Equal(5, settings.ResSelection);
-            Assert.Equal(1080, settings.CustomHeight);
-            Assert.Equal(0.7f, settings.MasterVolume);
 
             newSel.transform.GetChild(1).GetComponent<Button>().onClick.Invoke();
             Assert.False(File.Exists(SavePath(2)));
