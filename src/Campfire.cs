@@ -6,6 +6,7 @@ public class Campfire : MonoBehaviour
     [SerializeField] private bool turnedOn;
     [SerializeField] private Transform fire;
     private bool complete = false;
+    public bool TurnedOn => turnedOn;
 
     [SerializeField] private AudioSource fireGrowSound;
     [SerializeField] private PlaneManager planeManager;

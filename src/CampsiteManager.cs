@@ -29,6 +29,9 @@ public class CampsiteManager : MonoBehaviour
             if (fire != null)
             {
                 fires.Add(fire);
+                // A fire placed lit counts as lit from the start.
+                if (fire.TurnedOn)
+                    firesLit++;
             }
         }
     }

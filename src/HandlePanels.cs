@@ -73,7 +73,7 @@ public class HandlePanels : MonoBehaviour
                 }
                 
             }
-            
+            newItem = false;
         }
         else
         {
@@ -153,8 +153,6 @@ public class HandlePanels : MonoBehaviour
     // pickup calls this so the panels are aware and open the correct tab after being found
     public void NewestIs(bool isComic, int index)
     {
-        // newItem is never cleared here, so every later open still jumps to this entry until
-        // another pickup replaces it.
         this.newItem = true;
         this.newestIsComic = isComic;
         this.newestIndex = index;

@@ -231,9 +231,9 @@ public class LevelManager : MonoBehaviour
     {
         hubMinimap?.CancelTeleport(-1);
 
-        // More than one unplayed prehub level marks a plain level; otherwise the entered level
-        // counts as a hub level. The two flags are always set opposite.
-        if (Singleton<GameManager>.Instance.unplayedPrehubLevels.Count > 1)
+        // Entering an unplayed prehub level, the last one included, marks a plain level; otherwise
+        // the entered level counts as a hub level. The two flags are always set opposite.
+        if (Singleton<GameManager>.Instance.unplayedPrehubLevels.Contains(Singleton<GameManager>.Instance.currentLevelSO))
         {
             Singleton<GameManager>.Instance.inLevel = true;
             Singleton<GameManager>.Instance.inHubLevel = false;

@@ -125,6 +125,7 @@ public class NPCInteract : MonoBehaviour
         }
         if (bag != null)
             bag.gameObject.SetActive(true);
+        InvokeRepeating(nameof(PlayIdleSquish), idleSquishRepeatRate, idleSquishRepeatRate);
     }
 
     private void OnDisable()
@@ -214,10 +215,12 @@ public class NPCInteract : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs for every conversation end while subscribed, not only ones started by this NPC.
+    /// Runs for every conversation end while subscribed; only the NPC in that conversation reacts.
     /// </summary>
     private void OnConversationEnded(Transform actor)
     {
+        if (!isInConversation)
+            return;
         GameManager.Instance.inGame = true;
         currentCooldown = maxCooldown;
 
@@ -406,11 +409,9 @@ public class NPCInteract : MonoBehaviour
         while (totalTime < squishDuration)
         {
             float t = totalTime / squishDuration;
-            // Worked numbers: at t=0 the sine term is sin(pi/8)≈0.383, so the bracket is about
-            // 0.459 and the multiplier is about 1+0.19*amount; at t=0.375 the sine is 1 and the
-            // bracket is 1-√2, giving exactly 1-amount. With largeSquishAmount 0.2 the height dips
-            // to 0.8 of the original and the width grows to 1.25.
-            float squishAmountMultiplier = 1 + squishAmount / (1 + Mathf.Sqrt(2)) * (1 - Mathf.Sqrt(2) * Mathf.Sin(Mathf.PI / 2 * (2 * t + 0.25f)));
+            // Equals 1 at t = 0 and t = 1, so the squish starts and ends at normal scale; the height
+            // dips to 1-amount at t = 0.1 and 0.9 and stretches to 1+amount at t = 0.5.
+            float squishAmountMultiplier = 1 + squishAmount / (1 + Mathf.Sqrt(2)) * (1 - Mathf.Sqrt(2) * Mathf.Sin(Mathf.PI * (2.5f * t + 0.25f)));
 
 
             // squish

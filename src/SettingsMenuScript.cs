@@ -969,7 +969,7 @@ public class SettingsMenuScript : MonoBehaviour, IPointerEnterHandler
         else{
             GameManager.Instance.LoadSaveFile();
             levelMapCanvas.CloseFinaleTimer();
-            FindAnyObjectByType<PlayerLevelMap>().collidingPortals.Clear();
+            FindObjectOfType<PlayerLevelMap>(true).collidingPortals.Clear();
         }
         
         Back();

@@ -15,7 +15,7 @@ namespace UnityEngine
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(Object obj, float at)> toDestroy = new List<(Object, float)>();
-        class InvokeEntry { public MonoBehaviour target; public string method; public float at; }
+        class InvokeEntry { public MonoBehaviour target; public string method; public float at, repeat = -1f; }
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static float fixedAccumulator;
@@ -331,8 +331,8 @@ namespace UnityEngine
         }
         static readonly object NextFrame = new object();
 
-        internal static void AddInvoke(MonoBehaviour mb, string name, float time) =>
-            invokes.Add(new InvokeEntry { target = mb, method = name, at = Time.time + time });
+        internal static void AddInvoke(MonoBehaviour mb, string name, float time, float repeat = -1f) =>
+            invokes.Add(new InvokeEntry { target = mb, method = name, at = Time.time + time, repeat = repeat });
         internal static void CancelInvoke(MonoBehaviour mb, string name) => invokes.RemoveAll(i => i.target == mb && (name == null || i.method == name));
         internal static bool IsInvoking(MonoBehaviour mb, string name) => invokes.Any(i => i.target == mb && i.method == name);
 
@@ -373,7 +373,7 @@ namespace UnityEngine
             foreach (var inv in invokes.ToList())
             {
                 if (!invokes.Contains(inv) || Time.time < inv.at - 1e-5f) continue;
-                invokes.Remove(inv);
+                if (inv.repeat > 0f) inv.at += inv.repeat; else invokes.Remove(inv);
                 if (!inv.target.destroyed) Call(inv.target, inv.method);
             }
             foreach (var mb in Behaviours().ToList()) if (mb.started && mb.isActiveAndEnabled && !mb.destroyed) Call(mb, "LateUpdate");

@@ -174,6 +174,7 @@ namespace UnityEngine
         public void StopAllCoroutines() => Host.StopAllCoroutines(this);
 
         public void Invoke(string methodName, float time) => Host.AddInvoke(this, methodName, time);
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => Host.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => Host.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => Host.CancelInvoke(this, methodName);
         public bool IsInvoking(string methodName) => Host.IsInvoking(this, methodName);

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // A6 pause menu in the game scene of StateGame: back to the lobby (a finale countdown stops), load game.
+    // A6 pause menu in the game scene of StateGame: back to the lobby (a finale countdown stops), load game (level, lobby, ruin).
     public class MenuPauseTests : StateGame
     {
         static void Tap(string control) { Host.Press(control); Frames(); Host.Release(control); Frames(); }
@@ -63,6 +63,18 @@ namespace Game.Tests
             Assert.Empty(plm.collidingPortals);
             Assert.False(timer.activeSelf || settings.gameObject.activeSelf);
             Assert.True(gm.inHub && levelMap.activeSelf);
+
+            // In a ruin the save reopens that ruin and the menu closes, the portal let go as in the lobby.
+            portals[0].LoadScene();
+            Frames(0.6f);
+            Tap("<Keyboard>/escape");
+            PauseButton("SaveButton").onClick.Invoke();
+            plm.collidingPortals.Add(portals[0]);
+            PauseButton("LoadButton").onClick.Invoke();
+            Frames(0.5f);
+            Assert.True(gm.inHubLevel && level.activeSelf && gm.currentLevelSO == hubLevelA);
+            Assert.Empty(plm.collidingPortals);
+            Assert.False(settings.gameObject.activeSelf || gm.paused);
             NoExceptions();
         }
     }

@@ -59,10 +59,10 @@ namespace Game.Tests
                 Assert.True(gm.TrySetNextPrehubLevel(true));
                 Assert.Same(prehub[i], gm.currentLevelSO);
             }
-            // With one prehub level left, entering a level counts as a hub level.
+            // The last prehub level, entered as when a save made in it is continued, is still a plain level.
             Assert.Same(prehub[4], gm.unplayedPrehubLevels.Single());
             lm.EnterLevel();
-            Assert.True(gm.inHubLevel && !gm.inLevel);
+            Assert.True(gm.inLevel && !gm.inHubLevel);
             Assert.False(gm.TrySetNextPrehubLevel(true));
             Assert.Empty(gm.unplayedPrehubLevels);
             Assert.Same(hubLevelC, gm.FindLevelByName("Ruin C"));

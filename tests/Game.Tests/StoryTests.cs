@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -273,6 +274,12 @@ public class StoryTests : StoryScene
 
         Tap("<Keyboard>/tab");
         Assert.True(!menu.activeSelf && GameManager.Instance.inGame);
+
+        panels.NewestIs(false, 2); // as a pickup tells it: the next opening shows log 2, the one after the newest log again
+        Tap("<Keyboard>/tab");
+        Assert.Equal("two", fill.GetComponent<TextMeshProUGUI>().text);
+        Tap("<Keyboard>/tab"); Tap("<Keyboard>/tab");
+        Assert.Equal("the fifth log", fill.GetComponent<TextMeshProUGUI>().text);
     }
 
     [Fact]
@@ -327,6 +334,13 @@ public class StoryTests : StoryScene
         npc.bag = With(Add<Bag>("Bag", npc.transform, typeof(SpriteRenderer)), "fillAmount", 2); // two thirds full
         npc.bag.bagSpritesWithPickaxe = art.GetRange(0, 3); npc.bag.bagSpritesWithoutPickaxe = art.GetRange(3, 3);
         Sprite Bag() => npc.bag.GetComponent<SpriteRenderer>().sprite;
+        // Another glitch relic, never talked to: the miner's conversation end leaves it alone.
+        var relic = Add<NPCInteract>("Relic", null, typeof(AudioSource), typeof(BoxCollider), typeof(DialogueSystemTrigger));
+        relic.interactMessage = Obj("RelicPrompt", relic.transform);
+        var otherItem = Add<ObjectInteract>("OtherGlitchItem");
+        otherItem.glitchObjectIndex = 5;
+        With(relic, "inputManager", ScriptableObject.CreateInstance<typography.InputManager>(), "IsGlitchObject", true, "objectInteract", otherItem);
+        float[] Heights(int frames) => Array.ConvertAll(new int[frames], _ => { Frames(); return npc.transform.localScale.y; });
         Activate();
         Frames();
         Assert.Same(art[4], Bag());
@@ -347,17 +361,19 @@ public class StoryTests : StoryScene
         Assert.Equal("Keyboard", DialogueLua.GetVariable("InputDevice").asString);
         Assert.False(GameManager.Instance.inGame);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Another conversation is already active"));
+        var talkSquish = Heights(21); // from its own height it dips first, stretches to 1.2 and settles back
+        Assert.True(talkSquish[0] < 1f && talkSquish.Max() > 1.19f && Math.Abs(talkSquish[^1] - 1f) < 0.05f);
 
         Tap("<Keyboard>/backspace");
         Assert.True(!DialogueManager.IsConversationActive && GameManager.Instance.inGame);
-        Assert.True(item == null);
+        Assert.True(item == null && otherItem != null);
         Assert.True(Bag() == art[4] && Anim(npc, 1).GetBool("Mining"));
         Assert.Equal(new List<int> { 4 }, glitch.collectedItemsIndex);
         Assert.True(Get<bool>(volume, "DoesSuppressHint")); // switched once, not back and forth
         Tap("<Keyboard>/e");
         Assert.False(DialogueManager.IsConversationActive || npc.interactMessage.activeSelf); // cooling down
 
-        Frames(1f);
+        Assert.InRange(Heights(70).Max(), 1.04f, 1.06f); // cooling down, it squishes idly every 1.1 s
         Tap("<Gamepad>/buttonNorth");
         Assert.Equal("XboxController", DialogueLua.GetVariable("InputDevice").asString);
         npc.EndDialogue();
@@ -431,24 +447,21 @@ public class StoryTests : StoryScene
         {
             var fire = Add<Campfire>("Fire" + i, campsite.transform, typeof(AudioSource));
             flames[i] = Add<SpriteRenderer>("Flame", fire.transform);
-            With(fire, "fire", flames[i].transform, "fireGrowSound", fire.GetComponent<AudioSource>(), "planeManager", cubes[i] = Cube(i));
+            With(fire, "fire", flames[i].transform, "fireGrowSound", fire.GetComponent<AudioSource>(), "planeManager", cubes[i] = Cube(i), "turnedOn", i == 0);
         }
         var guitar = Add<Guitar>("Guitar", campsite.transform, typeof(SpriteRenderer)).transform;
         With(campsite, "guitar", guitar.GetComponent<Guitar>());
         float Rock() => Mathf.DeltaAngle(0, guitar.localEulerAngles.z);
         Activate();
         Frames();
-        Assert.Equal(-3.3f, flames[0].transform.localPosition.y, 3);
+        Assert.Equal(0.565f, flames[0].transform.localPosition.y, 3); // placed lit: it counts as lit
 
-        for (int i = 0; i < 2; i++)
-        {
-            StandOn(cubes[i], 5, 2);
-            Frames(2.5f);
-            Assert.Equal(0.565f, flames[i].transform.localPosition.y, 3);
-            Assert.Equal("Song27", music.clip.name);
-            Assert.Equal(Color.white, flames[i].color);
-            Assert.False(SteamWorksObjectScript.Instance.GetAchievement("REUNITE_THE_PAST"));
-        }
+        StandOn(cubes[1], 5, 2);
+        Frames(2.5f);
+        Assert.Equal(0.565f, flames[1].transform.localPosition.y, 3);
+        Assert.Equal("Song27", music.clip.name);
+        Assert.Equal(Color.white, flames[1].color);
+        Assert.False(SteamWorksObjectScript.Instance.GetAchievement("REUNITE_THE_PAST"));
         Assert.Equal(-3.3f, flames[2].transform.localPosition.y, 3);
 
         StandOn(cubes[2], 5, 2);
@@ -464,9 +477,9 @@ public class StoryTests : StoryScene
         Assert.InRange(Rock(), -15f, -14f);
 
         // Leaving a fire lit before completion brings the hub's music back; coming back plays the completed song.
-        StandOn(cubes[0], 0, 0); Frames();
+        StandOn(cubes[1], 0, 0); Frames();
         Assert.Equal("Song1", music.clip.name);
-        StandOn(cubes[0], 5, 2); Frames();
+        StandOn(cubes[1], 5, 2); Frames();
         Assert.Equal("Song28", music.clip.name);
     }
 
