@@ -61,7 +61,7 @@ public class SkyboxScript : MonoBehaviour
             {
                 // Hue swings by at most 0.08 * hueShiftAmount; adding 1 before % 1 wraps a
                 // negative result back into 0..1, e.g. 0.03 - 0.05 + 1 gives 0.98.
-                currentHue = ((startHues[i] + 0.08f * Sin(Time.time * speed + RandomWaveOffsets[(i + 1) % _materials.Count]) * hueShiftAmount + 1) % 1);
+                currentHue = ((startHues[i] + 0.08f * Sin(Time.time * speed + RandomWaveOffsets[(i + 1) % RandomWaveOffsets.Count]) * hueShiftAmount + 1) % 1);
                 currentColor = Color.HSVToRGB(currentHue, startSaturations[i] , startValues[i]);
 
                 // Colour is rebuilt from a normalised RGB, so scaling by the start total restores
@@ -108,16 +108,16 @@ public class SkyboxScript : MonoBehaviour
                 startReds.Add(_meshRenderers[i].material.GetFloat(_red));
                 startGreens.Add(_meshRenderers[i].material.GetFloat(_green));
                 startBlues.Add(_meshRenderers[i].material.GetFloat(_blue));
-                // A material with _Red, _Green and _Blue all zero gives a total of zero, and the
-                // divisions below then produce NaN.
+                // A material with _Red, _Green and _Blue all zero gives a total of zero; the
+                // divisions below then divide by Epsilon, so it stays black instead of NaN.
                 startTotalValues.Add(startReds[startReds.Count - 1] + startGreens[startGreens.Count - 1] + startBlues[startBlues.Count - 1]);
 
                 hue = 0; saturation = 0; value = 0;
                 // Dividing by the sum gives channels that add to 1, so hue and saturation come
                 // from colour alone and brightness is restored later from the total.
-                Color.RGBToHSV(new Color(startReds[startReds.Count - 1] / startTotalValues[startTotalValues.Count - 1],
-                    startGreens[startGreens.Count - 1] / startTotalValues[startTotalValues.Count - 1],
-                    startBlues[startBlues.Count - 1] / startTotalValues[startTotalValues.Count - 1]),
+                Color.RGBToHSV(new Color(startReds[startReds.Count - 1] / Max(startTotalValues[startTotalValues.Count - 1], Epsilon),
+                    startGreens[startGreens.Count - 1] / Max(startTotalValues[startTotalValues.Count - 1], Epsilon),
+                    startBlues[startBlues.Count - 1] / Max(startTotalValues[startTotalValues.Count - 1], Epsilon)),
                     out hue, out saturation, out value);
 
                 startHues.Add(hue);

@@ -23,7 +23,7 @@ namespace Game.Tests
                 var m = C<MeshRenderer>("Cube" + i, sky).material;
                 m.SetFloat("_Red", 2f); m.SetFloat("_Green", 1f + i); m.SetFloat("_Blue", 1f);
             }
-            C<MeshRenderer>("Glow", sky); // not a cube
+            C<MeshRenderer>("Glow", sky).material.SetFloat("_Red", 1f); // not a cube, though its colour shifts too
             Activate();
             Frames(0.1f);
             var cubes = Object.FindObjectsOfType<SkyboxScript>().Single(s => s.transform.childCount > 0).transform;
