@@ -86,7 +86,7 @@ public class FinaleGoalOrb : MonoBehaviour
 
             if (playFinaleComic)
             {
-                StoryEvents.current.MemoryShardTrigger(7, null);
+                StoryEvents.current.MemoryShardTrigger(DialogueLua.GetVariable("FinalChoiceGoHome", false) ? 6 : 7, null);
                 other.gameObject.GetComponent<Player>().creditsPlaying = true;
                 // Ascending is the default when the dialogue variable is absent.
                 choseToAscend = !DialogueLua.GetVariable("FinalChoiceGoHome", false);

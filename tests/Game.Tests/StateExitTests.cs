@@ -127,6 +127,14 @@ namespace Game.Tests
             var save = SaveSystem.Load();
             Assert.False(save.inHubLevel);
             Assert.True(save.Levels.Single(l => l.levelTag == "1-2A").completed);
+
+            // Back in the finale, a player who chose to go home gets the going-home comic instead.
+            story.comicStrips[6] = ending.gameObject;
+            DialogueLua.SetVariable("FinalChoiceGoHome", true);
+            portals[2].LoadScene();
+            Frames(1.5f);
+            Object.FindObjectOfType<FinaleGoalOrb>().SendMessage("OnTriggerEnter", Object.FindObjectOfType<Player>().GetComponent<Collider>());
+            Assert.Equal(new List<int> { 7, 6 }, story.shownComics);
             NoExceptions();
         }
     }
