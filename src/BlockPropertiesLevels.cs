@@ -82,10 +82,10 @@ public class BlockPropertiesLevels : MonoBehaviour
 
         for (int i = 0; i < SpawnedBoxEffectsTransform.Count; i++)
         {
-            // Unlike Start, these targets are not divided by .05, so the layout reached at period
-            // 1 differs from the one set in Start.
-            SpawnedBoxEffectsTransform[i].localPosition = Vector3.Lerp(Vector3.zero, new Vector3(0, 0, .1f * (i + 1)), period);
-            SpawnedBoxEffectsTransform[i].localScale = Vector3.Lerp(Vector3.one, Vector3.one * (.048f - .002f * i), period);
+            // As in Start, the targets are divided by .05, so period 1 reaches the layout set in
+            // Start.
+            SpawnedBoxEffectsTransform[i].localPosition = Vector3.Lerp(Vector3.zero, new Vector3(0, 0, .1f * (i + 1) / .05f), period);
+            SpawnedBoxEffectsTransform[i].localScale = Vector3.Lerp(Vector3.one, Vector3.one * (.048f - .002f * i) / .05f, period);
 
             var tempTilemap = SpawnedBoxEffectsTransform[i].Find("Blocks").GetComponent<Tilemap>();
             tempTilemap.color = Color.Lerp(new Color(1f, 1f, 1f, 0), new Color(1f, 1f, 1f, rainbowEffectStrength - .02f * i), period);

@@ -58,6 +58,10 @@ namespace Game.Tests
             Assert.All(new Component[] { hub, start }, b => Assert.Equal(2, b.GetComponentsInChildren<MeshCollider>().Count(c => c.gameObject.layer == L("Floor"))));
             Assert.Equal(new Color(0.7f, 0.7f, 1f), hub.GetComponent<TilemapRenderer>().material.GetColor("_BaseColor"));
             Assert.Equal(new Vector3(0f, 0f, 2f), hub.SpawnedBoxEffectsTransform[0].localPosition);
+            // Back from the 3D view, the copies end where Start put them.
+            hub.InterpolateEffects(false, 1f);
+            Near(new Vector3(0f, 0f, 2f), hub.SpawnedBoxEffectsTransform[0].localPosition);
+            Near(Vector3.one * 0.96f, hub.SpawnedBoxEffectsTransform[0].localScale);
 
             Assert.Empty(start.GetComponentsInChildren<BoxCollider>());
             start.RecreateEdgeBlockExtensionColliders();
