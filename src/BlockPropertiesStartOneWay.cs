@@ -21,8 +21,8 @@ public class BlockPropertiesStartOneWay : MonoBehaviour
 
     private void Awake()
     {
-        // This overwrites any Tilemap assigned in the inspector. generateColliders is never read
-        // here, so the colliders are always built.
+        // This overwrites any Tilemap assigned in the inspector. The colliders are built only
+        // while generateColliders is set.
         tilemap = GetComponent<Tilemap>();
 
         // Iterate over all cells within the tilemap bounds
@@ -47,7 +47,7 @@ public class BlockPropertiesStartOneWay : MonoBehaviour
             Vector2Int flatPositions = new Vector2Int(position.x, position.y);
             tilePositions.Add(flatPositions);
         }
-        CreateBlockColliders(tilePositions, 6);
+        if (generateColliders) CreateBlockColliders(tilePositions, 6);
     }
 
 
