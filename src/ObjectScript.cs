@@ -398,8 +398,9 @@ public class ObjectScript : MonoBehaviour
         // return value tells the pusher whether to snap.
         if (!isFrozen && IceSlide && !sliding)
         {
-            // The receiver checks its own path first, so a receiver that is blocked still counts
-            // as accepted but does not start moving.
+            // The receiver checks its own path first, along the pusher's direction, so a receiver
+            // that is blocked still counts as accepted but does not start moving.
+            slideMotionVel = iceMomentum;
             bool stopped = StopSlidingIfStopped();
             if (!stopped)
             {
