@@ -24,8 +24,9 @@ public class RaycastLogger : MonoBehaviour
 
         results.Clear();
         // The raycast uses the EventSystem cached in Start, while the null check below reads the
-        // current one; a later EventSystem swap is not picked up here.
-        eventSystem.RaycastAll(pointerEventData, results);
+        // current one; a later EventSystem swap is not picked up here, and without one at Start
+        // nothing is cast.
+        if (eventSystem != null) eventSystem.RaycastAll(pointerEventData, results);
 
         if (EventSystem.current == null)
         {
