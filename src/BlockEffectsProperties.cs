@@ -62,9 +62,9 @@ public class BlockEffectsProperties : MonoBehaviour
                 hue = (hue + hueShiftSpeed * Time.deltaTime) % 360f;
                 foreach(var pos in ExistingTilesPos)
                 {
-                    // Adding 360 before the modulo keeps the argument positive for negative x+y,
-                    // since C# % keeps the sign of the left operand.
-                    tilemap.SetColor(pos, Color.HSVToRGB(((hue + (pos.x+pos.y)*5f + 360) % 360) / 360, 1f, 1f));
+                    // Adding 360 after the first modulo keeps the argument positive for negative
+                    // x+y, since C# % keeps the sign of the left operand.
+                    tilemap.SetColor(pos, Color.HSVToRGB(((hue + (pos.x+pos.y)*5f) % 360 + 360) % 360 / 360, 1f, 1f));
                 }
                 return;
             }
