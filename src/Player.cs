@@ -80,6 +80,7 @@ public class Player : MonoBehaviour
 
     
     private float LastRecordedTime = 0.1f;
+    private float BrotherLastRecordedTime = 0.1f;
     private float RWLastRecordedTime;
 
     private RoundedBoxMesh roundedBoxMesh;
@@ -1161,10 +1162,11 @@ public class Player : MonoBehaviour
 
     void BrotherRecord()
     {
-        // Sends the companion a state sample at most every 0.005 s.
-        if (Time.time - LastRecordedTime >= 0.005f)
+        // Sends the companion a state sample at most every 0.005 s, on its own clock so that
+        // Record keeps its interval.
+        if (Time.time - BrotherLastRecordedTime >= 0.005f)
         {
-            LastRecordedTime = Time.time;
+            BrotherLastRecordedTime = Time.time;
 
             var clip = anim.GetCurrentAnimatorClipInfo(0);
             if (clip.Length > 0)
@@ -1328,7 +1330,7 @@ private void FixedUpdate()
 
         // Update sets this flag and the grab runs here, so the raycast and reparenting happen in
         // step with physics.
-        if (tryGrabbingInFixedUpdate)
+        if (tryGrabbingInFixedUpdate && !isGrabbing)
                 TryGrabbing();
   
 

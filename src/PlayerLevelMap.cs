@@ -1851,7 +1851,7 @@ public class PlayerLevelMap : MonoBehaviour
         // GRABBING
         // --------------------------------------- 
 
-        if (tryGrabbingInFixedUpdate)
+        if (tryGrabbingInFixedUpdate && !isGrabbing)
         {
             TryGrabbing();
         }
