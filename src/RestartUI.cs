@@ -315,7 +315,7 @@ public class RestartUI : MonoBehaviour
             // Both rings drain as one combined length, leave first: with restart 1 and leave 1,
             // leave is empty at 0.25 s and restart at 0.5 s. If both fills are zero this divides
             // by zero.
-            LeaveProgress.fillAmount = LeaveProgress_CurrentProgress - (Normalised_FadeOut_Lerp * LeaveProgress_CurrentProgress / (RestartProgress_CurrentProgress + LeaveProgress_CurrentProgress));
+            LeaveProgress.fillAmount = LeaveProgress_CurrentProgress - Mathf.Min(Normalised_FadeOut_Lerp * (RestartProgress_CurrentProgress + LeaveProgress_CurrentProgress), LeaveProgress_CurrentProgress);
             // Clamp01 keeps the restart fill unchanged until the leave share of the fade has
             // passed.
             RestartProgress.fillAmount = RestartProgress_CurrentProgress - Mathf.Clamp01((Normalised_FadeOut_Lerp - (LeaveProgress_CurrentProgress / (RestartProgress_CurrentProgress + LeaveProgress_CurrentProgress))) * (RestartProgress_CurrentProgress + LeaveProgress_CurrentProgress) / (RestartProgress_CurrentProgress));
