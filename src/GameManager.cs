@@ -256,7 +256,7 @@ public class GameManager : Singleton<GameManager>
         if (lastActiveDevice is Gamepad)
         {
             // Detected a change: Controller -> Keyboard or Keyboard -> Controller
-            Mouse.current.WarpCursorPosition(Vector2.zero);
+            Mouse.current?.WarpCursorPosition(Vector2.zero);
         }
     }
 
