@@ -352,10 +352,14 @@ If this is left blank, the hint will disable itself to avoid compilation errors"
 
     /// <summary>
     /// Hides at once and always clears HintActive, unlike the deactivate methods, which clear it
-    /// only for intrusive or repeatable hints.
+    /// only for intrusive or repeatable hints; a showing intrusive hint gives inGame back, as they do.
     /// </summary>
     public void TurnHintOff()
     {
+        if (isIntrusive && HintActive)
+        {
+            GameManager.Instance.inGame = true;
+        }
         TMP_Hints_Animator.ResetTrigger("Activate");
         TMP_Hints_Animator.ResetTrigger("Deactivate");
         TMP_Hints_Animator.SetTrigger("FastDeactivate");
@@ -434,17 +438,16 @@ If this is left blank, the hint will disable itself to avoid compilation errors"
 
     public void ResumeHint()
     {
-        // Because && binds tighter than ||, this reads (IsRepeatable && passedTime > RepeatTime)
-        // || DoesActivateOnStart || isIntrusive.
-        if (IsRepeatable && passedTime > RepeatTime || DoesActivateOnStart || isIntrusive)
+        // Restarts the timer that PauseHint froze, so a repeatable hint counts on to its next repeat.
+        if (IsRepeatable || DoesActivateOnStart || isIntrusive)
         {
             timeModifier = 1;
         }
     }
 
     /// <summary>
-    /// Does nothing when the hint is not showing; otherwise hides it and tries to resume the timer
-    /// after the delay.
+    /// Does nothing when the hint is not showing; otherwise hides it and resumes the timer after the
+    /// delay.
     /// </summary>
     public void TemporarilyDisableDuringTransition(float delay = 0.25f)
     {

@@ -45,7 +45,8 @@ public class MemoryShards : MonoBehaviour
     void OnTriggerEnter(Collider other)
     {
         getScreenCentre();
-        movingShard = true;
+        // Once the shard has burst its sprite is gone and a later touch starts nothing.
+        movingShard = shardSprite != null;
     }
 
     private void activateCosmeticShards()

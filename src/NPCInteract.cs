@@ -138,6 +138,13 @@ public class NPCInteract : MonoBehaviour
             bag.gameObject.SetActive(false);
     }
 
+    private void OnDestroy()
+    {
+        // Update subscribes this NPC to every conversation's end; a destroyed NPC lets go.
+        if (PixelCrushers.DialogueSystem.DialogueManager.instance != null)
+            PixelCrushers.DialogueSystem.DialogueManager.instance.conversationEnded -= OnConversationEnded;
+    }
+
     private void Start()
     {
         interactMessage.SetActive(false);
@@ -215,12 +222,14 @@ public class NPCInteract : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs for every conversation end while subscribed; only the NPC in that conversation reacts.
+    /// Runs for every conversation end while subscribed; only the NPC in that conversation reacts,
+    /// once, also when the conversation ends by itself.
     /// </summary>
     private void OnConversationEnded(Transform actor)
     {
         if (!isInConversation)
             return;
+        isInConversation = false;
         GameManager.Instance.inGame = true;
         currentCooldown = maxCooldown;
 
@@ -274,7 +283,8 @@ public class NPCInteract : MonoBehaviour
         {
             // Volume is read from the audio manager each time so a changed SFX setting applies to
             // the next greeting.
-            audioSource.volume = AudioManager.Instance.GetSFXMultipliedVolume();
+            if (audioSource != null)
+                audioSource.volume = AudioManager.Instance.GetSFXMultipliedVolume();
             audioSource?.Play();
 
             GameManager.Instance.inGame = false;
@@ -325,7 +335,8 @@ public class NPCInteract : MonoBehaviour
     
     private void OnTriggerExit(Collider other)
     {
-        playerNotTouching();
+        if (other.tag == "Player")
+            playerNotTouching();
     }
 
     /// <summary>

@@ -133,9 +133,10 @@ public class UICamera : MonoBehaviour
             else if (StoryMenuDetection.WasPressedThisFrame() && Singleton<GameManager>.Instance.inGame) {
 
                 if (!StoryMenuOpen) {
-                    // StoryEvents.current is assumed non-null here even though the outer check
-                    // lets a null through.
-                    StoryEvents.current.OpenStoryMenu();
+                    // The outer check lets a scene without StoryEvents through; it has no story
+                    // menu to open.
+                    if (StoryEvents.current != null)
+                        StoryEvents.current.OpenStoryMenu();
 
                     StoryMenuOpen = true;
                 }
@@ -164,7 +165,8 @@ public class UICamera : MonoBehaviour
         if (!PixelCrushers.DialogueSystem.DialogueManager.IsConversationActive
             && !levelMapCanvas.IsScrollingCreditsActive()) {
 
-            StoryEvents.current.CloseStoryMenu(false);
+            if (StoryEvents.current != null)
+                StoryEvents.current.CloseStoryMenu(false);
             StoryMenuOpen = false;
 
             Singleton<GameManager>.Instance.inGame = false;

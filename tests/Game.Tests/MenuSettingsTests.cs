@@ -121,6 +121,11 @@ namespace Game.Tests
             Host.Focus(false);
             Assert.True(Settings.gameObject.activeSelf);
             Assert.True(GameManager.Instance.paused);
+
+            Tap("<Keyboard>/escape");
+            StoryEvents.current = null; // a scene without the story pauses as well
+            Tap("<Keyboard>/escape");
+            Assert.True(Settings.gameObject.activeSelf && GameManager.Instance.paused);
         }
 
         [Fact]

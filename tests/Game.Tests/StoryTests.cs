@@ -103,7 +103,7 @@ public abstract class StoryScene : Scene
     }
 
     protected CustomHintScript Hint(string name, Transform parent, params string[] actions) =>
-        With(Add<CustomHintScript>(name, parent, typeof(TextMeshProUGUI), typeof(Animator)), "InputActionName", new List<string>(actions), "HintBuild", new List<string>(),
+        With(Add<CustomHintScript>(name, parent, typeof(RectTransform), typeof(TextMeshProUGUI), typeof(Animator)), "InputActionName", new List<string>(actions), "HintBuild", new List<string>(),
             "LevelNameSpecific", "", "GameObjectNameSpecific", "", "InputManager", With(ScriptableObject.CreateInstance<typography.InputManager>(), "actions", new InputActions().asset));
 
     // The level map canvas as its Awake reads it: level name, intro and comic hints, the closed settings
@@ -280,6 +280,11 @@ public class StoryTests : StoryScene
         Assert.Equal("two", fill.GetComponent<TextMeshProUGUI>().text);
         Tap("<Keyboard>/tab"); Tap("<Keyboard>/tab");
         Assert.Equal("the fifth log", fill.GetComponent<TextMeshProUGUI>().text);
+
+        Tap("<Keyboard>/tab");
+        StoryEvents.current = null; // a scene without the story: the key opens nothing and breaks nothing
+        Tap("<Keyboard>/tab");
+        Assert.DoesNotContain(Host.Log, l => l.StartsWith("Exception"));
     }
 
     [Fact]
@@ -319,6 +324,7 @@ public class StoryTests : StoryScene
         var glitch = Add<GlitchObjectManager>("Glitch");
         glitch.collectedItemsIndex = new List<int>();
         var player = Add<BoxCollider>("Player"); player.gameObject.tag = "Player";
+        var block = Add<BoxCollider>("Block");
         var item = Add<ObjectInteract>("GlitchItem");
         item.glitchObjectIndex = 4;
         var volume = With(Add<ActivateHintsOnCollision>("HintVolume"), "HintObjectName", "None");
@@ -340,6 +346,11 @@ public class StoryTests : StoryScene
         var otherItem = Add<ObjectInteract>("OtherGlitchItem");
         otherItem.glitchObjectIndex = 5;
         With(relic, "inputManager", ScriptableObject.CreateInstance<typography.InputManager>(), "IsGlitchObject", true, "objectInteract", otherItem);
+        var sign = Add<NPCInteract>("Sign", null, typeof(BoxCollider), typeof(DialogueSystemTrigger)); // it has no voice (AudioSource)
+        sign.GetComponent<DialogueSystemTrigger>().conversation = "Sign";
+        sign.interactMessage = Obj("SignPrompt", sign.transform);
+        sign.playerCharacter = player.gameObject;
+        With(sign, "inputManager", ScriptableObject.CreateInstance<typography.InputManager>());
         float[] Heights(int frames) => Array.ConvertAll(new int[frames], _ => { Frames(); return npc.transform.localScale.y; });
         Activate();
         Frames();
@@ -355,6 +366,7 @@ public class StoryTests : StoryScene
         npc.SendMessage("OnTriggerEnter", player);
         Frames();
         Assert.True(npc.interactMessage.activeSelf);
+        npc.SendMessage("OnTriggerExit", block); // a block leaving the trigger leaves the player in reach
         Tap("<Keyboard>/e");
         Assert.Equal("Miner 1", Get<string>(DialogueManager.instance, "activeConversation"));
         Assert.True(Bag() == art[1] && !Anim(npc, 1).GetBool("Mining")); // the pickaxe put in the bag to talk
@@ -378,6 +390,18 @@ public class StoryTests : StoryScene
         Assert.Equal("XboxController", DialogueLua.GetVariable("InputDevice").asString);
         npc.EndDialogue();
         Assert.False(Get<bool>(volume, "DoesSuppressHint"));
+
+        // A conversation that runs out by itself ends the miner's part; the sign beside him starts its own.
+        Frames(1.1f);
+        Tap("<Keyboard>/e");
+        DialogueManager.StopConversation(); // its last line
+        Assert.True(Get<bool>(volume, "DoesSuppressHint"));
+        sign.SendMessage("OnTriggerEnter", player);
+        Frames();
+        Tap("<Keyboard>/e");
+        Assert.Equal("Sign", Get<string>(DialogueManager.instance, "activeConversation"));
+        sign.EndDialogue();
+        Assert.True(Get<bool>(volume, "DoesSuppressHint"));
     }
 
     [Fact]
@@ -491,6 +515,8 @@ public class StoryTests : StoryScene
         var jump = With(Hint("TMP_NewHints Jump", canvas, "Gameplay/Jump"), "AutomaticallyGenerateSprite", true, "LocalizationKey", "Press TAG to jump", "PriorityLevel", 1);
         var reset = With(Hint("TMP_NewHints Reset", canvas, "Gameplay/ReloadScene"), "KeyboardSprite", "[R]", "XboxSprite", "[Dpad]", "PlaystationSprite", "[PS]", "LocalizationKey", "Hold TAG to restart", "PriorityLevel", 2);
         foreach (var h in new[] { jump, reset }) With(h, "ActiveEverywhere", true, "UsesDefaultDisableCase", true);
+        var grab = With(Hint("TMP_NewHints Grab", canvas, "Gameplay/Grabbing"), "ActiveEverywhere", true, "IsRepeatable", true, "RepeatTime", 2f, "PriorityLevel", 3);
+        var look = With(Hint("TMP_NewHints Look", canvas, "Gameplay/GnomonicSwitch"), "ActiveEverywhere", true, "isIntrusive", true, "PriorityLevel", 4);
         var player = Add<BoxCollider>("Player"); player.gameObject.tag = "Player";
         var jumpVolume = With(Add<ActivateHintsOnCollision>("JumpVolume"), "HintObjectName", "TMP_NewHints Jump");
         var resetVolume = With(Add<ActivateHintsOnCollision>("ResetVolume"), "HintObjectName", "TMP_NewHints Reset", "triggerOhWell", true);
@@ -524,6 +550,18 @@ public class StoryTests : StoryScene
         Frames(0.3f); // the waiting hint gets its turn
         Assert.True(jump.HintActive && Trigger(jump, "Activate"));
         Assert.Same(jump, HintsMessageManager.Instance.GetCurrentHint());
+
+        // A transition hides an intrusive hint and gives the game back; a repeatable one repeats after it.
+        look.ActivateHint(); Frames();
+        Assert.False(GameManager.Instance.inGame);
+        look.TemporarilyDisableDuringTransition();
+        Assert.True(!look.HintActive && GameManager.Instance.inGame);
+        Frames(2f);
+        Assert.True(grab.HintActive);
+        grab.TemporarilyDisableDuringTransition();
+        Assert.False(grab.HintActive);
+        Frames(2.5f);
+        Assert.True(grab.HintActive);
     }
 
     [Fact]
@@ -628,5 +666,8 @@ public class StoryTests : StoryScene
         Assert.Equal(201, shard.transform.childCount);
         var shown = shard.GetComponentInChildren<StoryComics>();
         Assert.Equal(strip.comicImages, shown.spriteRenderers.ConvertAll(r => r.sprite));
+        shard.SendMessage("OnTriggerEnter", player); // touched again once burst: nothing more
+        Frames(0.1f);
+        Assert.Equal(201, shard.transform.childCount);
     }
 }
