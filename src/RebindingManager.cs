@@ -30,10 +30,11 @@ public class RebindingManager : MonoBehaviour
         }
         ChosenAction.Disable();
 
-        // Only binding 0 is rebound; mouse controls are ignored, Escape or gamepad Start cancel,
-        // and a 0.1 s wait lets a better match replace the first one.
+        // Only binding 0 is rebound; mouse controls are ignored, gamepad Start cancels (an operation
+        // keeps one canceling control, so Escape cancels in Update), and a 0.1 s wait lets a better
+        // match replace the first one.
         rebindingOperation = ChosenAction.PerformInteractiveRebinding(0).WithControlsExcluding("Mouse")
-            .WithCancelingThrough("<Keyboard>/escape").WithCancelingThrough("<Gamepad>/start").OnMatchWaitForAnother(.1f).OnComplete(operation => RebindComplete()).Start();
+            .WithCancelingThrough("<Gamepad>/start").OnMatchWaitForAnother(.1f).OnComplete(operation => RebindComplete()).OnCancel(operation => RebindCanceled()).Start();
 
     }
 
@@ -54,6 +55,13 @@ public class RebindingManager : MonoBehaviour
 
     }
 
+    void RebindCanceled()
+    {
+        // A canceled rebind keeps the old binding; the action is given back as on completion.
+        rebindingOperation.Dispose();
+        ChosenAction.Enable();
+    }
+
     private void OnDisable()
     {
         rebindingOperation?.Dispose();
@@ -62,6 +70,7 @@ public class RebindingManager : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        
+        if (Keyboard.current != null && Keyboard.current.escapeKey.wasPressedThisFrame)
+            rebindingOperation?.Cancel();
     }
 }

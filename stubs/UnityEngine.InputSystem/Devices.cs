@@ -93,6 +93,13 @@ namespace UnityEngine.InputSystem.Controls
         internal Vector2Control(InputDevice device, string localPath) : base(device, localPath, Kind.Vector) { }
         public Vector2 ReadValue() => vector;
     }
+
+    public class ButtonControl : InputControl
+    {
+        internal ButtonControl(InputDevice device, string localPath, char text) : base(device, localPath, Kind.Button, null, text) { }
+        /// <summary>Whether the button went down in this frame's input.</summary>
+        public bool wasPressedThisFrame => pressedFrame == Time.frameCount;
+    }
 }
 
 namespace UnityEngine.InputSystem
@@ -113,7 +120,7 @@ namespace UnityEngine.InputSystem
         internal bool Is(string layout) => layouts.Any(l => string.Equals(l, layout, StringComparison.OrdinalIgnoreCase));
 
         InputControl Add(InputControl c) { controls.Add(c); byPath[c.localPath] = c; return c; }
-        internal InputControl Button(string path, char text = '\0') => Add(new InputControl(this, path, InputControl.Kind.Button, null, text));
+        internal InputControl Button(string path, char text = '\0') => Add(new ButtonControl(this, path, text));
         internal Vector2Control Vector(string path, bool buttonParts = false, bool noisy = false, bool resets = false)
         {
             var v = new Vector2Control(this, path) { buttonParts = buttonParts, noisy = noisy, resetsEachFrame = resets };
@@ -127,6 +134,7 @@ namespace UnityEngine.InputSystem
     public class Keyboard : InputDevice
     {
         public static Keyboard current { get; internal set; }
+        public ButtonControl escapeKey => (ButtonControl)Find("escape");
         internal Keyboard() : base("Keyboard")
         {
             for (char c = 'a'; c <= 'z'; c++) Button(c.ToString(), c);

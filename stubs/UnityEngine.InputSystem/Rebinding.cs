@@ -67,9 +67,9 @@ namespace UnityEngine.InputSystem
             readonly InputAction action;
             readonly int bindingIndex;
             readonly List<string> excluded = new List<string>();
-            readonly List<string> cancelers = new List<string>();
+            string canceler;
             float waitSeconds;
-            Action<RebindingOperation> onComplete;
+            Action<RebindingOperation> onComplete, onCancel;
             InputControl candidate;
             float candidateTime;
             bool started;
@@ -77,11 +77,13 @@ namespace UnityEngine.InputSystem
             internal RebindingOperation(InputAction action, int bindingIndex) { this.action = action; this.bindingIndex = bindingIndex; }
 
             public RebindingOperation WithControlsExcluding(string path) { excluded.Add(path); return this; }
-            /// <summary>Each call adds a control that cancels the rebind instead of being taken.</summary>
-            public RebindingOperation WithCancelingThrough(string binding) { cancelers.Add(binding); return this; }
+            /// <summary>The control that cancels the rebind instead of being taken; as in Unity there is one, and a
+            /// later call replaces the earlier one.</summary>
+            public RebindingOperation WithCancelingThrough(string binding) { canceler = binding; return this; }
             /// <summary>After a first match, waits this long for a stronger one before completing.</summary>
             public RebindingOperation OnMatchWaitForAnother(float seconds) { waitSeconds = seconds; return this; }
             public RebindingOperation OnComplete(Action<RebindingOperation> callback) { onComplete = callback; return this; }
+            public RebindingOperation OnCancel(Action<RebindingOperation> callback) { onCancel = callback; return this; }
 
             public RebindingOperation Start()
             {
@@ -98,7 +100,7 @@ namespace UnityEngine.InputSystem
             internal void Consider(InputControl control)
             {
                 if (!started || !control.IsPressed()) return;
-                if (cancelers.Any(p => InputRuntime.Matches(p, control, false))) { Stop(); return; }
+                if (canceler != null && InputRuntime.Matches(canceler, control, false)) { Cancel(); return; }
                 if (control.noisy || (control.parent != null && control.parent.noisy)) return;
                 if (excluded.Any(p => InputRuntime.Matches(p, control, true))) return;
                 if (action.type == InputActionType.Button && !control.isButton) return;
@@ -125,6 +127,14 @@ namespace UnityEngine.InputSystem
             }
 
             void Stop() { started = false; candidate = null; InputRuntime.rebinds.Remove(this); }
+
+            /// <summary>Ends an open rebind without taking a control and calls OnCancel.</summary>
+            public void Cancel()
+            {
+                if (!started) return;
+                Stop();
+                onCancel?.Invoke(this);
+            }
 
             public void Dispose() => Stop();
         }

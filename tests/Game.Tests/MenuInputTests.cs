@@ -39,6 +39,12 @@ namespace Game.Tests
             rm = Object.FindObjectOfType<RebindingManager>();
             rm.StartRebinding("Gameplay/Jump");
             Tap("<Keyboard>/escape");
+            Frames(0.2f);
+            Assert.DoesNotContain("Jump", PlayerPrefs.GetString("rebinds"));
+            Assert.True(rm.Actions.FindAction("Gameplay/Jump").enabled); // given back, as after a rebind
+            rm.StartRebinding("Gameplay/Jump");
+            Tap("<Gamepad>/start"); // so does the gamepad's Start
+            Frames(0.2f);
             Assert.DoesNotContain("Jump", PlayerPrefs.GetString("rebinds"));
             rm.StartRebinding("Gameplay/Fly");
             Assert.Contains("Error: Action: Gameplay/Fly not found", Host.Log);
