@@ -90,7 +90,7 @@ public class BrotherFollow : MonoBehaviour
         {
             spriteRenderer.color = new Color(1f, 1f, 1f, Mathf.Clamp(spriteRenderer.color.a + Time.deltaTime/2f, 0.2f, 0.8f));
         }
-        else if(spriteRenderer.color.a > 0.2f)
+        else if(!fadingIn && spriteRenderer.color.a > 0.2f)
         {
             spriteRenderer.color = new Color(1f, 1f, 1f, Mathf.Clamp(spriteRenderer.color.a - Time.deltaTime * 2f, 0.2f, 0.8f));
         }

@@ -195,6 +195,11 @@ If this is left blank, the hint will disable itself to avoid compilation errors"
         }
     }
 
+    void OnDestroy()
+    {
+        Actions.Dispose();
+    }
+
     void OnLocaleChanged(Locale newLocale)
     {
         GenerateHintText();

@@ -106,6 +106,11 @@ public class EndSceneScript : MonoBehaviour, IPointerEnterHandler, IPointerExitH
         Actions.UIMainMenu.Disable();
     }
 
+    private void OnDestroy()
+    {
+        Actions.Dispose();
+    }
+
     public void MainMenu() 
     {
         // Ignores clicks for the first 1.5 s and after the first press so the scene loads only
@@ -128,9 +133,10 @@ public class EndSceneScript : MonoBehaviour, IPointerEnterHandler, IPointerExitH
 
     private void Update()
     {
-        // While the activate button is held, this invokes the button every frame.
+        // Each press of the activate button invokes the button once, not every frame it is held.
         if (isButtonPressed && MainMenuButton.interactable)
         {
+            isButtonPressed = false;
             PlayClickSFX();
 
             MainMenuButton.onClick.Invoke();

@@ -587,12 +587,12 @@ public class NPCManager : MonoBehaviour
             try
             {
                 List<int> listOfIndiciesOfGlitchobject = new List<int>();
-                    // Example: "3,7,3" becomes [3, 7] after Distinct; an empty string fails to
-                    // parse, so the catch leaves the existing list unchanged.
+                    // Example: "3,7,3" becomes [3, 7] after Distinct; an empty string (none
+                    // collected) gives an empty list.
                     string[] arrOfValues = storyDataToSave[14].Split(",");
                     for (int i = 0; i < arrOfValues.Length; i++)
                     {
-                        if (arrOfValues[i] != null)
+                        if (!string.IsNullOrEmpty(arrOfValues[i]))
                         {
                             listOfIndiciesOfGlitchobject.Add(Convert.ToInt32(arrOfValues[i]));
                         }

@@ -53,6 +53,9 @@ public class Standby : MonoBehaviour
     private void OnDisable() {
         Actions.Gameplay.Disable();
     }
+    private void OnDestroy() {
+        Actions.Dispose();
+    }
 
     void OnActionPerformed(InputAction.CallbackContext ctx) {
         if (playVideo)

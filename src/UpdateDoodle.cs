@@ -110,4 +110,9 @@ public class UpdateDoodle : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        Actions.Dispose();
+    }
+
 }
