@@ -117,6 +117,13 @@ namespace Game.Tests
             Assert.True(done.tickObject.activeSelf);
             Assert.False(ruin.tickObject.activeSelf);
             Assert.Equal("1-1B", ruin.levelInfoText.text);
+            // A ruin that starts while no map player is about finds him once he is back.
+            Plm.gameObject.SetActive(false);
+            var late = Ruin(Grids[0].transform, 0.3f, Levels[2]);
+            Frames();
+            Plm.gameObject.SetActive(true);
+            Frames(0.05f);
+            Assert.Equal(2f, late.levelInfoText.GetComponent<RectTransform>().anchoredPosition.y);
 
             Tap("<Keyboard>/e");
             Assert.False(LM.sceneTransitioning);
