@@ -425,10 +425,10 @@ public class GnomonicCameraScriptLevelMap : MonoBehaviour
 
     public void RotateToTarget(int RotateTarget)
     {
-        // Turns the current z angle into a quarter index, for example 270 degrees gives 3. The
-        // loops move one 90-degree step toward the target, and each step restarts the blend from
-        // the current pose.
-        int currentZRot = (int)transform.eulerAngles.z/90;
+        // Turns the current target angle into a quarter index, for example -90 or 270 degrees
+        // gives 3, also while a blend toward it runs. The loops move one 90-degree step toward
+        // the target, and each step restarts the blend from the current pose.
+        int currentZRot = Mathf.RoundToInt(Mathf.Repeat(currentRotationAngle, 360f) / 90) % 4;
         if(currentZRot > RotateTarget)
         {
             for(int i = currentZRot; i != RotateTarget; i--)

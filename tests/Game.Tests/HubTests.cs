@@ -225,6 +225,12 @@ namespace Game.Tests
             int player = LayerMask.NameToLayer("Player"), offPlane = LayerMask.NameToLayer("OffPlaneObjects");
             Assert.False(Physics.GetIgnoreLayerCollision(player, offPlane));
             Assert.Equal(0.2f * 0.225f, Cam.transform.localPosition.x, 4);
+            // Turned to a quarter while a turn to 180 degrees still blends, the camera ends at that quarter.
+            Cam.LoadRotation(2);
+            Frames(0.05f);
+            Cam.RotateToTarget(0);
+            Frames(0.3f);
+            Assert.Equal(0f, Cam.transform.eulerAngles.z, 3);
 
             Tap("<Keyboard>/leftCtrl");
             Assert.False(Plm.viewMode3D);
