@@ -116,7 +116,7 @@ public class HubPlane : MonoBehaviour
     {
         // A coroutine cannot be started on an inactive object, so the revert happens at once
         // instead.
-        if (!gameObject.activeSelf)
+        if (!gameObject.activeInHierarchy)
         {
             RevertLayersImmediate();
             return;
@@ -134,7 +134,8 @@ public class HubPlane : MonoBehaviour
 
         foreach (var kvp in originalLayers)
         {
-            if (kvp.Key.gameObject.layer != 10) //Don't add these gameObjects back though, as they'll become rbs for some reason.
+            // An object destroyed during the delay is skipped, so the others still get their layers back.
+            if (kvp.Key != null && kvp.Key.gameObject.layer != 10) //Don't add these gameObjects back though, as they'll become rbs for some reason.
             {
                 kvp.Key.gameObject.layer = kvp.Value;
             }
