@@ -150,6 +150,11 @@ public class GnomonicCameraScriptLevelMap : MonoBehaviour
         Actions.Gameplay.Disable();
     }
 
+    void OnDestroy()
+    {
+        Actions.Dispose();
+    }
+
     void Start()
     {
         Singleton<GameManager>.Instance.inGame = true;
@@ -498,7 +503,8 @@ public class GnomonicCameraScriptLevelMap : MonoBehaviour
             {
                 return Vector3.Lerp(originalPosition, pos, Mathf.SmoothStep(0, 1, (Time.time - angleTransformTime) / angleTransformDuration));
             }
-            angleTransforming = false;
+            // The flag stays up while a rotation stretched by lerp_SmoothnessSlider still blends.
+            angleTransforming = Time.time - angleTransformTime < angleTransformDuration * lerp_SmoothnessSlider;
         }
 
         return pos;

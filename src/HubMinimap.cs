@@ -138,6 +138,8 @@ public class HubMinimap : MonoBehaviour
         inputManager.ActiveDeviceChangeEvent -= UpdateActiveDevice;
 
         Actions.Minimap.Disable();
+        // OnEnable makes a new one.
+        Actions.Dispose();
     }
 
     // Update is called once per frame

@@ -111,6 +111,7 @@ public partial class @InputActions : IEnumerable<InputAction>
 
     public void Enable() => asset.Enable();
     public void Disable() => asset.Disable();
+    public void Dispose() => UnityEngine.Object.Destroy(asset);
 
     public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false) => asset.FindAction(actionNameOrId, throwIfNotFound);
 

@@ -334,6 +334,8 @@ public class PlayerLevelMap : MonoBehaviour
         GotPortalsAchievement = SteamWorksObjectScript.Instance?.GetAchievement("PORTALS") ?? false;
         GotOwAchievement = SteamWorksObjectScript.Instance?.GetAchievement("OW") ?? false;
 
+        // The last enable's set is let go, as each enable makes a new one.
+        Actions?.Dispose();
         Actions = new InputActions();
 
         MoveValue = Vector2.zero;
