@@ -191,10 +191,11 @@ public class LevelManager : MonoBehaviour
     {
         // Advances one message slot every 0.01 s, so with three messages the shown text cycles
         // about every 0.03 s; the modulo keeps the index inside the array for any elapsed time.
-        // Each call adds another StringChanged handler to the chosen entry, so handlers accumulate
-        // on every frame the levels are still loading.
+        // The handler is taken off the chosen entry before it is added again, so each entry holds
+        // one StringChanged handler however many frames the levels take to load.
         int i = (int)((Time.time - startTime) / 0.01f) % loadingMessagesLoc.Length;
 
+        loadingMessagesLoc[i].StringChanged -= OnLocalizedStringChanged;
         loadingMessagesLoc[i].StringChanged += OnLocalizedStringChanged;
         loadingMessagesLoc[i].RefreshString();
     }

@@ -186,7 +186,7 @@ public class LevelMapCanvas : MonoBehaviour
         localizedLevelName = LocalizationSettings.StringDatabase.GetLocalizedString("Level Names Table", currentLevelSO.levelDisplayName);
 
         // If localized level name isn't found, just use level display name
-        if (localizedLevelName.StartsWith("No translation found for ") || string.IsNullOrEmpty(localizedLevelName))
+        if (string.IsNullOrEmpty(localizedLevelName) || localizedLevelName.StartsWith("No translation found for "))
         { 
             localizedLevelName = currentLevelSO.levelDisplayName; 
         }

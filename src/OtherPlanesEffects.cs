@@ -133,8 +133,8 @@ public class OtherPlanesEffects : MonoBehaviour
     void ResetState()
     {
         // Accessing .material creates a per-renderer instance, so each child fades on its own.
-        // Each OnEnable appends to _materials without clearing it, so the list grows with every
-        // re-enable.
+        // Each OnEnable clears _materials first, so the list holds one entry per renderer.
+        _materials.Clear();
         _renderers = GetComponentsInChildren<Renderer>().ToList();
         for (int i = 0; i < _renderers.Count; i++)
         {
@@ -143,9 +143,8 @@ public class OtherPlanesEffects : MonoBehaviour
         Renderer _renderer = GetComponent<Renderer>();
         if (_renderer != null)
         {
-            // Changing the root material replaces its instance, so the list is refreshed; this
-            // assumes _materials[i] lines up with _renderers[i], which holds only on the first
-            // enable.
+            // Changing the root material replaces its instance, so the list is refreshed;
+            // _materials[i] lines up with _renderers[i].
             _renderer.material = dissolveMaterial;
             for (int i = 0; i < _renderers.Count; i++)
             {

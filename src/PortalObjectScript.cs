@@ -303,11 +303,11 @@ public class PortalObjectScript : MonoBehaviour
     {
         if (inHub)
         {
-            TPlayer.GetComponent<PlayerLevelMap>().SetEndPortal(this,Time.time);
+            TPlayer.GetComponent<PlayerLevelMap>().SetEndPortal(Connected,Time.time);
         }
         else
         {
-            TPlayer.GetComponent<Player>().SetEndPortal(this,Time.time);
+            TPlayer.GetComponent<Player>().SetEndPortal(Connected,Time.time);
         }
     }
 

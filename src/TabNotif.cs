@@ -64,6 +64,7 @@ public class TabNotif : MonoBehaviour
         {
             a.performed += OnActionPerformed;
         }
+        Actions.Gameplay.Enable(); // OnDisable turns it off
         image.color = Color.white;
         exclamImage.color = Color.white;
         TabText.color = Color.white;
