@@ -150,6 +150,11 @@ public class GnomonicCameraScriptLevelMap : MonoBehaviour
         Actions.Gameplay.Disable();
     }
 
+    void OnDestroy()
+    {
+        Actions.Dispose();
+    }
+
     void Start()
     {
         Singleton<GameManager>.Instance.inGame = true;
@@ -425,10 +430,10 @@ public class GnomonicCameraScriptLevelMap : MonoBehaviour
 
     public void RotateToTarget(int RotateTarget)
     {
-        // Turns the current z angle into a quarter index, for example 270 degrees gives 3. The
-        // loops move one 90-degree step toward the target, and each step restarts the blend from
-        // the current pose.
-        int currentZRot = (int)transform.eulerAngles.z/90;
+        // Turns the current target angle into a quarter index, for example -90 or 270 degrees
+        // gives 3, also while a blend toward it runs. The loops move one 90-degree step toward
+        // the target, and each step restarts the blend from the current pose.
+        int currentZRot = Mathf.RoundToInt(Mathf.Repeat(currentRotationAngle, 360f) / 90) % 4;
         if(currentZRot > RotateTarget)
         {
             for(int i = currentZRot; i != RotateTarget; i--)
@@ -498,7 +503,8 @@ public class GnomonicCameraScriptLevelMap : MonoBehaviour
             {
                 return Vector3.Lerp(originalPosition, pos, Mathf.SmoothStep(0, 1, (Time.time - angleTransformTime) / angleTransformDuration));
             }
-            angleTransforming = false;
+            // The flag stays up while a rotation stretched by lerp_SmoothnessSlider still blends.
+            angleTransforming = Time.time - angleTransformTime < angleTransformDuration * lerp_SmoothnessSlider;
         }
 
         return pos;
