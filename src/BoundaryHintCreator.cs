@@ -325,24 +325,24 @@ public class BoundaryHintCreator : MonoBehaviour
     /// </summary>
     private List<List<Vector2Int>> LinkXAxis(List<Vector2Int> tilePositions)
     {
-        var linkedYAxis = new List<List<Vector2Int>>();
+        var linkedXAxis = new List<List<Vector2Int>>();
         foreach (Vector2Int pos in tilePositions)
         {
-            if (linkedYAxis.Count == 0 || linkedYAxis[^1][^1].x + 1 != pos.x)
+            if (linkedXAxis.Count == 0 || linkedXAxis[^1][^1].x + 1 != pos.x)
             {
-                linkedYAxis.Add(new List<Vector2Int> { pos });
+                linkedXAxis.Add(new List<Vector2Int> { pos });
             } else
             {
-                linkedYAxis[^1].Add(pos);
+                linkedXAxis[^1].Add(pos);
             }
         }
-        return linkedYAxis;
+        return linkedXAxis;
     }
 
-    private List<GameObject> CreateGlowHints(List<List<Vector2Int>> minXBoxes, int rotation)
+    private List<GameObject> CreateGlowHints(List<List<Vector2Int>> boxes, int rotation)
     {
         var glowHintBoxes = new List<GameObject>();
-        foreach (List<Vector2Int> box in minXBoxes)
+        foreach (List<Vector2Int> box in boxes)
         {
             var glowHint = Instantiate(GlowHintPrefab);
             if (!isLevelMap)
