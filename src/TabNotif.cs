@@ -107,12 +107,12 @@ public class TabNotif : MonoBehaviour
                     (1f + Mathf.Sqrt(2f)) * (1f - Mathf.Sqrt(2f) * Mathf.Sin((5f * Mathf.PI * t) / 2f + Mathf.PI / 4f));
 
                 float invScale = 1f / scaleFactor;
-                float newWidth = scaleFactor;
-                float newHeight = invScale;
-                exclamImage_RT.localScale = new Vector3(newHeight, newWidth, 1f);
+                float newHeight = scaleFactor;
+                float newWidth = invScale;
+                exclamImage_RT.localScale = new Vector3(newWidth, newHeight, 1f);
                 // Lifts the mark by twice the stretch, e.g. a scale factor of 1.05 moves it up 0.1
                 // units.
-                float offset = (newWidth - 1f) * 2;
+                float offset = (newHeight - 1f) * 2;
                 Vector2 dir = new Vector2(0, offset);
                 exclamImage_RT.anchoredPosition = originalPos + new Vector2(dir.x, dir.y);
             }
