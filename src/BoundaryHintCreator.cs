@@ -359,7 +359,7 @@ public class BoundaryHintCreator : MonoBehaviour
             glowHint.transform.localPosition = new Vector3((box[0].x + box[^1].x) / 2f, (box[0].y + box[^1].y) / 2f, 0) + new Vector3(0.5f, 0.5f, 0);
             // Width in cells equals the run length, so the prefab is taken as one cell wide at
             // scale 1.
-            glowHint.transform.localScale = new Vector3((float)box.Count, 1, 1);
+            glowHint.transform.localScale = new Vector3(box.Count, 1, 1);
             glowHint.transform.localRotation = Quaternion.AngleAxis(90 * rotation, Vector3.forward);
             glowHintBoxes.Add(glowHint);
         }

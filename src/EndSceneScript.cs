@@ -49,8 +49,6 @@ public class EndSceneScript : MonoBehaviour, IPointerEnterHandler, IPointerExitH
             isButtonPressed = false;
         };
 
-        string to = Application.persistentDataPath + "/Save.save";
-
         // Every action records its device into lastactivedevice.
         foreach (InputAction i in input.actions)
         {

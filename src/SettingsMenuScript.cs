@@ -563,7 +563,7 @@ public class SettingsMenuScript : MonoBehaviour, IPointerEnterHandler
 
         // inGame stays true only while this menu is inactive and it was already true, so an open
         // menu keeps gameplay input off every frame.
-        GameManager.Instance.inGame = !gameObject.activeSelf && GameManager.Instance.inGame ? true : false;
+        GameManager.Instance.inGame = !gameObject.activeSelf && GameManager.Instance.inGame;
 
         GameObject current = EventSystem.current.currentSelectedGameObject;
         if(current == null)

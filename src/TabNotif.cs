@@ -114,7 +114,7 @@ public class TabNotif : MonoBehaviour
                 // units.
                 float offset = (newHeight - 1f) * 2;
                 Vector2 dir = new Vector2(0, offset);
-                exclamImage_RT.anchoredPosition = originalPos + new Vector2(dir.x, dir.y);
+                exclamImage_RT.anchoredPosition = originalPos + dir;
             }
             else
             {
