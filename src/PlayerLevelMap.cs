@@ -899,8 +899,7 @@ public class PlayerLevelMap : MonoBehaviour
                 gravityVector = Quaternion.AngleAxis(-90, Vector3.forward) * gravityVector;
                 rightVector = Quaternion.AngleAxis(-90, Vector3.forward) * rightVector;
 
-                // A literal 5 here, while elsewhere it is gravityMagnitude; both must stay equal.
-                Physics.gravity = gravityVector * 5;
+                Physics.gravity = gravityVector * gravityMagnitude;
                 PositionBorders();
 
                 SM.ToggleGravitySwitches();
@@ -914,7 +913,7 @@ public class PlayerLevelMap : MonoBehaviour
                 gravityVector = Quaternion.AngleAxis(90, Vector3.forward) * gravityVector;
                 rightVector = Quaternion.AngleAxis(90, Vector3.forward) * rightVector;
 
-                Physics.gravity = gravityVector * 5;
+                Physics.gravity = gravityVector * gravityMagnitude;
                 PositionBorders();
 
                 SM.ToggleGravitySwitches();
@@ -1038,7 +1037,7 @@ public class PlayerLevelMap : MonoBehaviour
                 gravityVector = Vector3.down;
                 rightVector = Vector3.right;
 
-                Physics.gravity = gravityVector * 5;
+                Physics.gravity = gravityVector * gravityMagnitude;
                 PositionBorders();
                 break;
 
@@ -1050,7 +1049,7 @@ public class PlayerLevelMap : MonoBehaviour
                 gravityVector = Vector3.right;
                 rightVector = Vector3.up;
 
-                Physics.gravity = gravityVector * 5;
+                Physics.gravity = gravityVector * gravityMagnitude;
                 PositionBorders();
                 break;
 
@@ -1062,7 +1061,7 @@ public class PlayerLevelMap : MonoBehaviour
                 gravityVector = Vector3.up;
                 rightVector = Vector3.left;
 
-                Physics.gravity = gravityVector * 5;
+                Physics.gravity = gravityVector * gravityMagnitude;
                 PositionBorders();
                 break;
 
@@ -1074,7 +1073,7 @@ public class PlayerLevelMap : MonoBehaviour
                 gravityVector = Vector3.left;
                 rightVector = Vector3.down;
 
-                Physics.gravity = gravityVector * 5;
+                Physics.gravity = gravityVector * gravityMagnitude;
                 PositionBorders();
                 break;
         }
@@ -1176,7 +1175,7 @@ public class PlayerLevelMap : MonoBehaviour
                 gravityVector = Vector3.up;
                 rightVector = Vector3.left;
 
-                Physics.gravity = gravityVector * 5;
+                Physics.gravity = gravityVector * gravityMagnitude;
                 PositionBorders();
 
                 SM.ToggleGravitySwitches();
@@ -1211,7 +1210,7 @@ public class PlayerLevelMap : MonoBehaviour
                 gravityVector = Vector3.left;
                 rightVector = Vector3.down;
 
-                Physics.gravity = gravityVector * 5;
+                Physics.gravity = gravityVector * gravityMagnitude;
                 PositionBorders();
 
                 SM.ToggleGravitySwitches();
@@ -1229,7 +1228,7 @@ public class PlayerLevelMap : MonoBehaviour
                 gravityVector = Vector3.right;
                 rightVector = Vector3.up;
 
-                Physics.gravity = gravityVector * 5;
+                Physics.gravity = gravityVector * gravityMagnitude;
                 PositionBorders();
 
                 SM.ToggleGravitySwitches();
@@ -1291,7 +1290,7 @@ public class PlayerLevelMap : MonoBehaviour
                     gravityVector = Vector3.up;
                     rightVector = Vector3.left;
 
-                    Physics.gravity = gravityVector * 5;
+                    Physics.gravity = gravityVector * gravityMagnitude;
                     PositionBorders();
 
                     SM.ToggleGravitySwitches();
@@ -1310,7 +1309,7 @@ public class PlayerLevelMap : MonoBehaviour
                     gravityVector = Vector3.down;
                     rightVector = Vector3.right;
 
-                    Physics.gravity = gravityVector * 5;
+                    Physics.gravity = gravityVector * gravityMagnitude;
                     PositionBorders();
 
                     SM.ToggleGravitySwitches();
@@ -1329,7 +1328,7 @@ public class PlayerLevelMap : MonoBehaviour
                     gravityVector = Vector3.left;
                     rightVector = Vector3.down;
 
-                    Physics.gravity = gravityVector * 5;
+                    Physics.gravity = gravityVector * gravityMagnitude;
                     PositionBorders();
 
                     SM.ToggleGravitySwitches();
@@ -1347,7 +1346,7 @@ public class PlayerLevelMap : MonoBehaviour
                     gravityVector = Vector3.right;
                     rightVector = Vector3.up;
 
-                    Physics.gravity = gravityVector * 5;
+                    Physics.gravity = gravityVector * gravityMagnitude;
                     PositionBorders();
 
                     SM.ToggleGravitySwitches();
@@ -2540,7 +2539,7 @@ public class PlayerLevelMap : MonoBehaviour
         }
 
         gnomonicCameraScriptLevelMap.PrepareAngleRotation();
-        Physics.gravity = gravityVector * 5;
+        Physics.gravity = gravityVector * gravityMagnitude;
         PositionBorders();
     }
 
