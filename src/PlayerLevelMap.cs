@@ -1817,15 +1817,15 @@ public class PlayerLevelMap : MonoBehaviour
         // CHECK IF GROUNDED
         // ---------------------------------------
 
-        bool TrueGrounded = Physics.BoxCast(transform.position,
+        bool ceilinged = Physics.BoxCast(transform.position,
             new Vector3(0.022f, 0.022f, 0.022f),
             -gravityVector, Quaternion.identity,
             groundCheckLength, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore);
-        if (!isCeilinged && TrueGrounded)
+        if (!isCeilinged && ceilinged)
         {
             RegisterHeadHit();
         }
-        isCeilinged = TrueGrounded;
+        isCeilinged = ceilinged;
 
 
 
