@@ -694,13 +694,13 @@ public class PlaneManager : MonoBehaviour
         // The index of the face across the current gravity edge has to be read before currentPlane
         // is replaced. On the new face, gravity then points at the edge shared with that same
         // neighbour, so "down" stays continuous across the fold.
-        int currentPlaneIndex = currentPlane.adjPlanes[gravityEdge].index;
+        int floorPlaneIndex = currentPlane.adjPlanes[gravityEdge].index;
         currentPlane = newPlane;
         // If no neighbour of the new face matches, gravityEdge keeps its old value. That value may
         // not fit the new face's edge count.
         for (int i = 0; i < currentPlane.adjPlanes.Count; i++)
         {
-            if (currentPlane.adjPlanes[i].index == currentPlaneIndex)
+            if (currentPlane.adjPlanes[i].index == floorPlaneIndex)
             {
                 gravityEdge = i;
                 break;
