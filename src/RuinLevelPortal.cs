@@ -220,8 +220,6 @@ public class RuinLevelPortal : MonoBehaviour
         // Until a player is found the texts keep their look and each frame looks for him again.
         if(plm != null)
         {
-            float dist = Vector3.Distance(transform.position, plm.transform.position);
-
             TextRT.anchoredPosition = new Vector2(0, Mathf.Clamp(5f - Vector3.Distance(transform.position, plm.transform.position) * 20, 1.3f, 2f));
             levelInfoText.color = new Color(1f, 1f, 1f, Mathf.Clamp(4.5f - Vector3.Distance(transform.position, plm.transform.position) * 20, 0.9f, 1f));
             // Alpha is not clamped: 4 minus 20 times the distance, so full at 0.15 units and gone by
