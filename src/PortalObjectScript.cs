@@ -287,11 +287,11 @@ public class PortalObjectScript : MonoBehaviour
     private void RecordStartPortal(Collider other)
     {
         
-        PlayerLevelMap s = other.GetComponent<PlayerLevelMap>();
-        if (s != null)
+        PlayerLevelMap playerLevelMap = other.GetComponent<PlayerLevelMap>();
+        if (playerLevelMap != null)
         {
             
-            other.GetComponent<PlayerLevelMap>().SetStartPortal(this, Time.time);
+            playerLevelMap.SetStartPortal(this, Time.time);
         }
         else
         {
