@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // B5 settings file, B6 JSON files, B1/B2 save file errors.
+    // The settings file, FileHandler's JSON files, and broken settings and save files.
     public class FilesTests : Scene
     {
         [System.Serializable]

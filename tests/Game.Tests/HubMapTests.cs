@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // C5 ruin portals, C6 hub change (minimap, orb), C8 hub canvas, C9 biomes, C10 barriers, C11 portals.
+    // Ruin portals, changing hubs (minimap, orb), the hub canvas, biomes, barriers and portals.
     public class HubMapTests : HubScene
     {
         static int Saves() => Host.Log.Count(l => l == "Warning: Saving");

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // C12 start map: PlayerStartMap on a floor 0.05 below it; one-way platforms.
+    // The start map: PlayerStartMap on a floor 0.05 below it; one-way platforms.
     public class HubStartTests : Scene
     {
         PlayerStartMap player;

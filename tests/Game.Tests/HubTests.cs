@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // C1 walk, jump, sit; C2 edge rotation; C3 grab; C4 ice; C7 hub camera; D7 gravity arrows in the hub.
+    // In the hub: walk, jump, sit; edge rotation; grab; ice; the hub camera; gravity arrows.
     // Rigidbodies do not move here: movement is read as the velocity the code sets.
     public class HubTests : HubScene
     {

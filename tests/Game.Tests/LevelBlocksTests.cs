@@ -6,8 +6,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // D5 walls and edge boxes from tilemaps, D6 switches, D7 gravity arrows, D8 grill, portals, D11 glow hints,
-    // D13 custom-level setup order.
+    // Walls and edge boxes from tilemaps, switches, gravity arrows, the grill, portals, glow hints and
+    // the custom-level setup order.
     public class LevelBlocksTests : LevelScene
     {
         static Tile[] Ts(int n) => Enumerable.Range(0, n).Select(_ => ScriptableObject.CreateInstance<Tile>()).ToArray();

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // D9 goal orb and leaving by an entrance, D10 finale (countdown, finale orb, crumbling level).
+    // The goal orb and leaving by an entrance; the finale (countdown, finale orb, crumbling level).
     public class LevelGoalTests : LevelScene
     {
         static GameObject Trigger(string name, Transform parent)

@@ -5,8 +5,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // D1 load, restart, next, remove, resume; D2 walk, jump, gravity turns; D3 edge crossing;
-    // D4 level camera; D12 rewind; ice slide.
+    // In a level: load, restart, next, remove, resume; walk, jump, gravity turns; edge crossing;
+    // the level camera; rewind; ice slide.
     public class LevelTests : LevelScene
     {
         string Title => Get<TMP_Text>(Canvas, "tmp_levelName").text;

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests;
 
-// F1 to F4: music and sound, visual scripts, the level editor, debug tools.
+// Music and sound, visual scripts, the level editor, debug tools.
 public class MediaTests : StoryScene
 {
     [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // F2 in the game scene: the level's skybox, the special orb's transition, the walls' glow layers;
+    // Visual scripts in the game scene: the level's skybox, the special orb's transition, the walls' glow layers;
     // the temple camera and the prototype hero sprite.
     public class MediaVisualTests : LevelScene
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // A9 speedrun clock, A8 language, A10 achievements.
+    // The speedrun clock, the language, achievements.
     public class MenuClockTests : StateGame
     {
         (string, string) Times() => (Get<TextMeshProUGUI>(clock, "OverallTimerText1").text, Get<TextMeshProUGUI>(clock, "SubTimerText").text);

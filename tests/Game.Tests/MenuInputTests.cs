@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // A7 rebinding, A11 end scene and credits (UIMainMenu and UI maps), A12 idle trailer.
+    // Rebinding, the end scene and credits (UIMainMenu and UI maps), the idle trailer.
     public class MenuInputTests : MenuScene
     {
         [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // A6 pause menu in the game scene of StateGame: back to the lobby (a finale countdown stops), load game (level, lobby, ruin).
+    // The pause menu in the game scene of StateGame: back to the lobby (a finale countdown stops), load game (level, lobby, ruin).
     public class MenuPauseTests : StateGame
     {
         static void Tap(string control) { Host.Press(control); Frames(); Host.Release(control); Frames(); }

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // A5 settings, A6 pause menu (UICamera, SettingsMenuScript) in the game scene.
+    // The settings and the pause menu (UICamera, SettingsMenuScript) in the game scene.
     public class MenuSettingsTests : MenuScene
     {
         Image Toggle(string button) => Get<GameObject>(Settings, button).transform.GetChild(1).GetComponent<Image>();

@@ -181,7 +181,7 @@ namespace Game.Tests
         protected static void Tap(string path) { Host.Press(path); Frames(); Host.Release(path); Frames(); }
     }
 
-    // A1 intro video, A2 new game, A3 continue, A4 first start, settings page, quit, community link.
+    // The intro video, new game, continue, the first start, settings page, quit, community link.
     public class MenuTests : MenuScene
     {
         Button MainButton(int i) => Menu.transform.GetChild(0).GetChild(i).GetComponent<Button>();

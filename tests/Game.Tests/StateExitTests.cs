@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // D9 leaving a ruin by its entrance and D10 the finale's credits, each all the way back to the lobby.
+    // Leaving a ruin by its entrance and the finale's credits, each all the way back to the lobby.
     public class StateExitTests : StateGame
     {
         static Transform Face0(GameObject levelObject) => levelObject.transform.GetChild(0).GetChild(0);

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // B3 level progress.
+    // Level progress.
     public class StateProgressTests : StateGame
     {
         /// <summary>Enters the portal's level and touches its goal orb, which completes it and returns to the hub.</summary>

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // B4 hold to restart, hold longer to leave for the lobby.
+    // Hold to restart, hold longer to leave for the lobby.
     public class StateRestartTests : StateGame
     {
         const string R = "<Keyboard>/r";

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // B1 save the game, B2 load the game.
+    // Saving and loading the game.
     public class StateSaveTests : StateGame
     {
         string SlotFile(int slot) => Path.Combine(DataDir, $"Save_Main_{slot}.save");

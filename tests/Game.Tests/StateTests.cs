@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // B7 switch and gravity block state (StateManager).
+    // Switch and gravity block state (StateManager).
     public class StateTests : StateGame
     {
         static readonly Tile TurqOn = T("turqOn"), TurqOff = T("turqOff"), MagOn = T("magOn"), MagOff = T("magOff");

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // E6 in the finale level: the reunion cutscene, the ghost brother, collectables; E8: the gravity tutorial's hint NPCs.
+    // In the finale level: the reunion cutscene, the ghost brother, collectables; the gravity tutorial's hint NPCs.
     public class StoryLevelTests : LevelScene
     {
         Collider Hero => Player.GetComponent<Collider>();

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Game.Tests;
 
-// Scene parts that the story and media jobs share.
+// Scene parts that the story and media tests share.
 public abstract class StoryScene : Scene
 {
     protected const string Next = "<Keyboard>/space";
@@ -86,7 +86,7 @@ public abstract class StoryScene : Scene
         return lm;
     }
 
-    // A hub cube's PlaneManager as the player's moves leave it (D2, D3): on a face, gravity toward an edge.
+    // A hub cube's PlaneManager as the player's moves leave it (walking, crossing edges): on a face, gravity toward an edge.
     protected static void StandOn(PlaneManager pm, int face, int edge)
     {
         pm.currentPlane = new PlaneManager.ShapedPlane(pm.AllPlanesGameObjects[face], 4, face, 10f);
@@ -129,7 +129,7 @@ public abstract class StoryScene : Scene
         GameManager.Instance.currentLevelSO.name = "1-1A";
     }
 
-    // The hero in a level, under its face and the level's PlaneManager (whose own start, D2, is not run).
+    // The hero in a level, under its face and the level's PlaneManager (whose own start is not run).
     protected Player Hero()
     {
         var pm = Add<PlaneManager>("Level");
@@ -145,7 +145,7 @@ public abstract class StoryScene : Scene
     protected static Animator Anim(Component c, int child = 0) => c.transform.GetChild(child).GetComponent<Animator>();
 }
 
-// E1 to E8: comics, journal, text logs, NPCs, finale story, campfires, hints.
+// Comics, journal, text logs, NPCs, finale story, campfires, hints.
 public class StoryTests : StoryScene
 {
     [Fact]
