@@ -50,27 +50,27 @@ namespace UnityEngine
     {
         // Kept in a struct so that Instantiate copies it; the tables are immutable, so copies may share them.
         struct Tables { public ImmutableDictionary<int, object> props; public ImmutableHashSet<string> keywords; }
-        Tables t = new Tables { props = ImmutableDictionary<int, object>.Empty, keywords = ImmutableHashSet<string>.Empty };
+        Tables tables = new Tables { props = ImmutableDictionary<int, object>.Empty, keywords = ImmutableHashSet<string>.Empty };
 
         Material() { }
         public Material(Shader shader) { this.shader = shader; name = "Material"; }
-        public Material(Material source) { shader = source.shader; name = source.name; t = source.t; }
+        public Material(Material source) { shader = source.shader; name = source.name; tables = source.tables; }
         public Shader shader { get; set; }
         /// <summary>The "_Color" property.</summary>
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
         /// <summary>True once the property has a value (no shaders ship, so a value set by the host stands for one).</summary>
-        public bool HasProperty(int nameID) => t.props.ContainsKey(nameID);
-        public void SetFloat(int nameID, float value) => t.props = t.props.SetItem(nameID, value);
+        public bool HasProperty(int nameID) => tables.props.ContainsKey(nameID);
+        public void SetFloat(int nameID, float value) => tables.props = tables.props.SetItem(nameID, value);
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-        public float GetFloat(int nameID) => t.props.TryGetValue(nameID, out var v) && v is float f ? f : 0f;
+        public float GetFloat(int nameID) => tables.props.TryGetValue(nameID, out var v) && v is float f ? f : 0f;
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public void SetColor(int nameID, Color value) => t.props = t.props.SetItem(nameID, value);
+        public void SetColor(int nameID, Color value) => tables.props = tables.props.SetItem(nameID, value);
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public Color GetColor(int nameID) => t.props.TryGetValue(nameID, out var v) && v is Color c ? c : Color.white;
+        public Color GetColor(int nameID) => tables.props.TryGetValue(nameID, out var v) && v is Color c ? c : Color.white;
         public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-        public void EnableKeyword(string keyword) => t.keywords = t.keywords.Add(keyword);
-        public string[] enabledKeywords => t.keywords.ToArray();
+        public void EnableKeyword(string keyword) => tables.keywords = tables.keywords.Add(keyword);
+        public string[] enabledKeywords => tables.keywords.ToArray();
     }
 
     public sealed class Mesh : Object
