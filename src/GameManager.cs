@@ -944,14 +944,12 @@ public class GameManager : Singleton<GameManager>
             RuinLevelPortal[] ruinLevelPortals = UnityEngine.Object.FindObjectsOfType<RuinLevelPortal>();
             foreach (RuinLevelPortal ruinLevelPortal in ruinLevelPortals)
             {
-                var behaviour = ruinLevelPortal as Behaviour;
-                if (behaviour != null)
+                if (ruinLevelPortal != null)
                 {
                     // Deactivating and reactivating each portal reruns its OnDisable and OnEnable
                     // so it rereads the cleared level state.
-                    bool newEnabled = false;
-                    behaviour.gameObject.SetActive(newEnabled);
-                    behaviour.gameObject.SetActive(!newEnabled);
+                    ruinLevelPortal.gameObject.SetActive(false);
+                    ruinLevelPortal.gameObject.SetActive(true);
                 }
             }
 
@@ -981,13 +979,12 @@ public class GameManager : Singleton<GameManager>
             RuinLevelPortal[] ruinLevelPortals = UnityEngine.Object.FindObjectsOfType<RuinLevelPortal>();
             foreach (RuinLevelPortal ruinLevelPortal in ruinLevelPortals)
             {
-                var behaviour = ruinLevelPortal as Behaviour;
-                if (behaviour != null)
+                if (ruinLevelPortal != null)
                 {
                     // Toggling enabled reruns OnDisable and OnEnable so the portals pick up the
                     // flags that were just restored.
-                    behaviour.enabled = false;
-                    behaviour.enabled = true;
+                    ruinLevelPortal.enabled = false;
+                    ruinLevelPortal.enabled = true;
                 }
             }
         }

@@ -261,7 +261,7 @@ public class ObjectScript : MonoBehaviour
                 if (slideMotionVel != Vector3.zero)
                 {
                     rb.velocity = slideMotionVel;
-                    var stopped = StopSlidingIfStopped();
+                    StopSlidingIfStopped();
                 }
 
                 // Applied every physics step while sliding to hold the locked axis on a 0.05

@@ -32,7 +32,7 @@ public class SwitchToggleTiles : SpecialBlocks
             for (int y = tilemap.cellBounds.min.y; y < tilemap.cellBounds.max.y; y++)
             {
                 Vector3Int localPlace = (new Vector3Int(x, y, 0));
-                TileBase tileToChange = (TileBase)tilemap.GetTile(localPlace);
+                TileBase tileToChange = tilemap.GetTile(localPlace);
                 if (tileToChange != null)
                 {
                     if (tileToChange == heldTriggerGreen)
@@ -84,7 +84,7 @@ public class SwitchToggleTiles : SpecialBlocks
                 for (int y = tilemap.cellBounds.min.y; y < tilemap.cellBounds.max.y; y++)
                 {
                     Vector3Int localPlace = (new Vector3Int(x, y, 0));
-                    TileBase tileToChange = (TileBase)tilemap.GetTile(localPlace);
+                    TileBase tileToChange = tilemap.GetTile(localPlace);
                     if (tileToChange != null)
                     {
                         if (tileToChange == triggerRed)
@@ -118,7 +118,7 @@ public class SwitchToggleTiles : SpecialBlocks
                 for (int y = tilemap.cellBounds.min.y; y < tilemap.cellBounds.max.y; y++)
                 {
                     Vector3Int localPlace = (new Vector3Int(x, y, 0));
-                    TileBase tileToChange = (TileBase)tilemap.GetTile(localPlace);
+                    TileBase tileToChange = tilemap.GetTile(localPlace);
                     if (tileToChange != null)
                     {
                         // Each check accepts both the plain and black tile of the wrong colour, so
