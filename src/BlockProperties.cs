@@ -263,16 +263,16 @@ public class BlockProperties : MonoBehaviour, ISequencedFunction
 
         // Cells beyond the x edges form vertical columns, so they are linked along y; cells beyond
         // the y edges are linked along x.
-        List<List<Vector2Int>> minYBoxesUncombined = LinkYAxis(minXBoxes);
-        List<List<Vector2Int>> maxYBoxesUncombined = LinkYAxis(maxXBoxes);
-        List<List<Vector2Int>> minXBoxesUncombined = LinkXAxis(minYBoxes);
-        List<List<Vector2Int>> maxXBoxesUncombined = LinkXAxis(maxYBoxes);
+        List<List<Vector2Int>> minXBoxesUncombined = LinkYAxis(minXBoxes);
+        List<List<Vector2Int>> maxXBoxesUncombined = LinkYAxis(maxXBoxes);
+        List<List<Vector2Int>> minYBoxesUncombined = LinkXAxis(minYBoxes);
+        List<List<Vector2Int>> maxYBoxesUncombined = LinkXAxis(maxYBoxes);
 
         CombinedSpawnedGameObjects = new List<GameObject>();
-        CombinedSpawnedGameObjects.AddRange(GenerateEdgeBoxes(minYBoxesUncombined, layerToAssign));
-        CombinedSpawnedGameObjects.AddRange(GenerateEdgeBoxes(maxYBoxesUncombined, layerToAssign));
         CombinedSpawnedGameObjects.AddRange(GenerateEdgeBoxes(minXBoxesUncombined, layerToAssign));
         CombinedSpawnedGameObjects.AddRange(GenerateEdgeBoxes(maxXBoxesUncombined, layerToAssign));
+        CombinedSpawnedGameObjects.AddRange(GenerateEdgeBoxes(minYBoxesUncombined, layerToAssign));
+        CombinedSpawnedGameObjects.AddRange(GenerateEdgeBoxes(maxYBoxesUncombined, layerToAssign));
 
     }
 

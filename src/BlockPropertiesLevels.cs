@@ -44,8 +44,8 @@ public class BlockPropertiesLevels : MonoBehaviour
         // + y is even, which gives a checkerboard across levels.
         if (gameObject.name == "Blocks")
         {
-            var transform = this.transform.parent;
-            GetComponent<TilemapRenderer>().material.SetColor("_BaseColor", PlaneColors[Mathf.Abs((int)transform.position.x + (int)transform.position.y) % 2 == 0 ? 0 : 2]);
+            var parent = this.transform.parent;
+            GetComponent<TilemapRenderer>().material.SetColor("_BaseColor", PlaneColors[Mathf.Abs((int)parent.position.x + (int)parent.position.y) % 2 == 0 ? 0 : 2]);
         }
     }
     private void Start()
@@ -54,8 +54,8 @@ public class BlockPropertiesLevels : MonoBehaviour
         // creates none.
         for (int i = 0; i < (int)(rainbowEffectStrength / .02f); i++)
         {
-            var a = Instantiate(BoxEffects, transform.parent);
-            SpawnedBoxEffectsTransform.Add(a.transform);
+            var spawnedEffects = Instantiate(BoxEffects, transform.parent);
+            SpawnedBoxEffectsTransform.Add(spawnedEffects.transform);
         }
         for (int i = 0; i < (int)(rainbowEffectStrength / .02f); i++)
         {

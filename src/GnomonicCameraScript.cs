@@ -552,18 +552,18 @@ public class GnomonicCameraScript : MonoBehaviour
 
         // Half the player's offset along rightVector. With tilt on, an offset of 0.2 gives 0.1 ×
         // -55 = -5.5° about the plane normal at slider 1.
-        float HeckerbAngle = Vector3.Dot(player.transform.position, planeManager.rightVector) / 2f;
+        float playerSideOffset = Vector3.Dot(player.transform.position, planeManager.rightVector) / 2f;
 
         Quaternion TargetRotation;
         if (!gnomonic)
         {
-            TargetRotation = Quaternion.AngleAxis(HeckerbAngle * (isTiltEnabled ? (-55f * rotation_SmoothnessSlider) : 0), planeManager.currentPlane.normalVector) * baseRotation;
+            TargetRotation = Quaternion.AngleAxis(playerSideOffset * (isTiltEnabled ? (-55f * rotation_SmoothnessSlider) : 0), planeManager.currentPlane.normalVector) * baseRotation;
         }
         else
         {
             // The perspective yaw about gravity applies even with tilt disabled. At default slider
-            // 0.5 it equals -angle × HeckerbAngle.
-            TargetRotation = Quaternion.AngleAxis(HeckerbAngle * -planeManager.currentPlane.angle * threeD_SmoothnessSlider * 2, planeManager.gravityVector) * baseRotation;
+            // 0.5 it equals -angle × playerSideOffset.
+            TargetRotation = Quaternion.AngleAxis(playerSideOffset * -planeManager.currentPlane.angle * threeD_SmoothnessSlider * 2, planeManager.gravityVector) * baseRotation;
         }
 
         // Returns the untilted look-at and leaves the angle-return state untouched.
@@ -598,10 +598,10 @@ public class GnomonicCameraScript : MonoBehaviour
     /// </summary>
     public Quaternion GetTargetRotation() {
         tempangleTransforming = true;
-        Quaternion blehRotation = CalculateRotation();
+        Quaternion targetRotation = CalculateRotation();
         tempangleTransforming = false;
 
-        return blehRotation;
+        return targetRotation;
     }
 
     /// <summary>

@@ -184,14 +184,14 @@ public class LevelLoader : MonoBehaviour
     {
         SaveData data = SaveSystem.Load();
 
-        Player playerTransform = Singleton<GameManager>.Instance.Player;
+        Player player = Singleton<GameManager>.Instance.Player;
 
 
         PlaneManager planeManager = FindObjectOfType<PlaneManager>();
 
 
         // PlayerPos is read as x, y, z and must hold at least three values.
-        playerTransform.transform.position = new Vector3(data.PlayerPos[0], data.PlayerPos[1], data.PlayerPos[2]);
+        player.transform.position = new Vector3(data.PlayerPos[0], data.PlayerPos[1], data.PlayerPos[2]);
         // Gravity rotation is applied before the plane is chosen.
         planeManager.RotateGravityEdge(data.RotationAngleInLevel);
 
@@ -199,7 +199,7 @@ public class LevelLoader : MonoBehaviour
 
         FindObjectOfType<GnomonicCameraScript>().SetGnomonic(data.isGnomonic);
 
-        playerTransform.GetComponent<MeshCollider>().enabled = true;
+        player.GetComponent<MeshCollider>().enabled = true;
 
 
 
