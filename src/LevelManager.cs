@@ -338,13 +338,13 @@ public class LevelManager : MonoBehaviour
         audioSource.Play();
     }
 
-    public void SceneFadeOutAndInCoroutine(bool transition)
+    public void SceneFadeOutAndInCoroutine(bool isSpecialOrb)
     {
         sceneTransitioning = true;
         // Only one transition runs at a time; a new request stops the running one, leaving its
         // material at whatever alpha it had reached.
         if (SceneTransitionCoroutine != null) { StopCoroutine(SceneTransitionCoroutine); }
-        SceneTransitionCoroutine = StartCoroutine(SceneFadeOutAndIn(transition));
+        SceneTransitionCoroutine = StartCoroutine(SceneFadeOutAndIn(isSpecialOrb));
     }
 
     public void SceneFadeOutCoroutine()

@@ -625,7 +625,7 @@ public class Player : MonoBehaviour
                     if(Input.GetKeyDown(KeyCode.PageUp) && levelManager.TrySetPrevHubLevel(GameManager.Instance.currentLevelSO))
                     {
                         
-                        levelManager.SceneFadeOutAndInCoroutine(transition: false);
+                        levelManager.SceneFadeOutAndInCoroutine(isSpecialOrb: false);
                         FindObjectOfType<LevelLoader>().NextLevelDelay(0.5f);
                         GameManager.Instance.inGame = true; //set true here for switching scenes
 
@@ -633,7 +633,7 @@ public class Player : MonoBehaviour
                     if (Input.GetKeyDown(KeyCode.PageDown) && levelManager.TrySetNextHubLevel(GameManager.Instance.currentLevelSO))
                     {
                         
-                        levelManager.SceneFadeOutAndInCoroutine(transition: false);
+                        levelManager.SceneFadeOutAndInCoroutine(isSpecialOrb: false);
                         FindObjectOfType<LevelLoader>().NextLevelDelay(0.5f);
                         GameManager.Instance.inGame = true;//set true here for switching scenes
 
@@ -697,7 +697,7 @@ public class Player : MonoBehaviour
                 sliding = false;
                 rb.isKinematic = true;
                 levelLoader.levelLoaded = false;
-                levelManager.SceneFadeOutAndInCoroutine(transition: false);
+                levelManager.SceneFadeOutAndInCoroutine(isSpecialOrb: false);
                 if(GameManager.Instance.inLevel)
                     GameManager.Instance.HubfirstLoaded = true;
 
