@@ -509,7 +509,7 @@ public class Player : MonoBehaviour
                         slideMotionDir = SlideMotionDir.Left;
                         sliding = true;
                         slideStartPosition = transform.position;
-                        // Sideways slides lock the gravity axis, and up slides (523) lock the
+                        // Sideways slides lock the gravity axis, and up slides lock the
                         // right axis, in both cases the axis across the motion.
                         slideLockedDir = TranslateLockedVector(planeManager.gravityVector);
 
