@@ -276,10 +276,10 @@ public class BlockProperties : MonoBehaviour, ISequencedFunction
 
     }
 
-    private List<GameObject> GenerateEdgeBoxes(List<List<Vector2Int>> minXBoxes, int layerToAssign)
+    private List<GameObject> GenerateEdgeBoxes(List<List<Vector2Int>> edgeRuns, int layerToAssign)
     {
         List<GameObject> EdgeGameObjects = new List<GameObject>();
-        foreach(var box in minXBoxes)
+        foreach(var box in edgeRuns)
         {
                     // Create mesh and GameObject
             GameObject CustomBoxGameObject = new GameObject("BoxColliderEdgeObject");

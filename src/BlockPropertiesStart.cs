@@ -258,12 +258,12 @@ public class BlockPropertiesStart : MonoBehaviour
         
     }
 
-    List<GameObject> GenerateEdgeBoxes(List<List<Vector2Int>> minXBoxes, int layerToAssign)
+    List<GameObject> GenerateEdgeBoxes(List<List<Vector2Int>> edgeRuns, int layerToAssign)
     {
         List<GameObject> temp_CombinedSpawnedEdgeBlockGameObjects = new List<GameObject>();
 
         // For each group of adjoined tiles, determine the points of the farthest and generate collider boxes
-        foreach (List<Vector2Int> minXBox in minXBoxes)
+        foreach (List<Vector2Int> edgeRun in edgeRuns)
         {
             // Each group of touching cells becomes a single box rather than one box per cell.
             GameObject boxCollider = new GameObject("BoxColliderEdgeObject") { layer = layerToAssign };
@@ -273,12 +273,12 @@ public class BlockPropertiesStart : MonoBehaviour
             blockEdgeBox.material = frictionlessMaterial;
             // The span is last minus first plus 0.97, so cells 2 to 5 give a box 3.97 wide; the
             // 0.03 shortfall leaves a small gap between neighbouring boxes.
-            blockEdgeBox.size = new Vector3(minXBox[minXBox.Count - 1].x - minXBox[0].x + 0.97f, minXBox[minXBox.Count - 1].y - minXBox[0].y + 0.97f, 0.5f);
+            blockEdgeBox.size = new Vector3(edgeRun[edgeRun.Count - 1].x - edgeRun[0].x + 0.97f, edgeRun[edgeRun.Count - 1].y - edgeRun[0].y + 0.97f, 0.5f);
             boxCollider.transform.parent = transform;
             boxCollider.transform.localScale = new Vector3(1f, 1f, 2f);
             // The box is centred on the group's midpoint and shifted by half a cell; cells 2 to 5
             // centre at 3.5 + 0.5 = 4.0.
-            boxCollider.transform.localPosition = new Vector3((minXBox[0].x + minXBox[minXBox.Count - 1].x) / 2f, (minXBox[0].y + minXBox[minXBox.Count - 1].y) / 2f, 0) + new Vector3(0.5f, 0.5f, 0.6f); ;
+            boxCollider.transform.localPosition = new Vector3((edgeRun[0].x + edgeRun[edgeRun.Count - 1].x) / 2f, (edgeRun[0].y + edgeRun[edgeRun.Count - 1].y) / 2f, 0) + new Vector3(0.5f, 0.5f, 0.6f); ;
             boxCollider.transform.localRotation = Quaternion.identity;
             temp_CombinedSpawnedEdgeBlockGameObjects.Add(boxCollider);
 

@@ -761,10 +761,10 @@ public class ObjectScript : MonoBehaviour
         CombinedSpawnedEdgeBlockGameObjects.AddRange(GenerateEdgeBoxes(linkedMaxYs, layerToAssign, false));
     }
 
-    private List<GameObject> GenerateEdgeBoxes(List<List<Vector2>> minXBoxes, int layerToAssign, bool MinMaxX)
+    private List<GameObject> GenerateEdgeBoxes(List<List<Vector2>> edgeRuns, int layerToAssign, bool MinMaxX)
     {
         List<GameObject> gameObjects = new List<GameObject>();
-        foreach (var minX in minXBoxes)
+        foreach (var edgeRun in edgeRuns)
         {
             GameObject boxObject = new GameObject("BoxColliderEdgeObject") { layer = layerToAssign };
             boxObject.transform.position = Vector3.zero;
@@ -775,13 +775,13 @@ public class ObjectScript : MonoBehaviour
             boxCollider.material = frictionlessMaterial;
 
             // Calculate the size of the colliders using the recorded positions
-            boxCollider.size = new Vector3(minX[minX.Count - 1].x - minX[0].x + (MinMaxX ? 0.97f : 0.8f), minX[minX.Count - 1].y - minX[0].y + (!MinMaxX ? 0.97f : 0.8f), 0.5f);
+            boxCollider.size = new Vector3(edgeRun[edgeRun.Count - 1].x - edgeRun[0].x + (MinMaxX ? 0.97f : 0.8f), edgeRun[edgeRun.Count - 1].y - edgeRun[0].y + (!MinMaxX ? 0.97f : 0.8f), 0.5f);
             boxObject.transform.parent = transform;
 
             boxObject.transform.localScale = new Vector3(1, 1, 2);
             // Centred between the first and last tile of the run at z 0.8. The local scale set
             // above doubles the z depth.
-            boxObject.transform.localPosition = new Vector3((minX[0].x + minX[minX.Count - 1].x) / 2, (minX[0].y + minX[minX.Count - 1].y) / 2, 0.8f);
+            boxObject.transform.localPosition = new Vector3((edgeRun[0].x + edgeRun[edgeRun.Count - 1].x) / 2, (edgeRun[0].y + edgeRun[edgeRun.Count - 1].y) / 2, 0.8f);
             boxObject.transform.localRotation = Quaternion.identity;
             gameObjects.Add(boxObject);
         }
